@@ -1,0 +1,59 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Cyletec.Mugen.ui.helpers
+{
+    /// <summary>
+    /// Shows the install icon during validation and keeps it after completion; null or any other
+    /// value hides it.
+    /// </summary>
+    [ValueConversion(typeof(ReleaseProgressIndicator), typeof(Visibility))]
+    public class InstallIconStepConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            ReleaseProgressIndicator? param = value as ReleaseProgressIndicator?;
+            Visibility ret = Visibility.Hidden;
+
+            if (!param.HasValue)
+            {
+                return ret;
+            }
+
+            switch (param)
+            {
+                case ReleaseProgressIndicator.RPI_InstallValidate:
+                case ReleaseProgressIndicator.RPI_Completed:
+                    ret = Visibility.Visible;
+                    break;
+                default:
+                    ret = Visibility.Hidden;
+                    break;
+            }
+
+            return ret;
+        }
+
+        /// <summary>
+        /// Visible always maps back to RPI_InstallValidate, never RPI_Completed, so the round trip
+        /// is not exact.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            Visibility param = (Visibility)value;
+            ReleaseProgressIndicator ret = ReleaseProgressIndicator.RPI_None;
+            if (param == Visibility.Visible)
+            {
+                ret = ReleaseProgressIndicator.RPI_InstallValidate;
+            }
+            else
+            {
+                ret = ReleaseProgressIndicator.RPI_None;
+            }
+
+            return ret;
+        }
+    }
+}

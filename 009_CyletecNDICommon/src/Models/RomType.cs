@@ -1,0 +1,15 @@
+namespace Cyletec.NDI.Common.Models
+{
+    /// <summary>
+    /// Manifest.Masterable.RomType carries these as ints.
+    /// </summary>
+    public enum RomType
+    {
+        Any = 0,
+        GameCardTitles = 1,
+        DualDistributionTitles = 2,
+        DownloadOnlyTitles = 3,
+        AddOnContent = 4,
+        Patches = 5
+    }
+}

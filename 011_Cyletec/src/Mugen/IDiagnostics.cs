@@ -1,0 +1,10 @@
+namespace Cyletec.Mugen
+{
+    /// <summary>
+    /// Provides a text dump of diagnostic information.
+    /// </summary>
+    public interface IDiagnostics
+    {
+        string GetDiagnosticInformation();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using Prism.Events;
+
+namespace Cyletec.NDI.Infrastructure.Events {
+	/// <summary>
+	/// Prism event whose payload is a list of strings.
+	/// </summary>
+	public class AppExitEvent : PubSubEvent<List<string>> { }
+}

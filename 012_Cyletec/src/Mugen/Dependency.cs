@@ -1,0 +1,45 @@
+using Newtonsoft.Json;
+using Cyletec.NDI.UI.PresenterModels;
+using System.Collections.Generic;
+using System.Linq;
+using System;
+
+namespace Cyletec.Mugen
+{
+    public class Dependency : IDependency
+    {
+        /// <summary>
+        /// Resolves the family from the first package reference only, and gives null when the
+        /// manifest, its releases or the references are missing or the id is unknown.
+        /// </summary>
+        [ JsonIgnore ]
+        public IFamily PackageGroup =>
+            Manifest != null && Manifest.Releases.Any() && PackageRefs != null && PackageRefs.Any() &&
+            Manifest.Releases.TryGetById( PackageRefs.FirstOrDefault(), out IRelease release )
+                ? release?.Family
+                : null;
+
+        public IList<Guid> PackageRefs { get; set; }
+
+        public bool RecorderOnly { get; set; }
+
+        internal MugenContextBase Manifest { get; set; }
+
+        public Dependency()
+        {
+            PackageRefs = new List<Guid>();
+        }
+
+        public void AddPackage( Guid pkgref )
+        {
+            PackageRefs.Add( pkgref );
+        }
+
+        public IDependency Clone()
+        {
+            // Only the package references are copied; Manifest and RecorderOnly go back to their
+            // defaults, so PackageGroup stays null until a manifest is set.
+            return new Dependency { PackageRefs = PackageRefs.ToList() };
+        }
+    }
+}

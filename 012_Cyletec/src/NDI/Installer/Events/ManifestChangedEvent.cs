@@ -1,0 +1,12 @@
+using Prism.Events;
+using Cyletec.Mugen;
+
+namespace Cyletec.NDI.Installer.Events
+{
+    /// <summary>
+    /// Prism event published with the manifest as its payload.
+    /// </summary>
+    public class ManifestChangedEvent : PubSubEvent<IManifest>
+    {
+    }
+}

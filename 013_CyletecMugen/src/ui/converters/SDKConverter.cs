@@ -1,0 +1,40 @@
+using Cyletec.Mugen.Extensions;
+using Cyletec.NDI.Common;
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Data;
+
+namespace Cyletec.Mugen.ui.converters
+{
+    public class SdkConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var env = value as IEnvironmentInfo;
+
+            if (env == null)
+                return string.Empty;
+
+            if (!env.IsValid)
+                return string.Empty;
+
+            //Prefer an SDK that is not part of a tool-set.
+            var sdk = env.Sdks.FirstOrDefault(r => !r.Family.IsToolSet());
+            if (sdk == null)
+                sdk = env.Sdks.FirstOrDefault();
+
+            if(sdk == null)
+                return string.Empty;
+
+            // First throws InvalidOperationException if the family has no option in the SDK
+            // category.
+            return sdk.Family.Options.First(o => o.Category.Id == Constants.Categories.SDK).Name;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Cyletec.Mugen
+{
+    /// <summary>
+    /// Same state machine, tied to the popup that hosts its steps.
+    /// </summary>
+    public class PopupStateMachine : MugenStateMachine
+    {
+        public PopupStateMachine(Cyletec.NDI.UI.Dialogs.Popup popup, IObjectCreator objectCreator)
+            : base(objectCreator)
+        {
+            // The popup is fixed at construction and cannot be replaced later.
+            this.Popup = popup;
+        }
+
+        public Cyletec.NDI.UI.Dialogs.Popup Popup
+        {
+            get;
+            private set;
+        }
+    }
+}

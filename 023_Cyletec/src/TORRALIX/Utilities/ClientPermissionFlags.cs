@@ -1,0 +1,16 @@
+namespace Cyletec.TORRALIX.Utilities
+{
+    using System;
+
+    [Flags]
+    public enum ClientPermissionFlags
+    {
+        None = 0,
+        LocalManifest = 1,
+        AlwaysSendTelemetry = 2,
+        /// <summary>
+        /// All sets every bit except the sign bit, so it includes every flag defined here.
+        /// </summary>
+        All = int.MaxValue
+    }
+}

@@ -1,0 +1,10 @@
+namespace Cyletec.TORRALIX.Utilities
+{
+    public interface IDependencyResolver
+    {
+        /// <summary>
+        /// Returns an instance of T; how it is obtained depends on the implementation.
+        /// </summary>
+        T Get<T>();
+    }
+}

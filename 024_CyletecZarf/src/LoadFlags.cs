@@ -1,0 +1,24 @@
+using System;
+
+namespace Cyletec.Zarf
+{
+    /// <summary>
+    /// Bits 4 and 5 are shared: SkipDeployBin and DoThoroughValidationAndValidateFileSignature both
+    /// equal 0x30, so HasFlag cannot tell them apart.
+    /// </summary>
+    [Flags]
+    public enum LoadFlags
+    {
+        None = 0,
+        DoThoroughValidation = 1 << 4,
+        ValidateFileSignature = 1 << 5,
+        SkipDeployBin = 1 << 4 | 1 << 5,
+        DoThoroughValidationAndValidateFileSignature = 1 << 4 | 1 << 5,
+        IgnoreFileExtension = 1 << 6,
+        /// <summary>
+        /// Gaps between bit positions leave room for new flags without renumbering.
+        /// </summary>
+        ExtractZarfsFromMegazarf = 1 << 12,
+        LoadZarfPrivateMetas = 1 << 15
+    }
+}
