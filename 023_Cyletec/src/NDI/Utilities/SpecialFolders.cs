@@ -24,5 +24,13 @@ namespace Cyletec.NDI.Utilities {
         return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
       }
     }
+
+    public string ApplicationRoot {
+      get {
+        // The folder of the entry program; a host without one (a test runner) gives its base folder.
+        var entry = System.Reflection.Assembly.GetEntryAssembly();
+        return entry != null ? System.IO.Path.GetDirectoryName(entry.Location) : AppDomain.CurrentDomain.BaseDirectory;
+      }
+    }
   }
 }

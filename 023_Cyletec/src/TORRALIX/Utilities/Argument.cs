@@ -1,7 +1,7 @@
 using System;
 using System.Linq.Expressions;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Argument checks that take the name from a lambda such as () =&gt; value, so renaming the

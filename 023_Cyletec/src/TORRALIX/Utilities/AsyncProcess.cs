@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Wraps a Process so that its exit completes a Task.

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Reads a stream one bit at a time, most significant bit of each byte first.

@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// RSA helpers that read strong-name key blobs, plus AES with PKCS7 padding.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     public static class EnumHelper
     {

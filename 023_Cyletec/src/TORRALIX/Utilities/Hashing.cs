@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     public static class Hashing
     {

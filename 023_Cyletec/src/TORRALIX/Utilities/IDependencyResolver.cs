@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     public interface IDependencyResolver
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// A progress value paired with a text message.

@@ -1,6 +1,6 @@
 using System.Linq;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Average of the last period samples kept in a ring buffer; period must be at least 1.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Dictionary of lists; reading a missing key gives a new empty list that is not stored.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Cyletec.TORRALIX.Utilities
+namespace Cyletec.NDI.Utilities
 {
     /// <summary>
     /// Like OneToManyDictionary, but with sets, so repeated values for a key are kept once.

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 
 namespace Cyletec.NDI.Utilities.Extensions {
-	public static class StringExtensions {
+	public static partial class StringExtensions {
 		/// <summary>
 		/// Strips a first word made only of digits, e.g. "12 Setup Tool" gives "Setup Tool". Null
 		/// or empty input gives an empty string.

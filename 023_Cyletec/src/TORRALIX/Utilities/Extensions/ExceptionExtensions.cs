@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.Extensions
+namespace Cyletec.NDI.Utilities.Extensions
 {
     using System;
     using System.Collections.Generic;

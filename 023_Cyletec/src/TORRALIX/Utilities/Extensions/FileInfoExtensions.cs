@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.Extensions
+namespace Cyletec.NDI.Utilities.Extensions
 {
     using System.IO;
     using System.Security.Cryptography;

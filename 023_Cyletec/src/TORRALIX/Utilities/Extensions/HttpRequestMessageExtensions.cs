@@ -1,8 +1,8 @@
-namespace Cyletec.TORRALIX.Utilities.Extensions
+namespace Cyletec.NDI.Utilities.Extensions
 {
     using System.Net.Http;
 
-    using Cyletec.TORRALIX.Utilities.Logging;
+    using Cyletec.NDI.Utilities.Logging;
 
     public static class HttpRequestMessageExtensions
     {

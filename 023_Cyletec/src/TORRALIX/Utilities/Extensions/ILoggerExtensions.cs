@@ -1,11 +1,11 @@
-namespace Cyletec.TORRALIX.Utilities.Extensions
+namespace Cyletec.NDI.Utilities.Extensions
 {
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Threading.Tasks;
 
-    using Cyletec.TORRALIX.Utilities.Logging;
+    using Cyletec.NDI.Utilities.Logging;
 
     public static class ILoggerExtensions
     {

@@ -1,10 +1,10 @@
-namespace Cyletec.TORRALIX.Utilities.Extensions
+namespace Cyletec.NDI.Utilities.Extensions
 {
     using System.IO;
     using System.Linq;
     using System.Text.RegularExpressions;
 
-    public static class StringExtensions
+    public static partial class StringExtensions
     {
         /// <summary>
         /// Null, empty, non-numeric or overflowing text all give null instead of throwing.

@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.Logging
+namespace Cyletec.NDI.Utilities.Logging
 {
     using System;
     using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.Logging
+namespace Cyletec.NDI.Utilities.Logging
 {
     public enum LogLevel
     {

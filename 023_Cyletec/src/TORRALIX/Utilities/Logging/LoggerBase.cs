@@ -4,12 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Cyletec.TORRALIX.Utilities.Configuration;
-using Cyletec.TORRALIX.Utilities.Extensions;
+using Cyletec.NDI.Utilities.Configuration;
+using Cyletec.NDI.Utilities.Extensions;
 
 #endregion
 
-namespace Cyletec.TORRALIX.Utilities.Logging
+namespace Cyletec.NDI.Utilities.Logging
 {
 	/// <summary>
 	/// Optional base class other implementations should inherit from to ensure consistent behavior with exception 

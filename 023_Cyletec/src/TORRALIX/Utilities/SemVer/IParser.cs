@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.SemVer
+namespace Cyletec.NDI.Utilities.SemVer
 {
     public interface IParser<T>
     {

@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.SemVer.Expressions
+namespace Cyletec.NDI.Utilities.SemVer.Expressions
 {
     public interface IExpression
     {

@@ -1,4 +1,4 @@
-namespace Cyletec.TORRALIX.Utilities.SemVer.Utilities
+namespace Cyletec.NDI.Utilities.SemVer.Utilities
 {
     public interface IElementType<T> : IElementType
     {
