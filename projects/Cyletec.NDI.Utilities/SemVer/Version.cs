@@ -59,7 +59,10 @@ namespace Cyletec.NDI.Utilities.SemVer
             ExcludePreRelease = excludePreRelease;
         }
 
-        /// <summary>When set, a version's pre-release and build parts are dropped before comparing, so "1.2.0-rc1" counts as "1.2.0".</summary>
+        /// <summary>
+        /// When set, a pre-release tag does not keep a version out of a range: it matches when it lies in
+        /// the range by precedence ("3.0.0-1" in "3.0.0-1"), or when its release part does ("1.2.0-rc1" in "&gt;=1.2.0").
+        /// </summary>
         public bool ExcludePreRelease { get; }
     }
 
@@ -119,17 +122,21 @@ namespace Cyletec.NDI.Utilities.SemVer.Expressions
 
         public bool TryParse(string input, out IExpression expression)
         {
-            expression = input != null && SemVersionRange.TryParseNpm(input, out SemVersionRange range) ? new RangeExpression(range) : null;
+            expression = input != null && SemVersionRange.TryParseNpm(input, out SemVersionRange range)
+                ? new RangeExpression(range, SemVersionRange.ParseNpm(input, includeAllPrerelease: true))
+                : null;
             return expression != null;
         }
 
         private class RangeExpression : IExpression
         {
             private readonly SemVersionRange range;
+            private readonly SemVersionRange anyPrerelease;
 
-            public RangeExpression(SemVersionRange range)
+            public RangeExpression(SemVersionRange range, SemVersionRange anyPrerelease)
             {
                 this.range = range;
+                this.anyPrerelease = anyPrerelease;
             }
 
             public bool Interpret(Version version) => range.Contains(version.Value);
@@ -137,7 +144,7 @@ namespace Cyletec.NDI.Utilities.SemVer.Expressions
             public bool Interpret(Version version, VersionCompareOptions options)
             {
                 return options != null && options.ExcludePreRelease
-                    ? range.Contains(version.Value.WithoutPrereleaseOrMetadata())
+                    ? anyPrerelease.Contains(version.Value) || range.Contains(version.Value.WithoutPrereleaseOrMetadata())
                     : Interpret(version);
             }
         }

@@ -89,10 +89,10 @@ namespace Cyletec.NDI.Utilities.Logging
 		/// <returns>The combined context.</returns>
 		protected Context CombineContext(Context context)
 		{
-			// The argument's own Combine is called with the instance context, so per-call values
-			// are combined with the default; with no per-call context the instance context is used
+			// Per-call values win over the instance context (Combine takes the more specific layer);
+			// with no per-call context the instance context is used
 			// as is, which may itself be null if set so.
-			return context?.Combine(this.context) ?? this.context;
+			return context == null ? this.context : (this.context?.Combine(context) ?? context);
 		}
 
 		/// <summary>
