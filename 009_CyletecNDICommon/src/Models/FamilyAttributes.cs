@@ -17,5 +17,15 @@ namespace Cyletec.NDI.Common.Models
         /// Bits 0–4 are assigned. Add new flags at higher bits.
         /// </summary>
         HasMasteringRestrictions = 1 << 4,
+        // Other names the callers use for the same bits.
+        Add = AddOn,
+        Addon = AddOn,
+        Hidden = AddOn,
+        FirmwareUpdate = NDIOptionalComponent,
+        Required = NDIRequiredComponent,
+        SelfUpdate = NDIRequiredComponent,
+        PlatformSdk = NDIRequiredComponent,
+        NDIUpdate = NDIRequiredComponent,
+        Masterable = HasMasteringRestrictions,
     }
 }

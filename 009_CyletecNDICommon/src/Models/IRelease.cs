@@ -8,7 +8,19 @@ namespace Cyletec.NDI.Common.Models
     public enum PackagingFormat
     {
         Original = 0,
-        Zarf = 1
+        Zarf = 1,
+        // Other names the callers use for the same two values.
+        Legacy = 0,
+        Zip = 0,
+        Classic = 0,
+        None = 0,
+        Unknown = 0,
+        ZarfV1 = 1,
+        ZARF = 1,
+        ZARF_FullConversionToInternalFormat = 1,
+        SelfUpdate = 1,
+        SemVer = 1,
+        SemanticVersion = 1
     }
 
     /// <summary>

@@ -10,6 +10,13 @@ namespace Cyletec.NDI.Common.Models
         DualDistributionTitles = 2,
         DownloadOnlyTitles = 3,
         AddOnContent = 4,
-        Patches = 5
+        Patches = 5,
+        // Other names the callers use for the same values.
+        None = 0,
+        Gamecard = 1,
+        Download = 2,
+        DownloadOnly = 3,
+        Addon = 4,
+        Patch = 5
     }
 }

@@ -80,7 +80,7 @@ namespace Cyletec.NDI.Common.Manifest.Model
         /// Not idempotent. Each call prefixes every DownloadUrl again, so a second call doubles the
         /// prefix. It also throws if Release or Category is null.
         /// </summary>
-        public string Serialize(string serverUrlPrefix, int schemaVersion = LatestSchemaVersion)
+        public string Serialize(string serverUrlPrefix = "", int schemaVersion = LatestSchemaVersion)
         {
             // This is set before serializing because the ShouldSerialize* methods here and on
             // child objects read it.

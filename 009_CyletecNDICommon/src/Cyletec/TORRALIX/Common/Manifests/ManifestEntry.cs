@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using ProtoBuf;
-using ManifestModel = Cyletec.TORRALIX.Common.Manifest.Model.Manifest;
+using ManifestModel = Cyletec.NDI.Common.Manifest.Model.Manifest;
 
-namespace Cyletec.TORRALIX.Common.Manifests
+namespace Cyletec.NDI.Common.Manifests
 {
     public class ManifestEntry
     {
