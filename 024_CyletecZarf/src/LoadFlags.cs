@@ -10,6 +10,8 @@ namespace Cyletec.Zarf
     public enum LoadFlags
     {
         None = 0,
+        // 012 LocalManifestGenerator: load without validation or extraction (nothing tests this bit, so it loads as None does).
+        MetadataOnly = 1 << 0,
         DoThoroughValidation = 1 << 4,
         ValidateFileSignature = 1 << 5,
         SkipDeployBin = 1 << 4 | 1 << 5,

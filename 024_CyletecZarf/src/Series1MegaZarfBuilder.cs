@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Cyletec.MegaZarf.v1;
 using Cyletec.Zarf.v1;
-using Cyletec.Zarf.v1.Constants;
+using static Cyletec.Zarf.v1.Constants;
 using Cyletec.Zarf.v1.Resources;
 using System;
 using System.Collections.Generic;

@@ -105,7 +105,7 @@ namespace Cyletec.Zarf.v1
         /// The EnumMember values are the JSON spellings. Renaming one stops existing packages from
         /// deserializing.
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonConverter(typeof(DeclaredNameEnumConverter))]
         public enum HandlerKind
         {
             [EnumMember(Value = "Internal-Parser")]
@@ -129,7 +129,16 @@ namespace Cyletec.Zarf.v1
             [EnumMember(Value = "Register-Dashboard-External-Powershell2")]
             RegisterDashboardExternalPowershell2,
             [EnumMember(Value = "Register-Dashboard-External-Exe")]
-            RegisterDashboardExternalExe
+            RegisterDashboardExternalExe,
+            // Aliases: the names other files use for the same kinds (no EnumMember: JSON keeps the names above).
+            InternalCommand = InternalParser, Platform = InternalParser, PowerShell = ExternalPowershell2,
+            RegisterInDashboardAs_DoNotSpecifyTheType = RegisterDashboardUpdateDevice,
+            RegisterInDashboardAs_InternalCommand = RegisterDashboardInstallSoftware,
+            RegisterInDashboardAs_ExternalCmd = RegisterDashboardExternalCmd,
+            RegisterInDashboardAs_PowerShell = RegisterDashboardExternalPowershell2,
+            RegisterInDashboardAs_ExternalExe = RegisterDashboardExternalExe,
+            Launcher = ExternalCmd, Updater = ExternalPowershell2, Generic = ExternalExe,
+            TitleContent = ExternalCmd, SystemUpdate = ExternalPowershell2, SystemContent = ExternalExe
         }
 
         /// <summary>
@@ -153,7 +162,7 @@ namespace Cyletec.Zarf.v1
         /// <summary>
         /// AlwaysExecute is value 0, so a command with no predicate given runs unconditionally.
         /// </summary>
-        [JsonConverter(typeof(StringEnumConverter))]
+        [JsonConverter(typeof(DeclaredNameEnumConverter))]
         public enum PredicateKind
         {
             [EnumMember(Value = "Always-Execute")]
@@ -165,7 +174,12 @@ namespace Cyletec.Zarf.v1
             [EnumMember(Value = "Release-Installed")]
             ReleaseInstalled,
             [EnumMember(Value = "Release-Not-Installed")]
-            ReleaseNotInstalled
+            ReleaseNotInstalled,
+            // Aliases: the names other files use for the same kinds (no EnumMember: JSON keeps the names above).
+            None = AlwaysExecute, NDIComponentIsInstalled = ComponentInstalled, NDIComponentIsNotInstalled = ComponentNotInstalled,
+            IsInstalled = ReleaseInstalled, IsNotInstalled = ReleaseNotInstalled,
+            Null = AlwaysExecute, BranchArbitrary = ComponentInstalled, TryFinish = ComponentNotInstalled,
+            TryFinishWaitForTasks = ReleaseInstalled, TryFinishExpectExitCode = ReleaseNotInstalled
         }
     }
 

@@ -23,6 +23,9 @@ namespace Cyletec.Zarf.v1
             public readonly static string TorralixInstructions = "torralix-instructions.json";
             public readonly static string TorralixMetadata = "torralix-metadata.json";
             public readonly static string TorralixRollback = "torralix-rollback.json";
+            public readonly static string NdiInstructions = "ndi-instructions.json";
+            public readonly static string NdiMetadata = "ndi-metadata.json";
+            public readonly static string NdiRollback = "ndi-rollback.json";
         }
     }
 }

@@ -60,6 +60,9 @@ namespace Cyletec.Zarf.v1
         RecoverableViolation = 0x1000_0000,
         UnrecoverableViolation = 0x2000_0000,
         CurrentComponentProblem = 0x4000_0000,
-        MultipleComponentProblem = 0x8000_0000
+        MultipleComponentProblem = 0x8000_0000,
+        // Names Series1Zarf tests: a structural problem fails every load, a content problem only a thorough one.
+        StructuralInvalidationIssue = UnrecoverableViolation,
+        ContentViolation = RecoverableViolation
     }
 }

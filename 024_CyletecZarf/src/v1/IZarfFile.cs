@@ -10,7 +10,10 @@ namespace Cyletec.Zarf.v1
     {
         DeployBin,
         DeployLogic,
-        PrivateMeta
+        PrivateMeta,
+        // Aliases: the names other files use for the same folders.
+        Bin = DeployBin, Logic = DeployLogic, Content = DeployBin, Files = DeployBin, ContentRoot = DeployBin,
+        Binaries = DeployBin, Manifests = DeployLogic
     }
 
     /// <summary>

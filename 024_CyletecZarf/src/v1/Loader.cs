@@ -7,9 +7,9 @@ using Ionic.Zip;
 using Cyletec.Zarf.v1.Resources;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Cyletec.Zarf.v1.Constants;
+using static Cyletec.Zarf.v1.Constants;
 using System.Globalization;
-using Cyletec.TORRALIX.Utilities.Extensions;
+using Cyletec.NDI.Utilities.Extensions;
 
 namespace Cyletec.Zarf.v1
 {

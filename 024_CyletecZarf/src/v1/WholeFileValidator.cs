@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ionic.Zip;
 using Cyletec.NDI.Utilities;
+using SHA1Util = Cyletec.DevInterface.DirScanner.SHA1Util;
 
 namespace Cyletec.Zarf.v1
 {

@@ -13,6 +13,7 @@ namespace Cyletec.Zarf.v1
     using Newtonsoft.Json;
 
     using Cyletec.NDI.Utilities;
+    using SHA1Util = Cyletec.DevInterface.DirScanner.SHA1Util;
 
 
     /// <summary>
