@@ -3,6 +3,7 @@
 // bank's header fields), POST do_del_img.cgi (delete a bank), POST upload_image.cgi (multipart
 // image upload), GET mion/status.cgi. It keeps its banks in memory, serves each connection on its
 // own thread (HTTP/1.1 keep-alive, Expect: 100-continue) and checks a Basic login when one is sent.
+// stubs/DevkitBridge extends it (Handle, Authorize) with the bridge's own pages on the same port.
 //   MionDevice.exe <ip> [-banksize <GB>] [-bank <n>[:<id>]]...
 using System;
 using System.Collections.Generic;
@@ -120,19 +121,13 @@ namespace MionDevice
                         long length = headers.TryGetValue("Content-Length", out value) ? long.Parse(value) : 0;
                         byte[] body = ReadBody(s, length);
 
-                        int status = 200;
-                        string reply;
-                        if (headers.TryGetValue("Authorization", out value) && value != Login(peer))
-                        {
-                            status = 403;
-                            reply = "<html><body>Forbidden</body></html>\r\n";
-                        }
-                        else
-                        {
-                            reply = Handle(request[0], request[1], headers, body, length, out status);
-                        }
+                        headers.TryGetValue("Authorization", out value);
+                        int status = Authorize(request[1].Split('?')[0], value, peer);
+                        string reply = status == 200 ? Handle(request[0], request[1], headers, body, length, out status)
+                            : "<html><body>" + (status == 401 ? "Unauthorized" : "Forbidden") + "</body></html>\r\n";
                         byte[] bytes = Encoding.ASCII.GetBytes(reply);
-                        Send(s, "HTTP/1.1 " + status + (status == 200 ? " OK" : status == 403 ? " Forbidden" : " Not Found") +
+                        Send(s, "HTTP/1.1 " + status + (status == 200 ? " OK" : status == 401 ? " Unauthorized" : status == 403 ? " Forbidden" : " Not Found") +
+                            (status == 401 ? "\r\nWWW-Authenticate: Basic realm=\"MION\"" : "") +
                             "\r\nContent-Type: text/html\r\nContent-Length: " + bytes.Length + "\r\nConnection: keep-alive\r\n\r\n");
                         s.Write(bytes, 0, bytes.Length);
                         Console.WriteLine("{0} {1} -> {2}{3}", request[0], request[1], status, headers.ContainsKey("Authorization") ? " (login sent)" : "");
@@ -146,6 +141,10 @@ namespace MionDevice
             }
         }
 
+        /// <summary>200 when the request may go on: no login sent, or the uploader's login; else 403.</summary>
+        protected virtual int Authorize(string path, string authorization, IPAddress peer) =>
+            authorization == null || authorization == Login(peer) ? 200 : 403;
+
         /// <summary>The login the uploader derives: user = password = the client's IPv4 octets reversed, as hex.</summary>
         static string Login(IPAddress peer)
         {
@@ -153,7 +152,7 @@ namespace MionDevice
             return "Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes(id + ":" + id));
         }
 
-        string Handle(string method, string target, Dictionary<string, string> headers, byte[] body, long length, out int status)
+        protected virtual string Handle(string method, string target, Dictionary<string, string> headers, byte[] body, long length, out int status)
         {
             status = 200;
             string path = target.Split('?')[0];
