@@ -31,6 +31,7 @@ namespace Cyletec.Mugen
             }
         }
 
+#if LEGACY_005_ACCOUNTS // IEula exists nowhere; no caller
         /// <summary>
         /// The acceptance time is set only when accepted is true. Otherwise it keeps the Eula field
         /// default of DateTime.Now, which is local time rather than UTC.
@@ -44,6 +45,7 @@ namespace Cyletec.Mugen
 
             return eula;
         }
+#endif
 
         public string GetLatestEulaText() {
             // The agreement version is the agreement's file name, so that name is joined directly
@@ -134,6 +136,7 @@ namespace Cyletec.Mugen
         }
     }
 
+#if LEGACY_005_ACCOUNTS // Credentials, Eula and LMUserData: the 011 copies are built (IEula exists nowhere)
     public class Credentials : ICredentials
     {
         /// <summary>
@@ -555,4 +558,5 @@ namespace Cyletec.Mugen
             }
         }
     }
+#endif
 }

@@ -2,12 +2,10 @@ using Infralution.Localization.Wpf;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
-using Cyletec.TORRALIX.Common;
-using Cyletec.TORRALIX.Localization;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.Common;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
 using Prism.Events;
-using Prism.Regions;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -35,10 +33,10 @@ namespace Cyletec.Mugen
         /// Ciphertext and IV below are decrypted together in IsInternal; changing either one alone
         /// makes the decrypt fail or yield a different component name.
         /// </summary>
-        private const string TORRALIX_IM =
+        private const string NDI_IM =
             "b52eyOCF1MfSfk/sgOKaMcy5Y5d+5VZ9kDzE3jj5qZaU6gY8GsQ7Pr4+vkXbHqis";
 
-        private const string TORRALIX_IMIV = "gEjYE0gwAMduT1Tctbi94g==";
+        private const string NDI_IMIV = "gEjYE0gwAMduT1Tctbi94g==";
 
         private string authenticationServer = string.Empty;
 
@@ -83,9 +81,9 @@ namespace Cyletec.Mugen
                     // key will be short.
                     byte[] byPubKey = pubKey.ExportParameters(false).Modulus.Take(16).ToArray();
 
-                    byte[] byTORRALIX_IM = Convert.FromBase64String(TORRALIX_IM);
-                    byte[] byTORRALIX_IMVI = Convert.FromBase64String(TORRALIX_IMIV);
-                    byte[] result_c = EncryptionUtils.SymmetricDecrypt(byTORRALIX_IM, byPubKey, byTORRALIX_IMVI);
+                    byte[] byNDI_IM = Convert.FromBase64String(NDI_IM);
+                    byte[] byNDI_IMVI = Convert.FromBase64String(NDI_IMIV);
+                    byte[] result_c = EncryptionUtils.SymmetricDecrypt(byNDI_IM, byPubKey, byNDI_IMVI);
                     string strDecTxt = new UTF8Encoding().GetString(result_c);
 
                     // The decrypted text is passed as a component name; the internal flag is

@@ -1,13 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Cyletec.TORRALIX.Shared;
-using Cyletec.TORRALIX.Shared.Authentication;
 using Prism.Mvvm;
-using Prism.Regions;
 using Prism.Events;
 using System.Linq;
-using Cyletec.TORRALIX.UI.Dialogs;
+using Cyletec.NDI.UI.Dialogs;
 
 namespace Cyletec.Mugen
 {

@@ -1,7 +1,5 @@
-using Cyletec.TORRALIX.Shared;
-using Cyletec.TORRALIX.Shared.Authentication;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using Cyletec.NDI.ZarfLib;
 
 namespace Cyletec.Mugen
 {

@@ -2,7 +2,7 @@ using System;
 
 namespace Cyletec.Mugen
 {
-    public static class ExceptionExtensions
+    public static partial class ExceptionExtensions
     {
         public static void Log(this Exception ex)
         {

@@ -8,8 +8,6 @@ using System.Security.Permissions;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Cyletec.NDI.App.Utilities;
-using Cyletec.NDI.App.Utilities.Resources;
 
 namespace Cyletec.Mugen
 {

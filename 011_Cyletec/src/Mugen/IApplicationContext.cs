@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Unity;
 using System.Linq;
-using Cyletec.Mugen.Models;
 
 namespace Cyletec.Mugen
 {

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Cyletec.Mugen;
 using Cyletec.NDI.UI.Dialogs;
-using Prism.Commands;
 
 namespace Cyletec.Mugen
 {

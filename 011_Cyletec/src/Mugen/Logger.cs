@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 
-using Cyletec.NDI.ServiceContract;
 
 namespace Cyletec.Mugen
 {

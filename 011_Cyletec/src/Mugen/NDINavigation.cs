@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using Cyletec.NDI.App.Utilities;
 
 namespace Cyletec.Mugen
 {

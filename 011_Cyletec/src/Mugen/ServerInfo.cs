@@ -10,7 +10,7 @@ namespace Cyletec.Mugen
 	using System.Xml;
 	using Cyletec.NDI.Infrastructure.Downloads;
 	using Cyletec.NDI.Utilities;
-	using Unity.Attributes;
+	using Unity;
 
 	/// <summary>
 	/// Holds the authentication state and the endpoint URIs read from the server, keyed by XML
@@ -69,7 +69,7 @@ namespace Cyletec.Mugen
 			}
 		}
 
-		[Unity.Attributes.Dependency]
+		[Unity.Dependency]
 		public IDownloaderFactory DownloaderFactory { get; set; }
 
 		public virtual string Locale { get; set; }

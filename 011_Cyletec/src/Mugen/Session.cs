@@ -4,8 +4,8 @@ using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Unity;
-using Cyletec.TORRALIX.Infrastructure.Servers;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.Infrastructure.Servers;
+using Cyletec.NDI.Utilities;
 using Unity.Resolution;
 
 namespace Cyletec.Mugen
@@ -173,7 +173,7 @@ namespace Cyletec.Mugen
         {
             IServerInfo serverInfo = SetCredentials(OfflineName, OfflinePassword, new ServerConfiguration
             {
-                Uri = new Uri(ConfigurationHelpers.TORRALIX_MANIFEST_IN_CACHE_OVERRIDE),
+                Uri = new Uri(ConfigurationHelpers.NDI_MANIFEST_IN_CACHE_OVERRIDE),
                 AuthenticationMode = AuthenticationMode.Offline
             });
             return serverInfo;

@@ -79,7 +79,7 @@ namespace Cyletec.Mugen
                 try
                 {
                     //Confirm that the TM was not built from an external source
-                    if (Utils.IsValidTORRALIXAssembly(moduleAssembly))
+                    if (Utils.IsValidNDIAssembly(moduleAssembly))
                     {
                         output.Add(module);
                     }
@@ -97,7 +97,7 @@ namespace Cyletec.Mugen
         private IEnumerable<IMugenTabModule> LoadModulesFromAssembly(Assembly assembly)
         {
             // Types in assemblies that fail validation are never registered in the container.
-            if (!Utils.IsValidTORRALIXAssembly(assembly))
+            if (!Utils.IsValidNDIAssembly(assembly))
                 yield break;
 
             var ourTypes = assembly.DefinedTypes.Where(t => t.ImplementedInterfaces.Contains(typeof(IMugenTabModule))); //this aggregates all the types we're interested in

@@ -13,7 +13,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
-using Cyletec.NDI.App.Utilities.Resources;
 using HtmlAgilityPack;
 using System.Web;
 using System.Runtime.InteropServices;

@@ -2,9 +2,9 @@ namespace ManifestParserInterfaces
 {
     using Newtonsoft.Json.Linq;
     using Cyletec.Mugen;
-    using Cyletec.TORRALIX.Common;
-    using Cyletec.TORRALIX.Common.Services;
-    using Cyletec.TORRALIX.Infrastructure;
+    using Cyletec.NDI.Common;
+    using Cyletec.NDI.Common.Services;
+    using Cyletec.NDI.Infrastructure;
 
     /// <summary>
     /// Locale Service

@@ -5,9 +5,9 @@ namespace Cyletec.Mugen
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Cyletec.TORRALIX.Common;
-    using Cyletec.TORRALIX.Common.Models;
-    using Cyletec.TORRALIX.UI.Dialogs;
+    using Cyletec.NDI.Common;
+    using Cyletec.NDI.Common.Models;
+    using Cyletec.NDI.UI.Dialogs;
 
     /// <summary>
     /// Class for handling the task of looking for required TORRALIX Components to install and install the updates.
@@ -56,7 +56,7 @@ namespace Cyletec.Mugen
             if (HasRequiredComponentsToUpdate())
             {
                 await RequiredComponentLock.WaitAsync();
-                this._busyPopup = new BusyPopup() { Title = Localization.InstallerViewModel_UpdatingTORRALIXComponents };
+                this._busyPopup = new BusyPopup() { Title = Localization.InstallerViewModel_UpdatingNDIComponents };
                 _popupManager.Show(_busyPopup);
 
                 try
@@ -90,7 +90,7 @@ namespace Cyletec.Mugen
                             .Families
                             .Where(f => f.HasAttribute(FamilyAttributes.Required))
                             .Select(f => f.LatestRelease)
-                            .Where(r => !_recorderService.IsTORRALIXComponentInstalled(r.Id));
+                            .Where(r => !_recorderService.IsNDIComponentInstalled(r.Id));
 
             if (notInstalledRequiredFamilies.Any())
             {

@@ -1,7 +1,7 @@
 namespace Cyletec.Mugen
 {
-    using Cyletec.TORRALIX.Connectivity;
-    using Cyletec.TORRALIX.Infrastructure.Downloads;
+    using Cyletec.NDI.Connectivity;
+    using Cyletec.NDI.Infrastructure.Downloads;
     using System;
     using System.Diagnostics;
     using System.IO;

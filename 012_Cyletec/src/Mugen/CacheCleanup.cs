@@ -5,7 +5,7 @@ namespace Cyletec.Mugen
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using Cyletec.TORRALIX.Common.Models;
+    using Cyletec.NDI.Common.Models;
 
     /// <summary>
     /// Service to clean up of the cache once the limit has been reached.

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Cyletec.NDI.UI.PresenterModels;
 using System.Collections.Generic;
 using System.Linq;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities.Extensions;
 

@@ -1,11 +1,7 @@
-using Cyletec.TORRALIX.App.Utilities.Extensions;
-using Cyletec.TORRALIX.Common.Models.Extensions;
-using Cyletec.TORRALIX.Infrastructure;
-using Cyletec.TORRALIX.Infrastructure.Extensions;
-using Cyletec.TORRALIX.Localization;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Utilities;
-using Cyletec.TORRALIX.Utilities.Extensions;
+using Cyletec.NDI.Infrastructure;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
+using Cyletec.NDI.Utilities.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -167,7 +163,7 @@ namespace Cyletec.Mugen
 
             // Tracking is removed before the install root. If the later deletion fails, the
             // recorder entry is still present, but its tracking folder is already gone.
-            FileSystemUtils.SafeDirectoryDelete(Utils.TORRALIXInstallationTrackingEnvironmentFolder(environment.Id));
+            FileSystemUtils.SafeDirectoryDelete(Utils.NDIInstallationTrackingEnvironmentFolder(environment.Id));
 
             // Use a generic installer to clean up any per-environment state.
             IInstaller cleanupInstaller = _installerFactory.CreateCompatibleInstance(null);
@@ -273,7 +269,7 @@ namespace Cyletec.Mugen
             var environments = new List<string>();
             foreach (var environment in _recorder.Environments)
             {
-                string trackingPath = Utils.TORRALIXInstallationTrackingEnvironmentFolder(environment.Id);
+                string trackingPath = Utils.NDIInstallationTrackingEnvironmentFolder(environment.Id);
                 // Recorded paths are normalized the same way as the listed directories. Without
                 // this, the plain string comparison in Except would treat every folder as
                 // orphaned.
@@ -282,7 +278,7 @@ namespace Cyletec.Mugen
             }
 
             // Obtain the contents of installation tracking directory.
-            var filist = FileSystemUtils.GetDirectories(Utils.TORRALIXInstallationTrackingFolder).ToList();
+            var filist = FileSystemUtils.GetDirectories(Utils.NDIInstallationTrackingFolder).ToList();
 
             // Determine which directories in that list are present in the environments list.
             var directoryList = filist.Except(environments).ToList();
@@ -318,7 +314,7 @@ namespace Cyletec.Mugen
             }
 
             // Delete the environment tracking if any
-            FileSystemUtils.SafeDirectoryDelete(Utils.TORRALIXInstallationTrackingEnvironmentFolder(environment.Id));
+            FileSystemUtils.SafeDirectoryDelete(Utils.NDIInstallationTrackingEnvironmentFolder(environment.Id));
 
             // Remove Environment entry from Recorder.
             Guid environmentId = environment.Id;
@@ -356,7 +352,7 @@ namespace Cyletec.Mugen
                 // "D:\Envs\Foo" the name is "Foo" and the root is "D:\Envs".
                 string destEnvRoot = sb.ToString(0, destinationPath.Length - destEnvName.Length).TrimTrailingDirectorySeparator();
 
-                var installTracking = Utils.TORRALIXInstallationTrackingEnvironmentFolder(environment.Id);
+                var installTracking = Utils.NDIInstallationTrackingEnvironmentFolder(environment.Id);
 
                 bool isRenamed = true;
                 bool isMoved = true;
@@ -520,7 +516,7 @@ namespace Cyletec.Mugen
         /// </summary>
         public bool AssociateEnvironment(IEnvironmentInfo environment, string environmentPath)
         {
-            if (!FileSystemUtils.DirectoryExists(Utils.TORRALIXInstallationTrackingEnvironmentFolder(environment.Id)))
+            if (!FileSystemUtils.DirectoryExists(Utils.NDIInstallationTrackingEnvironmentFolder(environment.Id)))
                 return false;
 
             environment.Name = Path.GetFileName(environmentPath);
@@ -653,7 +649,7 @@ namespace Cyletec.Mugen
             _recorder.RecordEnvironment(environmentInfo);
 
             // Create per-environment installation tracking space.
-            string tracking = Utils.TORRALIXInstallationTrackingEnvironmentFolder(environmentInfo.Id);
+            string tracking = Utils.NDIInstallationTrackingEnvironmentFolder(environmentInfo.Id);
             if (!FileSystemUtils.DirectoryExists(tracking))
             {
                 FileSystemUtils.SafeDirectoryCreate(tracking);

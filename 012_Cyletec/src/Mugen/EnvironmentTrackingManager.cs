@@ -408,7 +408,7 @@ namespace Cyletec.Mugen
         /// <param name="zarfs">List of Zarf package files selected for packaging</param>
         /// <param name="release">The Release object being installed</param>
         /// <returns></returns>
-        private bool IsReleasePatch(IList<Zarf> zarfs, IRelease release)
+        private bool IsReleasePatch(IList<Zarf.v1.Zarf> zarfs, IRelease release)
         {
             if (zarfs.Any())
             {
@@ -438,7 +438,7 @@ namespace Cyletec.Mugen
         /// was part of the previous release familiy.
         /// </remarks>
         public void PrepareEnvironmentForReleaseUpdate(
-            IList<Zarf> releaseToBeInstalledZarfs,
+            IList<Zarf.v1.Zarf> releaseToBeInstalledZarfs,
             IRelease releaseToBeInstalled,
             IRelease previousReleaseInstalled)
         {
@@ -452,7 +452,7 @@ namespace Cyletec.Mugen
 
             IRelease fromRelease = null;
             IRelease toRelease = null;
-            IList<Zarf> baselineZarfForInstall = null;
+            IList<Zarf.v1.Zarf> baselineZarfForInstall = null;
             bool isRollback = false;
 
             // A reinstall or an unknown action needs no tracking migration between releases.
@@ -887,7 +887,7 @@ namespace Cyletec.Mugen
         /// equality. Zarfs without rollback data are skipped. Null or empty input gives empty
         /// lists, never null.
         /// </summary>
-        private Zarf1NdiRollback GetCombineRollbackFromZarfs(IList<Zarf> zarfs)
+        private Zarf1NdiRollback GetCombineRollbackFromZarfs(IList<Zarf.v1.Zarf> zarfs)
         {
             var returnList = GetEmptyRollback();
             if (zarfs == null || !zarfs.Any())
@@ -895,7 +895,7 @@ namespace Cyletec.Mugen
                 return returnList;
             }
 
-            foreach (Zarf zarf in zarfs)
+            foreach (Zarf.v1.Zarf zarf in zarfs)
             {
                 if (zarf.NdiRollbackJson != null)
                 {

@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using Cyletec.TORRALIX.Localization;
 using Cyletec.Zarf.v1;
 
 namespace Cyletec.Mugen
 {
-    public static class ExceptionExtensions
+    public static partial class ExceptionExtensions
     {
         /// <summary>
         /// Flattens aggregate and Zarf error trees into text with one message per line. When there

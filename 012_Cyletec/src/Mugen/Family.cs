@@ -1,7 +1,6 @@
 using Cyletec.Mugen.Extensions;
-using Cyletec.Mugen.Temp;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities.Extensions;
 using Cyletec.NDI.Utilities.SemVer;

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using Cyletec.TORRALIX.Infrastructure.Network;
 
 namespace Cyletec.Mugen
 {
@@ -7,6 +6,6 @@ namespace Cyletec.Mugen
     /// </summary>
     public interface IInstallerFactory
     {
-        IInstaller GetInstaller(Cyletec.TORRALIX.Common.Models.PackagingFormat packagingFormat);
+        IInstaller GetInstaller(Cyletec.NDI.Common.Models.PackagingFormat packagingFormat);
     }
 }

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.UI;
+using Cyletec.NDI.UI;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -28,7 +28,7 @@ namespace Cyletec.Mugen
         /// Most recently used install roots and cache locations, both read only so they are always
         /// the same observable instances.
         /// </summary>
-        TORRALIXObservableCollection<string> InstallRootMRUs { get; }
-        TORRALIXObservableCollection<string> CacheLocationMRUs { get; }
+        NDIObservableCollection<string> InstallRootMRUs { get; }
+        NDIObservableCollection<string> CacheLocationMRUs { get; }
     }
 }

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using Cyletec.TORRALIX.Infrastructure.Network;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {
@@ -11,7 +11,7 @@ namespace Cyletec.Mugen
         IMugenSet<IRelease> Releases { get; }
         IMugenSet<IFamily> Families { get; }
         IMugenSet<IPlatform> Platforms { get; }
-        IMugenSet<Cyletec.TORRALIX.Common.Models.IRegion> Regions { get; }
+        IMugenSet<Cyletec.NDI.Common.Models.IRegion> Regions { get; }
         IMugenSet<ICategory> Categories { get; }
         IMugenSet<IBundle> Bundles { get; }
         IMugenSet<IProduct> Products { get; }

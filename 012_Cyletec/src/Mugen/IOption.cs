@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using System;
 
 namespace Cyletec.Mugen
@@ -6,7 +6,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Extends the common option model with an id, a category and a flag for recorder-only options.
     /// </summary>
-    public interface IOption : Cyletec.TORRALIX.Common.Models.IOption
+    public interface IOption : Cyletec.NDI.Common.Models.IOption
     {
         Guid Id { get; }
         string Name { get; set; }

@@ -1,5 +1,5 @@
-using Cyletec.TORRALIX.Core.AddIns.Dashboard;
-using Cyletec.TORRALIX.UI.Pinning;
+using Cyletec.NDI.Core.AddIns.Dashboard;
+using Cyletec.NDI.UI.Pinning;
 using System.Threading.Tasks;
 
 namespace Cyletec.Mugen

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using System;
 
 namespace Cyletec.Mugen
@@ -6,7 +6,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Combines the common platform model with this domain's id, name and order.
     /// </summary>
-    public interface IPlatform : Cyletec.TORRALIX.Common.Models.IPlatform, INamedEntity
+    public interface IPlatform : Cyletec.NDI.Common.Models.IPlatform, INamedEntity
     {
         Guid Id { get; set; }
         string Name { get; set; }

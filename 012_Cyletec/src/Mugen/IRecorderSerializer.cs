@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {
@@ -52,13 +52,13 @@ namespace Cyletec.Mugen
         /// </summary>
         /// <param name="componentFamilyName">Family for the component</param>
         /// <param name="componentVersion">Must be version like NDS.VERSION</param>
-        bool IsTORRALIXComponentInstalled(string componentFamilyName, string componentVersion);
+        bool IsNDIComponentInstalled(string componentFamilyName, string componentVersion);
 
         /// <summary>
         /// Gets whether an TORRALIX Component is installed
         /// </summary>
         /// <param name="componentId">Id of the component</param>
-        bool IsTORRALIXComponentInstalled(Guid componentId);
+        bool IsNDIComponentInstalled(Guid componentId);
         #endregion
 
         #region IsInstalled

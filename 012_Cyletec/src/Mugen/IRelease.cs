@@ -1,5 +1,5 @@
-using Cyletec.TORRALIX.Common.Models;
-using Cyletec.TORRALIX.Infrastructure.Downloads;
+using Cyletec.NDI.Common.Models;
+using Cyletec.NDI.Infrastructure.Downloads;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,7 +12,7 @@ namespace Cyletec.Mugen
     /// long and DownloadProgress units, and it raises property changes for the UI.
     /// </summary>
     public interface IRelease :
-        Cyletec.TORRALIX.Common.Models.IRelease,
+        Cyletec.NDI.Common.Models.IRelease,
         INamedEntity,
         IEulaEntity,
         IProgress<int>,             // Download File (N/I)
@@ -90,7 +90,7 @@ namespace Cyletec.Mugen
         string Uninstallcmd { get; set; }
         bool DefaultSelection { get; set; }
         string DetailsUrl { get; set; }
-        IList<Cyletec.TORRALIX.Common.Models.IExitCode> ExitCodes { get; set; }
+        IList<Cyletec.NDI.Common.Models.IExitCode> ExitCodes { get; set; }
         /// <summary>
         /// Marks releases that others depend on at run time or at install time.
         /// </summary>
@@ -116,11 +116,11 @@ namespace Cyletec.Mugen
         ISet<IRelease> AllDependents { get; }
         ISet<IFamily> AllDependencyFamilies { get; }
 
-        IEnumerable<Cyletec.TORRALIX.Common.Models.IRegion> Regions { get; }
+        IEnumerable<Cyletec.NDI.Common.Models.IRegion> Regions { get; }
         IEnumerable<CultureInfo> Locales { get; }
         IList<ICompatibility> Compatibilities { get; set; }
-        IList<Cyletec.TORRALIX.Common.Models.IFile> Pieces { get; set; }
-        IEnumerable<Cyletec.TORRALIX.Common.Models.IMasterable> Masterable { get; }
+        IList<Cyletec.NDI.Common.Models.IFile> Pieces { get; set; }
+        IEnumerable<Cyletec.NDI.Common.Models.IMasterable> Masterable { get; }
         /// <summary>
         /// Release known only from the recorder.
         /// </summary>

@@ -7,7 +7,6 @@ using Cyletec.NDI.Infrastructure;
 using Cyletec.NDI.Infrastructure.Downloads;
 using Cyletec.NDI.Infrastructure.Servers;
 using Cyletec.NDI.Infrastructure.Startup;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
 using System.Collections.Generic;
 using Unity;

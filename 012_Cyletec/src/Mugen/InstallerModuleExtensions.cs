@@ -1,6 +1,5 @@
 using Cyletec.Mugen.Servers;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Core.AddIns.Pin;
 using Cyletec.NDI.Infrastructure.IO;
 using Cyletec.NDI.Infrastructure.Servers;
 using System.Collections.Generic;

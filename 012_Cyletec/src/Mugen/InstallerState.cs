@@ -1,10 +1,6 @@
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Common.Extensions;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.UI;
-using Cyletec.NDI.UI.Extensions.System;
-using Cyletec.NDI.UI.Models;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
 using System;

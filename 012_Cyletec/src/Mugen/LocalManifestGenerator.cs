@@ -10,7 +10,6 @@ using Cyletec.Zarf;
 using Cyletec.Zarf.v1;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Common.Services;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.SemVer;
 

@@ -47,7 +47,7 @@ namespace Cyletec.Mugen
             if (name == null) name = _name;
             if (name == null) return _list;
 
-            String mruFile = Path.Combine(Utils.TORRALIXApplicationDataFolder, "MRU.xml");
+            String mruFile = Path.Combine(Utils.NDIApplicationDataFolder, "MRU.xml");
             if (!File.Exists(mruFile)) return _list;
 
             lock (_syncLock)
@@ -120,7 +120,7 @@ namespace Cyletec.Mugen
                 String mruFile = String.Empty;
                 try
                 {
-                    String folder = Utils.TORRALIXApplicationDataFolder;
+                    String folder = Utils.NDIApplicationDataFolder;
                     FileSystemUtils.SafeDirectoryCreate(folder);
                     mruFile = Path.Combine(folder, "MRU.xml");
                     tempFile = Path.Combine(folder, "MRU.xml.new");

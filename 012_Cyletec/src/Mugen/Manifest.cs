@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.Mugen.Models;
-using Cyletec.NDI.App.Utilities;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Infrastructure.Cache;
-using Cyletec.NDI.Infrastructure.Logging;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.ZarfLib;
 
 namespace Cyletec.Mugen
 {

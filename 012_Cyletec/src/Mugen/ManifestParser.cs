@@ -3,8 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Constants;
-using Cyletec.TORRALIX.Common.Models;
+using static Cyletec.NDI.Common.Constants;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {

@@ -8,7 +8,6 @@ using System.IO;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Connectivity;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.Infrastructure.Messages;
 using System.Threading.Tasks;
 using Cyletec.NDI.Installer.Events;
 using Prism.Events;

@@ -3,8 +3,8 @@ namespace Cyletec.Mugen
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Cyletec.TORRALIX.Common.Models;
-    using Cyletec.TORRALIX.Utilities;
+    using Cyletec.NDI.Common.Models;
+    using Cyletec.NDI.Utilities;
 
     /// <summary>
     /// Provides a base implementation of <see cref="Cyletec.Mugen.IMugenContext"/>.
@@ -19,7 +19,7 @@ namespace Cyletec.Mugen
         internal readonly MugenSet<IRelease> _releases = new MugenSet<IRelease>();
         internal readonly MugenSet<IFamily> _families = new MugenSet<IFamily>();
         internal readonly MugenSet<IPlatform> _platforms = new MugenSet<IPlatform>();
-        internal readonly MugenSet<Cyletec.TORRALIX.Common.Models.IRegion> _regions = new MugenSet<Cyletec.TORRALIX.Common.Models.IRegion>();
+        internal readonly MugenSet<Cyletec.NDI.Common.Models.IRegion> _regions = new MugenSet<Cyletec.NDI.Common.Models.IRegion>();
         internal readonly MugenSet<ICategory> _categories = new MugenSet<ICategory>();
         internal readonly MugenSet<IBundle> _bundles = new MugenSet<IBundle>();
         internal MugenSet<IProduct> _products = new MugenSet<IProduct>();
@@ -206,7 +206,7 @@ namespace Cyletec.Mugen
             }
         }
 
-        public IMugenSet<Cyletec.TORRALIX.Common.Models.IRegion> Regions
+        public IMugenSet<Cyletec.NDI.Common.Models.IRegion> Regions
         {
             get
             {

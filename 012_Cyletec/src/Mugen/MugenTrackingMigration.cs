@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Cyletec.Mugen;
-using Cyletec.NDI.Localization;
 using System.Threading.Tasks;
 
 namespace Cyletec.Mugen

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using Unity;
 using Unity.Lifetime;
 
@@ -26,7 +26,7 @@ namespace Cyletec.Mugen
             services.RegisterType<IMugenSerializer<Region>, RegionSerializer>();
             services.RegisterType<IMugenSerializer<IOption>, OptionSerializer>();
             services.RegisterType<IMugenSerializer<DefaultEnvironment>, DefaultEnvironmentSerializer>();
-            services.RegisterType<IMugenSerializer<IMasterable>, Cyletec.TORRALIX.Core.Serializers.MasterableSerializer>();
+            services.RegisterType<IMugenSerializer<IMasterable>, Cyletec.NDI.Core.Serializers.MasterableSerializer>();
             services.RegisterType<IMugenSerializer<IBundle>, BundleSerializer>();
             services.RegisterType<IMugenSerializer<IProduct>, ProductSerializer>();
             // The factory, and through it RecorderSerializer, must be resolved from the same

@@ -1,10 +1,6 @@
 using Ionic.Zip;
-using Cyletec.NDI.ConnectivityInterfaces;
 using Cyletec.NDI.Connectivity;
-using Cyletec.NDI.ManifestParser;
-using Cyletec.NDI.ManifestParserInterfaces;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.Installer.Installation;
 
 namespace Cyletec.Mugen
 {

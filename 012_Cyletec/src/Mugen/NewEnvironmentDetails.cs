@@ -4,10 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Utilities.ManifestFile;
-using Cyletec.NDI.UI.Interfaces;
 
-using static Cyletec.NDI.Utilities.Utilities;
 
 namespace Cyletec.Mugen
 {

@@ -2,9 +2,6 @@ using System;
 using System.Diagnostics;
 using Newtonsoft.Json;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.InstallerModel;
-using Cyletec.NDI.Localization;
-using ExtensionsNET;
 
 namespace Cyletec.Mugen
 {

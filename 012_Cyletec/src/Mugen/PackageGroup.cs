@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyletec.NDI.Common;
 using Newtonsoft.Json;
-using Cyletec.NDI.Localization;
-using Extensions = ExtensionsNET.Extensions;
 
 namespace Cyletec.Mugen
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Cyletec.NDI.Common;
-using ExtensionsNET;
 using Cyletec.Mugen.Extensions;
 
 namespace Cyletec.Mugen

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Infrastructure.Converters;
-using Cyletec.NDI.Infrastructure.Utilities;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.ZarfLib;
-using Cyletec.NDI.Utilities.Interfaces;
-using Cyletec.NDI.Infrastructure.Serializers;
 using Cyletec.Mugen.Extensions;
 
 

@@ -64,7 +64,7 @@ namespace Cyletec.Mugen
                 {
                     try
                     {
-                        var installedReleases = _recorderService.GetInstalledReleasesByFormat(TORRALIX.Common.Models.PackagingFormat.Zarf);
+                        var installedReleases = _recorderService.GetInstalledReleasesByFormat(NDI.Common.Models.PackagingFormat.Zarf);
                         var zarfPermanentStorageDirectories = FileSystemUtils.GetDirectories(Utils.GetZarfPermanentStorage()).ToList();
 
                         foreach (var installsReleaseDirectory in installedReleases

@@ -6,9 +6,8 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
-using Cyletec.Common;
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {
@@ -76,7 +75,7 @@ namespace Cyletec.Mugen
         /// </summary>
         public void Read(Recorder recorder)
         {
-            TORRALIXSchemaUpdater.RecorderUpdate(_recorderFile);
+            NDISchemaUpdater.RecorderUpdate(_recorderFile);
             var xml = ReadRecorderData(_recorderFile);
             if (string.IsNullOrEmpty(xml))
             {

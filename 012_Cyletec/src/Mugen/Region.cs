@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using Cyletec.NDI.Common.Models;
-using ExtensionsNET;
 
 namespace Cyletec.Mugen
 {

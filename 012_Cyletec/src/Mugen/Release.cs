@@ -10,7 +10,7 @@ using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Infrastructure.Downloads;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.Infrastructure.Extensions;
+using Prism.Mvvm;
 
 namespace Cyletec.Mugen
 {

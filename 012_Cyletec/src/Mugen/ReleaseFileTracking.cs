@@ -1,9 +1,7 @@
 using Cyletec.DevInterface.DirScanner;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.UI.Managers;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.Utilities.Downloads;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Unity;
-using Prism.Logging;
 using System.Security;
 
 

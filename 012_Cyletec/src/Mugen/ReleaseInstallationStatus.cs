@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Infrastructure.Downloads;
+using Cyletec.NDI.Infrastructure.Downloads;
 
 namespace Cyletec.Mugen
 {

@@ -1,6 +1,6 @@
 using System;
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using Unity;
 
 namespace Cyletec.Mugen

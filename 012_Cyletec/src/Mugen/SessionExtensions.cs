@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.TORRALIX.Common.Constants;
-using Cyletec.TORRALIX.Common.Models;
-using Cyletec.TORRALIX.Utilities;
+using static Cyletec.NDI.Common.Constants;
+using Cyletec.NDI.Common.Models;
+using Cyletec.NDI.Utilities;
 
 namespace Cyletec.Mugen
 {

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.Utilities;
 
 namespace Cyletec.Mugen
 {

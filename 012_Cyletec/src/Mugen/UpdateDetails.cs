@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyletec.Mugen.Extensions;
-using Cyletec.TORRALIX.Common;
-using Cyletec.TORRALIX.Common.Constants;
-using Cyletec.TORRALIX.Common.Models;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.Common;
+using static Cyletec.NDI.Common.Constants;
+using Cyletec.NDI.Common.Models;
+using Cyletec.NDI.Utilities;
 
 namespace Cyletec.Mugen
 {

@@ -7,7 +7,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Represents a category specified in a Zarf file.
     /// </summary>
-    public class ZarfCategory: ICategory
+    public class ZarfCategory: Cyletec.NDI.Common.Models.ICategory
     {
         /// <inheritdoc />
         public Guid Guid { get; set; }
@@ -32,7 +32,7 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public IEnumerable<IOption> GetOptions()
+        public IEnumerable<Cyletec.NDI.Common.Models.IOption> GetOptions()
         {
             // Returns the live list, so options added after this call still show up.
             return Options;
@@ -41,6 +41,6 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Represents the collection of options belonging to this category.
         /// </summary>
-        public List<IOption> Options = new List<IOption>();
+        public List<Cyletec.NDI.Common.Models.IOption> Options = new List<Cyletec.NDI.Common.Models.IOption>();
     }
 }

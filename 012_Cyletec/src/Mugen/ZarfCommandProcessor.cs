@@ -9,12 +9,10 @@ using System.Security.Permissions;
 using System.Text;
 using Ionic.Zlib;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Infrastructure.Utilities;
 using Cyletec.NDI.UI;
 using Unity;
 using Cyletec.Zarf.v1;
 using RollbackZarf = Cyletec.Zarf.v1.Zarf1NdiRollback;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Core.AddIns.Dashboard;
 

@@ -8,7 +8,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Represents a family specified in a Zarf file.
     /// </summary>
-    public class ZarfFamily: IFamily
+    public class ZarfFamily: Cyletec.NDI.Common.Models.IFamily
     {
         /// <summary>
         /// Gets or sets the family key.
@@ -61,13 +61,13 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public IEnumerable<IOption> GetOptions()
+        public IEnumerable<Cyletec.NDI.Common.Models.IOption> GetOptions()
         {
             return Options;
         }
 
         /// <inheritdoc />
-        public IEnumerable<IRelease> GetReleases()
+        public IEnumerable<Cyletec.NDI.Common.Models.IRelease> GetReleases()
         {
             // Every capability check returns true, so a local family never blocks uninstall,
             // reinstall, rollback or best-release lookup.
@@ -101,7 +101,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Represents the collection of options belonging to this category.
         /// </summary>
-        public List<IOption> Options = new List<IOption>();
+        public List<Cyletec.NDI.Common.Models.IOption> Options = new List<Cyletec.NDI.Common.Models.IOption>();
 
         /// <summary>
         /// Represents the collection of releases found in this family.

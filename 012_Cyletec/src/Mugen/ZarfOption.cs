@@ -6,7 +6,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Represents an Option in a SDK Zarf.
     /// </summary>
-    public class ZarfOption: IOption
+    public class ZarfOption: Cyletec.NDI.Common.Models.IOption
     {
         /// <inheritdoc />
         public Guid Guid { get; set; }
@@ -23,7 +23,7 @@ namespace Cyletec.Mugen
         public ZarfCategory Category { get; set; }
 
         /// <inheritdoc />
-        public ICategory GetCategory()
+        public Cyletec.NDI.Common.Models.ICategory GetCategory()
         {
             // Icon and icon type are always null for local options.
             return Category;

@@ -12,7 +12,7 @@ namespace Cyletec.Mugen
     /// Represents a release specified in a Zarf file.
     /// </summary>
     // ReSharper disable once UnusedMember.Global
-    public class ZarfRelease: IRelease
+    public class ZarfRelease: Cyletec.NDI.Common.Models.IRelease
     {
         /// <inheritdoc />
         public ReleaseAttributes Attributes
@@ -98,19 +98,19 @@ namespace Cyletec.Mugen
         public string UninstallCommandLineArgs => string.Empty;
 
         /// <inheritdoc />
-        public IEnumerable<IRelease> GetAddOnTos()
+        public IEnumerable<Cyletec.NDI.Common.Models.IRelease> GetAddOnTos()
         {
             return AddOnTos;
         }
 
         /// <inheritdoc />
-        public IEnumerable<IRelease> GetCompatibleReleases()
+        public IEnumerable<Cyletec.NDI.Common.Models.IRelease> GetCompatibleReleases()
         {
             return CompatibleReleases;
         }
 
         /// <inheritdoc />
-        public IEnumerable<IRelease> GetDependencies()
+        public IEnumerable<Cyletec.NDI.Common.Models.IRelease> GetDependencies()
         {
             return Dependencies;
         }
@@ -158,7 +158,7 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public IFamily GetFamily()
+        public Cyletec.NDI.Common.Models.IFamily GetFamily()
         {
             return this.Family;
         }
@@ -194,7 +194,7 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public IEnumerable<IPlatform> GetPlatforms()
+        public IEnumerable<Cyletec.NDI.Common.Models.IPlatform> GetPlatforms()
         {
             return Platforms;
         }
@@ -206,7 +206,7 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public IEnumerable<IRelease> GetRuntimeDependencies()
+        public IEnumerable<Cyletec.NDI.Common.Models.IRelease> GetRuntimeDependencies()
         {
             return RuntimeDependencies;
         }
@@ -225,25 +225,25 @@ namespace Cyletec.Mugen
         }
 
         /// <inheritdoc />
-        public List<IRelease> AddOnTos = new List<IRelease>();
+        public List<Cyletec.NDI.Common.Models.IRelease> AddOnTos = new List<Cyletec.NDI.Common.Models.IRelease>();
 
         /// <inheritdoc />
-        public List<IRelease> CompatibleReleases = new List<IRelease>();
+        public List<Cyletec.NDI.Common.Models.IRelease> CompatibleReleases = new List<Cyletec.NDI.Common.Models.IRelease>();
 
         /// <inheritdoc />
-        public List<IRelease> Dependencies = new List<IRelease>();
+        public List<Cyletec.NDI.Common.Models.IRelease> Dependencies = new List<Cyletec.NDI.Common.Models.IRelease>();
 
         /// <inheritdoc />
         public List<IFile> Files = new List<IFile>();
 
         /// <inheritdoc />
-        public List<IPlatform> Platforms = new List<IPlatform>();
+        public List<Cyletec.NDI.Common.Models.IPlatform> Platforms = new List<Cyletec.NDI.Common.Models.IPlatform>();
 
         /// <inheritdoc />
         public List<IRegion> Regions = new List<IRegion>();
 
         /// <inheritdoc />
-        public List<IRelease> RuntimeDependencies = new List<IRelease>();
+        public List<Cyletec.NDI.Common.Models.IRelease> RuntimeDependencies = new List<Cyletec.NDI.Common.Models.IRelease>();
 
         /// <summary>
         /// Gets the Zarf from which this release was deserialized.

@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
-using Cyletec.NDI.App.Utilities.Extensions;
 
 namespace Cyletec.NDI.Connectivity
 {

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Infrastructure;
+using Cyletec.NDI.Infrastructure;
 using System.Text;
 
 namespace Cyletec.DevInterface.CommandlineParser

@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Common;
+using Cyletec.NDI.Common;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;

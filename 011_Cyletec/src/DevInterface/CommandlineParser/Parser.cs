@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.Infrastructure;
+using Cyletec.NDI.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -93,7 +93,7 @@ namespace Cyletec.DevInterface.CommandlineParser
     /// <summary>
     /// Utilities for command line apps
     /// </summary>
-    public static class TORRALIXCmdUtils
+    public static class NDICmdUtils
     {
         private enum FileType : uint
         {

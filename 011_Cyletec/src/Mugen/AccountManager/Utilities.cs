@@ -233,7 +233,7 @@ namespace Cyletec.Mugen.AccountManager
         /// <summary>
         /// The filestorage location used to manage credentials.
         /// </summary>
-        internal static string FileStorageLocation => Path.Combine(Utils.TORRALIXApplicationDataFolder, "UserInfo.xml");
+        internal static string FileStorageLocation => Path.Combine(Utils.NDIApplicationDataFolder, "UserInfo.xml");
 
         /// <summary>
         /// Retrieves the information off the disk and sets up the internal list.
@@ -394,7 +394,7 @@ namespace Cyletec.Mugen.AccountManager
                 // XmlWriter does not create directories.
                 if (!File.Exists(FileStorageLocation))
                 {
-                    System.IO.Directory.CreateDirectory(Utils.TORRALIXApplicationDataFolder);
+                    System.IO.Directory.CreateDirectory(Utils.NDIApplicationDataFolder);
                 }
 
                 // begin writing

@@ -1,6 +1,6 @@
 using Cyletec.Mugen;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;

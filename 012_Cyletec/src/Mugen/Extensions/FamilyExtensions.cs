@@ -1,5 +1,5 @@
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.UI;
 using System;

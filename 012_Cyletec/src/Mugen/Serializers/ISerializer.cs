@@ -1,5 +1,5 @@
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 using System;
 using System.Xml;
 

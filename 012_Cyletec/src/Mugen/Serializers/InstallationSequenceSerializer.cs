@@ -278,7 +278,7 @@ namespace Cyletec.Mugen.Serializers
 		{
 			if (EnvironmentId != Guid.Empty)
 			{
-				string path = Utils.StripLongPaths(Utils.TORRALIXInstallationTrackingEnvironmentFolder(EnvironmentId), false);
+				string path = Utils.StripLongPaths(Utils.NDIInstallationTrackingEnvironmentFolder(EnvironmentId), false);
 				if (FileSystemUtils.SafeDirectoryCreate(path))
 				{
 					return Path.Combine(path, "installationsequence.xml");

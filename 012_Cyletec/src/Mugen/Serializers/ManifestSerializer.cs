@@ -3,7 +3,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen.Serializers
 {
@@ -53,13 +53,13 @@ namespace Cyletec.Mugen.Serializers
 					var symmetricKey = encryptingKeyBits.Take(16).ToArray();
 					var decryptingKeyBytes = Convert.FromBase64String(result.TelemetrySettings);
 					var decryptingIVBytes = Convert.FromBase64String(result.TelemetrySettingsIV);
-					var clientSettingsContents = Cyletec.TORRALIX.Utilities.EncryptionUtils.SymmetricDecrypt(decryptingKeyBytes, symmetricKey, decryptingIVBytes);
-					var clientSettings = Cyletec.TORRALIX.Utilities.ClientSettings.Deserialize(new UTF8Encoding().GetString(clientSettingsContents));
+					var clientSettingsContents = Cyletec.NDI.Utilities.EncryptionUtils.SymmetricDecrypt(decryptingKeyBytes, symmetricKey, decryptingIVBytes);
+					var clientSettings = Cyletec.NDI.Utilities.ClientSettings.Deserialize(new UTF8Encoding().GetString(clientSettingsContents));
 					var clientTelemetrySettings = true;
                     if (_applicationState.Settings != null)
                     {
 						clientTelemetrySettings = _applicationState.Settings.GetSettingValue("ClientTelemetryEnabled", true);
-						if (Telemetry.IsPermissionGranted(clientSettings.CP, Cyletec.TORRALIX.Utilities.ClientPermissionFlags.All))
+						if (Telemetry.IsPermissionGranted(clientSettings.CP, Cyletec.NDI.Utilities.ClientPermissionFlags.All))
 						{
 							_applicationState.Settings.AddOrUpdateSetting("AllPermissionsGranted", true.ToString());
 

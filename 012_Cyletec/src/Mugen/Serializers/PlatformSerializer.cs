@@ -1,4 +1,3 @@
-using Cyletec.Mugen.Conversion;
 using System;
 using System.Xml;
 using Cyletec.NDI.Utilities;

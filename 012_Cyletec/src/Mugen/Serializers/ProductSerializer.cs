@@ -1,4 +1,3 @@
-using Cyletec.Mugen.Conversion;
 using System.IO;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Common;

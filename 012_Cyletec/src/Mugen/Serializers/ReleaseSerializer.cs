@@ -1,18 +1,13 @@
-using Cyletec.Mugen.Conversion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
-using Cyletec.NDI.AddIn;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Core.Models;
 using Cyletec.NDI.Core.Serializers;
-using Cyletec.NDI.Extensions.Signing.Services;
 using Cyletec.NDI.Infrastructure;
-using Cyletec.NDI.UI.Services.StatusReporting;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.App.Utilities.Extensions;
 using Unity;
 using Logger = Cyletec.NDI.Utilities.Logger;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 
 namespace Cyletec.Mugen.Extensions
 {

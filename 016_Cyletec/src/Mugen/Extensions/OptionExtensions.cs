@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 namespace Cyletec.Mugen.Extensions
 {

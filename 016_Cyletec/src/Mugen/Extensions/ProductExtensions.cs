@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Cyletec.TORRALIX.Common;
+using Cyletec.NDI.Common;
 
 namespace Cyletec.Mugen.Extensions
 {

@@ -5,7 +5,7 @@ using Cyletec.Mugen;
 using Cyletec.Mugen.Serializers;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.UI.Pinning;
-using Cyletec.Zarf.v1.Command;
+using static Cyletec.Zarf.v1.Command;
 
 namespace Cyletec.NDI.Core.AddIns.Dashboard
 {

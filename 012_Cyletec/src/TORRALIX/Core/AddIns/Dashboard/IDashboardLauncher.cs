@@ -1,8 +1,8 @@
 using Cyletec.Mugen;
-using Cyletec.TORRALIX.Core.AddIns.Dashboard;
+using Cyletec.NDI.Core.AddIns.Dashboard;
 using System.Threading.Tasks;
 
-namespace Cyletec.TORRALIX.Core.AddIns.Dashboard
+namespace Cyletec.NDI.Core.AddIns.Dashboard
 {
     /// <summary>
     /// Returns the launcher registered under the given name.

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Cyletec.TORRALIX.Infrastructure.AddIns.Dashboard;
-using Cyletec.TORRALIX.UI.Pinning;
+using Cyletec.NDI.UI.Pinning;
 using Cyletec.Mugen;
 
-namespace Cyletec.TORRALIX.Core.AddIns.Dashboard
+namespace Cyletec.NDI.Core.AddIns.Dashboard
 {
     /// <summary>
     /// Registers dashboard groups and items per release, looks them up, and launches items.
