@@ -8,6 +8,7 @@ using System.Security.Permissions;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Cyletec.NDI.Utilities.Resources;
 
 namespace Cyletec.Mugen
 {

@@ -13,6 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using Cyletec.NDI.Utilities.Resources;
 using HtmlAgilityPack;
 using System.Web;
 using System.Runtime.InteropServices;
