@@ -249,10 +249,10 @@ namespace Cyletec.Mugen
                 release.Platforms.Add(this.platforms[NameAndId]);
             }
 
-            var familyDictionary = new OneToManyDictionary<Guid, IRelease>();
-            var dependenciesDictionary = new OneToManyDictionary<Guid, IRelease>();
-            var runtimeDependenciesDictionary = new OneToManyDictionary<Guid, IRelease>();
-            var addOnToDictionary = new OneToManyDictionary<Guid, IRelease>();
+            var familyDictionary = new OneToManyDictionary<Guid, Cyletec.NDI.Common.Models.IRelease>();
+            var dependenciesDictionary = new OneToManyDictionary<Guid, Cyletec.NDI.Common.Models.IRelease>();
+            var runtimeDependenciesDictionary = new OneToManyDictionary<Guid, Cyletec.NDI.Common.Models.IRelease>();
+            var addOnToDictionary = new OneToManyDictionary<Guid, Cyletec.NDI.Common.Models.IRelease>();
 
             // Linking runs only after every family is built, because matches may point to families
             // read later.
@@ -335,8 +335,8 @@ namespace Cyletec.Mugen
 
             return new SimpleXmlManifestPublisher(this.localeService)
                 .Publish(
-                    this.releases.Values.OfType<IRelease>().ToList(),
-                    this.releases.Values.OfType<IBundle>().ToList(),
+                    this.releases.Values.OfType<Cyletec.NDI.Common.Models.IRelease>().ToList(),
+                    this.releases.Values.OfType<Cyletec.NDI.Common.Models.IBundle>().ToList(),
                     this.locale);
         }
 

@@ -264,7 +264,7 @@ namespace Cyletec.Mugen
             /// <summary>
             /// Keeps track of sending already extracted packages as temporary storage
             /// </summary>
-            protected static Dictionary<Guid, IList<Zarf.v1.Zarf>> _tempStorage = null;
+            protected static Dictionary<Guid, IList<Zarf>> _tempStorage = null;
 
             /// <summary>
             /// Is this disposed to the location
@@ -326,9 +326,9 @@ namespace Cyletec.Mugen
                             var tempstorage = _tempStorage;
                             if (tempstorage != null && tempstorage.Count > 0)
                             {
-                                foreach (IList<Zarf.v1.Zarf> temp in tempstorage.Values)
+                                foreach (IList<Zarf> temp in tempstorage.Values)
                                 {
-                                    foreach (Zarf.v1.Zarf zarf in temp)
+                                    foreach (Zarf zarf in temp)
                                     {
                                         if (zarf.HasBeenExtracted)
                                         {
@@ -362,9 +362,9 @@ namespace Cyletec.Mugen
             /// <remarks>
             /// If any extracted folder is missing, an empty list is returned.
             /// </remarks>
-            public IList<Zarf.v1.Zarf> GetInMemoryZarfsForRelease(IRelease release)
+            public IList<Zarf> GetInMemoryZarfsForRelease(IRelease release)
             {
-                IList<Zarf.v1.Zarf> matches = new List<Zarf.v1.Zarf>();
+                IList<Zarf> matches = new List<Zarf>();
 
                 if (release == null)
                 {
@@ -396,7 +396,7 @@ namespace Cyletec.Mugen
                         {
                             // Find out if locations are accessible, 
                             // if any folder is missing, just return an empty list of matches.
-                            foreach (Zarf.v1.Zarf z in matches)
+                            foreach (Zarf z in matches)
                             {
                                 if (z.HasBeenExtracted && z.ExtractionInfo.Locations != null)
                                 {
@@ -417,7 +417,7 @@ namespace Cyletec.Mugen
                             // A stale entry is dropped from the cache but its folders are not
                             // deleted here.
                             _tempStorage.Remove(id);
-                            matches = new List<Zarf.v1.Zarf>();
+                            matches = new List<Zarf>();
                         }
                     }
                 }
@@ -432,7 +432,7 @@ namespace Cyletec.Mugen
             /// <param name="instanceId">The instance identifier.</param>
             /// <param name="releaseId">Release ID of the release Zarf files contained in the list belongs.</param>
             /// <param name="zarfsToStore">The zarfs to store.</param>
-            public void AddTempStorageTracking(int instanceId, Guid releaseId, IList<Zarf.v1.Zarf> zarfsToStore)
+            public void AddTempStorageTracking(int instanceId, Guid releaseId, IList<Zarf> zarfsToStore)
             {
                 // Track deployed packages:
                 if (zarfsToStore == null || !zarfsToStore.Any())
@@ -444,16 +444,16 @@ namespace Cyletec.Mugen
                 {
                     if (_tempStorage == null)
                     {
-                        _tempStorage = new Dictionary<Guid, IList<Zarf.v1.Zarf>>();
+                        _tempStorage = new Dictionary<Guid, IList<Zarf>>();
                     }
 
                     if (_tempStorage.ContainsKey(releaseId))
                     {
-                        IList<Zarf.v1.Zarf> temp = _tempStorage[releaseId];
+                        IList<Zarf> temp = _tempStorage[releaseId];
                         if (temp != null && temp.Count > 0)
                         {
                             // only delete the ones not in zarfsToStore
-                            foreach (Zarf.v1.Zarf z in temp.Where(pz => !zarfsToStore.Any(z => z.ExtractionInfo.ExtractionFolder.Equals(pz.ExtractionInfo.ExtractionFolder))))
+                            foreach (Zarf z in temp.Where(pz => !zarfsToStore.Any(z => z.ExtractionInfo.ExtractionFolder.Equals(pz.ExtractionInfo.ExtractionFolder))))
                             {
                                  FileSystemUtils.SafeDirectoryDelete(z.ExtractionInfo.ExtractionFolder);
                             }
