@@ -414,7 +414,8 @@ namespace Cyletec.Mugen
                     return true;
                 }
 
-                if (_recorder.IsInstalledAnywhere(id, true)
+                bool isGlobal = _context.Releases.TryGetById(id, out IRelease dependencyRelease) && dependencyRelease.IsGlobal;
+                if ((isGlobal && _recorder.IsInstalledAnywhere(id, true))
                     || (_environment != null && _environment.InstalledPackageIds.Contains(id)))
                 {
                     return true;
