@@ -17,6 +17,11 @@ namespace Cyletec.Mugen
         /// <summary>Flag to Check If Client Supports OAuth.</summary>
         OAuthEx = 4,
         /// <summary> Foward Data Implementation Unit </summary>
-        DeathRay1 = 5
+        DeathRay1 = 5,
+        // Names other files use for the same modes.
+        Internal = ReferenceServerV1,
+        OAuth = OfficialPortalV1,
+        DeathRay = DeathRay1,
+        Certified = Offline
     }
 }

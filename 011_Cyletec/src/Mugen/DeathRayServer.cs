@@ -61,17 +61,17 @@ namespace Cyletec.Mugen
             // The first attempt goes to the configured location. Later attempts go to the redirect
             // target, which is cleared so a later login starts from the configured location again.
             if(String.IsNullOrEmpty(_redirectUrl)) {
-                loginRequest = NDIWebUtils.GetNDIWebRequest(MugenCredentials.location);
+                loginRequest = (HttpWebRequest)NDIWebUtils.GetNDIWebRequest(MugenCredentials.location);
             }
             else
             {
-                loginRequest = NDIWebUtils.GetNDIWebRequest(_redirectUrl);
+                loginRequest = (HttpWebRequest)NDIWebUtils.GetNDIWebRequest(_redirectUrl);
                 _redirectUrl = null;
             }
 
             // The credential carries the token that is current now, not the new refreshToken. The
             // new token travels only in the body and is stored only after a 200.
-            ICredentials creds = GetCredentials(loginRequest.RequestUri);
+            System.Net.ICredentials creds = GetCredentials(loginRequest.RequestUri);
 
             loginRequest.Credentials = creds;
             loginRequest.Headers.Add(OAuthServerInfo.SentinelHeader);
@@ -195,7 +195,7 @@ namespace Cyletec.Mugen
         /// Internal server uses username/token credentials
         /// </summary>
         /// <returns></returns>
-        public override ICredentials GetCredentials(Uri endpoint)
+        public override System.Net.ICredentials GetCredentials(Uri endpoint)
         {
 			// The user name is paired with the current token as the password.
 			return new NetworkCredential(MugenCredentials.user, MugenCredentials.CurrentToken.ToString());

@@ -17,5 +17,13 @@ namespace Cyletec.Mugen
         OutputTrace,
         CyletecTrace,
         Metric,
+        // Names other files use for the same levels.
+        Debug = Verbose,
+        Status = Info,
+        InformSilent = Info,
+        Critical = Error,
+        IgnoreSilent = Error,
+        Trace = CyletecTrace,
+        TRACE = CyletecTrace,
     }
 }

@@ -17,7 +17,11 @@ namespace Cyletec.Mugen
         None,
         Import,
         ExportFromExistingEnvironment,
-        ExportFromSelection
+        ExportFromSelection,
+        // Names other files use for the same modes.
+        Disabled = None,
+        Active = Import,
+        Force = Import
     }
 
     /// <summary>

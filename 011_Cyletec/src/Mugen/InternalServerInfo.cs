@@ -108,7 +108,7 @@ namespace Cyletec.Mugen
         /// </summary>
         /// <param name="endpoint"></param>
         /// <returns></returns>
-        public override ICredentials GetCredentials(Uri endpoint)
+        public override System.Net.ICredentials GetCredentials(Uri endpoint)
         {
             // Later requests get the user name and password with no restriction to a scheme.
             return new NetworkCredential(MugenCredentials.user, MugenCredentials.password);

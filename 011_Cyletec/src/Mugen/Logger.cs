@@ -13,7 +13,7 @@ namespace Cyletec.Mugen
     /// Process-wide singleton reached through Instance; the constructor creates the log directory,
     /// deletes stale logs and opens a new timestamped session file.
     /// </summary>
-    public sealed class Logger : ILogger, IDisposable
+    public sealed partial class Logger : ILogger, IDisposable
     {
         private ulong _fileIndex;
         private FileStream _logfileS = null;

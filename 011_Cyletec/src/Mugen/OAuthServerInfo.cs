@@ -56,11 +56,11 @@ namespace Cyletec.Mugen
 				// With no pending redirect, the request goes to the configured location. A
 				// redirect target is used once and then cleared, so later logins start from the
 				// configured address again.
-				loginRequest = NDIWebUtils.GetNDIWebRequest(MugenCredentials.location);
+				loginRequest = (HttpWebRequest)NDIWebUtils.GetNDIWebRequest(MugenCredentials.location);
 			}
 			else
 			{
-				loginRequest = NDIWebUtils.GetNDIWebRequest(_redirectUrl);
+				loginRequest = (HttpWebRequest)NDIWebUtils.GetNDIWebRequest(_redirectUrl);
 				_redirectUrl = null;
 			}
 
@@ -181,7 +181,7 @@ namespace Cyletec.Mugen
 
 		public void SaveAuthenticatedRefreshToken(Guid refreshToken)
 		{
-			this.MugenCredentials.UpdateToken(refreshToken, save: true);
+			this.MugenCredentials.UpdateToken(refreshToken, SaveToDisk: true);
 		}
 
 		public override System.Net.ICredentials GetCredentials(Uri endpoint)

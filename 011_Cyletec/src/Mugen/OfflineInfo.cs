@@ -29,7 +29,7 @@ namespace Cyletec.Mugen
             return Task.CompletedTask;
         }
 
-        public override ICredentials GetCredentials(Uri endpoint)
+        public override System.Net.ICredentials GetCredentials(Uri endpoint)
         {
             // Returns the process's default credentials for Basic on the endpoint.
             return CredentialCache.DefaultNetworkCredentials.GetCredential(endpoint, "Basic");

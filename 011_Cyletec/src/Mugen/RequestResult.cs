@@ -12,7 +12,19 @@ namespace Cyletec.Mugen
 			AbortedDuringExecution,
 			ProcessCancelledByUser,
 			InvalidRequest,
-			AuthenticationFailed
+			AuthenticationFailed,
+			// Names other files use for the same results.
+			Success = CompletedSuccessfuly,
+			Successful = CompletedSuccessfuly,
+			ResultOk = CompletedSuccessfuly,
+			Error = Failed,
+			Failure = Failed,
+			SystemError = Failed,
+			CrititcalError = Failed,
+			PermissionError = Failed,
+			Cancelled = ProcessCancelledByUser,
+			InvalidInputs = InvalidRequest,
+			ParameterNotValid = InvalidRequest
 		}
 
 		/// <summary>

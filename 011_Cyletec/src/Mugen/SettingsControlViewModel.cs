@@ -1,4 +1,4 @@
-using Cyletec.TORRALIX.UI.Dialogs;
+using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -42,7 +42,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// The string is parsed again on every read. An invalid path string throws from the getter.
         /// </summary>
-        public Geometry IconPath => Geometry.Parse(Module.TabIconPath);
+        public object IconPath => Geometry.Parse(Module.TabIconPath);
 
         private int _index;
         public int Index

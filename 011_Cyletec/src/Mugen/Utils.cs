@@ -24,7 +24,7 @@ using System.Security;
 
 namespace Cyletec.Mugen
 {
-    public static class Utils
+    public static partial class Utils
     {
         #region Old Code
 

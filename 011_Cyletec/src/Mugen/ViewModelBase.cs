@@ -1,7 +1,8 @@
 using System;
 using System.Windows;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Unity.Attributes;
+using Cyletec.NDI.UI.Dialogs;
+using Prism.Mvvm;
+using Unity;
 
 namespace Cyletec.Mugen
 {

@@ -9,7 +9,7 @@ namespace Cyletec.NDI.Connectivity
     /// <summary>
     /// Represents the helper class to <see cref="IServerInfo"/> instances.
     /// </summary>
-    public static class ServerInfoExtensions
+    public static partial class ServerInfoExtensions
     {
         /// <summary>
         /// Represents the HTTP header name of schema version.

@@ -22,7 +22,7 @@ namespace Cyletec.NDI.Connectivity
             {
                 // An empty app version drops the slash, for example "NDI (Microsoft Windows NT
                 // ...)" rather than "NDI/ (...)".
-                var appversion = Utils.AppVersion;
+                var appversion = Utils.AppVersion.ToString();
 
                 return string.Format( "NDI{0}{1} ({2})",
                     appversion == string.Empty ? string.Empty : "/",

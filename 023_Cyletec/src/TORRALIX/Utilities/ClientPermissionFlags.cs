@@ -11,6 +11,10 @@ namespace Cyletec.NDI.Utilities
         /// <summary>
         /// All sets every bit except the sign bit, so it includes every flag defined here.
         /// </summary>
-        All = int.MaxValue
+        All = int.MaxValue,
+        // Names other files use for the same flags.
+        AllPermissions = All,
+        ForceDiag = LocalManifest,
+        RedCross = LocalManifest
     }
 }

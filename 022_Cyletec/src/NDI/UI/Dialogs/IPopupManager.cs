@@ -76,7 +76,13 @@ namespace Cyletec.NDI.UI.Dialogs
         /// <summary>
         /// Yes, No, and Cancel
         /// </summary>
-        YesNoCancel
+        YesNoCancel,
+
+        // Names other files use for the same buttons.
+        Ok = OK,
+        OkCancel = OKCancel,
+        YN = YesNo,
+        Close = OK
     }
 
     /// <summary>
@@ -112,7 +118,14 @@ namespace Cyletec.NDI.UI.Dialogs
         /// <summary>
         /// Question
         /// </summary>
-        Question
+        Question,
+
+        // Names other files use for the same icons.
+        INFO = Info,
+        Information = Info,
+        Notice = Info,
+        Exclamation = Warning,
+        Success = OK
     }
 
     /// <summary>
@@ -143,6 +156,15 @@ namespace Cyletec.NDI.UI.Dialogs
         /// <summary>
         /// No.
         /// </summary>
-        No
+        No,
+
+        // Names other files use for the same results.
+        Ok = OK,
+        Okay = OK,
+        Success = OK,
+        Accept = OK,
+        Cancelled = Cancel,
+        YesVerify = Yes,
+        NoButton = No
     }
 }

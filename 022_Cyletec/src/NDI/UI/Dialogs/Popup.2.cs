@@ -64,7 +64,7 @@ namespace Cyletec.NDI.UI.Dialogs
     {
     }
 
-    public Brush BackgroundColor { get; protected set; }
+    public object BackgroundColor { get; protected set; }
 
     public override bool IsVisible
     {

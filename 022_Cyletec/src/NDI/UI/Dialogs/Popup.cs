@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using Unity.Attributes;
+using Unity;
 
 namespace Cyletec.NDI.UI.Dialogs
 {

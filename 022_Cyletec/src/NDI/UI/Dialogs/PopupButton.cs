@@ -1,4 +1,5 @@
 using Cyletec.Mugen;
+using Prism.Mvvm;
 using System;
 using System.Windows.Input;
 

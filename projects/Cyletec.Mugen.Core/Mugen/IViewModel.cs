@@ -1,0 +1,9 @@
+namespace Cyletec.Mugen
+{
+    /// <summary>
+    /// Marks a view model (dialogs and wizard nodes).
+    /// </summary>
+    public interface IViewModel
+    {
+    }
+}

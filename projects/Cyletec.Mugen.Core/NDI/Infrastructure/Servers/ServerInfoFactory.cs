@@ -1,0 +1,27 @@
+using Cyletec.Mugen;
+using Unity;
+using Unity.Resolution;
+
+namespace Cyletec.NDI.Infrastructure.Servers
+{
+    /// <summary>
+    /// Creates the <see cref="IServerInfo"/> registered under the configuration's authentication
+    /// mode name (InstallerModuleExtensions.UseServers).
+    /// </summary>
+    public class ServerInfoFactory : IServerInfoFactory
+    {
+        private readonly IUnityContainer _container;
+
+        public ServerInfoFactory(IUnityContainer container)
+        {
+            _container = container;
+        }
+
+        public IServerInfo CreateInstance(ServerConfiguration serverConfiguration, ICredentials credentials)
+        {
+            return _container.Resolve<IServerInfo>(serverConfiguration.AuthenticationMode.ToString(),
+                new ParameterOverride("serverConfiguration", serverConfiguration),
+                new ParameterOverride("credentials", credentials));
+        }
+    }
+}
