@@ -1,18 +1,34 @@
 namespace Cyletec.Mugen
 {
     using Cyletec.NDI.Common.Models;
+    using Unity;
 
     /// <summary>
     /// Factory creating the installer matching a package's packaging format
     /// </summary>
-    public class InstallerFactory
+    public class InstallerFactory : IInstallerFactory
     {
+        private readonly IUnityContainer _services;
+
+        public InstallerFactory(IUnityContainer services)
+        {
+            _services = services;
+        }
+
+        /// <summary>
+        /// The installer registered under the packaging format's name.
+        /// </summary>
+        public IInstaller GetInstaller(PackagingFormat packagingFormat)
+        {
+            return _services.Resolve<IInstaller>(packagingFormat.ToString());
+        }
+
         /// <summary>
         /// This method returns the IInstaller instance used for exporting / importing an Environment regardless of
         /// the packaging format used by the application that installed the Environment 
         /// </summary>
         /// <returns>a zarf v1 installer</returns>
-        public static IInstaller CreateEnvironmentExportImportInstance()
+        public IInstaller CreateEnvironmentExportImportInstance()
         {
             // Export and import always use the zarf installer; the legacy one throws
             // NotSupportedException for them.
@@ -26,7 +42,7 @@ namespace Cyletec.Mugen
         /// </summary>
         /// <param name="releaseToInstall">Package which is being installed, NULL if not applicable </param>
         /// <returns>either an mugen or a zarf v1 installer, or null for an unknown packaging format</returns>
-        public static IInstaller CreateCompatibleInstance(IRelease releaseToInstall = null)
+        public IInstaller CreateCompatibleInstance(IRelease releaseToInstall = null)
         {
             // With no package given, the legacy installer is the default.
             if (releaseToInstall == null)
@@ -54,18 +70,18 @@ namespace Cyletec.Mugen
         /// Internal method to generate zarf v1 installer
         /// </summary>
         /// <returns></returns>
-        private static IInstaller GetZarfInstaller()
+        private IInstaller GetZarfInstaller()
         {
-            return new MugenZarfV1Installer();
+            return GetInstaller(PackagingFormat.ZarfV1);
         }
 
         /// <summary>
         /// Internal method to generate legacy installer
         /// </summary>
         /// <returns>mugen</returns>
-        private static IInstaller GetLegacyInstaller()
+        private IInstaller GetLegacyInstaller()
         {
-            return new MugenInstaller();
+            return GetInstaller(PackagingFormat.Legacy);
         }
     }
 }

@@ -78,7 +78,9 @@ namespace Cyletec.Mugen
 
 		public CommandProcessor(string environment, IRelease release, Command command, Guid? context = null, CancellationToken cancellationToken = new CancellationToken())
 		{
-			innerProcessor = new ZarfCommandProcessor(environment, release, command, cancellationToken);
+			var zarfProcessor = new ZarfCommandProcessor(null, null, null);
+			zarfProcessor.Initialize(environment, release, command, cancellationToken);
+			innerProcessor = zarfProcessor;
 			innerProcessor.StandardOutput += innerProcessor_StandardOutput;
 			innerProcessor.ErrorOutput += innerProcessor_ErrorOutput;
 			innerProcessor.PercentageCompleted += innerProcessor_PercentageCompleted;
@@ -98,7 +100,9 @@ namespace Cyletec.Mugen
 				var FullEnvironmentNameDelete = trackingManager.FullEnvironmentName;
 			}
 
-			innerProcessor = new ZarfCommandProcessor(trackingManager, release, command, cancellationToken);
+			var zarfProcessor = new ZarfCommandProcessor(null, null, null);
+			zarfProcessor.Initialize(trackingManager, release, command, cancellationToken);
+			innerProcessor = zarfProcessor;
 			innerProcessor.StandardOutput += innerProcessor_StandardOutput;
 			innerProcessor.ErrorOutput += innerProcessor_ErrorOutput;
 			innerProcessor.PercentageCompleted += innerProcessor_PercentageCompleted;

@@ -5,7 +5,7 @@ using System;
 
 namespace Cyletec.Mugen
 {
-    public class Dependency : IDependency
+    public class Dependency : IDependency, ICompatibility
     {
         /// <summary>
         /// Resolves the family from the first package reference only, and gives null when the

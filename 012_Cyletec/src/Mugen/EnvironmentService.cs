@@ -1,3 +1,5 @@
+using Messages = Cyletec.Mugen.Localization;
+using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Infrastructure;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities;
@@ -117,7 +119,7 @@ namespace Cyletec.Mugen
 
                 foreach (var singlePkg in orderedReleases)
                 {
-                    progress?.Report((int)currentPercentage, string.Format(Cmd2.Simple_Uninstalling, singlePkg.Name));
+                    progress?.Report((int)currentPercentage, string.Format(Localization.Cmd2_Simple_Uninstalling, singlePkg.Name));
 
                     // A fresh installer is made per release because the factory picks one
                     // compatible with that release's packaging.
@@ -159,7 +161,7 @@ namespace Cyletec.Mugen
             }
 
             // Cleanup final accounting items not removed by per-item management.
-            progress?.Report((int)currentPercentage, Cmd2.CleaningUp);
+            progress?.Report((int)currentPercentage, Localization.Cmd2_CleaningUp);
 
             // Tracking is removed before the install root. If the later deletion fails, the
             // recorder entry is still present, but its tracking folder is already gone.

@@ -19,7 +19,7 @@ namespace Cyletec.Mugen
                 var message = string.Join(Environment.NewLine, aggregate.InnerExceptions.Select(e => e.GetMessage()));
                 if (aggregate.InnerExceptions.Count > 1)
                 {
-                    return $"{Errors.List}{Environment.NewLine}{Environment.NewLine}{message}";
+                    return $"{Localization.Errors_List}{Environment.NewLine}{Environment.NewLine}{message}";
                 }
 
                 return message;
@@ -31,7 +31,7 @@ namespace Cyletec.Mugen
 
                 if (exEx.ErrorTree.ErrorMessages.Count() > 1)
                 {
-                    return $"{Errors.List}{Environment.NewLine}{Environment.NewLine}{message}";
+                    return $"{Localization.Errors_List}{Environment.NewLine}{Environment.NewLine}{message}";
                 }
                 return message;
             }

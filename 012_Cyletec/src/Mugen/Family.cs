@@ -1516,7 +1516,7 @@ namespace Cyletec.Mugen
                 return Enumerable.Empty<IFamily>();
             }
 
-            var dependencies = package.AllDependenciesWithAddOnParentsByFamily.ToList().AsEnumerable();
+            IEnumerable<IFamily> dependencies = package.AllDependenciesWithAddOnParentsByFamily.ToList();
 
             // Add default parent for add-ons in this state
             if (package.Family.IsCurrentlySelectedSDK() && package.IsAddOn())

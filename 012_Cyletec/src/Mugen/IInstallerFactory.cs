@@ -7,5 +7,7 @@ namespace Cyletec.Mugen
     public interface IInstallerFactory
     {
         IInstaller GetInstaller(Cyletec.NDI.Common.Models.PackagingFormat packagingFormat);
+        IInstaller CreateCompatibleInstance(IRelease releaseToInstall = null);
+        IInstaller CreateEnvironmentExportImportInstance();
     }
 }

@@ -182,7 +182,7 @@ namespace Cyletec.Mugen
                         writer.WriteEndDocument();
                     }
 
-                    FileSystemUtils.SafeFileCopy(tempFile, mruFile, overWrite: true);
+                    FileSystemUtils.SafeFileCopy(tempFile, mruFile, overwrite: true);
                 }
                 catch
                 {

@@ -9,8 +9,11 @@ namespace Cyletec.Mugen
 {
     public static class MugenXmlDataParser
     {
+        private static IUnityContainer _unity;
+
         public static IUnityContainer UseSerializers(this IUnityContainer services)
         {
+            _unity = services;
             // Only the release serializer is registered as a single shared instance; every other
             // serializer is created fresh on each resolve.
             services.RegisterType<IMugenSerializer<IRelease>, ReleaseSerializer>(new ContainerControlledLifetimeManager());
@@ -54,6 +57,22 @@ namespace Cyletec.Mugen
         public static void Write<T>(this ISerializerFactory serializerFactory, XmlWriter writer, T value)
         {
             serializerFactory.GetSerializer<T>().Write(writer, value);
+        }
+
+        // Static API of the older serializers (016): they resolve from the container given to UseSerializers.
+        public static T Read<T>(XmlReader reader = null)
+        {
+            return _unity.Resolve<ISerializerFactory>().Read<T>(reader);
+        }
+
+        public static void ReadAndInvokeMethod<T>(XmlReader reader, Action<T> action)
+        {
+            _unity.Resolve<ISerializerFactory>().ReadAndInvokeMethod(reader, action);
+        }
+
+        public static void Write<T>(XmlWriter writer, T value)
+        {
+            _unity.Resolve<ISerializerFactory>().Write(writer, value);
         }
     }
 }

@@ -1,4 +1,4 @@
-using NDK = Cyletec.NDI.Common;
+using NDK = Cyletec.NDI.Common.Models;
 using NDM = Cyletec.NDI.Common.Models;
 using System;
 using System.Collections.Generic;

@@ -66,6 +66,43 @@ namespace Cyletec.Mugen
             });
         }
 
+        /// <summary>
+        /// Adds the well-known platforms that stored releases refer to but the file lacks (ported
+        /// from the older recorder). A failure is logged and the file backed up.
+        /// </summary>
+        private void Load()
+        {
+            try
+            {
+                lock (_saveLock)
+                {
+                    var known = new[]
+                    {
+                        Tuple.Create(NDI.Common.Constants.Platforms.WiiU, NDI.Common.Constants.PlatformNames.WiiU),
+                        Tuple.Create(NDI.Common.Constants.Platforms.NX, NDI.Common.Constants.PlatformNames.NX),
+                        Tuple.Create(NDI.Common.Constants.Platforms.Cyletec3DS, NDI.Common.Constants.PlatformNames.Cyletec3DS),
+                        Tuple.Create(NDI.Common.Constants.Platforms.Wii, NDI.Common.Constants.PlatformNames.Wii),
+                        Tuple.Create(NDI.Common.Constants.Platforms.CyletecDS, NDI.Common.Constants.PlatformNames.CyletecDS)
+                    };
+                    foreach (var platform in known)
+                    {
+                        if (!Platforms.ContainsKey(platform.Item1) && Releases.Any(r => r.PlatformRefs.Contains(platform.Item1)))
+                        {
+                            AddPlatform(new Platform { Id = platform.Item1, Name = platform.Item2 });
+                        }
+                    }
+                }
+            }
+            catch (FileNotFoundException)
+            {
+            }
+            catch (Exception ex)
+            {
+                ex.Log();
+                _recorderSerializer.TryMakeBackup(out _);
+            }
+        }
+
         public bool Save()
         {
             lock (_saveLock)
@@ -116,7 +153,7 @@ namespace Cyletec.Mugen
             if (!Categories.ContainsKey(option.Category.Id))
             {
                 var category = option.Category.Clone();
-                Categories.Add(category.Id, category);
+                _categories.Add(category.Id, category);
             }
             c = Categories[option.Category.Id] as Category;
             if (!c.Options.Select(o => o.Id).Any(id => id == option.Id))
@@ -803,7 +840,7 @@ namespace Cyletec.Mugen
                         }
                     }
                     var path = targ.GetInstallationPath();
-                    Cyletec.NDI.Utilities.Logger.Instance.RemoveEntryFromBlacklist(path);
+                    Logger.Instance.RemoveEntryFromBlacklist(path);
                     foreach (var sdkid in targ.SdkIds.ToList())
                     {
                         if (Releases.ContainsKey(sdkid))

@@ -105,7 +105,7 @@ namespace Cyletec.Mugen
                         case "defaultenvironment":
                             // Keyed by platform, so a later defaultenvironment element for the
                             // same platform replaces an earlier one.
-                            _serializerFactory.ReadAndInvokeMethod<DefaultEnvironment>(reader, d => { recorder.DefaultEnvironments[d.PlatformId] = d; });
+                            _serializerFactory.ReadAndInvokeMethod<DefaultEnvironment>(reader, d => { ((MugenSet<DefaultEnvironment>)recorder.DefaultEnvironments)[d.PlatformId] = d; });
                             break;
                         default:
                             // Every other start element, including children of the elements above

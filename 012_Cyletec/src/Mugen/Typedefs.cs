@@ -18,6 +18,10 @@ namespace Cyletec.Mugen
     public enum InstallerAction
     {
         NoAction = 0,
+        // Other names the callers use for the same value.
+        Nothing = 0,
+        Unknown = 0,
+        None = 0,
         Update = 1,
         Dependency = 2,
         Reinstall = 3,

@@ -1,6 +1,6 @@
 using Cyletec.NDI.App.Utilities.Extensions;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.NominativeSerializer;
+using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities;
 using System;
 using System.Collections.Generic;
@@ -159,7 +159,7 @@ namespace Cyletec.Mugen
 
             // Read recorder data
             string backupRecorderData = string.Empty;
-            if (!Utils.TryReadTextFileInSharedMode(backupFile, Encoding.UTF8, out backupRecorderData))
+            if (!FileSystemUtils.TryReadTextFileInSharedMode(backupFile, Encoding.UTF8, out backupRecorderData))
             {
                 return;
             }
@@ -176,7 +176,7 @@ namespace Cyletec.Mugen
         private static string UpdateManifest(int currentVersion, string serializedManifest)
         {
             // Return the serialized manifest if it's already a supported version.
-            if (Manifest.SupportedSchemaVersions.ToList().Contains(currentVersion))
+            if (ServerInfo.SupportedSchemaVersions.ToList().Contains(currentVersion))
             {
                 return serializedManifest;
             }
@@ -190,7 +190,7 @@ namespace Cyletec.Mugen
                 // Manifest.SupportedSchemaVersions. Each branch raises the version, so the loop
                 // ends; a version of 10 or more that is still unsupported matches no branch and
                 // the method returns null.
-                while (!Manifest.SupportedSchemaVersions.Any(s => s == currentVersion))
+                while (!ServerInfo.SupportedSchemaVersions.Any(s => s == currentVersion))
                 {
                     bool updated = false;
                     if (currentVersion < 3)
@@ -335,7 +335,7 @@ namespace Cyletec.Mugen
             }
             finally
             {
-                Utils.SafeFileDelete(backupFile);
+                FileSystemUtils.SafeFileDelete(backupFile);
             }
         }
 

@@ -28,13 +28,13 @@ namespace Cyletec.Mugen.Extensions
         {
             // We want to filter out any fake versions.
             if (string.IsNullOrEmpty(version) ||
-                version.Equals(Localization.Localization.InstallerDesktopView_Reinstall, StringComparison.CurrentCulture) ||
-                version.Equals(Localization.Localization.InstallerDesktopView_Uninstall, StringComparison.CurrentCulture))
+                version.Equals(Localization.InstallerDesktopView_Reinstall, StringComparison.CurrentCulture) ||
+                version.Equals(Localization.InstallerDesktopView_Uninstall, StringComparison.CurrentCulture))
             {
                 return false;
             }
 
-            if (family.RollbackRelease != null && version.Equals(string.Format(Localization.Localization.InstallerDesktopView_Rollback, family.RollbackRelease.Version), StringComparison.CurrentCulture))
+            if (family.RollbackRelease != null && version.Equals(string.Format(Localization.InstallerDesktopView_Rollback, family.RollbackRelease.Version), StringComparison.CurrentCulture))
             {
                 return false;
             }

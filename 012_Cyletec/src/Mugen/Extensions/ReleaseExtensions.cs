@@ -200,7 +200,7 @@ namespace Cyletec.Mugen.Extensions
                 locales = version;
             }
 
-            if (!release.Attributes.HasFlag(NDI.Common.ReleaseAttributes.Unstable))
+            if (!release.Attributes.HasFlag(NDI.Common.Models.ReleaseAttributes.Unstable))
             {
                 return locales;
             }
@@ -268,7 +268,7 @@ namespace Cyletec.Mugen.Extensions
 
         public static bool IsStable(this IRelease release)
         {
-            return !release.Attributes.HasFlag(NDI.Common.ReleaseAttributes.Unstable);
+            return !release.Attributes.HasFlag(NDI.Common.Models.ReleaseAttributes.Unstable);
         }
 
         /// <summary>

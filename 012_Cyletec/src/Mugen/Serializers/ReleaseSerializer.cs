@@ -8,8 +8,9 @@ using Cyletec.NDI.Core.Models;
 using Cyletec.NDI.Core.Serializers;
 using Cyletec.NDI.Infrastructure;
 using Cyletec.NDI.Utilities;
+using Cyletec.NDI.Utilities.Extensions;
 using Unity;
-using Logger = Cyletec.NDI.Utilities.Logger;
+using Logger = Cyletec.Mugen.Logger;
 
 namespace Cyletec.Mugen.Serializers
 {

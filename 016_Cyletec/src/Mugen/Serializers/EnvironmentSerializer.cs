@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
 using Cyletec.Mugen.Extensions;
+using Unity;
 
 namespace Cyletec.Mugen.Serializers {
     /// <summary>
@@ -10,11 +11,12 @@ namespace Cyletec.Mugen.Serializers {
     /// and on read each gets a turn at every unknown child.
     /// </summary>
     public class EnvironmentSerializer : IMugenSerializer<IEnvironmentInfo> {
-        public EnvironmentSerializer(IEnumerable<IAddInSerializer<IEnvironmentInfo>> serializers) {
+        public EnvironmentSerializer(IEnumerable<IAddInSerializer<IEnvironmentInfo>> serializers, IUnityContainer services) {
             _serializers = serializers;
+            _services = services;
         }
         public IEnvironmentInfo Read(XmlReader reader = null) {
-            var environment = new EnvironmentInfo();
+            var environment = (EnvironmentInfo)_services.Resolve<IEnvironmentInfo>();
             return ParseEnvironment(reader, environment);
         }
 
@@ -162,5 +164,6 @@ namespace Cyletec.Mugen.Serializers {
             }
         }
         readonly IEnumerable<IAddInSerializer<IEnvironmentInfo>> _serializers;
+        readonly IUnityContainer _services;
     }
 }

@@ -14,13 +14,20 @@ namespace Cyletec.Mugen.Serializers
     {
         public const string FamilyElementName = "Family";
 
+        private readonly IApplicationContext _applicationContext;
+
+        public FamilySerializer(IApplicationContext applicationContext)
+        {
+            _applicationContext = applicationContext;
+        }
+
         /// <summary>
         /// Parses the package group.
         /// </summary>
         /// <param name="reader">The reader to read data from.</param>
         public IFamily Read(XmlReader reader = null)
         {
-            var family = new Family();
+            var family = new Family(_applicationContext);
             Read(reader, family);
             return family;
         }
@@ -192,7 +199,7 @@ namespace Cyletec.Mugen.Serializers
 
                     break;
                 case "attributes":
-                    instance.Attributes = (NDI.Common.FamilyAttributes)int.Parse(val);
+                    instance.Attributes = (NDI.Common.Models.FamilyAttributes)int.Parse(val);
                     break;
                 default:
                     throw new XmlException(string.Format(Localization.ManifestParser_UnrecognizedAttribute, "Family/@" + attr));
