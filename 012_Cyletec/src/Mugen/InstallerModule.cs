@@ -28,8 +28,8 @@ namespace Cyletec.Mugen
             container.RegisterType<IInstallerState, InstallerState>(new ContainerControlledLifetimeManager());
             // Array mapping lets Unity resolve the enumerable as every named registration of the
             // serializer.
-            container.RegisterType<IEnumerable<IAddInSerializer<IEnvironmentInfo>>, IAddInSerializer<IEnvironmentInfo>[]>();
-            container.RegisterType<IEnumerable<IAddInSerializer<IRelease>>, IAddInSerializer<IRelease>[]>();
+            container.RegisterFactory<IEnumerable<IAddInSerializer<IEnvironmentInfo>>>(c => c.Resolve<IAddInSerializer<IEnvironmentInfo>[]>());
+            container.RegisterFactory<IEnumerable<IAddInSerializer<IRelease>>>(c => c.Resolve<IAddInSerializer<IRelease>[]>());
             MugenXmlDataParser.UseSerializers(container);
             container.RegisterType<IRecorder, Recorder>(new ContainerControlledLifetimeManager(), new InjectionConstructor(typeof(IApplicationContext), typeof(ISerializerFactory)));
             container.RegisterType<IRecorderService, RecorderService>();

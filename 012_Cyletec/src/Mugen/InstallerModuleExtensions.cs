@@ -74,7 +74,7 @@ namespace Cyletec.Mugen
             container.RegisterType<IPinCreatorFactory, PinCreatorFactory>();
             // The array mapping makes IEnumerable<IPinCreator> resolve every named pin creator,
             // including "Default".
-            container.RegisterType<IEnumerable<IPinCreator>, IPinCreator[]>();
+            container.RegisterFactory<IEnumerable<IPinCreator>>(c => c.Resolve<IPinCreator[]>());
             // Unnamed registrations are not included in the array resolve, so pin creators need a
             // name.
             container.RegisterType<IPinCreator, DefaultPinCreator>("Default");
