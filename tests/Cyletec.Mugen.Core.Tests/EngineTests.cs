@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Cyletec.DevInterface.DirScanner;
 using Cyletec.Mugen;
 using Cyletec.NDI.Infrastructure.IO;
 using Cyletec.NDI.Infrastructure.Startup;
@@ -19,19 +20,41 @@ using Xunit;
 /// The engine jobs through the container the program builds (InstallerModule on the base services),
 /// with the NDI data folder (recorder, tracking, zarf copies) in a temp folder.
 /// </summary>
-public class EngineTests : IDisposable
+public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
 {
-    static readonly string DataHome = Path.Combine(Path.GetTempPath(), "mugen-core-tests-" + Guid.NewGuid().ToString("N"));
-
-    static EngineTests()
+    /// <summary>
+    /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
+    /// Mono reads it from XDG_DATA_HOME.
+    /// </summary>
+    public class DataFolder : IDisposable
     {
-        // LocalApplicationData (where the recorder, tracking and zarf copies live) follows XDG_DATA_HOME under Mono.
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataHome);
-        Environment.SetEnvironmentVariable("LOCALAPPDATA", DataHome);
+        public static readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mugen-core-tests-" + Guid.NewGuid().ToString("N"));
+
+        static DataFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Path, true); } catch (IOException) { }
+        }
     }
 
     readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mugen-engine-" + Guid.NewGuid().ToString("N"))).FullName;
     public void Dispose() => Directory.Delete(root, true);
+
+    public EngineTests()
+    {
+        // Each test starts with no recorder, tracking or zarf copies.
+        string ndi = Path.Combine(DataFolder.Path, "Cyletec", "NDI");
+        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
+        {
+            Directory.Delete(folder, true);
+        }
+        File.Delete(Path.Combine(ndi, "recorder.xml"));
+    }
 
     string P(params string[] parts) => Path.Combine(new[] { root }.Concat(parts).ToArray());
 
@@ -69,7 +92,7 @@ public class EngineTests : IDisposable
     /// A package whose install copies deploy-bin into its install directory and whose uninstall
     /// removes the copied (tracked) files.
     /// </summary>
-    string Package(string name, string version, string installDir, string payload)
+    string Package(string name, string version, string installDir, string payload, string compatibleWith = null)
     {
         string dir = P(name + "-" + version);
         Series1Zarf.CreateNewZarfOutlineOnFileSystem(dir);
@@ -82,6 +105,14 @@ public class EngineTests : IDisposable
         jm["about"]["family"]["department"] = "Tests";
         jm["about"]["release"]["version"] = version;
         jm["about"]["release"]["name"] = new JObject { ["en"] = name };
+        if (compatibleWith != null)
+        {
+            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
+        }
+        if (compatibleWith != null)
+        {
+            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
+        }
         File.WriteAllText(meta, jm.ToString());
 
         string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
@@ -94,7 +125,11 @@ public class EngineTests : IDisposable
 
         string rollback = Path.Combine(dir, "deploy-logic", "ndi-rollback.json");
         var jr = JObject.Parse(File.ReadAllText(rollback));
-        jr["sigUnchanged"] = JArray.Parse("[{ 'filename': '{release-installdir}/tool.txt', 'signature': '0.0' }]");
+        jr["sigUnchanged"] = new JArray(new JObject
+        {
+            ["filename"] = "{release-installdir}/tool.txt",
+            ["signature"] = new FileRecord(Path.Combine(dir, "deploy-bin", "tool.txt")).CalculatedSignature
+        });
         File.WriteAllText(rollback, jr.ToString());
 
         string zarf = P("packages", name + "-" + version + ".zarf");
@@ -113,5 +148,130 @@ public class EngineTests : IDisposable
         await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), new Progress<string>(messages.Add), null);
 
         Assert.Equal("payload", File.ReadAllText(P("target", "Tool", "tool.txt")));
+    }
+
+    /// <summary>
+    /// An engine as an Offline session builds it: the manifest generated from the packages in the
+    /// cache, joined with the recorder; no server to download from.
+    /// </summary>
+    static IInstallerEngine OfflineEngine(IUnityContainer services, Guid? environmentId = null)
+    {
+        string cache = services.Resolve<ICacheManager>().CacheLocation;
+        var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(cache, "en_US").Generate());
+        var engine = services.Resolve<ISessionManager>().Disconnected.Get<IInstallerEngine>(
+            new KeyValuePair<string, object>("context", manifest.Join(services.Resolve<IRecorder>())));
+        if (environmentId.HasValue)
+        {
+            engine.SetEnvironment(engine.ActiveContext.Environments[environmentId.Value]).ThrowIfFailure();
+        }
+        return engine;
+    }
+
+    IRelease Release(IInstallerEngine engine, string name, string version = "1.0.0") =>
+        engine.ActiveContext.Releases.Single(r => r.Name == name && r.Version == version);
+
+    /// <summary>
+    /// A new environment with the SDK and the tool, installed from the cache.
+    /// </summary>
+    async Task<Guid> InstallSdkAndTool(IUnityContainer services)
+    {
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+
+        var engine = OfflineEngine(services);
+        var sdk = Release(engine, "Sdk");
+        var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
+        engine.SetEnvironment(env).ThrowIfFailure();
+        sdk.Family.ReleaseSelected = sdk;
+        Release(engine, "Tool").Family.ReleaseSelected = Release(engine, "Tool");
+        Assert.Equal(new[] { "Sdk", "Tool" }, engine.InstallationSequence.Select(r => r.Name));
+
+        await engine.RunAsync();
+
+        Assert.All(engine.InstallationSequence, r => Assert.Equal(ReleaseInstallationStatus.Completed, r.Status));
+        Assert.False(engine.IsRecoveryPossible());
+        return env.Id;
+    }
+
+    string Installed(string file) => File.Exists(P("envs", "Env1", "Tool", file)) ? File.ReadAllText(P("envs", "Env1", "Tool", file)) : null;
+
+    [Fact]
+    public async Task Install_ThenUninstall_FromCacheIntoNewEnvironment()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        var toolId = Release(OfflineEngine(services), "Tool").Id;
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Contains(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
+        Assert.True(File.Exists(P("envs", "Env1", "NDIContentIndex.xml")));
+
+        var engine = OfflineEngine(services, envId);
+        engine.ActiveContext.Families.Single(f => f.Name == "Tool").Action = InstallerAction.Uninstall;
+        await engine.RunAsync();
+
+        Assert.Null(Installed("tool.txt"));
+        Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+        Assert.DoesNotContain(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
+    }
+
+    [Fact]
+    public async Task Update_ThenRollback_RestoresPreviousFiles()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        Package("Tool", "2.0.0", "Tool", "tool 2", "Sdk");
+
+        var engine = OfflineEngine(services, envId);
+        var tool2 = Release(engine, "Tool", "2.0.0");
+        tool2.Family.ReleaseSelected = tool2;
+        await engine.RunAsync();
+
+        Assert.Equal(ReleaseInstallationStatus.Completed, tool2.Status);
+        Assert.Equal("tool 2", Installed("tool.txt"));
+
+        engine = OfflineEngine(services, envId);
+        var family = engine.ActiveContext.Families.Single(f => f.Name == "Tool");
+        Assert.Equal("1.0.0", family.RollbackRelease.Version);
+        family.Action = InstallerAction.Rollback;
+        await engine.RunAsync();
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Equal("1.0.0", OfflineEngine(services, envId).ActiveContext.Families.Single(f => f.Name == "Tool").VersionInstalled);
+    }
+
+    [Fact]
+    public async Task Install_PieceMissingOffline_FailsItsDownload_ThenRecoveryRetriesIt()
+    {
+        var services = Services();
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        string toolZarf = Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        var engine = OfflineEngine(services);
+        File.Move(toolZarf, P("tool.zarf"));
+
+        var sdk = Release(engine, "Sdk");
+        var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
+        engine.SetEnvironment(env).ThrowIfFailure();
+        sdk.Family.ReleaseSelected = sdk;
+        var tool = Release(engine, "Tool");
+        tool.Family.ReleaseSelected = tool;
+        Assert.False(engine.IsInstallationInCache());
+        await engine.RunAsync();
+
+        Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
+        Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
+        Assert.Null(Installed("tool.txt"));
+        Assert.True(engine.IsRecoveryPossible());
+
+        File.Move(P("tool.zarf"), toolZarf);
+        var retry = OfflineEngine(services, env.Id);
+        Assert.Equal(InstallationRecoveryState.PendingInstall, retry.TrySetRecovery(out _));
+        Assert.Equal(new[] { "Tool" }, retry.InstallationSequence.Select(r => r.Name));
+        await retry.RunAsync();
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.False(retry.IsRecoveryPossible());
     }
 }

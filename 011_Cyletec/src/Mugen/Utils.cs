@@ -657,7 +657,7 @@ namespace Cyletec.Mugen
             {
                 // Plain string concatenation. The folder path must already be absolute for the
                 // \\?\ prefix to be valid.
-                return LongPathPrefix + NDIApplicationTempFolder;
+                return (Path.DirectorySeparatorChar == '\\' ? LongPathPrefix : string.Empty) + NDIApplicationTempFolder;
             }
         }
 
@@ -686,7 +686,7 @@ namespace Cyletec.Mugen
         {
             get
             {
-                return LongPathPrefix + NDIInstallationTrackingFolder;
+                return (Path.DirectorySeparatorChar == '\\' ? LongPathPrefix : string.Empty) + NDIInstallationTrackingFolder;
             }
         }
         public static string NDIInstallationTrackingEnvironmentFolder(Guid guid)

@@ -75,7 +75,7 @@ namespace Cyletec.Mugen
 
 		public static string GetTrackerFullFilePath(IEnvironmentInfo envInfo, IRelease release, string trackedFileName)
 		{
-			string relativeDir = Path.GetDirectoryName(trackedFileName.Replace("/", "\\").Replace("\\\\", "\\").Replace("{release-installdir}", release.InstallDirectory).Replace(envInfo.GetInstallationPath() + "\\", ""));
+			string relativeDir = Path.GetDirectoryName(trackedFileName.Replace("/", "\\").Replace("\\\\", "\\").Replace("{release-installdir}", release.InstallDirectory).Replace(envInfo.GetInstallationPath().Replace("/", "\\") + "\\", ""));
 			if (relativeDir.Equals(".\\"))
 			{
 				relativeDir = relativeDir + "\\" + release.Id.ToString();
