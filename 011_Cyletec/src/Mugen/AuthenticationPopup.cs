@@ -287,11 +287,11 @@ namespace Cyletec.Mugen
                     _applicationState.IsShuttingDown = true;
                     if (IsConnected)
                     {
-                        Application.Current.Shutdown(0);
+                        WpfHost.Shutdown(0);
                     }
                     else
                     {
-                        Application.Current.Shutdown(-1);
+                        WpfHost.Shutdown(-1);
                     }
                 }
             }

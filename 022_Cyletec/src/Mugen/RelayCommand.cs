@@ -42,7 +42,7 @@ namespace Cyletec.Mugen
         public static void RefreshCanExecuteChanged()
         {
             // 必ずCanExecuteChangedイベントのRaiseがUIスレッド上で行われるようにする
-            Application.Current?.Dispatcher.InvokeAsync(() => CommandManager.InvalidateRequerySuggested(), DispatcherPriority.Background);
+            WpfHost.InvalidateRequerySuggested();
         }
     }
 
@@ -96,7 +96,7 @@ namespace Cyletec.Mugen
         public static void RefreshCanExecuteChanged()
         {
             // 必ずCanExecuteChangedイベントのRaiseがUIスレッド上で行われるようにする
-            Application.Current?.Dispatcher.InvokeAsync(() => CommandManager.InvalidateRequerySuggested(), DispatcherPriority.Background);
+            WpfHost.InvalidateRequerySuggested();
         }
     }
 }
