@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
-using Cyletec.TORRALIX.UI.Dialogs;
+using Cyletec.NDI.UI.Dialogs;
+using Prism.Mvvm;
 using Unity;
 using Unity.Resolution;
 
