@@ -206,6 +206,7 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
         Assert.Equal("tool", Installed("tool.txt"));
         Assert.Contains(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
         Assert.True(File.Exists(P("envs", "Env1", "NDIContentIndex.xml")));
+        Assert.Contains("Tool is ready", ((Dispatcher)services.Resolve<IMessageDispatcher>()).Shown);
 
         var engine = OfflineEngine(services, envId);
         engine.ActiveContext.Families.Single(f => f.Name == "Tool").Action = InstallerAction.Uninstall;
@@ -273,5 +274,24 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
 
         Assert.Equal("tool", Installed("tool.txt"));
         Assert.False(retry.IsRecoveryPossible());
+    }
+
+    [Fact]
+    public async Task ExportEnvironment_ThenLoadItsMetadata()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        var engine = OfflineEngine(services, envId);
+
+        await engine.ExportEnvironmentAsync(new UserDefinedEnvironmentExportConfiguration { Filename = P("env1.megazarf"), CreatedBy = "tests", AllowNameOverride = true }, null, default);
+        var imported = await OfflineEngine(services).LoadEnvironmentDistributionMetadataAsync(new UserDefinedEnviromentImportConfiguration { Filename = P("env1.megazarf") }, null, default);
+
+        Assert.Equal(new[] { "Sdk", "Tool" }, imported.Manifest.Releases.Select(r => r.Name).OrderBy(n => n));
+        Assert.Equal(2, imported.ReleaseFilenames.Count);
+        Assert.Equal("Env1", imported.EnvironmentName);
+        Assert.True(imported.AllowNameOverride);
+        Assert.False(imported.AllowLocationOverride);
+        Assert.True(imported.BinariesIncluded);
+        Assert.Equal(new[] { Release(engine, "Sdk").Id }, imported.SdkIds);
     }
 }

@@ -72,11 +72,6 @@ namespace Cyletec.Mugen
 
         public IMugenContext ActiveContext => _context;
 
-        /// <summary>
-        /// The recorder the engine records into.
-        /// </summary>
-        public IRecorder Recorder => _recorder;
-
         public IServerInfo Server { get; }
 
         public bool IsAuthenticated { get; set; }
@@ -285,7 +280,8 @@ namespace Cyletec.Mugen
         }
 
         /// <summary>
-        /// Marks the release and every release of the sequence that depends on it as cancelled.
+        /// Marks the release, and every release of the sequence that needs it to install (install
+        /// dependency or add-on parent), as cancelled; releases that already failed keep their status.
         /// </summary>
         public void CancelDependentPackagesToInstall(IRelease unavailableDependencyPackage)
         {
@@ -294,17 +290,19 @@ namespace Cyletec.Mugen
                 return;
             }
 
-            foreach (var release in InstallationSequence.Where(r => r == unavailableDependencyPackage || r.AllDependencies.Contains(unavailableDependencyPackage)
-                                                                    || r.HasInstallDependencyOn(unavailableDependencyPackage)))
+            foreach (var release in InstallationSequence.Where(r => r == unavailableDependencyPackage
+                                                                    || r.HasInstallDependencyOn(unavailableDependencyPackage)
+                                                                    || r.AddOnParents.Contains(unavailableDependencyPackage)))
             {
-                if (release != unavailableDependencyPackage && !IsFailedOrCancelled(release))
+                if (IsFailedOrCancelled(release))
                 {
-                    release.Status = ReleaseInstallationStatus.Cancelled;
-                    release.StatusMessage = string.Format(Localization.DomainModel_DependencyError, unavailableDependencyPackage.Name);
+                    continue;
                 }
-                else if (release == unavailableDependencyPackage && !IsFailedOrCancelled(release))
+
+                release.Status = ReleaseInstallationStatus.Cancelled;
+                if (release != unavailableDependencyPackage)
                 {
-                    release.Status = ReleaseInstallationStatus.Cancelled;
+                    release.StatusMessage = string.Format(Localization.DomainModel_DependencyError, unavailableDependencyPackage.Name);
                 }
             }
         }
