@@ -294,4 +294,62 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
         Assert.True(imported.BinariesIncluded);
         Assert.Equal(new[] { Release(engine, "Sdk").Id }, imported.SdkIds);
     }
+
+    [Fact]
+    public async Task Install_DownloadsPiecesMissingFromCache_RefusesWrongHash()
+    {
+        var services = Services();
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(P("packages"), "en_US").Generate());
+        Directory.Move(P("packages"), P("server"));
+        services.Resolve<ICacheManager>().CacheLocation = P("cache");
+
+        int port = new Random().Next(20000, 60000);
+        var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/files/");
+        listener.Start();
+        var serving = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                var bytes = File.ReadAllBytes(P("server", Path.GetFileName(context.Request.Url.AbsolutePath)));
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        });
+
+        try
+        {
+            foreach (Piece piece in manifest.Releases.SelectMany(r => r.Pieces))
+            {
+                piece.Url = $"http://127.0.0.1:{port}/files/{piece.FileName}";
+            }
+            var toolPiece = (Piece)manifest.Releases.Single(r => r.Name == "Tool").Pieces[0];
+            toolPiece.SHA1 = new string('0', 40);
+
+            var session = services.CreateChildContainer();
+            session.RegisterInstance<IServerInfo>(new InternalServerInfo(new ServerConfiguration { Uri = new Uri($"http://127.0.0.1:{port}/"), AuthenticationMode = AuthenticationMode.ReferenceServerV1 }, new Credentials("user")));
+            var engine = session.Resolve<IInstallerEngine>(new Unity.Resolution.ParameterOverride("context", manifest.Join(services.Resolve<IRecorder>())));
+            var sdk = Release(engine, "Sdk");
+            var tool = Release(engine, "Tool");
+            engine.SetEnvironment(engine.CreateEnvironment("Env1", P("envs"), new[] { sdk })).ThrowIfFailure();
+            sdk.Family.ReleaseSelected = sdk;
+            tool.Family.ReleaseSelected = tool;
+            await engine.RunAsync();
+
+            Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
+            Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+            Assert.Contains(P("cache", sdk.Pieces[0].FileName), InstallerEngine.FilesDownloaded);
+            Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
+            Assert.False(File.Exists(P("cache", toolPiece.FileName)));
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
 }
