@@ -1,7 +1,5 @@
-using Cyletec.TORRALIX.Shared;
-using Cyletec.TORRALIX.Shared.Authentication;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -289,11 +287,11 @@ namespace Cyletec.Mugen
                     _applicationState.IsShuttingDown = true;
                     if (IsConnected)
                     {
-                        Application.Current.Shutdown(0);
+                        WpfHost.Shutdown(0);
                     }
                     else
                     {
-                        Application.Current.Shutdown(-1);
+                        WpfHost.Shutdown(-1);
                     }
                 }
             }

@@ -8,8 +8,7 @@ using System.Security.Permissions;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using Cyletec.NDI.App.Utilities;
-using Cyletec.NDI.App.Utilities.Resources;
+using Cyletec.NDI.Utilities.Resources;
 
 namespace Cyletec.Mugen
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Unity;
 using System.Linq;
-using Cyletec.Mugen.Models;
 
 namespace Cyletec.Mugen
 {
@@ -18,7 +17,11 @@ namespace Cyletec.Mugen
         None,
         Import,
         ExportFromExistingEnvironment,
-        ExportFromSelection
+        ExportFromSelection,
+        // Names other files use for the same modes.
+        Disabled = None,
+        Active = Import,
+        Force = Import
     }
 
     /// <summary>

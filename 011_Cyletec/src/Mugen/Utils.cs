@@ -13,7 +13,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
-using Cyletec.NDI.App.Utilities.Resources;
+using Cyletec.NDI.Utilities.Resources;
 using HtmlAgilityPack;
 using System.Web;
 using System.Runtime.InteropServices;
@@ -24,7 +24,7 @@ using System.Security;
 
 namespace Cyletec.Mugen
 {
-    public static class Utils
+    public static partial class Utils
     {
         #region Old Code
 
@@ -657,7 +657,7 @@ namespace Cyletec.Mugen
             {
                 // Plain string concatenation. The folder path must already be absolute for the
                 // \\?\ prefix to be valid.
-                return LongPathPrefix + NDIApplicationTempFolder;
+                return (Path.DirectorySeparatorChar == '\\' ? LongPathPrefix : string.Empty) + NDIApplicationTempFolder;
             }
         }
 
@@ -686,7 +686,7 @@ namespace Cyletec.Mugen
         {
             get
             {
-                return LongPathPrefix + NDIInstallationTrackingFolder;
+                return (Path.DirectorySeparatorChar == '\\' ? LongPathPrefix : string.Empty) + NDIInstallationTrackingFolder;
             }
         }
         public static string NDIInstallationTrackingEnvironmentFolder(Guid guid)

@@ -1,12 +1,11 @@
 using Newtonsoft.Json;
-using Cyletec.NDI.UI.PresenterModels;
 using System.Collections.Generic;
 using System.Linq;
 using System;
 
 namespace Cyletec.Mugen
 {
-    public class Dependency : IDependency
+    public class Dependency : IDependency, ICompatibility
     {
         /// <summary>
         /// Resolves the family from the first package reference only, and gives null when the

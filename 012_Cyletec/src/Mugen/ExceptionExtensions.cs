@@ -1,11 +1,10 @@
 using System;
 using System.Linq;
-using Cyletec.TORRALIX.Localization;
 using Cyletec.Zarf.v1;
 
 namespace Cyletec.Mugen
 {
-    public static class ExceptionExtensions
+    public static partial class ExceptionExtensions
     {
         /// <summary>
         /// Flattens aggregate and Zarf error trees into text with one message per line. When there
@@ -20,7 +19,7 @@ namespace Cyletec.Mugen
                 var message = string.Join(Environment.NewLine, aggregate.InnerExceptions.Select(e => e.GetMessage()));
                 if (aggregate.InnerExceptions.Count > 1)
                 {
-                    return $"{Errors.List}{Environment.NewLine}{Environment.NewLine}{message}";
+                    return $"{Localization.Errors_List}{Environment.NewLine}{Environment.NewLine}{message}";
                 }
 
                 return message;
@@ -32,7 +31,7 @@ namespace Cyletec.Mugen
 
                 if (exEx.ErrorTree.ErrorMessages.Count() > 1)
                 {
-                    return $"{Errors.List}{Environment.NewLine}{Environment.NewLine}{message}";
+                    return $"{Localization.Errors_List}{Environment.NewLine}{Environment.NewLine}{message}";
                 }
                 return message;
             }

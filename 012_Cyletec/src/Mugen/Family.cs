@@ -1,7 +1,6 @@
 using Cyletec.Mugen.Extensions;
-using Cyletec.Mugen.Temp;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Constants;
+using static Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities.Extensions;
 using Cyletec.NDI.Utilities.SemVer;
@@ -1517,7 +1516,7 @@ namespace Cyletec.Mugen
                 return Enumerable.Empty<IFamily>();
             }
 
-            var dependencies = package.AllDependenciesWithAddOnParentsByFamily.ToList().AsEnumerable();
+            IEnumerable<IFamily> dependencies = package.AllDependenciesWithAddOnParentsByFamily.ToList();
 
             // Add default parent for add-ons in this state
             if (package.Family.IsCurrentlySelectedSDK() && package.IsAddOn())

@@ -1,6 +1,5 @@
 using Cyletec.Mugen.Servers;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.Core.AddIns.Pin;
 using Cyletec.NDI.Infrastructure.IO;
 using Cyletec.NDI.Infrastructure.Servers;
 using System.Collections.Generic;
@@ -75,7 +74,7 @@ namespace Cyletec.Mugen
             container.RegisterType<IPinCreatorFactory, PinCreatorFactory>();
             // The array mapping makes IEnumerable<IPinCreator> resolve every named pin creator,
             // including "Default".
-            container.RegisterType<IEnumerable<IPinCreator>, IPinCreator[]>();
+            container.RegisterFactory<IEnumerable<IPinCreator>>(c => c.Resolve<IPinCreator[]>());
             // Unnamed registrations are not included in the array resolve, so pin creators need a
             // name.
             container.RegisterType<IPinCreator, DefaultPinCreator>("Default");

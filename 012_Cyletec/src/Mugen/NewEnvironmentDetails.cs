@@ -1,13 +1,10 @@
-using NDK = Cyletec.NDI.Common;
+using NDK = Cyletec.NDI.Common.Models;
 using NDM = Cyletec.NDI.Common.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Utilities.ManifestFile;
-using Cyletec.NDI.UI.Interfaces;
 
-using static Cyletec.NDI.Utilities.Utilities;
 
 namespace Cyletec.Mugen
 {

@@ -6,9 +6,8 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
-using Cyletec.Common;
 using Cyletec.Mugen.Serializers;
-using Cyletec.TORRALIX.Common.Models;
+using Cyletec.NDI.Common.Models;
 
 namespace Cyletec.Mugen
 {
@@ -76,7 +75,7 @@ namespace Cyletec.Mugen
         /// </summary>
         public void Read(Recorder recorder)
         {
-            TORRALIXSchemaUpdater.RecorderUpdate(_recorderFile);
+            NDISchemaUpdater.RecorderUpdate(_recorderFile);
             var xml = ReadRecorderData(_recorderFile);
             if (string.IsNullOrEmpty(xml))
             {
@@ -106,7 +105,7 @@ namespace Cyletec.Mugen
                         case "defaultenvironment":
                             // Keyed by platform, so a later defaultenvironment element for the
                             // same platform replaces an earlier one.
-                            _serializerFactory.ReadAndInvokeMethod<DefaultEnvironment>(reader, d => { recorder.DefaultEnvironments[d.PlatformId] = d; });
+                            _serializerFactory.ReadAndInvokeMethod<DefaultEnvironment>(reader, d => { ((MugenSet<DefaultEnvironment>)recorder.DefaultEnvironments)[d.PlatformId] = d; });
                             break;
                         default:
                             // Every other start element, including children of the elements above

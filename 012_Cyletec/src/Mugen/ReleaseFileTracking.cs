@@ -1,9 +1,7 @@
 using Cyletec.DevInterface.DirScanner;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.UI.Managers;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.Utilities.Downloads;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -11,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Unity;
-using Prism.Logging;
 using System.Security;
 
 
@@ -78,7 +75,7 @@ namespace Cyletec.Mugen
 
 		public static string GetTrackerFullFilePath(IEnvironmentInfo envInfo, IRelease release, string trackedFileName)
 		{
-			string relativeDir = Path.GetDirectoryName(trackedFileName.Replace("/", "\\").Replace("\\\\", "\\").Replace("{release-installdir}", release.InstallDirectory).Replace(envInfo.GetInstallationPath() + "\\", ""));
+			string relativeDir = Path.GetDirectoryName(trackedFileName.Replace("/", "\\").Replace("\\\\", "\\").Replace("{release-installdir}", release.InstallDirectory).Replace(envInfo.GetInstallationPath().Replace("/", "\\") + "\\", ""));
 			if (relativeDir.Equals(".\\"))
 			{
 				relativeDir = relativeDir + "\\" + release.Id.ToString();

@@ -3,14 +3,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
-using Cyletec.NDI.App.Utilities.Extensions;
 
 namespace Cyletec.NDI.Connectivity
 {
     /// <summary>
     /// Represents the helper class to <see cref="IServerInfo"/> instances.
     /// </summary>
-    public static class ServerInfoExtensions
+    public static partial class ServerInfoExtensions
     {
         /// <summary>
         /// Represents the HTTP header name of schema version.

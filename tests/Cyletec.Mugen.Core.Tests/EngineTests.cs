@@ -1,0 +1,355 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyletec.DevInterface.DirScanner;
+using Cyletec.Mugen;
+using Cyletec.NDI.Infrastructure.IO;
+using Cyletec.NDI.Infrastructure.Startup;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
+using Cyletec.Zarf;
+using Newtonsoft.Json.Linq;
+using Prism.Events;
+using Unity;
+using Unity.Lifetime;
+using Xunit;
+
+/// <summary>
+/// The engine jobs through the container the program builds (InstallerModule on the base services),
+/// with the NDI data folder (recorder, tracking, zarf copies) in a temp folder.
+/// </summary>
+public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
+{
+    /// <summary>
+    /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
+    /// Mono reads it from XDG_DATA_HOME.
+    /// </summary>
+    public class DataFolder : IDisposable
+    {
+        public static readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mugen-core-tests-" + Guid.NewGuid().ToString("N"));
+
+        static DataFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Path, true); } catch (IOException) { }
+        }
+    }
+
+    readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mugen-engine-" + Guid.NewGuid().ToString("N"))).FullName;
+    public void Dispose() => Directory.Delete(root, true);
+
+    public EngineTests()
+    {
+        // Each test starts with no recorder, tracking or zarf copies.
+        string ndi = Path.Combine(DataFolder.Path, "Cyletec", "NDI");
+        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
+        {
+            Directory.Delete(folder, true);
+        }
+        File.Delete(Path.Combine(ndi, "recorder.xml"));
+    }
+
+    string P(params string[] parts) => Path.Combine(new[] { root }.Concat(parts).ToArray());
+
+    class Dispatcher : IMessageDispatcher
+    {
+        public readonly List<string> Shown = new List<string>();
+        public Task<PopupResult> Show(string title, string message, PopupButtons buttons, PopupIcon icon, int id = 0) { Shown.Add(message); return Task.FromResult(PopupResult.OK); }
+        public Task<PopupResult> ShowError(string message, int id = 0) => Show(null, message, PopupButtons.OK, PopupIcon.Error);
+        public Task<PopupResult> ShowError(Exception ex, int id = 0) => Show(null, ex.Message, PopupButtons.OK, PopupIcon.Error);
+        public Task<PopupResult> ShowMessageWithSubMessages(string title, string message, IEnumerable<MessageWithSubMessagesPopup.SubMessage> subMessages, PopupButtons buttons, PopupIcon icon) => Show(title, message, buttons, icon);
+        public Task<PopupResult> ShowMessageWithSubMessages(string title, string message, IEnumerable<MessageWithSubMessagesPopup.SubMessage> subMessages, IEnumerable<PopupButton> buttons, PopupIcon icon) => Show(title, message, PopupButtons.OK, icon);
+        public Task<string> GetDirectoryAsync() => Task.FromResult<string>(null);
+        public void Log(string message) { }
+        public void RegisterInterceptor(int id, Func<string, PopupResult> action) { }
+    }
+
+    static IUnityContainer Services()
+    {
+        var c = new UnityContainer();
+        c.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
+        c.RegisterType<ISpecialFolders, SpecialFolders>();
+        c.RegisterType<IFileSystem, FileSystem>();
+        c.UseSettings();
+        c.RegisterType<TabMaker>(new ContainerControlledLifetimeManager());
+        c.RegisterType<INDIComponentManager, NDIComponentManager>(new ContainerControlledLifetimeManager());
+        c.RegisterType<IApplicationContext, ApplicationContext>(new ContainerControlledLifetimeManager());
+        c.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
+        c.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
+        c.RegisterInstance<IMessageDispatcher>(new Dispatcher());
+        new InstallerModule(c);
+        return c;
+    }
+
+    /// <summary>
+    /// A package whose install copies deploy-bin into its install directory and whose uninstall
+    /// removes the copied (tracked) files.
+    /// </summary>
+    string Package(string name, string version, string installDir, string payload, string compatibleWith = null)
+    {
+        string dir = P(name + "-" + version);
+        Series1Zarf.CreateNewZarfOutlineOnFileSystem(dir);
+        File.Delete(Path.Combine(dir, "deploy-bin", "replace_me.txt"));
+        File.WriteAllText(Path.Combine(dir, "deploy-bin", "tool.txt"), payload);
+
+        string meta = Path.Combine(dir, "ndi-metadata.json");
+        var jm = JObject.Parse(File.ReadAllText(meta));
+        jm["about"]["family"]["key"] = name;
+        jm["about"]["family"]["department"] = "Tests";
+        jm["about"]["release"]["version"] = version;
+        jm["about"]["release"]["name"] = new JObject { ["en"] = name };
+        if (compatibleWith != null)
+        {
+            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
+        }
+        if (compatibleWith != null)
+        {
+            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
+        }
+        File.WriteAllText(meta, jm.ToString());
+
+        string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
+        var ji = JObject.Parse(File.ReadAllText(insns));
+        ji["installDirectory"] = installDir;
+        ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }]");
+        ji["install"]["postInstallText"] = new JObject { ["en"] = name + " is ready" };
+        ji["uninstall"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'uninstallCopiedFiles', 'cmdArgs': [] }]");
+        File.WriteAllText(insns, ji.ToString());
+
+        string rollback = Path.Combine(dir, "deploy-logic", "ndi-rollback.json");
+        var jr = JObject.Parse(File.ReadAllText(rollback));
+        jr["sigUnchanged"] = new JArray(new JObject
+        {
+            ["filename"] = "{release-installdir}/tool.txt",
+            ["signature"] = new FileRecord(Path.Combine(dir, "deploy-bin", "tool.txt")).CalculatedSignature
+        });
+        File.WriteAllText(rollback, jr.ToString());
+
+        string zarf = P("packages", name + "-" + version + ".zarf");
+        Directory.CreateDirectory(P("packages"));
+        Series1Zarf.CreateNewZarfFromExistingDirectory(zarf, dir, false);
+        return zarf;
+    }
+
+    [Fact]
+    public async Task InstallZarf_InstallsLocalPackageIntoFolder()
+    {
+        var services = Services();
+        var engine = services.Resolve<ISessionManager>().Disconnected.CreateInstallerEngine();
+        var messages = new List<string>();
+
+        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), new Progress<string>(messages.Add), null);
+
+        Assert.Equal("payload", File.ReadAllText(P("target", "Tool", "tool.txt")));
+    }
+
+    /// <summary>
+    /// An engine as an Offline session builds it: the manifest generated from the packages in the
+    /// cache, joined with the recorder; no server to download from.
+    /// </summary>
+    static IInstallerEngine OfflineEngine(IUnityContainer services, Guid? environmentId = null)
+    {
+        string cache = services.Resolve<ICacheManager>().CacheLocation;
+        var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(cache, "en_US").Generate());
+        var engine = services.Resolve<ISessionManager>().Disconnected.Get<IInstallerEngine>(
+            new KeyValuePair<string, object>("context", manifest.Join(services.Resolve<IRecorder>())));
+        if (environmentId.HasValue)
+        {
+            engine.SetEnvironment(engine.ActiveContext.Environments[environmentId.Value]).ThrowIfFailure();
+        }
+        return engine;
+    }
+
+    IRelease Release(IInstallerEngine engine, string name, string version = "1.0.0") =>
+        engine.ActiveContext.Releases.Single(r => r.Name == name && r.Version == version);
+
+    /// <summary>
+    /// A new environment with the SDK and the tool, installed from the cache.
+    /// </summary>
+    async Task<Guid> InstallSdkAndTool(IUnityContainer services)
+    {
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+
+        var engine = OfflineEngine(services);
+        var sdk = Release(engine, "Sdk");
+        var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
+        engine.SetEnvironment(env).ThrowIfFailure();
+        sdk.Family.ReleaseSelected = sdk;
+        Release(engine, "Tool").Family.ReleaseSelected = Release(engine, "Tool");
+        Assert.Equal(new[] { "Sdk", "Tool" }, engine.InstallationSequence.Select(r => r.Name));
+
+        await engine.RunAsync();
+
+        Assert.All(engine.InstallationSequence, r => Assert.Equal(ReleaseInstallationStatus.Completed, r.Status));
+        Assert.False(engine.IsRecoveryPossible());
+        return env.Id;
+    }
+
+    string Installed(string file) => File.Exists(P("envs", "Env1", "Tool", file)) ? File.ReadAllText(P("envs", "Env1", "Tool", file)) : null;
+
+    [Fact]
+    public async Task Install_ThenUninstall_FromCacheIntoNewEnvironment()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        var toolId = Release(OfflineEngine(services), "Tool").Id;
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Contains(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
+        Assert.True(File.Exists(P("envs", "Env1", "NDIContentIndex.xml")));
+        Assert.Contains("Tool is ready", ((Dispatcher)services.Resolve<IMessageDispatcher>()).Shown);
+
+        var engine = OfflineEngine(services, envId);
+        engine.ActiveContext.Families.Single(f => f.Name == "Tool").Action = InstallerAction.Uninstall;
+        await engine.RunAsync();
+
+        Assert.Null(Installed("tool.txt"));
+        Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+        Assert.DoesNotContain(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
+    }
+
+    [Fact]
+    public async Task Update_ThenRollback_RestoresPreviousFiles()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        Package("Tool", "2.0.0", "Tool", "tool 2", "Sdk");
+
+        var engine = OfflineEngine(services, envId);
+        var tool2 = Release(engine, "Tool", "2.0.0");
+        tool2.Family.ReleaseSelected = tool2;
+        await engine.RunAsync();
+
+        Assert.Equal(ReleaseInstallationStatus.Completed, tool2.Status);
+        Assert.Equal("tool 2", Installed("tool.txt"));
+
+        engine = OfflineEngine(services, envId);
+        var family = engine.ActiveContext.Families.Single(f => f.Name == "Tool");
+        Assert.Equal("1.0.0", family.RollbackRelease.Version);
+        family.Action = InstallerAction.Rollback;
+        await engine.RunAsync();
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Equal("1.0.0", OfflineEngine(services, envId).ActiveContext.Families.Single(f => f.Name == "Tool").VersionInstalled);
+    }
+
+    [Fact]
+    public async Task Install_PieceMissingOffline_FailsItsDownload_ThenRecoveryRetriesIt()
+    {
+        var services = Services();
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        string toolZarf = Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        var engine = OfflineEngine(services);
+        File.Move(toolZarf, P("tool.zarf"));
+
+        var sdk = Release(engine, "Sdk");
+        var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
+        engine.SetEnvironment(env).ThrowIfFailure();
+        sdk.Family.ReleaseSelected = sdk;
+        var tool = Release(engine, "Tool");
+        tool.Family.ReleaseSelected = tool;
+        Assert.False(engine.IsInstallationInCache());
+        await engine.RunAsync();
+
+        Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
+        Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
+        Assert.Null(Installed("tool.txt"));
+        Assert.True(engine.IsRecoveryPossible());
+
+        File.Move(P("tool.zarf"), toolZarf);
+        var retry = OfflineEngine(services, env.Id);
+        Assert.Equal(InstallationRecoveryState.PendingInstall, retry.TrySetRecovery(out _));
+        Assert.Equal(new[] { "Tool" }, retry.InstallationSequence.Select(r => r.Name));
+        await retry.RunAsync();
+
+        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.False(retry.IsRecoveryPossible());
+    }
+
+    [Fact]
+    public async Task ExportEnvironment_ThenLoadItsMetadata()
+    {
+        var services = Services();
+        var envId = await InstallSdkAndTool(services);
+        var engine = OfflineEngine(services, envId);
+
+        await engine.ExportEnvironmentAsync(new UserDefinedEnvironmentExportConfiguration { Filename = P("env1.megazarf"), CreatedBy = "tests", AllowNameOverride = true }, null, default);
+        var imported = await OfflineEngine(services).LoadEnvironmentDistributionMetadataAsync(new UserDefinedEnviromentImportConfiguration { Filename = P("env1.megazarf") }, null, default);
+
+        Assert.Equal(new[] { "Sdk", "Tool" }, imported.Manifest.Releases.Select(r => r.Name).OrderBy(n => n));
+        Assert.Equal(2, imported.ReleaseFilenames.Count);
+        Assert.Equal("Env1", imported.EnvironmentName);
+        Assert.True(imported.AllowNameOverride);
+        Assert.False(imported.AllowLocationOverride);
+        Assert.True(imported.BinariesIncluded);
+        Assert.Equal(new[] { Release(engine, "Sdk").Id }, imported.SdkIds);
+    }
+
+    [Fact]
+    public async Task Install_DownloadsPiecesMissingFromCache_RefusesWrongHash()
+    {
+        var services = Services();
+        services.Resolve<ICacheManager>().CacheLocation = P("packages");
+        Package("Sdk", "1.0.0", "Sdk", "sdk");
+        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(P("packages"), "en_US").Generate());
+        Directory.Move(P("packages"), P("server"));
+        services.Resolve<ICacheManager>().CacheLocation = P("cache");
+
+        int port = new Random().Next(20000, 60000);
+        var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/files/");
+        listener.Start();
+        var serving = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                var bytes = File.ReadAllBytes(P("server", Path.GetFileName(context.Request.Url.AbsolutePath)));
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        });
+
+        try
+        {
+            foreach (Piece piece in manifest.Releases.SelectMany(r => r.Pieces))
+            {
+                piece.Url = $"http://127.0.0.1:{port}/files/{piece.FileName}";
+            }
+            var toolPiece = (Piece)manifest.Releases.Single(r => r.Name == "Tool").Pieces[0];
+            toolPiece.SHA1 = new string('0', 40);
+
+            var session = services.CreateChildContainer();
+            session.RegisterInstance<IServerInfo>(new InternalServerInfo(new ServerConfiguration { Uri = new Uri($"http://127.0.0.1:{port}/"), AuthenticationMode = AuthenticationMode.ReferenceServerV1 }, new Credentials("user")));
+            var engine = session.Resolve<IInstallerEngine>(new Unity.Resolution.ParameterOverride("context", manifest.Join(services.Resolve<IRecorder>())));
+            var sdk = Release(engine, "Sdk");
+            var tool = Release(engine, "Tool");
+            engine.SetEnvironment(engine.CreateEnvironment("Env1", P("envs"), new[] { sdk })).ThrowIfFailure();
+            sdk.Family.ReleaseSelected = sdk;
+            tool.Family.ReleaseSelected = tool;
+            await engine.RunAsync();
+
+            Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
+            Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+            Assert.Contains(P("cache", sdk.Pieces[0].FileName), InstallerEngine.FilesDownloaded);
+            Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
+            Assert.False(File.Exists(P("cache", toolPiece.FileName)));
+        }
+        finally
+        {
+            listener.Stop();
+        }
+    }
+}
