@@ -15,6 +15,6 @@ namespace Cyletec.NDI.Utilities
         // Names other files use for the same flags.
         AllPermissions = All,
         ForceDiag = LocalManifest,
-        RedCross = LocalManifest
+        RedCross = None
     }
 }
