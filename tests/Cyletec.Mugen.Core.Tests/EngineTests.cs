@@ -71,6 +71,11 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
         public void RegisterInterceptor(int id, Func<string, PopupResult> action) { }
     }
 
+    class Messages : List<string>, IProgress<string>
+    {
+        public void Report(string value) => Add(value);
+    }
+
     static IUnityContainer Services()
     {
         var c = new UnityContainer();
@@ -143,11 +148,12 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
     {
         var services = Services();
         var engine = services.Resolve<ISessionManager>().Disconnected.CreateInstallerEngine();
-        var messages = new List<string>();
+        var messages = new Messages();
 
-        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), new Progress<string>(messages.Add), null);
+        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), messages, null);
 
         Assert.Equal("payload", File.ReadAllText(P("target", "Tool", "tool.txt")));
+        Assert.Contains("Tool is ready", messages);
     }
 
     /// <summary>

@@ -1011,10 +1011,12 @@ namespace Cyletec.Mugen
             progressPercent?.Report(30);
             await installer.InstallAsync(release, CancellationToken.None);
             progressPercent?.Report(80);
+            // Read before the post-install step, which removes the extracted package.
+            var instructions = await installer.GetPostInstallReleaseInstructionsAsync(release);
             await installer.PostInstallAsync(release, CancellationToken.None);
             progressPercent?.Report(100);
 
-            foreach (var text in await installer.GetPostInstallReleaseInstructionsAsync(release))
+            foreach (var text in instructions)
             {
                 progressMessage?.Report(text);
             }

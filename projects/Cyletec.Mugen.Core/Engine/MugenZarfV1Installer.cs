@@ -77,6 +77,10 @@ namespace Cyletec.Mugen
 
                 string bin = Path.Combine(folder, DeployBinFolder);
                 Directory.CreateDirectory(bin);
+                // The commands' temp folder ({fulldir-temp}, cleanTempDir) is a scratch folder
+                // beside the copy, so that cleaning it leaves the copy in place.
+                string temp = Path.Combine(folder, "temp");
+                Directory.CreateDirectory(temp);
 
                 string rollbackFile = Path.Combine(logic, RollbackFileName);
                 zarfs.Add(new ZarfPackage
@@ -88,7 +92,7 @@ namespace Cyletec.Mugen
                         : new Zarf1NdiRollback(),
                     ExtractionInfo = new ExtractionInfo
                     {
-                        ExtractionFolder = folder,
+                        ExtractionFolder = temp,
                         Locations = new Dictionary<ZarfContentFolderId, string>
                         {
                             { ZarfContentFolderId.DeployBin, bin },
