@@ -1,8 +1,3 @@
-using CP0004_ACMvm;
-using Microsoft.Practices.Unity;
-using Cyletec.NDI.Localization;
-using Cyletec.NDI.Logger;
-using Cyletec.NDI.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;

@@ -26,7 +26,13 @@ namespace Cyletec.Mugen
         Dependency = 2,
         Reinstall = 3,
         Uninstall = 4,
-        Rollback = 5
+        Rollback = 5,
+        // Names of the 007 converters (IA_ prefix).
+        IA_NoAction = 0,
+        IA_Update = 1,
+        IA_Dependency = 2,
+        IA_Reinstall = 3,
+        IA_Uninstall = 4
     }
 
     /// <summary>
@@ -61,7 +67,9 @@ namespace Cyletec.Mugen
         ReleaseCompatibleWithItself = 3,
         ParentIsOverridden = 4,
         Unity = 5,
-        Bezel = 6
+        Bezel = 6,
+        // Name of the 007 converters: an incompatible version is already installed elsewhere, so the upgrade is overridden.
+        OR_CompatibilityUpgrade = 2
     }
 
     /// <summary>

@@ -36,7 +36,7 @@ namespace Cyletec.Mugen.Views
                 CommonOpenFileDialog directoryDialog = new CommonOpenFileDialog();
                 string initialDirectory = comboBoxNewEnvInstallLocation.Text;
                 // An empty or non-existent typed path leaves the dialog's initial folder unset.
-                if (!string.IsNullOrEmpty(initialDirectory) && NDIInstallerLibrary.FileSystemUtils.DirectoryExists(initialDirectory))
+                if (!string.IsNullOrEmpty(initialDirectory) && FileSystemUtils.DirectoryExists(initialDirectory))
                 {
                     directoryDialog.InitialDirectory = initialDirectory;
                 }

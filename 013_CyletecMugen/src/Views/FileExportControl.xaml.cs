@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Localization.Properties;
 
 namespace Cyletec.Mugen.Views
 {

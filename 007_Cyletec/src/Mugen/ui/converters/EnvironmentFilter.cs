@@ -11,7 +11,7 @@ namespace Cyletec.Mugen.ui.converters
         {
             // The cast requires the concrete Release type; any other IRelease throws
             // InvalidCastException.
-            return ((Release)release).Manifest.Environments
+            return ((Release)release).Context.Environments
                 .Where(environment => environment.InstalledReleases != null && environment.InstalledReleases.Any(r =>
                     r != null
                     && release.Family != null

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Data;
 using Cyletec.Mugen.Extensions;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.InstallerModel;
 
 namespace Cyletec.Mugen.ui.converters
 {

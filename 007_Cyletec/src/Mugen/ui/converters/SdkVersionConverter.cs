@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.InstallerModel;
 
 namespace Cyletec.Mugen.ui.converters
 {

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
-using Cyletec.NDI.InstallerModel;
 
 namespace Cyletec.Mugen.ui.converters
 {

@@ -1,4 +1,5 @@
-using Cyletec.Dordelix.Extensions;
+using Cyletec.Mugen;
+using Cyletec.Mugen.Extensions;
 using System;
 using System.Globalization;
 using System.Linq;
