@@ -6,11 +6,9 @@ namespace Cyletec.Mugen
 {
     public partial class MultipleProgressCompleteView : UserControl
     {
-        /// <summary>
-        /// Does no setup of its own beyond what the base UserControl constructor does.
-        /// </summary>
         public MultipleProgressCompleteView()
         {
+            InitializeComponent();
         }
     }
 }
