@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Security.Cryptography;
-using Cyletec.NDI.Services.CredentialProvider;
 using Microsoft.Win32;
 using System.IO;
 
@@ -17,11 +16,7 @@ using Newtonsoft.Json;
 using Prism.Events;
 using Unity;
 
-using Cyletec.NDI.Installer.Contracts.Packages;
 using Cyletec.NDI.UI.Dialogs;
-using Cyletec.NDI.Utilities.Network;
-using Cyletec.NDI.Services.Version;
-using static Cyletec.NDI.Utilities.CommandLineParsingUtilities;
 
 namespace Cyletec.Mugen
 {
@@ -243,7 +238,7 @@ namespace Cyletec.Mugen
 				return;
 			}
 
-			var result = await _services.Resolve<IPopupManager>().Show(Localization.InstallerViewModel_UpdateRequiredTitle,
+			var result = await _services.Resolve<IPopupManager>().ShowMessage(Localization.InstallerViewModel_UpdateRequiredTitle,
 			Localization.InstallerViewModel_ClientUnsuported, PopupButtons.OkCancel);
 
 			// Declining the required update signs the user out, since the client cannot continue
@@ -262,7 +257,7 @@ namespace Cyletec.Mugen
 
 		void ShutDownAppState()
 		{
-			_services.Dispose();
+			_services?.Dispose();
 		}
 
 		private void RunApplication()
@@ -276,6 +271,7 @@ namespace Cyletec.Mugen
 			if (restartAfterUpdate)
 			{
 				// Self update indicated we should restart.
+				Shutdown(0);
 				return;
 			}
 

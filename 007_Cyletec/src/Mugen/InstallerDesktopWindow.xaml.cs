@@ -12,7 +12,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
-using Unity.Attributes;
+using Unity;
 
 namespace Cyletec.Mugen
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using Cyletec.NDI.Utilities.Network;
 using System;
 using System.Collections.Generic;
 using System.IO;
