@@ -4,14 +4,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-namespace Cyletec.Dordelix
+namespace Cyletec.Mugen.Views
 {
     /// <summary>
     /// Interaction logic for SelectEnvironmentControl.xaml
     /// </summary>
-    public partial class SelectEnvironmentControl : UserControl
+    public partial class EnvironmentDashboardView : UserControl
     {
-        public SelectEnvironmentControl()
+        public EnvironmentDashboardView()
         {
             this.InitializeComponent();
             this.Loaded += this.SelectEnvironmentControl_Loaded;
