@@ -1,12 +1,18 @@
 using System.IO;
 using System.Reflection;
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Cyletec.Mugen;
 using Cyletec.NDI.Core.AddIns.Dashboard;
 using Cyletec.NDI.UI.Pinning;
 using Cyletec.NDI.Connectivity;
-using Cyletec.Zarf.v1.Command;
+using static Cyletec.Zarf.v1.Command;
+using Cyletec.NDI.Infrastructure.IO;
+using Cyletec.NDI.Infrastructure.Startup;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
+using Prism.Events;
 
 namespace Cyletec.NDI.Runtime
 {
@@ -17,30 +23,48 @@ namespace Cyletec.NDI.Runtime
         public static string ConfigPath => Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), GlobalConfigurationFile);
 
         /// <summary>
-        /// Builds a fresh container on every call and points the static hooks below at it, so
-        /// calling this again replaces the container those hooks use.
+        /// The desktop program's container (007 App): the services of both front ends with the WPF
+        /// cursor, plus the view models of the GUI (compiled where NDI_GUI is defined).
         /// </summary>
         public static IUnityContainer ConfigureUnity()
         {
-            IUnityContainer container = new UnityContainer(); 
+            IUnityContainer container = ConfigureUnity(null, new MouseService());
+#if NDI_GUI
+            container.RegisterType<IPinService, PinService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IPinLauncherFactory, PinLauncherFactory>();
+            container.RegisterType<MainWindowViewModel>();
+            container.RegisterType<AboutViewModel>();
+            container.RegisterType<DiagnosticsViewModel>();
+            container.RegisterType<StateMachineViewModel>();
+            container.RegisterType<EnvironmentInfoViewModel>();
+            container.RegisterType<FavoritesViewModel>();
+            container.RegisterType<HardwareFavoritePopup>();
+            container.RegisterType<IObjectCreator, ObjectCreator>();
+#endif
+            return container;
+        }
 
-            // Settings must exist before line 48 registers them as IMugenSettings; an empty
-            // settings dictionary is used when none were loaded.
-            if(UIApplicationState.Instance.Settings == null)
-            {
-                UIApplicationState.Instance.Settings = new MugenSettings(new Dictionary<string, string>());
-            }
+        /// <summary>
+        /// The services both front ends resolve, none bound to WPF (the command line calls this with
+        /// MouseService.None): registered into <paramref name="container"/>, or a fresh container
+        /// when it is null. The modules come after, through UseModules.
+        /// </summary>
+        public static IUnityContainer ConfigureUnity(IUnityContainer container, IMouseService mouseService)
+        {
+            container = container ?? new UnityContainer();
+            container.RegisterInstance(mouseService);
+            container.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ISpecialFolders, SpecialFolders>();
+            container.RegisterType<IFileSystem, FileSystem>();
 
-            // The parser and service locator get the container before any registration, so they
-            // resolve against whatever is registered by the time they are used.
-            MugenXmlDataParser.Unity = container;
-            ServiceLocator.Initialize(container);
+            // IMugenSettings from settings.json in the application data folder.
+            container.UseSettings();
 
             // Add-ins
-            container.RegisterType<IEnumerable<Cyletec.Mugen.Serializers.IAddInSerializer<IEnvironmentInfo>>, Cyletec.Mugen.Serializers.IAddInSerializer<IEnvironmentInfo>[]>();
+            container.RegisterFactory<IEnumerable<Cyletec.Mugen.Serializers.IAddInSerializer<IEnvironmentInfo>>>(c => c.Resolve<Cyletec.Mugen.Serializers.IAddInSerializer<IEnvironmentInfo>[]>());
             // Mapping the enumerable to an array makes Unity resolve every named registration,
             // such as "DashboardSerializer", instead of failing on the interface.
-            container.RegisterType<IEnumerable<Cyletec.Mugen.Serializers.IAddInSerializer<IRelease>>, Cyletec.Mugen.Serializers.IAddInSerializer<IRelease>[]>();
+            container.RegisterFactory<IEnumerable<Cyletec.Mugen.Serializers.IAddInSerializer<IRelease>>>(c => c.Resolve<Cyletec.Mugen.Serializers.IAddInSerializer<IRelease>[]>());
             container.RegisterType<Cyletec.Mugen.Serializers.IAddInSerializer<IRelease>, Cyletec.NDI.Core.AddIns.Dashboard.DashboardSerializer>("DashboardSerializer");
             container.RegisterType<IDashboardService, DashboardService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IDashboardLauncherFactory, DashboardLauncherFactory>();
@@ -50,57 +74,44 @@ namespace Cyletec.NDI.Runtime
             container.RegisterType<IDashboardLauncher, DefaultDashboardLauncher>(HandlerKind.SystemUpdate.ToString());
             container.RegisterType<IDashboardLauncher, DefaultDashboardLauncher>(HandlerKind.SystemContent.ToString());
 
-            // The same state object is registered under its class and both interfaces, so every
-            // resolution shares one instance.
-            container.RegisterInstance(UIApplicationState.Instance);
-            container.RegisterInstance(UIApplicationState.Instance as IUIApplicationState);
-            container.RegisterInstance(UIApplicationState.Instance as IApplicationState);
-            container.RegisterInstance<IMugenSettings>(UIApplicationState.Instance.Settings);
+            // One application context (and the module list it reports) for every resolution.
+            container.RegisterType<TabMaker>(new ContainerControlledLifetimeManager());
+            container.RegisterType<INDIComponentManager, NDIComponentManager>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IApplicationContext, ApplicationContext>(new ContainerControlledLifetimeManager());
 
-            container.RegisterType<IPinService, PinService>(new ContainerControlledLifetimeManager());
-            container.RegisterType<IPinLauncherFactory, PinLauncherFactory>();
             container.RegisterType<IPinLauncher, DashboardItemPinLauncher>("DashboardItem");
 
             container.RegisterType<IACManager, ACManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IManifestParser, ManifestParser>();
-            container.RegisterInstance<IRecorder>(new Recorder());
             container.RegisterType<IRecorderService, RecorderService>();
             container.RegisterType<IInstallerEngine, InstallerEngine>();
             container.RegisterType<IEnvironmentService, EnvironmentService>();
-            container.RegisterType<IEnumerable<IDiagnostics>, IDiagnostics[]>();
+            container.RegisterFactory<IEnumerable<IDiagnostics>>(c => c.Resolve<IDiagnostics[]>());
             container.RegisterType<IViewModelFactory, ViewModelFactory>();
-            container.RegisterType<MainWindowViewModel>();
-            container.RegisterType<AboutViewModel>();
-            container.RegisterType<DiagnosticsViewModel>();
-            container.RegisterType<StateMachineViewModel>();
-            container.RegisterType<EnvironmentInfoViewModel>();
-            container.RegisterType<FavoritesViewModel>();
-            container.RegisterType<HardwareFavoritePopup>();
-            container.RegisterType<IObjectCreator, ObjectCreator>();
             // Hierarchical lifetime gives each child container its own manifest service instead of
             // one shared instance.
             container.RegisterType<IManifestService, ManifestService>(new HierarchicalLifetimeManager());
             container.RegisterType<ISession, Session>();
             container.RegisterType<ISessionFactory, SessionFactory>();
+            container.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IPopupManager, PopupManager>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IAuthenticationService, Authentication>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
 
             container.RegisterType<IDownloader, Downloader>();
 
             container.RegisterType<ICleanupServiceTask, RecorderCleanup>("recorderCleanup");
             container.RegisterType<ICleanupServiceTask, CacheCleanup>("cacheCleanup");
             // Resolving the cleanup service collects every named cleanup task registered above.
-            container.RegisterType<IEnumerable<ICleanupServiceTask>, ICleanupServiceTask[]>();
+            container.RegisterFactory<IEnumerable<ICleanupServiceTask>>(c => c.Resolve<ICleanupServiceTask[]>());
             container.RegisterType<ICleanupService, CleanupService>();
 
             // Install to Unity.
             var configurationService = new ConfigurationService(ConfigPath);
             container.RegisterInstance<IConfigurationService>(configurationService);
 
-            // Tab Maker Setup
-            TabMaker.Singleton.Container = container;
-            TabMaker.Singleton.ImportModules();
-            TabMaker.Singleton.InitializeModules();
-            var manager = new NDIComponentManager(TabMaker.Singleton.Modules);
-            container.RegisterInstance<INDIComponentManager>(manager);
+            // The server list (and cache settings) of the configuration file.
+            ConfigurationHelpers.ReadAndSetConfiguration(container.Resolve<IApplicationContext>());
 
             return container;
         }

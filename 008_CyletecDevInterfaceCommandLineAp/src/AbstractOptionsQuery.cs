@@ -1,7 +1,6 @@
 using Cyletec.DevInterface.CommandlineParser;
 using Cyletec.Mugen;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.NDI.Utilities;
 using System;
 using System.Collections;

@@ -19,7 +19,7 @@ namespace Cyletec.DevInterface.CommandLineApp
             // Only families with an action set count, and only releases that have EULA text and
             // are not yet installed anywhere in the matching global or local scope. The cast
             // assumes every selected release also implements the common IRelease.
-            List<IRelease> toAcceptEULA = ie.ActiveContext.Families.Where((IFamily f) => f.Action != ProductAction.NotSet).Select((IFamily f) => f.ReleaseSelected).Where((IRelease r) => !String.IsNullOrEmpty(r.EULA)).Where((IRelease r) => !recorder.IsInstalledAnywhere(r.Id, ((Cyletec.NDI.Common.Models.IRelease)r).IsGlobal)).ToList();
+            List<IRelease> toAcceptEULA = ie.ActiveContext.Families.Where((IFamily f) => f.Action != InstallerAction.NoAction).Select((IFamily f) => f.ReleaseSelected).Where((IRelease r) => !String.IsNullOrEmpty(r.EULA)).Where((IRelease r) => !recorder.IsInstalledAnywhere(r.Id, ((Cyletec.NDI.Common.Models.IRelease)r).IsGlobal)).ToList();
             if (toAcceptEULA.Any())
             {
                 // Without auto-accept, one pending release is enough to refuse the whole run; a
@@ -71,7 +71,7 @@ namespace Cyletec.DevInterface.CommandLineApp
                     // an action; Except leaves out families already in the list. The merged list
                     // is not passed on afterwards.
                     List<IFamily> selected_families = available_releases.Select(r => r.Family).ToList();
-                    var other_families = ie.ActiveContext.Families.Where(fam => fam.Action != ProductAction.NotSet).Except(selected_families);
+                    var other_families = ie.ActiveContext.Families.Where(fam => fam.Action != InstallerAction.NoAction).Except(selected_families);
                     selected_families.AddRange(other_families);
                 }
 

@@ -7,7 +7,7 @@ namespace Cyletec.DevInterface.CommandLineApp
     static public class CommandOutputExtensions
     {
         /// <summary>
-        /// True if any output has at least one Error-severity report. An empty sequence gives
+        /// True if any output has at least one report of Error severity or above. An empty sequence gives
         /// false.
         /// </summary>
         static public bool HasErrors(this IEnumerable<CommandOutput> results)
@@ -17,8 +17,9 @@ namespace Cyletec.DevInterface.CommandLineApp
 
         static public bool HasErrors(this CommandOutput output)
         {
-            // Warnings and other severities do not count as errors.
-            return output.Reports.Any(r => r.Severity == ProblemSeverity.Error);
+            // Error and the severities after it (Failure, CommandLineUserError, FATAL_UNRECOVERABLE)
+            // count; warnings and lower do not.
+            return output.Reports.Any(r => r.Severity >= ProblemSeverity.Error);
         }
 
     }

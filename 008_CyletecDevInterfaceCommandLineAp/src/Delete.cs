@@ -3,7 +3,7 @@ using System.Linq;
 using Cyletec.DevInterface.CommandlineParser;
 using Cyletec.Mugen;
 using Cyletec.NDI.App.CommandLine;
-using Cyletec.NDI.App.Utilities.Extensions;
+using Cyletec.NDI.Utilities.Extensions;
 using Unity;
 using static Cyletec.Mugen.EnvironmentInfoExtensions;
 

@@ -1,5 +1,6 @@
 using Cyletec.DevInterface.CommandlineParser;
 using Cyletec.NDI.App.CommandLine;
+using Cyletec.Mugen;
 
 namespace Cyletec.DevInterface.CommandLineApp
 {

@@ -92,9 +92,11 @@ namespace Cyletec.DevInterface.CommandLineApp
             var appAssemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach(var appAssembly in appAssemblies)
             {   
-                // GetTypes throws ReflectionTypeLoadException when any type in an assembly fails
-                // to load, which aborts startup.
-                var appTypes = appAssembly.GetTypes();
+                // A type that cannot load (one bound to WPF, under Mono) is skipped with its
+                // ReflectionTypeLoadException; the types that loaded are still scanned.
+                Type[] appTypes;
+                try { appTypes = appAssembly.GetTypes(); }
+                catch (ReflectionTypeLoadException ex) { appTypes = ex.Types.Where(t => t != null).ToArray(); }
                 // The match is case-sensitive and on the prefix only, for example "qsrcStores" or
                 // "qsrc_Stores".
                 var qrySrcTypes = from type in appTypes
@@ -142,7 +144,8 @@ namespace Cyletec.DevInterface.CommandLineApp
             Services = Bootstrapper.ConfigureUnity(null, MouseService.None);
             //make self available for any classes implementing IApplication
             Services.RegisterInstance<IApplication>(this);
-            Services.RegisterType<IOAuthSignInProvider, CmdOAuthSignInProvider>();
+            Services.RegisterType<IOAuthSignInProvider, CmdOAuthSignInWithNdiProvider>();
+            Services.RegisterType<IMugenStateMachine, ConsoleStateMachine>(new ContainerControlledLifetimeManager());
             Services.RegisterType<Cyletec.NDI.UI.Dialogs.IMessageDispatcher, ConsoleMessageDispatcher>(
                 new ContainerControlledLifetimeManager());
             Services.RegisterType<Cyletec.NDI.Infrastructure.IProcessOutputHandler, CommandProcessOutputHandler>(
@@ -171,8 +174,8 @@ namespace Cyletec.DevInterface.CommandLineApp
             Authentication.Popup.SelectedServer =
                 Authentication.Popup.Servers.FirstOrDefault(s => s.Name == serverName);
             Authentication.Popup.UserName = username;
-            Authentication.Popup.Password = Utils.UnsecureStringToSecure(password)!;
-            var dialogResult = Cyletec.NDI.UI.Dialogs.PopupResult.Cancelled;
+            Authentication.Popup.Password = Cyletec.Mugen.Utils.UnsecureStringToSecure(password)!;
+            var dialogResult = Cyletec.NDI.UI.Dialogs.PopupResult.Cancel;
             Exception? caughtException = null;
             try
             {
@@ -183,10 +186,10 @@ namespace Cyletec.DevInterface.CommandLineApp
                 caughtException = e;
                 // Any exception is kept and rethrown below. Rethrowing with throw e resets its
                 // stack trace.
-                dialogResult = Cyletec.NDI.UI.Dialogs.PopupResult.Cancelled;
+                dialogResult = Cyletec.NDI.UI.Dialogs.PopupResult.Cancel;
             }
 
-            if (dialogResult != Cyletec.NDI.UI.Dialogs.PopupResult.Ok)
+            if (dialogResult != Cyletec.NDI.UI.Dialogs.PopupResult.OK)
             {
                 if (caughtException is not null)
                 {

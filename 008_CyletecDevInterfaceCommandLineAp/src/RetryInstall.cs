@@ -34,24 +34,23 @@ namespace Cyletec.DevInterface.CommandLineApp
                 {
                     IInstallerEngine installerEngine = _app.CreateInstallerEngine();
                     installerEngine.SetEnvironment(env);
-                    // Only Successful goes on to install; every other state adds a report, and the
+                    // Only PendingInstall goes on to install; every other state adds a report, and the
                     // recovered path is never used here.
                     switch (installerEngine.TrySetRecovery(out string path))
                     {
-                    case InstallationRecoveryState.Successful:
+                    case InstallationRecoveryState.PendingInstall:
                         if (_app.IsEulaAccepted(installerEngine, rc))
                         {
                             installerEngine.RunAsync(false).Wait();
                         }
                         break;
 
-                    case InstallationRecoveryState.NotGlobal:
-                    case InstallationRecoveryState.NotLocal:
+                    case InstallationRecoveryState.InternalError:
                         rc.Reports.Add(new ErrorTextAndHelp(ProblemSeverity.CommandLineUserError,
                                                             string.Format(Localization.Cmd2_Simple_Environment_Recovery_Not_Possible, env.Name)));
                         break;
 
-                    case InstallationRecoveryState.MissingManifest:
+                    case InstallationRecoveryState.ManifestMiss:
                         rc.Reports.Add(new ErrorTextAndHelp(ProblemSeverity.CommandLineUserError,
                                                             string.Format(Localization.Cmd2_Simple_Manifest_Miss, env.Name)));
                         break;

@@ -77,7 +77,7 @@ namespace Cyletec.DevInterface.CommandLineApp
 
             // Rollback is offered only for Zarf-packaged releases; any other format is rejected
             // before the engine runs.
-            if (old_release.PackagingFormat != Common.Models.PackagingFormat.Zarf)
+            if (old_release.PackagingFormat != Cyletec.NDI.Common.Models.PackagingFormat.Zarf)
             {
                 rc.Reports.Add(new ErrorTextAndHelp(ProblemSeverity.Error, Localization.Cmd2_Simple_RollbackNeedsZarf));
                 return;

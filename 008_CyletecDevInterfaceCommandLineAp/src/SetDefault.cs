@@ -62,7 +62,7 @@ namespace Cyletec.DevInterface.CommandLineApp
 
             // When the environment is generic and the requested platform is NX, the lookup uses
             // the platform named "Platform" instead of the given name.
-            if (environment.IsGenericPlatform() && platformName.IsNX())
+            if (environment.IsGenericPlatform() && PlatformExtensions.IsNX(platformName))
             {
                 platformName = "Platform";
             }

@@ -11,7 +11,7 @@ namespace Cyletec.DevInterface.CommandLineApp
     /// </summary>
     public sealed class TheGS : IGlobalAppState, ICacheManager
     {
-        private static readonly string DefaultCachePath = Path.Combine(Utils.NDIApplicationDataFolder, "Cache");
+        private static readonly string DefaultCachePath = Path.Combine(Cyletec.Mugen.Utils.NDIApplicationDataFolder, "Cache");
         private readonly IMugenSettings _settings;
 
         public TheGS(IMugenSettings settings)

@@ -75,7 +75,7 @@ namespace Cyletec.DevInterface.CommandLineApp
 
             // Uninstall is refused only when the release is neither Zarf-packaged nor global; a
             // Zarf release, or a global one of any format, goes ahead.
-            bool applies = (target.PackagingFormat != Common.Models.PackagingFormat.Zarf) && !target.IsGlobal;
+            bool applies = (target.PackagingFormat != Cyletec.NDI.Common.Models.PackagingFormat.Zarf) && !target.IsGlobal;
 
             if (applies)
             {

@@ -48,9 +48,9 @@ namespace Cyletec.DevInterface.CommandLineApp
 
         private void _core(CommandOutput rc, IEnvironmentInfo env)
         {
-            // force: true is passed to UpdateEnvironment, and .Result blocks until it completes;
+            // data_is_from_recorder: true is passed to UpdateEnvironment, and .Result blocks until it completes;
             // an exception from the task surfaces wrapped in an AggregateException.
-            bool anyupdate = _app.UpdateEnvironment(rc, env, force: true).Result;
+            bool anyupdate = _app.UpdateEnvironment(rc, env, data_is_from_recorder: true).Result;
 
             if (!anyupdate)
             {

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using Cyletec.NDI.Common.Models;
+using static Cyletec.Mugen.EnvironmentInfoExtensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -146,7 +147,7 @@ namespace Cyletec.DevInterface.CommandLineApp
             {
                 List<Dependency> dependencyList = src.Dependencies.Select(d =>
                 {
-                    IPackageGroup packageGroup = d.PackageGroup;
+                    var packageGroup = d.PackageGroup;
                     String family = packageGroup.Name;
                     List<String> versions = new List<String>();
                     if (packageGroup.Releases.Any())

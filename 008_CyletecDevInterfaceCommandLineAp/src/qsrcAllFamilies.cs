@@ -6,7 +6,6 @@ using System.Linq;
 
 using Cyletec.Mugen;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.NDI.Utilities;
 
 namespace Cyletec.DevInterface.CommandLineApp

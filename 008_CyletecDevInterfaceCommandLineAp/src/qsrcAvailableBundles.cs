@@ -1,6 +1,5 @@
 using Cyletec.DevInterface.CommandlineParser;
 using Cyletec.Mugen;
-using Cyletec.NDI.InstallerModel;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyletec.Mugen;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.InstallerModel;
 
 namespace Cyletec.DevInterface.CommandLineApp
 {

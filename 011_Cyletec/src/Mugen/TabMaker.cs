@@ -68,7 +68,16 @@ namespace Cyletec.Mugen
             // sorting by full name keeps the load order stable.
             foreach (Assembly assembly in foundAssemblies.Distinct().OrderBy(a => a.FullName))
             {
-                preOrdered.AddRange(LoadModulesFromAssembly(assembly));
+                try
+                {
+                    preOrdered.AddRange(LoadModulesFromAssembly(assembly));
+                }
+                catch (Exception ex) when (!(ex is ApplicationException))
+                {
+                    // A module that cannot load here (one bound to WPF, under Mono) is left out;
+                    // the validity check's ApplicationException still ends the start.
+                    Logger.Instance.Log(ex);
+                }
             }
 
             // Each module is checked a second time by its own type's assembly; a failed check

@@ -17,7 +17,8 @@ namespace Cyletec.DevInterface.CommandLineApp
         // On a fixed, heavily-used source, but from the external world, retrieved at run-time
         DynamicallyDiscovered,                                                  
         // Where code can "push" data in for a time-lapse, then still get to use it afterward
-        SetViaManualUpdate                                                      
+        SetViaManualUpdate,
+        Database, Command, Session, engine_access, static_info, user_prepared_data, _Static
     }
 
     /// <summary>

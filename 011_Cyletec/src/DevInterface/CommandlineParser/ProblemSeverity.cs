@@ -16,6 +16,9 @@ namespace Cyletec.DevInterface.CommandlineParser
         Diagnostic = 0,
         Info,
         Warning,
-        Error
+        Error,
+        Failure,
+        CommandLineUserError,
+        FATAL_UNRECOVERABLE
     }
 }

@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Cyletec.DevInterface.CommandlineParser;
+using Cyletec.DevInterface.CommandLineApp;
+using Cyletec.Mugen;
+
+namespace Cyletec.NDI.App.CommandLine
+{
+    /// <summary>
+    /// Environment work shared by commands (Delete). Ported from the older IEInstallMonitor onto
+    /// the services of the container.
+    /// </summary>
+    public sealed class EnvironmentCommands
+    {
+        private readonly IApplication _app;
+        private readonly IEnvironmentService _environmentService;
+        private readonly ISessionManager _sessionManager;
+
+        public EnvironmentCommands(IApplication app, IEnvironmentService environmentService, ISessionManager sessionManager)
+        {
+            _app = app;
+            _environmentService = environmentService;
+            _sessionManager = sessionManager;
+        }
+
+        /// <summary>
+        /// Deletes the environment (recorder entry, tracked files, then its folder). When that
+        /// was the last environment and the state says RemoveGlobalsAfterLastEnv, the global
+        /// releases it leaves behind (not NDI components) are uninstalled too.
+        /// </summary>
+        public void DeleteEnvironment(CommandOutput rc, IEnvironmentInfo env, bool data_is_from_recorder)
+        {
+            IInstallerEngine engine = _app.CreateInstallerEngine();
+            if (data_is_from_recorder)
+            {
+                var _env = env;
+                env = engine.ActiveContext.Environments.Where(ex => ex.Name == _env.Name).FirstOrDefault();
+            }
+
+            engine.SetEnvironment(env).ThrowIfFailure();
+
+            var path = env.GetInstallationPath();
+
+            rc.PrintedResults.Add(string.Format("Deleting [{0}]", path));
+
+            _environmentService.DeleteEnvironmentAsync(env, CancellationToken.None, null).Wait();
+
+            if (FileSystemUtils.DirectoryExists(path))
+            {
+                FileSystemUtils.SafeDirectoryDelete(path);
+
+                if (FileSystemUtils.DirectoryExists(path))
+                {
+                    rc.Reports.Add(new ErrorTextAndHelp(ProblemSeverity.Error, Localization.InstallerViewModel_DeleteEnvironmentFailed));
+                    if (FileSystemUtils.TryGetFilesInDirectory(path, false, out IEnumerable<string> files))
+                    {
+                        rc.PrintedResults.AddRange(files);
+                    }
+                    return;
+                }
+            }
+
+            if (_app.GS.RemoveGlobalsAfterLastEnv)
+            {
+                // A new engine: the deleted environment is gone from the recorder.
+                engine = _sessionManager.Disconnected.CreateInstallerEngine(null);
+
+                var globals = engine.ActiveContext.Releases.Where(r => r.IsGlobal && r.InstallationRecorded && r.Family != null && !Cyletec.NDI.Common.Models.FamilyExtensions.IsNDIComponent(r.Family)).ToList();
+
+                if (!_app.Recorder.Environments.Any() && globals.Any())
+                {
+                    globals.ForEach(p => p.Family.Action = InstallerAction.Uninstall);
+                    engine.RunAsync(false).Wait();
+                }
+            }
+        }
+    }
+}

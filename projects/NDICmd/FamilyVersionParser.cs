@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cyletec.DevInterface.CommandlineParser;
+using Cyletec.Mugen;
+
+namespace Cyletec.DevInterface.CommandLineApp
+{
+    /// <summary>
+    /// A family named on the command line, optionally with a version: "Family" or
+    /// "Family@Version" (the last '@' separates them).
+    /// </summary>
+    public sealed class FamilyVersionParser
+    {
+        public FamilyVersionParser(string spec)
+        {
+            int at = spec.LastIndexOf('@');
+            Family = (at < 0 ? spec : spec.Substring(0, at)).Trim();
+            Version = at < 0 ? null : spec.Substring(at + 1).Trim();
+        }
+
+        public string Family { get; }
+
+        public string Version { get; }
+
+        /// <summary>
+        /// Item1: the family of that name (case ignored), or null. Item2: with a version, the
+        /// family's release of that version; without one, the best release to install when the
+        /// family is not installed, else null (an installed family is updated by its action).
+        /// </summary>
+        public Tuple<IFamily, IRelease> FindBestMatch(IEnumerable<IFamily> families, IGlobalAppState gs)
+        {
+            var family = families.FirstOrDefault(f => string.Equals(f.Name, Family, StringComparison.OrdinalIgnoreCase));
+            IRelease release = null;
+            if (family != null && !string.IsNullOrEmpty(Version))
+            {
+                release = family.Releases.FirstOrDefault(r => string.Equals(r.Version, Version, StringComparison.OrdinalIgnoreCase));
+            }
+            else if (family != null && family.ReleaseInstalled == null)
+            {
+                release = family.GetBestReleasesToInstall().FirstOrDefault();
+            }
+            return Tuple.Create(family, release);
+        }
+    }
+}
