@@ -25,8 +25,9 @@ namespace Cyletec.DevInterface.CommandLineApp
 
         /// <summary>
         /// Item1: the family of that name (case ignored), or null. Item2: with a version, the
-        /// family's release of that version; without one, the best release to install when the
-        /// family is not installed, else null (an installed family is updated by its action).
+        /// family's release of that version (null when it has none); without one, the family's
+        /// latest release for the environment the engine is set to (the installed one when
+        /// nothing newer fits).
         /// </summary>
         public Tuple<IFamily, IRelease> FindBestMatch(IEnumerable<IFamily> families, IGlobalAppState gs)
         {
@@ -36,9 +37,9 @@ namespace Cyletec.DevInterface.CommandLineApp
             {
                 release = family.Releases.FirstOrDefault(r => string.Equals(r.Version, Version, StringComparison.OrdinalIgnoreCase));
             }
-            else if (family != null && family.ReleaseInstalled == null)
+            else if (family != null)
             {
-                release = family.GetBestReleasesToInstall().FirstOrDefault();
+                release = family.LatestRelease;
             }
             return Tuple.Create(family, release);
         }

@@ -70,7 +70,7 @@ namespace Cyletec.DevInterface.CommandlineParser
     {
       // Skipping one frame points at the constructor's caller; file and line come back empty when
       // no debug symbols are present.
-      var tracer = new System.Diagnostics.StackTrace(1, true);
+      var tracer = new System.Diagnostics.StackTrace(2, true);
       var frame = tracer.GetFrame(0);
       string filename = System.IO.Path.GetFileName(frame.GetFileName());
       return string.Format(Mugen.Localization.Cmd2_CLP_ProblemSource,
