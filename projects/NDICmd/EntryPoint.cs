@@ -56,7 +56,7 @@ namespace Cyletec.DevInterface.CommandLineApp
             catch (Exception ex)
             {
                 Console.Error.WriteLine(Localization.Cmd2_Main_ExceptionBegin);
-                Console.Error.WriteLine((ex as AggregateException)?.Flatten().InnerException?.GetMessage() ?? ex.GetMessage());
+                Console.Error.WriteLine(ex.GetBaseException().GetMessage());
                 Console.Error.WriteLine(Localization.Cmd2_Main_ExceptionEnd);
                 return 3;
             }
