@@ -17,10 +17,17 @@ using Unity.Lifetime;
 using Xunit;
 
 /// <summary>
+/// The test classes that use the NDI data folder run one after another, sharing it.
+/// </summary>
+[CollectionDefinition("NDI data")]
+public class NdiData : ICollectionFixture<EngineTests.DataFolder> { }
+
+/// <summary>
 /// The engine jobs through the container the program builds (InstallerModule on the base services),
 /// with the NDI data folder (recorder, tracking, zarf copies) in a temp folder.
 /// </summary>
-public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
+[Collection("NDI data")]
+public class EngineTests : IDisposable
 {
     /// <summary>
     /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
@@ -76,7 +83,7 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
         public void Report(string value) => Add(value);
     }
 
-    static IUnityContainer Services()
+    internal static IUnityContainer Services()
     {
         var c = new UnityContainer();
         c.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
