@@ -55,7 +55,7 @@ public class ModelTests : IDisposable
         Assert.Equal(string.Format(Localization.ManifestParser_BadRootElement, "Feed"), rootElement.InnerException.Message);
     }
 
-    IEnvironmentInfo Environment(string name)
+    IEnvironmentInfo NewEnvironment(string name)
     {
         var environment = services.Resolve<IEnvironmentInfo>();
         environment.Name = name;
@@ -69,7 +69,7 @@ public class ModelTests : IDisposable
     {
         string file = Path.Combine(root, "recorder.xml");
         var recorder = new Recorder(file, services.Resolve<IApplicationContext>(), services.Resolve<ISerializerFactory>());
-        var environment = Environment("Env1");
+        var environment = NewEnvironment("Env1");
         var tool = Parse(Xml).Releases.Single(r => r.Name == "Tool");
 
         Assert.True(recorder.RecordEnvironment(environment));
@@ -88,7 +88,7 @@ public class ModelTests : IDisposable
     public void Context_AddEnvironmentTwice_KeepsOneWithNewUseDate_RemoveResetsSelections()
     {
         var manifest = Parse(Xml);
-        var environment = Environment("Env1");
+        var environment = NewEnvironment("Env1");
         var again = environment.Clone();
         again.UseDate = environment.UseDate.AddDays(1);
 
@@ -111,7 +111,7 @@ public class ModelTests : IDisposable
     public void Family_SelectedRelease_PullsInItsDependency_ComparerOrdersDependencyFirst()
     {
         var manifest = Parse(Xml);
-        var environment = Environment("Env1");
+        var environment = NewEnvironment("Env1");
         manifest.AddEnvironment(environment);
         manifest.SetEnvironment(environment);
         var tool = manifest.Releases.Single(r => r.Name == "Tool");
