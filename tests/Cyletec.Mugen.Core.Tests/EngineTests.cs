@@ -17,10 +17,17 @@ using Unity.Lifetime;
 using Xunit;
 
 /// <summary>
+/// The test classes that use the NDI data folder run one after another, sharing it.
+/// </summary>
+[CollectionDefinition("NDI data")]
+public class NdiData : ICollectionFixture<EngineTests.DataFolder> { }
+
+/// <summary>
 /// The engine jobs through the container the program builds (InstallerModule on the base services),
 /// with the NDI data folder (recorder, tracking, zarf copies) in a temp folder.
 /// </summary>
-public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
+[Collection("NDI data")]
+public class EngineTests : IDisposable
 {
     /// <summary>
     /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
@@ -71,7 +78,12 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
         public void RegisterInterceptor(int id, Func<string, PopupResult> action) { }
     }
 
-    static IUnityContainer Services()
+    class Messages : List<string>, IProgress<string>
+    {
+        public void Report(string value) => Add(value);
+    }
+
+    internal static IUnityContainer Services()
     {
         var c = new UnityContainer();
         c.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
@@ -143,11 +155,12 @@ public class EngineTests : IDisposable, IClassFixture<EngineTests.DataFolder>
     {
         var services = Services();
         var engine = services.Resolve<ISessionManager>().Disconnected.CreateInstallerEngine();
-        var messages = new List<string>();
+        var messages = new Messages();
 
-        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), new Progress<string>(messages.Add), null);
+        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), messages, null);
 
         Assert.Equal("payload", File.ReadAllText(P("target", "Tool", "tool.txt")));
+        Assert.Contains("Tool is ready", messages);
     }
 
     /// <summary>
