@@ -6,8 +6,9 @@ using Newtonsoft.Json;
 namespace Cyletec.DevInterface.CommandLineApp
 {
     /// <summary>
-    /// How NDICmd shows results: the printed lines on standard output, the reports (severity,
-    /// text, help, additional lines) on standard error.
+    /// How NDICmd shows results: the printed lines (or, when a command printed none, its output
+    /// record as JSON) on standard output, the reports (severity, text, help, additional lines) on
+    /// standard error.
     /// </summary>
     public static class Output
     {
@@ -21,6 +22,11 @@ namespace Cyletec.DevInterface.CommandLineApp
             foreach (var result in results)
             {
                 result.PrintedResults.ForEach(Console.Out.WriteLine);
+                if (result.PrintedResults.Count == 0 && string.IsNullOrEmpty(result.StdOut) && result.Reports.Count == 0)
+                {
+                    // A command that printed nothing shows its output record: command, parameters, result.
+                    Console.Out.WriteLine(JsonConvert.SerializeObject(result, JsonIndentSetting, CommandOutput.JsonSettings));
+                }
                 if (!string.IsNullOrEmpty(result.StdOut))
                 {
                     Console.Out.WriteLine(result.StdOut);
