@@ -68,8 +68,8 @@ namespace Cyletec.DevInterface.CommandlineParser
     
     string GetDefaultHelpText()
     {
-      // Skipping one frame points at the constructor's caller; file and line come back empty when
-      // no debug symbols are present.
+      // Skipping two frames (this method, the constructor) points at the constructor's caller;
+      // file and line come back empty when no debug symbols are present.
       var tracer = new System.Diagnostics.StackTrace(2, true);
       var frame = tracer.GetFrame(0);
       string filename = System.IO.Path.GetFileName(frame.GetFileName());
