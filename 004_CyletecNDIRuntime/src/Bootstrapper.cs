@@ -13,6 +13,9 @@ using Cyletec.NDI.Infrastructure.Startup;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities;
 using Prism.Events;
+#if NDI_GUI
+using Cyletec.NDI.UI;
+#endif
 
 namespace Cyletec.NDI.Runtime
 {
@@ -30,16 +33,25 @@ namespace Cyletec.NDI.Runtime
         {
             IUnityContainer container = ConfigureUnity(null, new MouseService());
 #if NDI_GUI
+            // The WPF side: a view model's view is found by name and shown through a data template
+            // (registered from here on, so before the modules load); folders are asked for with the
+            // folder dialog.
+            ViewTemplates.Registrar = DataTemplateManager.RegisterTemplate;
+            DefaultMessageDispatcher.FolderPicker = WpfFolderPicker.PickFolderAsync;
+
+            container.RegisterType<IMugenStateMachine, MugenStateMachine>(new ContainerControlledLifetimeManager());
+            // One set of flows: the installer tab module fills it, the wizard steps read it.
+            container.RegisterType<WizardFlows>(new ContainerControlledLifetimeManager());
+            // One sign-in service: the window's view model takes Authentication, App IAuthenticationService.
+            container.RegisterType<Authentication>(new ContainerControlledLifetimeManager());
+            container.RegisterFactory<IAuthenticationService>(c => c.Resolve<Authentication>());
             container.RegisterType<IPinService, PinService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IPinLauncherFactory, PinLauncherFactory>();
             container.RegisterType<MainWindowViewModel>();
             container.RegisterType<AboutViewModel>();
             container.RegisterType<DiagnosticsViewModel>();
-            container.RegisterType<StateMachineViewModel>();
             container.RegisterType<EnvironmentInfoViewModel>();
             container.RegisterType<FavoritesViewModel>();
-            container.RegisterType<HardwareFavoritePopup>();
-            container.RegisterType<IObjectCreator, ObjectCreator>();
 #endif
             return container;
         }
