@@ -1,15 +1,10 @@
 using Infralution.Localization;
 using Newtonsoft.Json;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Common.Constants;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.UI;
-using Cyletec.NDI.UI.Abstract;
-using Cyletec.NDI.UI.Commands;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.ZarfLib.API;
-using PropertyChanged;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -4,15 +4,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Microsoft.WindowsAPICodePack.Dialogs;
-using Cyletec.Localization;
 using Cyletec.Mugen.Extensions;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Infrastructure;
-using Cyletec.NDI.ZarfLib;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.InstallerModel;
 using Microsoft.Win32;
 
 namespace Cyletec.Mugen

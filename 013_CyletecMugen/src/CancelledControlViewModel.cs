@@ -4,8 +4,7 @@ namespace Cyletec.Mugen
 {
     public class CancelledControlViewModel : WizardControlViewModelBase
     {
-        public                  CancelledControlViewModel(UIApplicationState state)
-            : base(state)
+        public                  CancelledControlViewModel(IApplicationContext state)
         {
             // Entering the cancelled step marks the whole run as failed with a return code of -1,
             // before any further navigation.

@@ -1,5 +1,4 @@
 using Cyletec.NDI.Infrastructure;
-using Cyletec.NDI.InstallerModel;
 
 namespace Cyletec.Mugen
 {

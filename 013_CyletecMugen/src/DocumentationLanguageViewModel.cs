@@ -1,5 +1,4 @@
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Dialogs;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.NDI.Utilities;
 
 namespace Cyletec.Mugen

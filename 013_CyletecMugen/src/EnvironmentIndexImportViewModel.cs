@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Dialogs;
 

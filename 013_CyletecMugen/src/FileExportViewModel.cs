@@ -1,13 +1,12 @@
-using Microsoft.WindowsAPICodePack.Dialogs;
 using System;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Common.Models;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Common.Models;
+using Cyletec.NDI.Utilities;
 
 namespace Cyletec.Mugen
 {

@@ -1,5 +1,5 @@
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.TORRALIX.Utilities;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.Utilities;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Controls;

@@ -1,21 +1,19 @@
 namespace Cyletec.Mugen
 {
-    using Models;
-    using Cyletec.TORRALIX.Common;
-    using Cyletec.TORRALIX.Common.Models;
-    using Cyletec.TORRALIX.Engine.Engine;
-    using Cyletec.TORRALIX.Infrastructure;
-    using Cyletec.TORRALIX.Infrastructure.Events;
-    using Cyletec.TORRALIX.UI;
-    using Cyletec.TORRALIX.UI.Dialogs;
+    using Cyletec.NDI.Common;
+    using Cyletec.NDI.Common.Models;
+    using Cyletec.NDI.Infrastructure;
+    using Cyletec.NDI.Infrastructure.Events;
+    using Cyletec.NDI.UI;
+    using Cyletec.NDI.UI.Dialogs;
     using Prism.Events;
     using System;
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Input;
     using Cyletec.Mugen.Extensions;
-    using Cyletec.TORRALIX.Utilities;
-    using Cyletec.TORRALIX.Utilities.Extensions;
+    using Cyletec.NDI.Utilities;
+    using Cyletec.NDI.Utilities.Extensions;
     using System.Collections.Generic;
     using System.Linq;
 
@@ -65,7 +63,7 @@ namespace Cyletec.Mugen
 
             // Adds an exit warning only while an installation is still running. The message names
             // the selected environment, so it expects an environment to be set during an install.
-            eventAggregator.GetEvent<Cyletec.TORRALIX.Infrastructure.Events.ApplicationExitingEvent>().Subscribe(m =>
+            eventAggregator.GetEvent<Cyletec.NDI.Infrastructure.Events.ApplicationExitingEvent>().Subscribe(m =>
             {
                 if (_taskCompletionSource != null && !_taskCompletionSource.Task.IsCompleted && !_taskCompletionSource.Task.IsCanceled && !_taskCompletionSource.Task.IsFaulted)
                 {
@@ -168,7 +166,7 @@ namespace Cyletec.Mugen
 
         #region Properties
 
-        public TORRALIXObservableCollection<IRelease> Releases { get; set; }
+        public NDIObservableCollection<IRelease> Releases { get; set; }
 
         public IEnvironmentInfo Environment => _InstallerState.SelectedEnvironmentInstance;
 
@@ -271,7 +269,7 @@ namespace Cyletec.Mugen
 
                 // A new collection is raised before filling, so the view binds once and then
                 // receives the added items.
-                Releases = new TORRALIXObservableCollection<IRelease>();
+                Releases = new NDIObservableCollection<IRelease>();
                 OnPropertyChanged(nameof(Releases));
                 Releases.AddRange(_InstallerState.InstallerEngine.InstallationSequence);
 

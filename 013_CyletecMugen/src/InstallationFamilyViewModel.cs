@@ -1,20 +1,18 @@
 namespace Cyletec.Mugen
 {
-    using Models;
     using System;
     using System.Collections.Generic;
     using System.Linq;
     using System.Windows.Input;
     using System.Text;
-    using Cyletec.TORRALIX.Common;
-    using Cyletec.TORRALIX.Common.Models;
-    using Cyletec.TORRALIX.UI;
-    using Cyletec.TORRALIX.Utilities.Extensions;
-    using Cyletec.TORRALIX.UI.Dialogs;
+    using Cyletec.NDI.Common;
+    using Cyletec.NDI.Common.Models;
+    using Cyletec.NDI.UI;
+    using Cyletec.NDI.Utilities.Extensions;
+    using Cyletec.NDI.UI.Dialogs;
     using System.Windows.Controls;
     using System.Windows.Controls.Primitives;
     using Cyletec.Mugen.Extensions;
-    using Cyletec.TORRALIX.ZarfLib.Honu;
 
     /// <summary>
     /// This class is intended only to act as a wrapper over the IInstallerState for the View to bind to

@@ -1,10 +1,7 @@
 using System;
 using System.Linq;
-using Cyletec.Mugen.Views;
 using Prism.Mvvm;
 using Cyletec.NDI.Core.AddIns.Dashboard;
-using Cyletec.NDI.Installer.InstallerModel;
-using Cyletec.NDI.Installer.InstallerModel.Authentication;
 using Cyletec.NDI.UI;
 using Unity;
 using Unity.Lifetime;
@@ -41,7 +38,7 @@ namespace Cyletec.Mugen
     {
       _viewModelFactory = unityContainer.Resolve<IViewModelFactory>();
       RegisterDialogs();
-      DataTemplateManager.RegisterTemplate(typeof(InstallerSettingsViewModel), typeof(InstallerSettingsControl));
+      ViewTemplates.RegisterTemplate(typeof(InstallerSettingsViewModel), "Cyletec.Mugen.Views.InstallerSettingsControl");
 
       // Named registrations let the container hold several implementations of the same interface
       // side by side; the name must stay unique per interface or an earlier registration is
@@ -117,16 +114,16 @@ namespace Cyletec.Mugen
       /// </summary>
       private void RegisterDialogs()
       {
-          DataTemplateManager.RegisterTemplate<AboutViewModel, AboutControl>();
-          DataTemplateManager.RegisterTemplate<SettingsControlViewModel, SettingsControl>();
-          DataTemplateManager.RegisterTemplate<AuthenticationPopup, AuthenticationControl>();
-          DataTemplateManager.RegisterTemplate<BundleDetailsPopup, controlvms.BundleDetailsControl>();
-          DataTemplateManager.RegisterTemplate<DisplayBundleConflictsPopup, DisplayBundleConflictsView>();
-          DataTemplateManager.RegisterTemplate<UpdateEnvironmentPopup, UpdateEnvironmentView>();
-          DataTemplateManager.RegisterTemplate<LeaveFeedbackPopup, LeaveFeedbackView>();
-          DataTemplateManager.RegisterTemplate<DiagnosticsViewModel, EnvironmentDiagnosticsView>();
-          DataTemplateManager.RegisterTemplate<MasterablePopup, MasterableView>();
-          DataTemplateManager.RegisterTemplate<UnsafePackageWarningPopup, UnsafePackageWarningControl>();
+          ViewTemplates.RegisterTemplate(typeof(AboutViewModel), "Cyletec.Mugen.Views.AboutControl");
+          ViewTemplates.RegisterTemplate(typeof(SettingsControlViewModel), "Cyletec.Mugen.Views.SettingsControl");
+          ViewTemplates.RegisterTemplate(typeof(AuthenticationPopup), "Cyletec.Mugen.Views.AuthenticationControl");
+          ViewTemplates.RegisterTemplate(typeof(BundleDetailsPopup), "Cyletec.Mugen.controlvms.BundleDetailsControl");
+          ViewTemplates.RegisterTemplate(typeof(DisplayBundleConflictsPopup), "Cyletec.Mugen.Views.DisplayBundleConflictsView");
+          ViewTemplates.RegisterTemplate(typeof(UpdateEnvironmentPopup), "Cyletec.Mugen.UpdateEnvironmentView");
+          ViewTemplates.RegisterTemplate(typeof(LeaveFeedbackPopup), "Cyletec.Mugen.Views.LeaveFeedbackView");
+          ViewTemplates.RegisterTemplate(typeof(DiagnosticsViewModel), "Cyletec.Mugen.Views.EnvironmentDiagnosticsView");
+          ViewTemplates.RegisterTemplate(typeof(MasterablePopup), "Cyletec.Mugen.Views.MasterableView");
+          ViewTemplates.RegisterTemplate(typeof(UnsafePackageWarningPopup), "Cyletec.Mugen.Views.UnsafePackageWarningControl");
       }
     #endregion
     #region IDisposable

@@ -1,6 +1,5 @@
 namespace Cyletec.Mugen
 {
-    using Cyletec.TORRALIX.InstallerModel;
     using System;
 
     public abstract class InstallerWizardControlViewModelBase : WizardControlViewModelBase

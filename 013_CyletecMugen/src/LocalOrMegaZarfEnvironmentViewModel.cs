@@ -1,21 +1,12 @@
-using Cyletec.NDI.Common.Configurations;
+using Cyletec.Mugen.Extensions;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Dialogs;
-using Cyletec.NDI.UI.ViewModel;
-using Cyletec.NDI.ZarfLib;
-using Cyletec.NDI.ZarfLib.ConfigurationModels;
-using Cyletec.NDI.ZarfLib.Controllers;
-using Cyletec.NDI.ZarfLib.Extensions;
-using Cyletec.NDI.ZarfLib.Interfaces;
-using Cyletec.NDI.ZarfLib.Privileges;
-using Cyletec.NDI.ZarfLib.StateMachine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Unity;
-using Utils = Cyletec.Mugen.Extensions.Utils;
 
 namespace Cyletec.Mugen
 {

@@ -1,19 +1,15 @@
 using Cyletec.Mugen.Extensions;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Configurations;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.ZarfLib.ConfigurationModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IFamily = Cyletec.NDI.ZarfLib.ConfigurationModels.IFamily;
-using IMugenContext = Cyletec.NDI.ZarfLib.ConfigurationModels.IMugenContext;
-using IPlatform = Cyletec.NDI.ZarfLib.ConfigurationModels.IPlatform;
-using IRelease = Cyletec.NDI.ZarfLib.ConfigurationModels.IRelease;
-using ISDK = Cyletec.NDI.ZarfLib.ConfigurationModels.ISDK;
-using ISDKRegion = Cyletec.NDI.ZarfLib.ConfigurationModels.ISDKRegion;
+using IFamily = Cyletec.Mugen.IFamily;
+using IMugenContext = Cyletec.Mugen.IMugenContext;
+using IPlatform = Cyletec.Mugen.IPlatform;
+using IRelease = Cyletec.Mugen.IRelease;
 
 namespace Cyletec.Mugen
 {

@@ -1,13 +1,13 @@
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.Mugen.Extensions;
+using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Data;
+using Cyletec.Mugen.Collections;
 
 namespace Cyletec.Mugen
 {
@@ -535,7 +535,7 @@ namespace Cyletec.Mugen
             }
         }
 
-        public static void OpenEnvironmentPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, NDI.InstallerModel.IEnvironmentInfo environment)
+        public static void OpenEnvironmentPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IEnvironmentInfo environment)
         {
             // Without a root and a name the install path cannot be built, so nothing is opened.
             if (environment == null || string.IsNullOrEmpty(environment.Root) || string.IsNullOrEmpty(environment.Name))
@@ -545,7 +545,7 @@ namespace Cyletec.Mugen
             OpenDir(popupManager, InstallPath);
         }
 
-        public static void OpenInstallationPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IRelease package, NDI.InstallerModel.IEnvironmentInfo environment)
+        public static void OpenInstallationPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IRelease package, IEnvironmentInfo environment)
         {
             if (package == null || environment == null)
                 return;

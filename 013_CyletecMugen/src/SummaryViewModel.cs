@@ -1,6 +1,6 @@
 using Cyletec.Mugen.Extensions;
-using Cyletec.TORRALIX.UI;
-using Cyletec.TORRALIX.UI.Dialogs;
+using Cyletec.NDI.UI;
+using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Linq;

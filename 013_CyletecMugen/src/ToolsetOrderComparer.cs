@@ -1,4 +1,3 @@
-using Cyletec.NDI.ZarfLib.ConfigurationModels;
 using System.Collections.Generic;
 
 namespace Cyletec.Mugen

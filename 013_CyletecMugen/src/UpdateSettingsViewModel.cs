@@ -5,11 +5,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Data;
+using Cyletec.Mugen.Collections;
 using System.Windows.Input;
 using Cyletec.Mugen.Extensions;
-using Cyletec.TORRALIX.UI;
-using Cyletec.TORRALIX.UI.Dialogs;
+using Cyletec.NDI.Common.Models;
+using Cyletec.NDI.UI;
+using Cyletec.NDI.UI.Dialogs;
 
 namespace Cyletec.Mugen
 {
@@ -41,7 +42,7 @@ namespace Cyletec.Mugen
         private readonly IMugenStateMachine _stateMachine;
         private readonly IAuthenticationService _authentication;
 
-        private readonly TORRALIXObservableCollection<string> _filters;
+        private readonly NDIObservableCollection<string> _filters;
 
         private ICollectionView _installationReleaseView;
 
@@ -115,7 +116,7 @@ namespace Cyletec.Mugen
             {
                 _busyPopup.Close();
             }
-            _busyPopup = new BusyPopup() { Title = Localization.InstallerViewModel_UpdatingTORRALIXComponents };
+            _busyPopup = new BusyPopup() { Title = Localization.InstallerViewModel_UpdatingNDIComponents };
             PopupManager.Show(_busyPopup);
 
             _installing = true;
@@ -184,7 +185,7 @@ namespace Cyletec.Mugen
         private void UpdateViewModelsForUpdateReleases()
         {
             // Includes families with either update attribute, together with all of their add-ons.
-            foreach (var family in ActiveContext.Families.Where(f => f.HasAttribute(FamilyAttributes.TORRALIXUpdate) || f.HasAttribute(FamilyAttributes.FirmwareUpdate)))
+            foreach (var family in ActiveContext.Families.Where(f => f.HasAttribute(FamilyAttributes.NDIUpdate) || f.HasAttribute(FamilyAttributes.FirmwareUpdate)))
             {
                 CreateViewModelFor(family);
 
@@ -231,7 +232,7 @@ namespace Cyletec.Mugen
             if (family == null || family.InstallationFamily == null)
                 return false;
 
-            if (!family.InstallationFamily.IsTORRALIXComponent())
+            if (!family.InstallationFamily.IsNDIComponent())
                 return false;
 
             // remove addons from this tab
@@ -258,7 +259,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Display the TORRALIX Family Installation Interface
         /// </summary>
-        public TORRALIXObservableCollection<InstallationFamilyViewModel> InstallationFamilies { get; set; }
+        public NDIObservableCollection<InstallationFamilyViewModel> InstallationFamilies { get; set; }
 
         /// <summary>
         /// The active installer engine
@@ -324,7 +325,7 @@ namespace Cyletec.Mugen
             if (renewInstallationFamilies)
             {
                 // A new collection instance makes bindings reattach to it.
-                this.InstallationFamilies = new TORRALIXObservableCollection<InstallationFamilyViewModel>();
+                this.InstallationFamilies = new NDIObservableCollection<InstallationFamilyViewModel>();
             }
         }
 

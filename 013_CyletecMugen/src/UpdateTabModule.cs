@@ -44,7 +44,7 @@ namespace Cyletec.Mugen
         {
             // Binds UpdateSettingsViewModel to the control looked up by name, so the view type is
             // resolved at runtime, not at compile time.
-            Cyletec.NDI.UI.DataTemplateManager.RegisterTemplate(typeof(UpdateSettingsViewModel), ReflectionHelper.GetTypeByName(UPDATE_SETTINGS_CONTROL_NAME));
+            ViewTemplates.RegisterTemplate(typeof(UpdateSettingsViewModel), UPDATE_SETTINGS_CONTROL_NAME);
             // Registered under the name "ComponentSettings", so it must be resolved by that name,
             // not as the default registration.
             Unity.UnityContainerExtensions.RegisterType<IMugenTabModuleSettings, UpdateSettingsViewModel>(unityContainer, "ComponentSettings");

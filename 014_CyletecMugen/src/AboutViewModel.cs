@@ -5,16 +5,18 @@ using System.Windows.Input;
 
 namespace Cyletec.Mugen
 {
-    public class AboutViewModel : OkPopup
+    public class AboutViewModel : OKPopup
     {
         private ICommand _leaveFeedbackCommand;
         private ICommand _diagnosticsCommand;
         private readonly IRecorder _recorder;
+        private readonly IViewModelFactory _viewModelFactory;
 
-        public AboutViewModel(IRecorder recorder)
+        public AboutViewModel(IRecorder recorder, IViewModelFactory viewModelFactory)
             : base(Localization.Dialog_Close)
         {
             _recorder = recorder;
+            _viewModelFactory = viewModelFactory;
         }
 
         /// <summary>
@@ -25,7 +27,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Application version to be displayed at the top of the about screen
         /// </summary>
-        public string Version { get { return Utils.AppVersion; } }
+        public string Version { get { return Utils.AppVersion.ToString(); } }
 
         /// <summary>
         /// Copyright to be displayed at the bottom of the about screen
@@ -66,21 +68,21 @@ namespace Cyletec.Mugen
         {
             // Feedback requires registered client settings: missing settings or an empty TK both
             // stop here with an error popup instead of opening the screen.
-            if (Utils.ClientSettings == null || Utils.ClientSettings.TK == Guid.Empty)
+            if (Telemetry.ClientSettings == null || Telemetry.ClientSettings.TK == Guid.Empty)
             {
-                MessagePopup.ShowError(Localization.InstallerViewModel_CantSendFeedback);
+                PopupManager.ShowError(Localization.InstallerViewModel_CantSendFeedback);
                 return;
             }
 
             try
             {
-                new LeaveFeedbackPopup().Show();
+                PopupManager.Show(_viewModelFactory.GetPopup<LeaveFeedbackPopup>());
             }
             catch (Exception e)
             {
                 // Any failure constructing or showing the popup is reported to the user rather
                 // than propagated out of the command.
-                MessagePopup.ShowError(e);
+                PopupManager.ShowError(e);
             }
         }
 
@@ -104,12 +106,12 @@ namespace Cyletec.Mugen
             {
                 // The diagnostics view model is resolved through the factory, so a resolution
                 // failure lands in the catch below.
-                var diagnostics = Factory.GetViewModel<DiagnosticsViewModel>();
-                diagnostics.Show();
+                var diagnostics = _viewModelFactory.GetPopup<DiagnosticsViewModel>();
+                PopupManager.Show(diagnostics);
             }
             catch (Exception e)
             {
-                MessagePopup.ShowError(e);
+                PopupManager.ShowError(e);
             }
         }
     }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Input;
-using Cyletec.NDI.Common.Extensions;
 using Cyletec.Mugen.Extensions;
 
 namespace Cyletec.Mugen
@@ -14,7 +13,7 @@ namespace Cyletec.Mugen
     /// Popup listing a bundle's own contents and the dependencies it pulls in, each matched against
     /// the selection errors passed in.
     /// </summary>
-    public class BundleDetailsPopup : Popup
+    public class BundleDetailsPopup : StandardPopup
     {
         #region -  Constructor -
         private readonly IEnumerable<SelectionException> _errors;
@@ -114,7 +113,7 @@ namespace Cyletec.Mugen
             get { return (DetailsTable.Select(t => t.InstallationRelease).Where(s => s == null).Any() || DetailsTable.Select(t => t.IsSubstituted).Where(s => s == true).Any()); }
         }
 
-        public override IDictionary<string, string> Data
+        public IDictionary<string, string> Data
         {
             // _bundleName is never assigned here, so the "Bundle" entry is always the empty
             // string.

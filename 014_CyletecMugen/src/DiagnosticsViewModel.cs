@@ -3,17 +3,14 @@ using System.Linq;
 using Cyletec.NDI.UI.Dialogs;
 using System.Text;
 using System;
-using Cyletec.NDI.Utilities.CommandLineParser;
 using System.Windows;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.App.Utilities;
 using Cyletec.NDI.UI;
-using Cyletec.NDI.InstallerModel;
-using Cyletec.NDI.Common.Extensions;
 
 namespace Cyletec.Mugen
 {
-    public class DiagnosticsViewModel : OkPopup
+    public class DiagnosticsViewModel : OKPopup
     {
         private readonly IEnumerable<IDiagnostics> _diagnostics;
 
@@ -61,7 +58,7 @@ namespace Cyletec.Mugen
             }
             catch (Exception e)
             {
-                MessagePopup.ShowError(e);
+                PopupManager.ShowError(e);
             }
         }
 

@@ -38,13 +38,13 @@ namespace Cyletec.Mugen
         /// <value>The launch pin command.</value>
         public ICommand LaunchPinCommand => _launchPinCommand ??
             (_launchPinCommand = new RelayCommand<Pin>(
-                p => HoleInTheMiddle.HandleError(() => _pinService.LaunchPinAsync(p))));
+                p => HoleInTheMiddle.HandleError(() => _pinService.LaunchPinAsync(p), PopupManager)));
 
         /// <summary>
         /// Gets the list of pins.
         /// </summary>
         /// <value>The list of pins.</value>
-        public NDISynchronizedReadOnlyObservableCollection<Pin> Pins
+        public NDIReadOnlyObservableCollection<Pin> Pins
         {
             // The service's collection is returned as-is, so the tile reflects pins or unpins made
             // anywhere else.

@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
+using Cyletec.Mugen.Extensions;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities.Extensions;
 
@@ -18,18 +19,24 @@ namespace Cyletec.Mugen
     /// global packages and clears invalid pins. The engine reports progress through the
     /// IProgress&lt;string, int&gt; members below.
     /// </summary>
-    class ProgressDeleteEnvironmentViewModel : ProgressControlViewModel, IProgress<string, int>
+    public class ProgressDeleteEnvironmentViewModel : ProgressControlViewModel, IProgress<int, string>
     {
         private readonly IEnvironmentInfo _environment;
 
         private CancellationTokenSource _cancellationTokenSource;
 
         /// <summary>Contains the shared state between all the view models during the install process.</summary>
-        private InstallerState _InstallerState { get; set; }
+        private IInstallerState _InstallerState { get; set; }
 
-        public ProgressDeleteEnvironmentViewModel(IEnvironmentInfo EnvironmentToDelete, InstallerState InstallerState, IUIApplicationState state)
-            : base(state)
+        private readonly IEnvironmentService _environmentService;
+        private readonly ISessionManager _sessionManager;
+        private readonly IPinService _pinService;
+
+        public ProgressDeleteEnvironmentViewModel(IEnvironmentInfo EnvironmentToDelete, IInstallerState InstallerState, IEnvironmentService environmentService, ISessionManager sessionManager, IPinService pinService)
         {
+            _environmentService = environmentService;
+            _sessionManager = sessionManager;
+            _pinService = pinService;
             // if any of the arguments are null we can't proceed
             if (InstallerState == null || EnvironmentToDelete == null)
             {
@@ -53,19 +60,19 @@ namespace Cyletec.Mugen
                 Cancelled = true;
                 cancelDeleteProcess();
                 ParentStateMachine.TryGoPreviousAsync();
-            }, canCancelDeleteProcess) { MetricName = "WizardBack" };
+            }, canCancelDeleteProcess);
             // OK is enabled only once the step has completed. With environments still present the
             // wizard returns to the previous step, and with none left it starts over.
             Button2Command = new RelayCommand(() =>
             {
                 Cancelled = false;
-                if (_InstallerState.InstallerEngine.Environments.Count > 0)
+                if (_InstallerState.InstallerEngine.ActiveContext.Environments.Any())
                 {
                     ParentStateMachine.TryGoPreviousAsync();
                     return;
                 }
                 ParentStateMachine.StartOver();
-            }, () => Completed) { MetricName = "WizardNext" };
+            }, () => Completed);
         }
 
         public override bool CanGoPrevious
@@ -91,10 +98,10 @@ namespace Cyletec.Mugen
         public override async void OnNodeEntered(WizardDirection direction)
         {
             base.OnNodeEntered(direction);
-            ProgressControlMessage = string.Empty;
+            ProgressControlDescription = string.Empty;
             ProgressControlBarValue = 0;
             ProgressControlBarVisible = true;
-            ProgressControlMessage = string.Format(Localization.InstallerViewModel_DeletingEnvironmentName, _environment.Name);
+            ProgressControlDescription = string.Format(Localization.InstallerViewModel_DeletingEnvironmentName, _environment.Name);
 
             ProgressControlHeader = Localization.InstallerViewModel_EnvironmentDelete;
 
@@ -103,17 +110,12 @@ namespace Cyletec.Mugen
                 Completed = false;
                 this._cancellationTokenSource = new CancellationTokenSource();
 
-                IEnvironmentService environmentService = ServiceLocator.Get<IEnvironmentService>();
-
-                // Connect progress delegates. Report is based on IProgress<String,int>. This way the engine class doesn't have to depend on the mugen.
-                environmentService.InstallationReleaseUpdate += this._engine_ReleaseProgressUpdate;
+                IEnvironmentService environmentService = _environmentService;
 
                 // Passing this as the progress sink routes Report(message, percentage) into the
                 // bar and message while the delete runs.
                 await environmentService.DeleteEnvironmentAsync(this._environment, this._cancellationTokenSource.Token, this);
 
-                //remove the progress delegates. This makes sure that nothing wrong happens if the user goes back in the wizard
-                environmentService.InstallationReleaseUpdate -= this._engine_ReleaseProgressUpdate;
                
                 // This is reached only when the delete returned without throwing, so Success is
                 // passed. The completion method itself rechecks the folder on disk.
@@ -126,10 +128,10 @@ namespace Cyletec.Mugen
                 // prompt coming back.
                 while (System.IO.Directory.Exists(_environment.GetInstallationPath()))
                 {
-                    PopupResult res = await MessagePopup.Show(
+                    PopupResult res = await PopupManager.Show(
                         Localization.InstallerViewModel_MugenAttention,
                         Localization.InstallerViewModel_RetryDeleteEnvironment,
-                        PopupButtons.RetryCancel,
+                        PopupButtons.OKCancel,
                         PopupIcon.Warning
                     );
 
@@ -146,7 +148,7 @@ namespace Cyletec.Mugen
                 }
                 // The original error is shown even when a retry removed the folder. The step is
                 // then marked completed and leaves, so the buttons unlock.
-                await MugenDialogHelper.MugenDialog(Localization.InstallerViewModel_MugenAttention, Localization.InstallerViewModel_UnableToStartDelete + "\n" + exc.Message, true, false, "");
+                await PopupManager.ShowMessage(Localization.InstallerViewModel_MugenAttention, Localization.InstallerViewModel_UnableToStartDelete + "\n" + exc.Message, PopupButtons.OK);
                 Completed = true;
                 await base.ParentStateMachine.TryGoPreviousAsync();
             }
@@ -159,9 +161,6 @@ namespace Cyletec.Mugen
         public override void OnNodeExit(WizardDirection direction)
         {
             base.OnNodeExit(direction);
-
-            // Disconnect progress delegates
-            _InstallerState.InstallerEngine.InstallationReleaseUpdate -= this._engine_ReleaseProgressUpdate;
         }
 
         private void cancelDeleteProcess()
@@ -189,7 +188,7 @@ namespace Cyletec.Mugen
         {
             ProgressControlBarValue = 0u;
             ProgressControlBarVisible = false;
-            ProgressControlMessage = Localization.InstallerViewModel_DeleteEnvironmentCompleted;
+            ProgressControlDescription = Localization.InstallerViewModel_DeleteEnvironmentCompleted;
 
             if (Cancelled)
             {
@@ -200,7 +199,7 @@ namespace Cyletec.Mugen
             {
                 if (!System.IO.Directory.Exists(_environment.GetInstallationPath()))
                 {
-                    ProgressControlMessage = Localization.InstallerViewModel_DeleteEnvironmentCompleted;
+                    ProgressControlDescription = Localization.InstallerViewModel_DeleteEnvironmentCompleted;
                 }
             }
 
@@ -208,7 +207,7 @@ namespace Cyletec.Mugen
             // files behind still shows the error.
             if ( System.IO.Directory.Exists(_environment.GetInstallationPath()))
             {
-                await MessagePopup.ShowError(Localization.InstallerViewModel_DeleteEnvironmentFailed);
+                await PopupManager.ShowError(Localization.InstallerViewModel_DeleteEnvironmentFailed);
             }
 
             Completed = true;
@@ -228,7 +227,7 @@ namespace Cyletec.Mugen
         {
             Task.Run(() =>
             {
-                ServiceLocator.Get<IPinService>().UnpinInvalidPins();
+                _pinService.UnpinInvalidPins();
             });
         }
 
@@ -240,14 +239,14 @@ namespace Cyletec.Mugen
         {
             try
             {
-                _InstallerState.InstallerEngine = Session.Current.CreateInstallerEngine();
+                _InstallerState.InstallerEngine = _sessionManager.Current.CreateInstallerEngine();
                 _InstallerState.SelectedEnvironmentInstance = null;
                 // get all globally installed releases that are not bundled with the product
                 var globalPackagesInstalled = _InstallerState.InstallerEngine.ActiveContext.Releases.Where(r => r.IsGlobal && r.InstallationRecorded && r.Family != null && !r.Family.IsNDIComponent());
 
                 // if we don't have any environments left, the only globals installed should be the ones bundled with the product (ndp-tool, ndp-cli)
                 // if there are others, they can be removed
-                if (_InstallerState.InstallerEngine.Environments.Count == 0 && globalPackagesInstalled.Any())
+                if (!_InstallerState.InstallerEngine.ActiveContext.Environments.Any() && globalPackagesInstalled.Any())
                 {
                     // The query is deferred and runs again on each enumeration. Each run filters
                     // the same engine's releases.
@@ -258,7 +257,7 @@ namespace Cyletec.Mugen
                         sb.AppendLine(package.Name);
                     }
 
-                    var popupResult = await MugenDialogHelper.MugenDialog(Localization.InstallerViewModel_MugenAttention, string.Format(Localization.InstallerViewModel_MsgBoxDeleteGlobalPackages,sb.ToString()), false, true);
+                    var popupResult = await PopupManager.ShowMessage(Localization.InstallerViewModel_MugenAttention, string.Format(Localization.InstallerViewModel_MsgBoxDeleteGlobalPackages,sb.ToString()), PopupButtons.YesNo);
 
                     // if the user clicked yes
                     if (popupResult == PopupResult.Yes)
@@ -266,23 +265,19 @@ namespace Cyletec.Mugen
                         // mark all the products for uninstall
                         globalPackagesInstalled.ForEach(p => p.Family.Action = InstallerAction.Uninstall);
 
-                        // Only the families marked for uninstall become the working set for the
-                        // next step.
-                        _InstallerState.InstallationFamilies = new NDISynchronizedObservableCollection<InstallationFamilyViewModel>(globalPackagesInstalled.Select(p => new InstallationFamilyViewModel(_InstallerState) { InstallationFamily = p.Family }));
-                        
                         // do not query for dependencies installation, since everything is going to be uninstalled
                         _InstallerState.InstallerEngine.RequireDependencyValidation = false;
 
                         // Navigation goes straight to the install step, which carries out the
                         // uninstall marks set above.
-                        InstallReleasesControlViewModel select = new InstallReleasesControlViewModel(_InstallerState, _appState); 
+                        InstallReleasesControlViewModel select = ViewModelFactory.GetWizardNode<InstallReleasesControlViewModel>();
                         await base.ParentStateMachine.TryGoToAsync(select);
                     }
                 }
             }
             catch (Exception ex)
             {
-                await MessagePopup.ShowError(ex);
+                await PopupManager.ShowError(ex);
             }
         }
 
@@ -300,7 +295,7 @@ namespace Cyletec.Mugen
             if (!Completed)
             {
                 ProgressControlBarValue = obj.Percentage;
-                ProgressControlMessage = obj.Message;
+                ProgressControlDescription = obj.Message;
             }
         }
 
@@ -309,19 +304,19 @@ namespace Cyletec.Mugen
         /// </summary>
         /// <param name="message">The descriptive message about the progress</param>
         /// <param name="percentage">The percentage completed from 0-100</param>
-        public void Report(string message, int percentage)
+        public void Report(int percentage, string message)
         {
             // The percentage is cast to uint, so a negative value would wrap to a huge number. The
             // expected range is 0 to 100.
             ProgressControlBarValue = (uint)percentage;
-            ProgressControlMessage = message;
+            ProgressControlDescription = message;
         }
 
         /// <summary>
         /// Handles the progress notification from the engine
         /// </summary>
-        /// <param name="percentage">The percentage completed from 0-100</param>
-        public void Report(int percentage)
+        /// <param name="message">The descriptive message about the progress</param>
+        public void Report(string message)
         {}
 
         public override string Header

@@ -6,16 +6,11 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Cyletec.NDI.App.Utilities;
-using Cyletec.NDI.PackageGroupInterfaces;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Installer.Exceptions;
-using Cyletec.NDI.PluginInterfaces;
-using IEnvironmentInfo = Cyletec.NDI.InstallerInterfaces.IEnvironmentInfo;
-using IOption = Cyletec.NDI.ManifestParser.ModelsInterfaces.IOption;
 
 namespace Cyletec.Mugen
 {
@@ -45,12 +40,20 @@ namespace Cyletec.Mugen
 
         public override string ViewTypeName { get; } = "Cyletec.Mugen.Views.EnvironmentDashboardView";
 
-        public SelectEnvironmentControlViewModel(InstallerState installerState, IUIApplicationState state)
-            : base(installerState, state)
+        private readonly IInstallerState _InstallerState;
+        private readonly IAuthenticationService Authentication;
+        private readonly ISessionManager Session;
+        private readonly IRecorder _recorder;
+
+        public SelectEnvironmentControlViewModel(IInstallerState installerState, IAuthenticationService authentication, ISessionManager sessionManager, IRecorder recorder)
+            : base(installerState)
         {
+            _InstallerState = installerState;
+            Authentication = authentication;
+            Session = sessionManager;
+            _recorder = recorder;
             _upgradeList = new NDISynchronizedObservableCollection<IEnvironmentInfo>();
             _checkingForUpgradeList = new NDISynchronizedObservableCollection<IEnvironmentInfo>();
-            CancelButtonEnabled = false;
         }
 
         public NDISynchronizedObservableCollection<IEnvironmentInfo> UpgradeList
@@ -108,7 +111,7 @@ namespace Cyletec.Mugen
             {
                 return;
             }
-            PackageSelectionHelpers.OpenEnvironmentPath(environment);
+            PopupManager.OpenEnvironmentPath(environment);
         }
 
         /// <summary>
@@ -203,7 +206,7 @@ namespace Cyletec.Mugen
                     environment = engine.ActiveContext.Environments[environment.Id];
                     // The client update check comes before the null check, so a required client
                     // update returns silently even for an environment that no longer exists.
-                    if (Session.Current.Manifest.ClientUpdateRequired)
+                    if (Session.Current.GetManifest().ClientUpdateRequired)
                     {
                         return;
                     }
@@ -216,14 +219,14 @@ namespace Cyletec.Mugen
                     // The popup works on the shared installer state, so the engine must be stored
                     // there before it is created.
                     _InstallerState.InstallerEngine = engine;
-                    UpdateEnvironmentPopup nextNode = new UpdateEnvironmentPopup(_InstallerState, _appState, environment);
+                    UpdateEnvironmentPopup nextNode = ViewModelFactory.GetWizardNode<UpdateEnvironmentPopup>(Tuple.Create("environment", (object)environment));
 
                     await ParentStateMachine.TryGoNextAsync(nextNode);
                 }
             }
             catch (Exception ex)
             {
-                await MessagePopup.ShowError(ex);
+                await PopupManager.ShowError(ex);
             }
             finally
             {
@@ -250,9 +253,9 @@ namespace Cyletec.Mugen
             OnPropertyChanged("Environments");
             // Must be balanced by the unsubscribe in OnExitingNode, or re-entering the node would
             // start duplicate upgrade checks.
-            Authentication.Instance.ConnectionChanged += OnAuthenticationChanged;
+            Authentication.ConnectionChanged += OnAuthenticationChanged;
 
-            if (Authentication.Instance.IsConnected)
+            if (Authentication.IsConnected)
             {
                 _upgradeRunningTask = CheckForUpgradesAsync();
             }
@@ -287,7 +290,7 @@ namespace Cyletec.Mugen
         public override async Task<bool> OnExitingNode(WizardDirection direction)
         {
             Environments.ForEach(e => e.PropertyChanged -= OnEnvironmentChanged);
-            Authentication.Instance.ConnectionChanged -= OnAuthenticationChanged;
+            Authentication.ConnectionChanged -= OnAuthenticationChanged;
             // Only signals the check to stop; leaving the node does not wait for it.
             CancelUpgradeCheck();
 
@@ -326,28 +329,28 @@ namespace Cyletec.Mugen
 
                 await WaitForUpgradeCheckToFinishAsync();
 
-                PopupResult popupResult = await MugenDialogHelper.MugenDialog(
+                PopupResult popupResult = await PopupManager.ShowMessage(
                     Localization.InstallerViewModel_MugenAttention,
                     string.Format(Localization.InstallerViewModel_MsgBoxDeleteEnvironmentConfirmation, environment.Name),
-                    false, true, "");
+                    PopupButtons.YesNo);
 
                 if (popupResult == PopupResult.No || popupResult == PopupResult.Cancel)
                 {
                     return;
                 }
 
-                await MugenDialogHelper.MugenDialog(
+                await PopupManager.ShowMessage(
                     Localization.InstallerViewModel_MugenAttention,
                     Localization.InstallerViewModel_CloseFilesBeforeDeleteEnvironment,
-                    true, false, "");
+                    PopupButtons.OK);
 
-                var nextViewModel = new ProgressDeleteEnvironmentViewModel(environment, _InstallerState, _appState);
+                var nextViewModel = ViewModelFactory.GetWizardNode<ProgressDeleteEnvironmentViewModel>(Tuple.Create("EnvironmentToDelete", (object)environment));
 
                 await ParentStateMachine.TryGoToAsync(nextViewModel);
             }
             catch (Exception ex)
             {
-                await MessagePopup.ShowError(ex);
+                await PopupManager.ShowError(ex);
             }
             finally
             {
@@ -361,7 +364,7 @@ namespace Cyletec.Mugen
         /// </summary>
         public async void ManageDetails(IEnvironmentInfo environment)
         {
-            string previousCancelText = Authentication.Instance.Popup.Buttons.First().Text;
+            string previousCancelText = Authentication.Popup.Buttons.First().Text;
 
             try
             {
@@ -382,7 +385,7 @@ namespace Cyletec.Mugen
                 await WaitForUpgradeCheckToFinishAsync();
 
                 _managingSingleEnvironment = true;
-                Authentication.Instance.Popup.Buttons.First().Text = Localization.Labels_StayOffline;
+                Authentication.Popup.Buttons.First().Text = Localization.Labels_StayOffline;
                 IEnvironmentInfo previousEnvironment = environment;
                 BusyPopup busyPopup = null;
                 try
@@ -391,7 +394,7 @@ namespace Cyletec.Mugen
                     // either way unless a client update is required.
                     if (await Authentication.EnsureAsync(true))
                     {
-                        if (Session.Current.Manifest.ClientUpdateRequired)
+                        if (Session.Current.GetManifest().ClientUpdateRequired)
                         {
                             return;
                         }
@@ -414,14 +417,13 @@ namespace Cyletec.Mugen
                 // All collections are reset first so state from an earlier flow does not leak in.
                 environment = engine.ActiveContext.Environments[environment.Id];
                 _InstallerState.InstallerEngine = engine;
-                _InstallerState.InitializeAllCollections();
                 _InstallerState.InstallerEngine.SetEnvironment(environment);
                 _InstallerState.SelectedEnvironmentInstance = environment;
                 // Bundles are matched against the first SDK only. An environment with no SDKs gets
                 // null rather than an empty list.
                 if (_InstallerState.SelectedEnvironmentInstance.Sdks.Any())
                 {
-                    _InstallerState.CompatibleBundles = _InstallerState.InstallerEngine.ActiveContext.GetCompatibleBundlesInContext(_InstallerState.SelectedEnvironmentInstance.Sdks.First(), Enumerable.Empty<IRelease>(), _InstallerState.SelectedEnvironmentInstance.Product, isBuildRun: false)
+                    _InstallerState.CompatibleBundles = _InstallerState.InstallerEngine.ActiveContext.GetCompatibleBundlesInContext(_InstallerState.SelectedEnvironmentInstance.Sdks.First(), Enumerable.Empty<IRelease>(), _InstallerState.SelectedEnvironmentInstance.Product)
                     .OrderBy(b => b, new BundleOrderComparer())
                     .ToList()
                     .Select(b => new Option() { Name = b.Name, Id = b.Id })
@@ -432,19 +434,19 @@ namespace Cyletec.Mugen
                     _InstallerState.CompatibleBundles = null;
                 }
 
-                var nextModel = new AdvancedSelectionViewModel(_InstallerState, _appState);
+                var nextModel = ViewModelFactory.GetWizardNode<AdvancedSelectionViewModel>();
 
                 await ParentStateMachine.TryGoNextAsync(nextModel);
             }
             catch (Exception ex)
             {
-                await MessagePopup.ShowError(ex);
+                await PopupManager.ShowError(ex);
             }
             finally
             {
                 _managingSingleEnvironment = false;
                 _executingEnvironmentAction = false;
-                Authentication.Instance.Popup.Buttons.First().Text = previousCancelText;
+                Authentication.Popup.Buttons.First().Text = previousCancelText;
             }
         }
 
@@ -462,7 +464,9 @@ namespace Cyletec.Mugen
             _executingEnvironmentAction = true;
 
             await WaitForUpgradeCheckToFinishAsync();
-            await ParentStateMachine.TryGoNextAsync(new FileExportViewModel(_InstallerState, _appState, null) { EnvironmentToExport = environment });
+            var exportViewModel = ViewModelFactory.GetWizardNode<FileExportViewModel>();
+            exportViewModel.EnvironmentToExport = environment;
+            await ParentStateMachine.TryGoNextAsync(exportViewModel);
 
             _executingEnvironmentAction = false;
         }
@@ -475,8 +479,8 @@ namespace Cyletec.Mugen
         {
             get
             {
-                return _environments ?? (_environments = ((IMugenContext)ServiceLocator.Get<IRecorder>()).Environments
-                    .Select(e => ServiceLocator.Get<EnvironmentInfoViewModel>(Tuple.Create("environment", (object)e)))
+                return _environments ?? (_environments = ((IMugenContext)_recorder).Environments
+                    .Select(e => ViewModelFactory.GetViewModel<EnvironmentInfoViewModel>(Tuple.Create("environment", (object)e)))
                     .OrderByDescending(e => e.Environment.UseDate).ToList());
             }
         }
@@ -528,14 +532,16 @@ namespace Cyletec.Mugen
         private ICommand _addCommand;
         public ICommand AddCommand
         {
-            get { return _addCommand ?? (_addCommand = new RelayCommand(AddEnvironment)); }
+            get { return _addCommand ?? (_addCommand = new AsyncRelayCommand(AddEnvironment)); }
         }
 
-        private async void AddEnvironment()
+        /// <summary>Opens the install options; returns the step the wizard is on afterwards.</summary>
+        public async Task<IMugenStateMachineNode> AddEnvironment()
         {
-            var installViewModel = new InstallOptionsViewModel(_InstallerState, _appState);
+            var installViewModel = ViewModelFactory.GetWizardNode<InstallOptionsViewModel>();
 
             await ParentStateMachine.TryGoNextAsync(installViewModel);
+            return ParentStateMachine.CurrentNode;
         }
 
         private EnvironmentInfoViewModel _selectedEnvironment;
@@ -560,11 +566,11 @@ namespace Cyletec.Mugen
         {
             try
             {
-                await new DiagnosticsViewModel(new EnvironmentDiagnostics[] { new EnvironmentDiagnostics(SelectedEnvironment) }).Show();
+                await PopupManager.Show(new DiagnosticsViewModel(new EnvironmentDiagnostics[] { new EnvironmentDiagnostics(SelectedEnvironment) }));
             }
             catch (Exception ex)
             {
-                await MessagePopup.ShowError(ex);
+                await PopupManager.ShowError(ex);
             }
         }
 

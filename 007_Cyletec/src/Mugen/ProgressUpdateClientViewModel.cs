@@ -1,7 +1,4 @@
-using Cyletec.NDI.Common.Authentication.Contracts;
-using Cyletec.NDI.Common.Authentication.Contracts.OpenId;
 using Cyletec.NDI.Infrastructure.Downloads;
-using Cyletec.NDI.Services.Update;
 using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Threading;

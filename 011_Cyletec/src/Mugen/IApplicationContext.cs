@@ -18,8 +18,14 @@ namespace Cyletec.Mugen
         Import,
         ExportFromExistingEnvironment,
         ExportFromSelection,
+        /// <summary>A megazarf of documentation only (the documentation step creates the environment).</summary>
+        DocumentationOnly,
         // Names other files use for the same modes.
         Disabled = None,
+        Mode_NONE = None,
+        Drop = ExportFromSelection,
+        BuildFromChecklist = ExportFromSelection,
+        Export = ExportFromSelection,
         Active = Import,
         Force = Import
     }

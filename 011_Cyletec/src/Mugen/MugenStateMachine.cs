@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
+using Prism.Mvvm;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Dialogs;
 
@@ -79,7 +79,7 @@ namespace Cyletec.Mugen
                 }
 
                 _currentNode.ParentStateMachine = this;
-                DataTemplateManager.RegisterTemplate(_currentNode.GetType(), ReflectionHelper.GetTypeByName(_currentNode.ViewTypeName));
+                ViewTemplates.RegisterTemplate(_currentNode.GetType(), _currentNode.ViewTypeName);
 
                 OnPropertyChanged(nameof(CurrentNode));
             }
@@ -291,9 +291,9 @@ namespace Cyletec.Mugen
         {
             // Reruns on the UI thread; the awaited BeginInvoke finishes once the async lambda
             // starts, not when it completes.
-            if (Application.Current != null && Application.Current.Dispatcher.Thread != Thread.CurrentThread)
+            if (WpfHost.IsOffUiThread)
             {
-                await Application.Current.Dispatcher.BeginInvoke(new Action(async () => { await StartOver(); }));
+                await WpfHost.InvokeAsync(new Action(async () => { await StartOver(); }));
                 return;
             }
 

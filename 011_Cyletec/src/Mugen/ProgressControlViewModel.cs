@@ -1,16 +1,14 @@
 using System;
 using System.Linq;
 using System.Windows.Input;
-using Cyletec.TORRALIX.Common.Resource.Zarf;
-using Cyletec.TORRALIX.UI.Dialogs;
-using Cyletec.Mugen.Framework;
+using Cyletec.NDI.UI.Dialogs;
 
 namespace Cyletec.Mugen
 {
     /// <summary>
     ///  This is a view model which represents the status reporting
     /// </summary>
-    public class ProgressControlViewModel :
+    public abstract class ProgressControlViewModel :
         WizardControlViewModelBase
     {
         /// <summary>
@@ -409,7 +407,11 @@ namespace Cyletec.Mugen
             /// <summary>
             /// This is the warning icon
             /// </summary>
-            Warning
+            Warning,
+            // Names other files use for the same icons.
+            Success = CheckCircle,
+            Failure = Warning,
+            Busy = ClockOutline
         }
         #endregion
 

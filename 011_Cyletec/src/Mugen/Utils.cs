@@ -1299,7 +1299,7 @@ namespace Cyletec.Mugen
             return false;
         }
 
-        public static DateTime? AddDaysIfPossible(DateTime? dt, double days)
+        public static DateTime? AddDaysIfPossible(this DateTime? dt, double days)
         {
             if (!dt.HasValue)
                 return dt;

@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using Cyletec.NDI.UI.Dialogs;
 using Prism.Mvvm;
 using Unity;
@@ -27,9 +26,9 @@ namespace Cyletec.Mugen
         {
             // Off the UI thread, the action is queued and runs later, so the call returns before
             // the action has run. On the UI thread, or with no Application, it runs inline.
-            if (!ReferenceEquals(Application.Current, null) && !ReferenceEquals(System.Threading.Thread.CurrentThread, Application.Current.Dispatcher.Thread))
+            if (WpfHost.IsOffUiThread)
             {
-                Application.Current.Dispatcher.InvokeAsync(action);
+                WpfHost.InvokeAsync(action);
             }
             else
             {

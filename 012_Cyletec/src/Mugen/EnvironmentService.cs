@@ -1055,6 +1055,9 @@ namespace Cyletec.Mugen
 
         public string LocalizedErrorMessage { get; set; }
 
+        /// <summary>No naming error.</summary>
+        public static readonly NamingValidationResult Success = new NamingValidationResult();
+
         // Allows for seamless promotion from old msg string on arbitrary success/fail.
         public static implicit operator NamingValidationResult(string value)
         {

@@ -11,7 +11,7 @@ namespace Cyletec.Mugen
 	/// </summary>
 	public interface IEnvironmentService
 	{
-		Task DeleteEnvironmentAsync(IEnvironmentInfo environment, CancellationToken cancellationToken, IProgress<int, string> progress = null);
+		Task DeleteEnvironmentAsync(IEnvironmentInfo environment, CancellationToken cancellationToken = default, IProgress<int, string> progress = null);
 
 		/// <summary>
 		/// Returns the matching paths found under searchPath.

@@ -33,7 +33,7 @@ namespace Cyletec.Mugen
         /// stop early.
         /// </summary>
         Task<FileEnvironmentImportConfiguration> LoadEnvironmentDistributionMetadataAsync(UserDefinedEnviromentImportConfiguration configuration, IProgress<int, string> progress, CancellationToken token);
-        Task<FileEnvironmentExportConfiguration> ExportEnvironmentAsync(UserDefinedEnvironmentExportConfiguration configuration, IProgress<int, string> progress, CancellationToken token);
+        Task<FileEnvironmentExportConfiguration> ExportEnvironmentAsync(UserDefinedEnvironmentExportConfiguration configuration, IProgress<int, string> progress = null, CancellationToken token = default);
         Task<List<string>> FindUserModifiedFilesAsync(IRelease release);
 
         // SDK Selection

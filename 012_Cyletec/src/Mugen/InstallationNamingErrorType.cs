@@ -7,6 +7,13 @@ namespace Cyletec.Mugen
     {
         None,
         Name,
-        Root
+        Root,
+        // Names other files use for the same results.
+        Good = None,
+        Success = None,
+        GameTitleAlreadyExists = Name,
+        NamingError = Name,
+        EnvironmentName = Name,
+        EnvironmentNaming = Name
     }
 }

@@ -2,16 +2,9 @@ using Newtonsoft.Json.Linq;
 using Cyletec.NDI.Common;
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Infrastructure;
-using Cyletec.NDI.Interchange.Engine.Exceptions;
-using Cyletec.NDI.Infrastructure.Model;
 using Cyletec.NDI.UI;
-using Cyletec.NDI.UI.PresenterModels;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
-using Cyletec.NDI.Utilities.Extensions.CollectionExtensions;
-using Cyletec.NDI.Utilities.FileSystem;
-using Cyletec.NDI.ZarfLib;
-using Cyletec.NDI.ZarfLib.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.IO.Compression;
@@ -26,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Unity;
 using Unity.Resolution;
-using PackageVersion = Cyletec.NDI.Common.PackageVersion;
 
 namespace Cyletec.Mugen
 {

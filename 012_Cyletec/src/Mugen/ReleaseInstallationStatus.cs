@@ -69,7 +69,9 @@ namespace Cyletec.Mugen
         /// <summary>
         /// The installation has been fully completed.
         /// </summary>
-        Completed
+        Completed,
+        // Name other files use for the same status.
+        InstallationCanceled = Cancelled
     }
 
 }

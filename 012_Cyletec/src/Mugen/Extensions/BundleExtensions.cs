@@ -93,7 +93,7 @@ namespace Cyletec.Mugen.Extensions
             return bundles;
         }
 
-        public static IEnumerable<BundleConflict> CheckForBundleConflicts(IEnumerable<IBundle> bundles)
+        public static IEnumerable<BundleConflict> CheckForBundleConflicts(this IEnumerable<IBundle> bundles)
         {
             return Enumerable.Empty<BundleConflict>();
         }

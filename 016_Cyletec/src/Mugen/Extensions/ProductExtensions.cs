@@ -18,7 +18,7 @@ namespace Cyletec.Mugen.Extensions
         };
 
         public static IEnumerable<IProduct> GetCompatibleProducts(
-            IEnumerable<IProduct> products, IPlatform platform)
+            this IEnumerable<IProduct> products, IPlatform platform)
         {
             if (products == null || platform == null)
                 return Enumerable.Empty<IProduct>();

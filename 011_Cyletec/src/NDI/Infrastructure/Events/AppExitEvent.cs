@@ -5,5 +5,5 @@ namespace Cyletec.NDI.Infrastructure.Events {
 	/// <summary>
 	/// Prism event whose payload is a list of strings.
 	/// </summary>
-	public class AppExitEvent : PubSubEvent<List<string>> { }
+	public class ApplicationExitingEvent : PubSubEvent<List<string>> { }
 }

@@ -6,21 +6,15 @@ using System.Threading.Tasks;
 using Cyletec.Mugen;
 using Cyletec.NDI.App.Utilities;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.ZarfLib;
 using System.IO;
 using System.Collections;
-using Cyletec.NDI.Common.Models;
 using Unity;
 using Cyletec.NDI.Infrastructure;
-using Cyletec.NDI.Infrastructure.Cache;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.Utilities.Extensions;
 using static Cyletec.Mugen.InstallerEngine;
 using Newtonsoft.Json;
-using Cyletec.NDI.Infrastructure.Logging;
-using Cyletec.NDI.App.Contracts;
 
 namespace Cyletec.NDI.App.Engines
 {
@@ -86,7 +80,7 @@ namespace Cyletec.NDI.App.Engines
                 _session = _services.Resolve<MegaZarfSession>();
 
                 var config = new ServerConfiguration { Uri = new Uri(megaZarfFile) };
-                await _session.StartAsync(config);
+                await _session.StartAsync(config, null, null);
 
                 var engine = _session.CreateInstallerEngine();
 

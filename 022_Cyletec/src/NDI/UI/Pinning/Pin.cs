@@ -13,7 +13,7 @@ namespace Cyletec.NDI.UI.Pinning
     /// <summary>
     /// Set only by PinService: a new Guid when pinned, Guid.Empty after unpinning.
     /// </summary>
-    public Guid PinId { get; internal set; }
+    public Guid PinId { get; set; }
 
     public string LaunchType { get; set; }
 

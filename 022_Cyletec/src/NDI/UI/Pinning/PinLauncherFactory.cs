@@ -1,4 +1,4 @@
-using Microsoft.Practices.Unity;
+using Unity;
 using Cyletec.NDI.Utilities;
 
 namespace Cyletec.NDI.UI.Pinning

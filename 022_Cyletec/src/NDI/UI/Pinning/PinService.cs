@@ -35,7 +35,7 @@ namespace Cyletec.NDI.UI.Pinning
       LoadService();
     }
 
-    public NDISynchronizedReadOnlyObservableCollection<Pin> Pins { get; private set; }
+    public NDIReadOnlyObservableCollection<Pin> Pins { get; private set; }
 
     public void Pin(Pin pin)
     {
@@ -106,7 +106,7 @@ namespace Cyletec.NDI.UI.Pinning
         var createPins = new Action(() =>
         {
           _pins = new NDISynchronizedObservableCollection<Pin>(LoadPins(), SynchronizationContext.Current);
-          Pins = new NDISynchronizedReadOnlyObservableCollection<Pin>(_pins);
+          Pins = new NDIReadOnlyObservableCollection<Pin>(_pins);
           uiContext = SynchronizationContext.Current;
         });
         if (Application.Current != null)
