@@ -349,7 +349,7 @@ namespace Cyletec.Mugen
 			return Task.CompletedTask;
         }
 
-		public IEnumerable<FrameworkElement> OtherActions
+		public IEnumerable<object> OtherActions
 		{
 			get
 			{

@@ -281,9 +281,10 @@ namespace Cyletec.Mugen
                 else
                 {
                     // With no recent roots, the default is "Cyletec" on the system drive root,
-                    // e.g. "C:\Cyletec".
+                    // e.g. "C:\Cyletec" (Mono has no system folder: the root of the file system).
+                    var systemFolder = Environment.GetFolderPath(Environment.SpecialFolder.System);
                     _newEnvironmentInstallRoot = Path.Combine(
-                        Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.System)), "Cyletec");
+                        Path.GetPathRoot(systemFolder.Length > 0 ? systemFolder : Path.GetFullPath("/")), "Cyletec");
                 }
 
                 try

@@ -221,7 +221,7 @@ namespace Cyletec.Mugen
 
         private IOption _selectedToolset;
 
-        private GridLength _poductColumnWidth = new GridLength(0);
+        private string _poductColumnWidth = "0";
 
         public ICollectionView Products
         {
@@ -278,7 +278,7 @@ namespace Cyletec.Mugen
             }
         }
 
-        public GridLength ProductColumnWidth
+        public string ProductColumnWidth
         {
             get
             {
@@ -343,7 +343,7 @@ namespace Cyletec.Mugen
 
                 // Reading this property also resizes the product column as a side effect, hiding
                 // it (zero pixels) when there are no products at all.
-                ProductColumnWidth = result ? new GridLength(1, GridUnitType.Star) : new GridLength(0, GridUnitType.Pixel);
+                ProductColumnWidth = result ? "*" : "0";
 
                 return result;
             }

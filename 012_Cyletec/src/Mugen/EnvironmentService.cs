@@ -954,7 +954,7 @@ namespace Cyletec.Mugen
                 return errorString;
             }
 
-            targetDir = targetDir.Replace("/", "\\");
+            targetDir = targetDir.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
 
             if (!FileSystemUtils.IsFilenameValid(name))
             {
@@ -1000,7 +1000,7 @@ namespace Cyletec.Mugen
                 // With a trailing separator added, GetDirectoryName should give back the same
                 // path. A mismatch means the path was normalized in some way, for example doubled
                 // separators or trailing dots, so it is rejected.
-                string root_check_result = Path.GetDirectoryName((targetDir.EndsWith("\\", StringComparison.CurrentCulture) ? targetDir : targetDir + "\\"));
+                string root_check_result = Path.GetDirectoryName((targetDir.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.CurrentCulture) ? targetDir : targetDir + Path.DirectorySeparatorChar));
                 if (string.IsNullOrEmpty(root_check_result) || !root_check_result.Equals(targetDir, StringComparison.CurrentCulture))
                 {
                     errorString.LocalizedErrorMessage = Messages.InstallerModel_InvalidRootOrEnvName;

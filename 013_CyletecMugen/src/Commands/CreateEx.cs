@@ -345,9 +345,10 @@ namespace Cyletec.Mugen.Commands
                 // packagesViewModel was already set above.
                 if (bundlesViewModel != null)
                 {
-                    // The summary returned here is discarded; the bundle choice must be committed
-                    // before advanced package selection is opened.
-                    await bundlesViewModel.FillOutFormAndGoNext(bundles);
+                    // The bundle choice must be committed before advanced package selection is
+                    // opened; the summary it leads to must be ready (its sequence read) before the
+                    // wizard can move on from it.
+                    await (await bundlesViewModel.FillOutFormAndGoNext(bundles)).WaitAsync();
                     packagesViewModel = await bundlesViewModel.GoToAdvancedPackageSelection();
                 }
 

@@ -13,8 +13,8 @@ namespace Cyletec.Mugen.Extensions
     {
         public static readonly IProduct StandardProduct = new Product()
         {
-            Name = Localization.InstallerViewModel_SdkOnlyOption,
-            Description = Localization.InstallerViewModel_SdkOnlyOption,
+            Name = Localization.InstallerViewModel_AllProducts,
+            Description = Localization.InstallerViewModel_AllProducts,
         };
 
         public static IEnumerable<IProduct> GetCompatibleProducts(

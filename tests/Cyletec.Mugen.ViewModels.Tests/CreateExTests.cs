@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Cyletec.Mugen;
+using Cyletec.Mugen.Commands;
+using Unity;
+using Xunit;
+
+/// <summary>CreateEx end to end: the wizard view models driven headless over the engine.</summary>
+public class CreateExTests
+{
+    [Fact]
+    public async Task CreateEx_CreatesEnvironmentFromCache()
+    {
+        using (var h = new Harness())
+        {
+            h.Package("Sdk", "1.0.0");
+            h.Package("Tool", "1.0.0", "Sdk");
+            await h.SignInOfflineAsync();
+
+            Cyletec.DevInterface.CommandlineParser.CommandOutput output;
+            try { output = await h.Services.Resolve<CreateEx>().DoCommand("-name", "Env1", "-root", h.P("envs"), "-platform", "Platform", "-install-all", "-a"); }
+            catch (Exception e) { var sm = h.Services.Resolve<IMugenStateMachine>(); throw new Exception(sm.CurrentNode + " nav=" + sm.IsNavigating + " next=" + sm.CanGoNext + " " + string.Join(" | ", h.Messages.Shown), e); }
+
+            Assert.Equal("Environment successfully created.", output.PrintedResults.Single());
+            Assert.Equal("Sdk 1.0.0", File.ReadAllText(h.P("envs", "Env1", "Sdk", "tool.txt")));
+            Assert.Equal("Tool 1.0.0", File.ReadAllText(h.P("envs", "Env1", "Tool", "tool.txt")));
+            Assert.Contains(h.Services.Resolve<IRecorder>().Environments, e => e.Name == "Env1");
+        }
+    }
+}
