@@ -1231,7 +1231,12 @@ namespace Cyletec.Mugen
                     exportConfiguration.CacheLocation = _cacheManager.CacheLocation;
                 }
 
-                var releases = OrderReleasesForInstallation(contextEnvironment.InstalledReleases.Where(r => r != null).ToList());
+                // The recorder holds what is installed now (an install run just before the export
+                // records there, not in this context's copy of the environment).
+                var installed = _recorder.Environments.ContainsKey(environment.Id)
+                    ? _recorder.Environments[environment.Id].InstalledPackageIds.Select(id => _context.Releases.TryGetById(id, out IRelease r) ? r : null).GroupBy(r => r?.Family).Select(f => f.Last())
+                    : contextEnvironment.InstalledReleases;
+                var releases = OrderReleasesForInstallation(installed.Where(r => r != null).ToList());
                 exportConfiguration.Manifest = CreateManifestOf(releases);
                 exportConfiguration.SerializedManifest = _manifestParser.Serialize(exportConfiguration.Manifest);
                 exportConfiguration.ReleaseFilenames = releases.SelectMany(r => r.Pieces).Select(p => p.FileName).ToList();
