@@ -14,6 +14,10 @@ using Newtonsoft.Json.Linq;
 using Prism.Events;
 using Unity;
 using Unity.Lifetime;
+using Xunit;
+
+// The harnesses share the NDI data folder (recorder, settings, log) and the program's statics.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
 /// The program's container in a temp folder: the NDI data folder (recorder, settings, cache,
@@ -39,9 +43,13 @@ public sealed class Harness : IDisposable
     {
         // Each harness starts with no recorder, tracking, settings or zarf copies.
         string ndi = Path.Combine(DataRoot, "Cyletec", "NDI");
-        if (Directory.Exists(ndi))
+        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
         {
-            Directory.Delete(ndi, true);
+            Directory.Delete(folder, true);
+        }
+        foreach (var file in new[] { "recorder.xml", "settings.json" }.Select(f => Path.Combine(ndi, f)))
+        {
+            File.Delete(file);
         }
 
         var c = new UnityContainer();
