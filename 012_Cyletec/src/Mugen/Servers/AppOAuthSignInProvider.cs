@@ -1,8 +1,5 @@
 using System.Threading.Tasks;
 
-using Microsoft.Practices.Unity;
-
-using Cyletec.NDI.Installer;
 using Cyletec.NDI.UI.Dialogs;
 
 namespace Cyletec.Mugen.Servers
@@ -12,9 +9,12 @@ namespace Cyletec.Mugen.Servers
     /// </summary>
     public class AppOAuthSignInProvider : IOAuthSignInProvider
     {
-        public AppOAuthSignInProvider(OAuthServerInfo oAuthServer)
+        private readonly IPopupManager _popupManager;
+
+        public AppOAuthSignInProvider(OAuthServerInfo oAuthServer, IPopupManager popupManager)
         {
             OAuthServer = oAuthServer;
+            _popupManager = popupManager;
         }
 
         public async Task PromptForPasswordAsync()
@@ -22,7 +22,7 @@ namespace Cyletec.Mugen.Servers
             // Any popup error message wins over the cancel check, so the user sees the server's
             // message when both apply.
             var webPopup = new WebCredentialsControlPopup(OAuthServer);
-            await webPopup.Show();
+            await _popupManager.Show(webPopup);
             if (!string.IsNullOrEmpty(webPopup.ErrorMessage))
             {
                 throw new AuthenticationException(webPopup.ErrorMessage);
