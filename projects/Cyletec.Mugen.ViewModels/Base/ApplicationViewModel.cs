@@ -5,15 +5,13 @@ namespace Cyletec.Mugen
 {
     /// <summary>
     /// The main window's data context (one per program): the wizard state machine whose current
-    /// node the window shows, the popups shown over it, and the window's own commands (about,
-    /// settings, sign-in/out).
+    /// node the window shows, the popups shown over it (PopupManager.Popups), and the window's own
+    /// commands (about, settings; sign-in/out on Authentication).
     /// </summary>
     public class ApplicationViewModel : ViewModelBase
     {
         private ICommand _aboutCommand;
         private ICommand _settingsCommand;
-        private ICommand _signInCommand;
-        private ICommand _signOutCommand;
 
         public ApplicationViewModel(IMugenStateMachine stateMachine, Authentication authentication)
         {
@@ -23,6 +21,7 @@ namespace Cyletec.Mugen
 
         public IMugenStateMachine StateMachine { get; }
 
+        /// <summary>The sign-in state and its commands (SignInCommand, SignOutCommand).</summary>
         public Authentication Authentication { get; }
 
         public ICommand AboutCommand => _aboutCommand ?? (_aboutCommand = new RelayCommand(ShowAbout));
@@ -31,10 +30,6 @@ namespace Cyletec.Mugen
         public ICommand SettingsCommand => _settingsCommand ?? (_settingsCommand = new AsyncRelayCommand(
             () => ((StateMachineViewModelBase)StateMachine.CurrentNode).ShowSettingsDialog(),
             () => StateMachine.CurrentNode is StateMachineViewModelBase node && node.CanChangeSettings));
-
-        public ICommand SignInCommand => _signInCommand ?? (_signInCommand = new RelayCommand(Authentication.SignIn, Authentication.CanSignIn));
-
-        public ICommand SignOutCommand => _signOutCommand ?? (_signOutCommand = new AsyncRelayCommand(() => Authentication.SignOut(), Authentication.CanSignOut));
 
         /// <summary>Shows the About popup.</summary>
         public void ShowAbout()
