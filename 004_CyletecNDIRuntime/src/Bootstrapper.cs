@@ -96,6 +96,8 @@ namespace Cyletec.NDI.Runtime
             container.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IPopupManager, PopupManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IAuthenticationService, Authentication>(new ContainerControlledLifetimeManager());
+            // The wizard flows the installer tab adds, one set for every step that looks them up.
+            container.RegisterType<WizardFlows>(new ContainerControlledLifetimeManager());
             container.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
 
             container.RegisterType<IDownloader, Downloader>();

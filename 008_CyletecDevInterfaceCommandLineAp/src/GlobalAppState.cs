@@ -145,7 +145,7 @@ namespace Cyletec.DevInterface.CommandLineApp
             //make self available for any classes implementing IApplication
             Services.RegisterInstance<IApplication>(this);
             Services.RegisterType<IOAuthSignInProvider, CmdOAuthSignInWithNdiProvider>();
-            Services.RegisterType<IMugenStateMachine, ConsoleStateMachine>(new ContainerControlledLifetimeManager());
+            Services.RegisterType<IMugenStateMachine, MugenStateMachine>(new ContainerControlledLifetimeManager());
             Services.RegisterType<Cyletec.NDI.UI.Dialogs.IMessageDispatcher, ConsoleMessageDispatcher>(
                 new ContainerControlledLifetimeManager());
             Services.RegisterType<Cyletec.NDI.Infrastructure.IProcessOutputHandler, CommandProcessOutputHandler>(

@@ -219,6 +219,17 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
+    public async Task CreateEx_CreatesTheEnvironmentThroughTheWizard()
+    {
+        var (code, text) = await Offline("CreateEx", "-name", "Env1", "-root", P("envs"), "-platform", "Platform", "-version", "1.0.0", "-family", "Tool@2.0.0");
+
+        Assert.True(code == 0, text);
+        Assert.Contains("Environment successfully created.", text);
+        Assert.Equal("Sdk 1.0.0", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+        Assert.Equal("Tool 2.0.0", Tool());
+    }
+
+    [Fact]
     public async Task Delete_RemovesTheEnvironmentAndItsFolder()
     {
         await CreateEnv1();
