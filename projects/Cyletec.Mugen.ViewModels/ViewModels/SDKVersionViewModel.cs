@@ -94,7 +94,7 @@ namespace Cyletec.Mugen
 
                 if (!Families.Any())
                 {
-                    await PopupManager.Show(Localization.InstallerViewModel_MugenAttention,
+                    await MessageDispatcher.Show(Localization.InstallerViewModel_MugenAttention,
                         Localization.InstallerViewModel_NoExperiencesInManifest, PopupButtons.OK, PopupIcon.Warning);
                     return false;
                 }
