@@ -1,13 +1,13 @@
 using Cyletec.NDI.Common.Models;
-using Cyletec.NDI.InstallerModel;
 using Cyletec.Mugen.Extensions;
+using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Data;
+using Cyletec.Mugen.Collections;
 
 namespace Cyletec.Mugen
 {
@@ -221,7 +221,7 @@ namespace Cyletec.Mugen
 
         private IOption _selectedToolset;
 
-        private GridLength _poductColumnWidth = new GridLength(0);
+        private string _poductColumnWidth = "0";
 
         public ICollectionView Products
         {
@@ -278,7 +278,7 @@ namespace Cyletec.Mugen
             }
         }
 
-        public GridLength ProductColumnWidth
+        public string ProductColumnWidth
         {
             get
             {
@@ -343,7 +343,7 @@ namespace Cyletec.Mugen
 
                 // Reading this property also resizes the product column as a side effect, hiding
                 // it (zero pixels) when there are no products at all.
-                ProductColumnWidth = result ? new GridLength(1, GridUnitType.Star) : new GridLength(0, GridUnitType.Pixel);
+                ProductColumnWidth = result ? "*" : "0";
 
                 return result;
             }
@@ -535,7 +535,7 @@ namespace Cyletec.Mugen
             }
         }
 
-        public static void OpenEnvironmentPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, NDI.InstallerModel.IEnvironmentInfo environment)
+        public static void OpenEnvironmentPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IEnvironmentInfo environment)
         {
             // Without a root and a name the install path cannot be built, so nothing is opened.
             if (environment == null || string.IsNullOrEmpty(environment.Root) || string.IsNullOrEmpty(environment.Name))
@@ -545,7 +545,7 @@ namespace Cyletec.Mugen
             OpenDir(popupManager, InstallPath);
         }
 
-        public static void OpenInstallationPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IRelease package, NDI.InstallerModel.IEnvironmentInfo environment)
+        public static void OpenInstallationPath(this Cyletec.NDI.UI.Dialogs.IPopupManager popupManager, IRelease package, IEnvironmentInfo environment)
         {
             if (package == null || environment == null)
                 return;

@@ -13,12 +13,12 @@ namespace Cyletec.Mugen.Extensions
     {
         public static readonly IProduct StandardProduct = new Product()
         {
-            Name = Localization.InstallerViewModel_SdkOnlyOption,
-            Description = Localization.InstallerViewModel_SdkOnlyOption,
+            Name = Localization.InstallerViewModel_AllProducts,
+            Description = Localization.InstallerViewModel_AllProducts,
         };
 
         public static IEnumerable<IProduct> GetCompatibleProducts(
-            IEnumerable<IProduct> products, IPlatform platform)
+            this IEnumerable<IProduct> products, IPlatform platform)
         {
             if (products == null || platform == null)
                 return Enumerable.Empty<IProduct>();
