@@ -40,8 +40,6 @@ namespace Cyletec.NDI.Runtime
             DefaultMessageDispatcher.FolderPicker = WpfFolderPicker.PickFolderAsync;
 
             container.RegisterType<IMugenStateMachine, MugenStateMachine>(new ContainerControlledLifetimeManager());
-            // One set of flows: the installer tab module fills it, the wizard steps read it.
-            container.RegisterType<WizardFlows>(new ContainerControlledLifetimeManager());
             // One sign-in service: the window's view model takes Authentication, App IAuthenticationService.
             container.RegisterType<Authentication>(new ContainerControlledLifetimeManager());
             container.RegisterFactory<IAuthenticationService>(c => c.Resolve<Authentication>());
@@ -108,6 +106,8 @@ namespace Cyletec.NDI.Runtime
             container.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IPopupManager, PopupManager>(new ContainerControlledLifetimeManager());
             container.RegisterType<IAuthenticationService, Authentication>(new ContainerControlledLifetimeManager());
+            // The wizard flows the installer tab adds, one set for every step that looks them up.
+            container.RegisterType<WizardFlows>(new ContainerControlledLifetimeManager());
             container.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
 
             container.RegisterType<IDownloader, Downloader>();
