@@ -163,9 +163,7 @@ namespace Cyletec.Mugen
 			_services = Cyletec.NDI.Runtime.Bootstrapper.ConfigureUnity();
 			
 			_services.RegisterType<IDiagnostics, ApplicationDiagnostics>("ApplicationDiagnostics")
-#if OAUTH_WEB_SIGNIN // Its web sign-in popup (WebCredentialsControlPopup) exists nowhere; OAuth web sign-in is left out.
 				.RegisterType<Servers.IOAuthSignInProvider, Servers.AppOAuthSignInProvider>()
-#endif
 				.RegisterType<Cyletec.NDI.UI.Dialogs.IMessageDispatcher, Cyletec.NDI.UI.Dialogs.DefaultMessageDispatcher>();
 
 			// The context must be resolved before the modules load, because the tool lookups and
