@@ -25,5 +25,7 @@ namespace Cyletec.Mugen
         IgnoreSilent = Error,
         Trace = CyletecTrace,
         TRACE = CyletecTrace,
+        Low = Verbose,
+        Log = Info,
     }
 }

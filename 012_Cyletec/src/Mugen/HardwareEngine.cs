@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Practices.Unity;
+using Unity;
 using Cyletec.NDI.Installer;
 using Cyletec.NDI.PluginInterfaces;
 using Cyletec.NDI.UI;
@@ -70,9 +70,9 @@ namespace Cyletec.Mugen
 			}
 		}
 
-		public Task<IMugenStateMachineNode> PrepareUpdateConfigurationUIAsync(DeviceFound deviceData, HardwareState hwState, IUIApplicationState appState)
+		public Task<IMugenStateMachineNode> PrepareUpdateConfigurationUIAsync(DeviceFound deviceData, HardwareState hwState, IApplicationContext appState)
 		{
-			return Task.Run(() =>
+			return Task.Run<IMugenStateMachineNode>(() =>
 			{
 				// Any null input gives a completed task with a null node, not an exception.
 				if (deviceData == null || hwState == null || appState == null)
@@ -104,7 +104,7 @@ namespace Cyletec.Mugen
 		 * @param callback A callback which runs when the flashing configuration UI is complete, passing in the config.
 		 */
 		public void PrepareUpdateConfigurationUI(DeviceFound deviceData, HardwareState hwState, 
-			IUIApplicationState appState, IMugenStateMachineNode previousNode, Action<IMugenStateMachineNode> callback = null)
+			IApplicationContext appState, IMugenStateMachineNode previousNode, Action<IMugenStateMachineNode> callback = null)
 		{
 			if (deviceData == null || hwState == null || appState == null)
 				return;

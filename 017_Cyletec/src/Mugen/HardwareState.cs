@@ -5,7 +5,9 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows;
+using Cyletec.NDI.PluginInterfaces;
 
 namespace Cyletec.Mugen
 {
@@ -27,14 +29,14 @@ namespace Cyletec.Mugen
             // The collections are created on the dispatcher thread because bound WPF collections
             // belong to the thread that made them. Wait blocks until they exist, so they are ready
             // before the listeners are attached.
-            if (Application.Current != null)
+            if (HasWpfApplication())
             {
-                Application.Current.Dispatcher.InvokeAsync(() =>
+                InvokeOnWpfDispatcher(() =>
                 {
                     m_HardwareToConfigure = new NDIObservableCollection<DeviceFound>();
                     m_SelectableHardwareList = new NDIObservableCollection<DeviceFound>();
                     m_PotentialVersionsList = new NDIObservableCollection<DevicePotentialVersion>();
-                }).Wait();
+                });
             }
             else
             {
@@ -46,6 +48,21 @@ namespace Cyletec.Mugen
             HardwareEngine = hardwareEngine;
             setupListeners();
         }
+
+        // WPF is named only in the two methods below, so a HardwareState can be made where WPF does not load
+        // (the command-line program under Mono): there HasWpfApplication is false.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool HasWpfApplication()
+        {
+            try { return WpfApplicationExists(); }
+            catch (Exception) { return false; }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static bool WpfApplicationExists() => Application.Current != null;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void InvokeOnWpfDispatcher(Action action) => Application.Current.Dispatcher.InvokeAsync(action).Wait();
 
         public IHardwareEngine HardwareEngine { get; private set; }
         public NDIObservableCollection<DeviceFound> HardwareToConfigure { get { return m_HardwareToConfigure; } }

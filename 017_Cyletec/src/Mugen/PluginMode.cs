@@ -6,6 +6,13 @@ namespace Cyletec.Mugen
     public enum PluginMode
     {
         CmdLineEnabled,
-        UIEnabled
+        UIEnabled,
+        // Names other files use for the wizard UI mode.
+        Flash = UIEnabled,
+        Update = UIEnabled,
+        Graphical = UIEnabled,
+        STANDARD_MODE = UIEnabled,
+        UnitInitialize = UIEnabled,
+        Service = UIEnabled
     }
 }

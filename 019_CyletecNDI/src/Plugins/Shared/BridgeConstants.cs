@@ -446,8 +446,8 @@ namespace Cyletec.NDI.Plugins.Shared
                         {
                             // address family InterNetwork to select properly
                             if (address.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork
-                                // check that DuplicateAddressDetection is Preferred
-                                && (address.DuplicateAddressDetectionState == System.Net.NetworkInformation.DuplicateAddressDetectionState.Preferred)
+                                // check that DuplicateAddressDetection is Preferred (Windows only: Mono does not implement it)
+                                && (Environment.OSVersion.Platform != PlatformID.Win32NT || address.DuplicateAddressDetectionState == System.Net.NetworkInformation.DuplicateAddressDetectionState.Preferred)
                                 && !System.Net.IPAddress.IsLoopback(address.Address) && !internetworks.Contains(address.Address))
                             {
                                 internetworks.Add(address.Address);

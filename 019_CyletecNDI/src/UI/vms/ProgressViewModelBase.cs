@@ -9,6 +9,7 @@ using System.Windows.Input;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.Plugins.Shared;
 using Cyletec.NDI.Utilities;
+using Localization = Cyletec.Mugen.Localization;
 
 namespace Cyletec.NDI.UI.vms
 {
@@ -195,7 +196,7 @@ namespace Cyletec.NDI.UI.vms
                         // AggregateException from Wait.
                         HardwareState.HardwareEngine.UpdateDeviceAsync(DeviceFound, 
                                                                        version,
-                                                                       clean: HardwareState.HardwareToConfigure.Count == 1, // Only clean when the progress ui is configuring a single device.
+                                                                       optimizeForSerializedUpdates: HardwareState.HardwareToConfigure.Count == 1, // Only clean when the progress ui is configuring a single device.
                                                                        mode: PluginMode.Service).Wait();
                     }
 
