@@ -1,6 +1,5 @@
 using Cyletec.Mugen;
 using Cyletec.Mugen.Extensions;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Plugins.Shared;
 using Cyletec.NDI.Plugins.Switch;
 using Cyletec.NDI.Plugins.Switch.Properties;
@@ -227,7 +226,7 @@ namespace Cyletec.NDI.Plugins.NX
                     collect(edev);
                 });
             }
-            if (!edevFound)
+            if (!edevFound && Environment.OSVersion.Platform == PlatformID.Win32NT) // WMI is Windows only
             {
                 GetEDEVsFromWin32_PnPEntity().ForEach((EDEVInfo edev) =>
                 {
@@ -339,7 +338,7 @@ namespace Cyletec.NDI.Plugins.NX
         public void SetProperties(IDictionary<string, object> properties)
         {
             Name = properties["name"].ToString();
-            Serial = GetSerialFromDeviceId(properties["deviceid"].ToString());
+            Serial = GetSerialFromDeviceId(properties.TryGetValue("deviceid", out object deviceId) ? deviceId?.ToString() : null);
             Properties = properties;
         }
 

@@ -10,7 +10,6 @@ namespace Cyletec.NDI.Plugins.NX
     using System.Threading;
     using System.Threading.Tasks;
 
-    using Cyletec.NDI.Localization;
     using Cyletec.NDI.Plugins.NX.ViewModels;
     using Cyletec.NDI.Utilities;
 
@@ -70,7 +69,7 @@ namespace Cyletec.NDI.Plugins.NX
         /// <summary>
         /// The firmware resource directory below the SDK root.
         /// </summary>
-        public const string ResourceDirectoryBase = "Resources\\Firmwares\\NX";
+        public static readonly string ResourceDirectoryBase = Path.Combine("Resources", "Firmwares", "NX");
 
         /// <summary>
         /// The firmware version file name.
@@ -685,7 +684,7 @@ namespace Cyletec.NDI.Plugins.NX
                         {
                             // The SDK folder name is appended to the environment root, and that
                             // folder is also the root for the initialization tool.
-                            var root = environment.Root + "\\" + CyletecSDKRootName;
+                            var root = Path.Combine(environment.Root, CyletecSDKRootName);
                             var versions = this.EnumerateAllVersions(root);
                             var result = new DevicePotentialVersion(this.Device, versions, environment);
 

@@ -5,7 +5,6 @@ using System.NDI.Use.SDKAccess;
 using System.Windows;
 using System.Windows.Threading;
 using Cyletec.Common.Extensions;
-using Cyletec.Mugen.Localization;
 using Cyletec.NDI.Modules.Hardware;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.vms;

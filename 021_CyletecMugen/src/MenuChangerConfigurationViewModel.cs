@@ -2,7 +2,6 @@ using System;
 using System.NDI.Use.SDKAccess;
 using System.Windows;
 using Cyletec.Common.Extensions;
-using Cyletec.Mugen.Localization;
 using Cyletec.Mugen.Properties;
 using Cyletec.NDI.Modules.Hardware;
 using Cyletec.NDI.Diagnostics;
@@ -10,7 +9,6 @@ using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Services;
 using Cyletec.NDI.UI.vms;
 using Cyletec.NDI.Utilities;
-using static Cyletec.NDI.UI.Services.UIServices;
 using Cyletec.NDI.UI.Localized.Resources;
 
 namespace Cyletec.Mugen

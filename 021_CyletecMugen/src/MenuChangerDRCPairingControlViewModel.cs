@@ -4,7 +4,6 @@ using System.NDI.Use.SDKAccess;
 using System.Windows;
 using System.Windows.Threading;
 using Cyletec.Common.Extensions;
-using Cyletec.Mugen.Localization;
 using Cyletec.Mugen.Properties;
 using Cyletec.NDI.Modules.Hardware;
 using Cyletec.NDI.Diagnostics;
@@ -12,7 +11,6 @@ using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Services;
 using Cyletec.NDI.UI.vms;
 using Cyletec.NDI.Utilities;
-using static Cyletec.NDI.UI.Services.UIServices;
 using Cyletec.NDI.UI.Localized.Resources;
 
 namespace Cyletec.Mugen

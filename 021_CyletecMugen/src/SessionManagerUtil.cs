@@ -9,7 +9,6 @@ using System.NDI.Use.SDKAccess;
 using System.Net.Sockets;
 using System.Windows.Threading;
 using Cyletec.Common.Extensions;
-using Cyletec.Mugen.Localization;
 using Cyletec.Mugen.Properties;
 using Cyletec.NDI.Infrastructure;
 using Cyletec.NDI.Modules.Hardware;
@@ -17,8 +16,7 @@ using Cyletec.NDI.Module.Environment;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Services.Interfaces;
-using static Cyletec.Mugen.WiiUMugenPlugin_Functions;
-using static Cyletec.NDI.UI.Services.UIServices;
+using Cyletec.Mugen.WiiUMugenPlugin_Functions;
 using Cyletec.NDI.Diagnostics;
 using Cyletec.NDI.UI.vms;
 

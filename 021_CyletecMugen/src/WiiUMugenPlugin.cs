@@ -194,9 +194,6 @@ namespace Cyletec.Mugen
                     DefaultImageUploaderLocation = string.Empty;
                 }
 
-                //FOR TEST PURPOSES ONLY
-                DefaultImageUploaderLocation = @"C:\Dev\Mugen\v2\src\MUGEN\InstallerDesktopView\Resources\ImageUploader.exe";
-
                 if (appState.Settings.ContainsSetting(ConfigurationHelpers.DEFAULT_IMGUP_VERSION_SETTING))
                 {
                     DefaultImageUploaderVersion = appState.Settings.GetSettingValue(ConfigurationHelpers.DEFAULT_IMGUP_VERSION_SETTING);
@@ -1110,6 +1107,10 @@ namespace Cyletec.Mugen
                     // The menu-change confirmation is shown only in graphical mode and only for a
                     // WiiUMenuVersion target. Every other update goes straight to PerformUpdate.
                     if (Mode == PluginMode.Graphical && version.version.GetType() == typeof(WiiUMenuVersion))
+                        confirmMenuChange();
+                    // The warning dialog (WPF) is compiled on its own, so this task also runs where WPF does not load.
+                    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+                    void confirmMenuChange()
                     {
                         // This is a double-checked lock. The outer test avoids taking the shared
                         // lock once the warning has been answered, and the inner test stops a

@@ -3,7 +3,6 @@ using System.IO;
 using System.NDI.Use.SDKAccess;
 using System.Windows.Threading;
 using Cyletec.Common.Extensions;
-using Cyletec.Mugen.Localization;
 using Cyletec.NDI.Infrastructure;
 using Cyletec.NDI.Modules.Hardware;
 using Cyletec.NDI.Utilities;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Cyletec.NDI.Localization;
 
 namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Cyletec.NDI.Localization;
 
 namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
 {

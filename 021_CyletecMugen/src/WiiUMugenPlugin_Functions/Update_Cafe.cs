@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using Cyletec.NDI;
-using Cyletec.NDI.Localization;
 using Cyletec.NDI.Plugins.Shared;
 
 namespace Cyletec.Mugen.WiiUMugenPlugin_Functions

@@ -255,7 +255,7 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
             }
         }
 
-        public MugenUpdateProcess StartProcess(string filename, string arguments, DataReceivedEventHandler callback, IDictionary<string, string> environmentVariables = null)
+        public MugenUpdateProcess StartProcess(string filename, string arguments, DataReceivedEventHandler callback = null, IDictionary<string, string> environmentVariables = null)
         {
             return StartProcess(filename, arguments, callback, null, environmentVariables);
         }
@@ -284,7 +284,7 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
             cafex_cancelled = true;
         }
 
-        public int CallCafeX(string command, Func<DataReceivedEventArgs, int> callback, IDictionary<string, string> environmentVariables = null)
+        public int CallCafeX(string command, Func<DataReceivedEventArgs, int> callback = null, IDictionary<string, string> environmentVariables = null)
         {
             cafex_cancelled = false;
             if (device == null)
