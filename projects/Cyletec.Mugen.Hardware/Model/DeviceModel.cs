@@ -58,6 +58,8 @@ namespace Cyletec.Mugen
     {
         public DeviceSelector selector { get; set; }
         public IList<DeviceFound> devices { get; set; }
+        /// <summary>How many devices were found.</summary>
+        public int count => devices?.Count ?? 0;
     }
 
     /// <summary>The versions installed on a device; version is the plug-in's own object (DevkitVersion attributes).</summary>
