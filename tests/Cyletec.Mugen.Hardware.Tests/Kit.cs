@@ -18,12 +18,12 @@ using Xunit;
 
 /// <summary>
 /// The stand-ins for a whole session: the vendor tools laid out by stubs/DevkitTools/layout.sh in a temp folder (one
-/// recorder environment "dev" holding the Switch SDK and the Cafe SDK), a Wii U bridge on 127.0.0.1 and a Switch
-/// bridge on 127.0.0.2 (stubs/DevkitBridge, as root), and the container the programs build, with the plug-ins loaded.
+/// recorder environment "dev" holding the Switch SDK and the Cafe SDK), a Wii U bridge on 127.0.0.3 and a Switch
+/// bridge on 127.0.0.4 (stubs/DevkitBridge, as root), and the container the programs build, with the plug-ins loaded.
 /// </summary>
 public class Kit : IDisposable
 {
-    public const string WiiUIp = "127.0.0.1", NXIp = "127.0.0.2";
+    public const string WiiUIp = "127.0.0.3", NXIp = "127.0.0.4";
     public static readonly string Root = Path.Combine(Path.GetTempPath(), "hw-tests-" + Guid.NewGuid().ToString("N"));
     public readonly string EnvDir = Path.Combine(Root, "envs", "dev"), Tools = Path.Combine(Root, "bridge-tools");
     public readonly IUnityContainer Services;
