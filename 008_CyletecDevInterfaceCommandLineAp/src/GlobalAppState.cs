@@ -67,6 +67,13 @@ namespace Cyletec.DevInterface.CommandLineApp
             // Register all the modules.
             Services.UseModules();
 
+            // The hardware services (in the desktop program HardwareTabModule registers them). The plug-ins get the
+            // application context; they are loaded when first asked for, after the query scan below.
+            Services.RegisterType<IHardwareEngine, HardwareEngine>(new ContainerControlledLifetimeManager());
+            Services.RegisterType<HardwareState>(new ContainerControlledLifetimeManager());
+            Services.RegisterType<HardwareMonitor>(new ContainerControlledLifetimeManager());
+            Cyletec.NDI.PluginInterfaces.PlatformServices.Initialize(Services.Resolve<IApplicationContext>());
+
             // Create the parser; it will figure out the commands.
             var parser = new Parser("CommandLineParser", Services);
             Services.RegisterInstance(parser);

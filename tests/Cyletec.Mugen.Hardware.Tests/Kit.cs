@@ -78,7 +78,9 @@ public class Kit : IDisposable
         var env = c.Resolve<EnvironmentInfo>();
         env.Name = "dev";
         env.Root = Path.GetDirectoryName(EnvDir);
-        c.Resolve<IRecorder>().AddEnvironment(env);
+        var recorder = c.Resolve<IRecorder>();
+        recorder.AddEnvironment(env);
+        Assert.True(recorder.Save());
 
         // The plug-in assemblies are referenced here, so they are loaded before PlatformServices looks.
         Assert.NotNull(typeof(NXPlugin).Assembly.Location + typeof(WiiUMugenPlugin).Assembly.Location);
@@ -113,6 +115,17 @@ public class Kit : IDisposable
             while (got < r.Length && (n = s.Read(r, got, r.Length - got)) > 0)
                 got += n;
             return r;
+        }
+    }
+
+    /// <summary>Writes one byte of the bridge's parameter space (what the mionps tool does).</summary>
+    public static void WriteBridge(string ip, int offset, byte value)
+    {
+        using (var client = new TcpClient(ip, 7978))
+        {
+            NetworkStream s = client.GetStream();
+            s.Write(new byte[] { 1, (byte)offset, (byte)(offset >> 8), value, 0, 0, 0, 0 }, 0, 8);
+            s.Read(new byte[1024], 0, 1024);
         }
     }
 

@@ -192,7 +192,7 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
-    public async Task List_PrintsEachKind_DeviceTypesNeedTheHardwareSources()
+    public async Task List_PrintsEachKind()
     {
         var (code, text) = await Offline("List", "Servers", "then", "List", "Families", "then", "List", "Releases", "then", "List", "Platforms",
             "then", "List", "Bundles", "then", "List", "Environments");
@@ -201,10 +201,6 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
         Assert.Contains("\"Kind\": \"Offline\"", text);
         Assert.Contains("\"Version\": \"2.0.0\"", text);
         Assert.Contains("\"Name\": \"Platform\"", text);
-
-        (code, text) = await Run("List", "DeviceTypes");
-        Assert.Equal(1, code);
-        Assert.Contains(string.Format(Localization.Cmd2_InvalidQuery_Error, "HW:Plugins"), text);
     }
 
     // ---- environments

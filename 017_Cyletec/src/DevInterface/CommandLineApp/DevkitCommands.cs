@@ -1,7 +1,6 @@
 using Cyletec.DevInterface.CommandlineParser;
 using Cyletec.Mugen;
 using Cyletec.NDI.Common;
-using Cyletec.NDI.Common.Plugin.Hardware;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -210,7 +209,7 @@ namespace Cyletec.DevInterface.CommandLineApp
                     updatedSourceEnvironment = new EnvironmentSearchCriteria { Name = version.SourceEnvironmentName, Root = version.SourceEnvironmentRoot };
 
                     var devicePotentialVersion = new DevicePotentialVersion(devkit, updatedPluginPotentialVersionObject, updatedSourceEnvironment);
-                    var deviceOperation = hardwareEngine.UpdateDeviceAsync(devkit, devicePotentialVersion, inPlace: false, pluginMode: PluginMode.CmdLineEnabled);
+                    var deviceOperation = hardwareEngine.UpdateDeviceAsync(devkit, devicePotentialVersion, optimizeForSerializedUpdates: false, mode: PluginMode.CmdLineEnabled);
                     // Each update waits up to 35 minutes. A false result from Wait means that time
                     // ran out and is reported as a failure.
                     var waitTime = new TimeSpan(0, 35, 00);
