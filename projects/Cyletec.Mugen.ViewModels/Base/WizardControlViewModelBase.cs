@@ -47,6 +47,12 @@ namespace Cyletec.Mugen
             OnPropertyChanged(string.Empty);
         }
 
+        /// <summary>Makes the page's buttons ask again whether they are enabled (e.g. CanGoNext changed).</summary>
+        public void RefreshCommands()
+        {
+            RelayCommand.RefreshCanExecuteChanged();
+        }
+
         /// <summary>Asks the user whether to cancel the running operation (Yes/No).</summary>
         public Task<PopupResult> ShowCancelDialog()
         {

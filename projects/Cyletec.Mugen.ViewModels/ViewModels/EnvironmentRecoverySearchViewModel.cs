@@ -10,7 +10,7 @@ using Cyletec.NDI.UI.Dialogs;
 namespace Cyletec.Mugen
 {
     /// <summary>What the recovery search looks for: a folder of this name under this location.</summary>
-    public class EnvironmentSearchCriteria
+    public class EnvironmentRecoverySearchCriteria
     {
         public string SearchLocation { get; set; }
         public string EnvironmentName { get; set; }
@@ -34,10 +34,10 @@ namespace Cyletec.Mugen
         {
             _environmentService = environmentService;
             _environment = installerState.SelectedEnvironmentInstance;
-            Criteria = new EnvironmentSearchCriteria { SearchLocation = _environment?.Root, EnvironmentName = _environment?.Name };
+            Criteria = new EnvironmentRecoverySearchCriteria { SearchLocation = _environment?.Root, EnvironmentName = _environment?.Name };
         }
 
-        public EnvironmentSearchCriteria Criteria { get; }
+        public EnvironmentRecoverySearchCriteria Criteria { get; }
 
         public string SearchLocation
         {
