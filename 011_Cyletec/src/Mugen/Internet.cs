@@ -23,6 +23,8 @@ namespace Cyletec.Mugen
         /// </summary>
         public static void SuppressWininetBehavior()
         {
+            // wininet.dll exists on Windows only; elsewhere there is no WinInet session to end.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
             int INTERNET_OPTION_END_BROWSER_SESSION = 81;
             int INTERNET_OPTION_SUPPRESS_SECURITY_DIALOGS = 1 | 2;
             int secureOptions = INTERNET_OPTION_SUPPRESS_SECURITY_DIALOGS;
