@@ -28,6 +28,19 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
         /// </summary>
         public readonly string Gs = OfflineCache.Make(Path.Combine(Folder, "offline"));
 
+        /// <summary>
+        /// Forgets every environment (the recorder, tracking and zarf copies).
+        /// </summary>
+        public static void ClearEnvironments()
+        {
+            string ndi = Path.Combine(Folder, "Cyletec", "NDI");
+            foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
+            {
+                Directory.Delete(folder, true);
+            }
+            File.Delete(Path.Combine(ndi, "recorder.xml"));
+        }
+
         public void Dispose()
         {
             try { Directory.Delete(Folder, true); } catch (IOException) { }
@@ -41,12 +54,7 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     {
         this.data = data;
         // Each test starts with no environments.
-        string ndi = Path.Combine(Data.Folder, "Cyletec", "NDI");
-        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
-        {
-            Directory.Delete(folder, true);
-        }
-        File.Delete(Path.Combine(ndi, "recorder.xml"));
+        Data.ClearEnvironments();
     }
 
     public void Dispose() => Directory.Delete(root, true);
@@ -56,7 +64,7 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     /// <summary>
     /// Runs NDICmd with these arguments; returns its exit code and what it printed (both streams).
     /// </summary>
-    static async Task<(int Code, string Text)> Run(params string[] args)
+    internal static async Task<(int Code, string Text)> Run(params string[] args)
     {
         var text = new StringWriter();
         TextWriter stdout = Console.Out, stderr = Console.Error;
