@@ -63,6 +63,9 @@ namespace Cyletec.DevInterface.CommandLineApp
             // Must run before the modules and parser are set up, because they resolve
             // IGlobalAppState from the container.
             GS = Services.Resolve<TheGS>();
+            // Set here, before the query scan below builds the hardware monitor, which picks its
+            // console writer from it.
+            GS.InteractiveMode = !Console.IsOutputRedirected;
 
             // Register all the modules.
             Services.UseModules();

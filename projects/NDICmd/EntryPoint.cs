@@ -32,7 +32,6 @@ namespace Cyletec.DevInterface.CommandLineApp
                 }
 
                 IApplication app = new GlobalAppState();
-                app.GS.InteractiveMode = !Console.IsOutputRedirected;
                 var parser = app.Services.Resolve<Parser>();
 
                 var tokens = parser.Step1_ParseInputIntoSwitchesAndCommands(args);

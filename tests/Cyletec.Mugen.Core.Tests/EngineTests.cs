@@ -5,15 +5,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cyletec.DevInterface.DirScanner;
 using Cyletec.Mugen;
-using Cyletec.NDI.Infrastructure.IO;
-using Cyletec.NDI.Infrastructure.Startup;
+using Cyletec.NDI.Runtime;
 using Cyletec.NDI.UI.Dialogs;
-using Cyletec.NDI.Utilities;
 using Cyletec.Zarf;
 using Newtonsoft.Json.Linq;
-using Prism.Events;
 using Unity;
-using Unity.Lifetime;
 using Xunit;
 
 /// <summary>
@@ -23,15 +19,16 @@ using Xunit;
 public class NdiData : ICollectionFixture<EngineTests.DataFolder> { }
 
 /// <summary>
-/// The engine jobs through the container the program builds (InstallerModule on the base services),
-/// with the NDI data folder (recorder, tracking, zarf copies) in a temp folder.
+/// The engine jobs through the container the program builds (the composition root, then the modules),
+/// signed in to the Offline server of a cache folder made in the test, with the NDI data folder
+/// (recorder, tracking, zarf copies) in a temp folder.
 /// </summary>
 [Collection("NDI data")]
 public class EngineTests : IDisposable
 {
     /// <summary>
     /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
-    /// Mono reads it from XDG_DATA_HOME.
+    /// Mono reads it from XDG_DATA_HOME. The command-line flag as NDICmd sets it.
     /// </summary>
     public class DataFolder : IDisposable
     {
@@ -41,6 +38,7 @@ public class EngineTests : IDisposable
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
             Environment.SetEnvironmentVariable("LOCALAPPDATA", Path);
+            Environment.SetEnvironmentVariable("NDIGUIMODE", "FALSE");
         }
 
         public void Dispose()
@@ -83,26 +81,21 @@ public class EngineTests : IDisposable
         public void Report(string value) => Add(value);
     }
 
+    /// <summary>
+    /// The container as NDICmd builds it (008 GlobalAppState): the composition root, the front end's
+    /// message dispatcher (here one that keeps the messages), then the modules.
+    /// </summary>
     internal static IUnityContainer Services()
     {
-        var c = new UnityContainer();
-        c.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
-        c.RegisterType<ISpecialFolders, SpecialFolders>();
-        c.RegisterType<IFileSystem, FileSystem>();
-        c.UseSettings();
-        c.RegisterType<TabMaker>(new ContainerControlledLifetimeManager());
-        c.RegisterType<INDIComponentManager, NDIComponentManager>(new ContainerControlledLifetimeManager());
-        c.RegisterType<IApplicationContext, ApplicationContext>(new ContainerControlledLifetimeManager());
-        c.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
-        c.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
+        var c = Bootstrapper.ConfigureUnity(null, MouseService.None);
         c.RegisterInstance<IMessageDispatcher>(new Dispatcher());
-        new InstallerModule(c);
-        return c;
+        return c.UseModules();
     }
 
     /// <summary>
-    /// A package whose install copies deploy-bin into its install directory and whose uninstall
-    /// removes the copied (tracked) files.
+    /// A package in the cache folder (packages), with the manifest.xml made from the cache anew: its
+    /// install copies deploy-bin into its install directory, then fails while a lock.txt is there;
+    /// its uninstall removes the copied (tracked) files.
     /// </summary>
     string Package(string name, string version, string installDir, string payload, string compatibleWith = null)
     {
@@ -121,16 +114,13 @@ public class EngineTests : IDisposable
         {
             jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
         }
-        if (compatibleWith != null)
-        {
-            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
-        }
         File.WriteAllText(meta, jm.ToString());
 
         string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
         var ji = JObject.Parse(File.ReadAllText(insns));
         ji["installDirectory"] = installDir;
-        ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }]");
+        ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }, " +
+            "{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'failIfEntityExists', 'cmdArgs': ['{release-installdir}/lock.txt'] }]");
         ji["install"]["postInstallText"] = new JObject { ["en"] = name + " is ready" };
         ji["uninstall"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'uninstallCopiedFiles', 'cmdArgs': [] }]");
         File.WriteAllText(insns, ji.ToString());
@@ -147,6 +137,7 @@ public class EngineTests : IDisposable
         string zarf = P("packages", name + "-" + version + ".zarf");
         Directory.CreateDirectory(P("packages"));
         Series1Zarf.CreateNewZarfFromExistingDirectory(zarf, dir, false);
+        File.WriteAllText(P("packages", "manifest.xml"), new LocalManifestGenerator(P("packages"), "en_US").Generate());
         return zarf;
     }
 
@@ -164,15 +155,16 @@ public class EngineTests : IDisposable
     }
 
     /// <summary>
-    /// An engine as an Offline session builds it: the manifest generated from the packages in the
-    /// cache, joined with the recorder; no server to download from.
+    /// An engine as the program makes it after signing in to the Offline server: the manifest is
+    /// the cache's manifest.xml, joined with the recorder; no server to download from.
     /// </summary>
-    static IInstallerEngine OfflineEngine(IUnityContainer services, Guid? environmentId = null)
+    static async Task<IInstallerEngine> OfflineEngine(IUnityContainer services, Guid? environmentId = null)
     {
-        string cache = services.Resolve<ICacheManager>().CacheLocation;
-        var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(cache, "en_US").Generate());
-        var engine = services.Resolve<ISessionManager>().Disconnected.Get<IInstallerEngine>(
-            new KeyValuePair<string, object>("context", manifest.Join(services.Resolve<IRecorder>())));
+        var sessions = services.Resolve<ISessionManager>();
+        var session = sessions.CreateSession();
+        await session.StartAsync(new ServerConfiguration { AuthenticationMode = AuthenticationMode.Offline }, null, null);
+        sessions.Current = session;
+        var engine = session.CreateInstallerEngine();
         if (environmentId.HasValue)
         {
             engine.SetEnvironment(engine.ActiveContext.Environments[environmentId.Value]).ThrowIfFailure();
@@ -192,7 +184,7 @@ public class EngineTests : IDisposable
         Package("Sdk", "1.0.0", "Sdk", "sdk");
         Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
 
-        var engine = OfflineEngine(services);
+        var engine = await OfflineEngine(services);
         var sdk = Release(engine, "Sdk");
         var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
         engine.SetEnvironment(env).ThrowIfFailure();
@@ -214,14 +206,14 @@ public class EngineTests : IDisposable
     {
         var services = Services();
         var envId = await InstallSdkAndTool(services);
-        var toolId = Release(OfflineEngine(services), "Tool").Id;
+        var toolId = Release(await OfflineEngine(services), "Tool").Id;
 
         Assert.Equal("tool", Installed("tool.txt"));
         Assert.Contains(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
         Assert.True(File.Exists(P("envs", "Env1", "NDIContentIndex.xml")));
         Assert.Contains("Tool is ready", ((Dispatcher)services.Resolve<IMessageDispatcher>()).Shown);
 
-        var engine = OfflineEngine(services, envId);
+        var engine = await OfflineEngine(services, envId);
         engine.ActiveContext.Families.Single(f => f.Name == "Tool").Action = InstallerAction.Uninstall;
         await engine.RunAsync();
 
@@ -237,7 +229,7 @@ public class EngineTests : IDisposable
         var envId = await InstallSdkAndTool(services);
         Package("Tool", "2.0.0", "Tool", "tool 2", "Sdk");
 
-        var engine = OfflineEngine(services, envId);
+        var engine = await OfflineEngine(services, envId);
         var tool2 = Release(engine, "Tool", "2.0.0");
         tool2.Family.ReleaseSelected = tool2;
         await engine.RunAsync();
@@ -245,42 +237,63 @@ public class EngineTests : IDisposable
         Assert.Equal(ReleaseInstallationStatus.Completed, tool2.Status);
         Assert.Equal("tool 2", Installed("tool.txt"));
 
-        engine = OfflineEngine(services, envId);
+        engine = await OfflineEngine(services, envId);
         var family = engine.ActiveContext.Families.Single(f => f.Name == "Tool");
         Assert.Equal("1.0.0", family.RollbackRelease.Version);
         family.Action = InstallerAction.Rollback;
         await engine.RunAsync();
 
         Assert.Equal("tool", Installed("tool.txt"));
-        Assert.Equal("1.0.0", OfflineEngine(services, envId).ActiveContext.Families.Single(f => f.Name == "Tool").VersionInstalled);
+        Assert.Equal("1.0.0", (await OfflineEngine(services, envId)).ActiveContext.Families.Single(f => f.Name == "Tool").VersionInstalled);
     }
 
-    [Fact]
-    public async Task Install_PieceMissingOffline_FailsItsDownload_ThenRecoveryRetriesIt()
+    /// <summary>
+    /// The tool's release fails in a new environment (its piece missing from the cache, its piece in
+    /// the cache with a wrong size, or its install instruction failing): the SDK is installed, the tool
+    /// is not (no files, no recorder entry) and the recovery data stays; once the fault is gone the
+    /// recovery installs the tool.
+    /// </summary>
+    [Theory]
+    [InlineData("missing piece", ReleaseInstallationStatus.DownloadFailed)]
+    [InlineData("wrong size", ReleaseInstallationStatus.DownloadFailed)]
+    [InlineData("failing instruction", ReleaseInstallationStatus.InstallationFailed)]
+    public async Task Install_ToolFails_LeavesRecoveryData_ThenRecoveryInstallsIt(string fault, ReleaseInstallationStatus status)
     {
         var services = Services();
         services.Resolve<ICacheManager>().CacheLocation = P("packages");
         Package("Sdk", "1.0.0", "Sdk", "sdk");
         string toolZarf = Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
-        var engine = OfflineEngine(services);
-        File.Move(toolZarf, P("tool.zarf"));
+        string zarfCopy = P("tool.zarf"), lockFile = P("envs", "Env1", "Tool", "lock.txt");
+        File.Move(toolZarf, zarfCopy);
+        if (fault == "wrong size")
+        {
+            File.WriteAllBytes(toolZarf, File.ReadAllBytes(zarfCopy).Skip(1).ToArray());
+        }
+        else if (fault == "failing instruction")
+        {
+            File.Copy(zarfCopy, toolZarf);
+            Directory.CreateDirectory(Path.GetDirectoryName(lockFile));
+            File.WriteAllText(lockFile, "");
+        }
 
+        var engine = await OfflineEngine(services);
         var sdk = Release(engine, "Sdk");
         var env = engine.CreateEnvironment("Env1", P("envs"), new[] { sdk });
         engine.SetEnvironment(env).ThrowIfFailure();
         sdk.Family.ReleaseSelected = sdk;
         var tool = Release(engine, "Tool");
         tool.Family.ReleaseSelected = tool;
-        Assert.False(engine.IsInstallationInCache());
         await engine.RunAsync();
 
         Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
-        Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
+        Assert.Equal(status, tool.Status);
         Assert.Null(Installed("tool.txt"));
+        Assert.DoesNotContain(tool.Id, services.Resolve<IRecorder>().Environments[env.Id].InstalledPackageIds);
         Assert.True(engine.IsRecoveryPossible());
 
-        File.Move(P("tool.zarf"), toolZarf);
-        var retry = OfflineEngine(services, env.Id);
+        File.Copy(zarfCopy, toolZarf, true);
+        File.Delete(lockFile);
+        var retry = await OfflineEngine(services, env.Id);
         Assert.Equal(InstallationRecoveryState.PendingInstall, retry.TrySetRecovery(out _));
         Assert.Equal(new[] { "Tool" }, retry.InstallationSequence.Select(r => r.Name));
         await retry.RunAsync();
@@ -294,10 +307,10 @@ public class EngineTests : IDisposable
     {
         var services = Services();
         var envId = await InstallSdkAndTool(services);
-        var engine = OfflineEngine(services, envId);
+        var engine = await OfflineEngine(services, envId);
 
         await engine.ExportEnvironmentAsync(new UserDefinedEnvironmentExportConfiguration { Filename = P("env1.megazarf"), CreatedBy = "tests", AllowNameOverride = true }, null, default);
-        var imported = await OfflineEngine(services).LoadEnvironmentDistributionMetadataAsync(new UserDefinedEnviromentImportConfiguration { Filename = P("env1.megazarf") }, null, default);
+        var imported = await (await OfflineEngine(services)).LoadEnvironmentDistributionMetadataAsync(new UserDefinedEnviromentImportConfiguration { Filename = P("env1.megazarf") }, null, default);
 
         Assert.Equal(new[] { "Sdk", "Tool" }, imported.Manifest.Releases.Select(r => r.Name).OrderBy(n => n));
         Assert.Equal(2, imported.ReleaseFilenames.Count);
