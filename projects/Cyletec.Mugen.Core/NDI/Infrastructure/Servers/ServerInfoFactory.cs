@@ -6,7 +6,8 @@ namespace Cyletec.NDI.Infrastructure.Servers
 {
     /// <summary>
     /// Creates the <see cref="IServerInfo"/> registered under the configuration's authentication
-    /// mode name (InstallerModuleExtensions.UseServers).
+    /// mode name (InstallerModuleExtensions.UseServers), asking for the manifest in the selected
+    /// language.
     /// </summary>
     public class ServerInfoFactory : IServerInfoFactory
     {
@@ -19,9 +20,12 @@ namespace Cyletec.NDI.Infrastructure.Servers
 
         public IServerInfo CreateInstance(ServerConfiguration serverConfiguration, ICredentials credentials)
         {
-            return _container.Resolve<IServerInfo>(serverConfiguration.AuthenticationMode.ToString(),
+            var server = _container.Resolve<IServerInfo>(serverConfiguration.AuthenticationMode.ToString(),
                 new ParameterOverride("serverConfiguration", serverConfiguration),
                 new ParameterOverride("credentials", credentials));
+            if (server is ServerInfo serverInfo)
+                serverInfo.Locale = _container.Resolve<IApplicationContext>().SelectedLanguage;
+            return server;
         }
     }
 }
