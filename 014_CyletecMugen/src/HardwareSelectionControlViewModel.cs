@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using Cyletec.NDI.UI;
 using System.Windows;
-using System.Windows.Data;
+using Cyletec.Mugen.Collections;
 using System.Windows.Input;
 using System.Collections;
 using System.Collections.Specialized;
@@ -17,18 +17,18 @@ using Cyletec.NDI.Utilities.Extensions;
 using System.Threading.Tasks;
 using Cyletec.NDI.UI.CommandWrapper;
 using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.PluginInterfaces;
 using Task = System.Threading.Tasks.Task;
 
 namespace Cyletec.Mugen
 {
-    public class HardwareSelectionControlViewModel : ControlWithErrorViewModel
+    public class HardwareSelectionControlViewModel : WizardControlViewModelBase
     {
         /// <summary>
         /// Throws before any state is set, so a step is never built without hardware state; the
         /// engine's platform list is read once here.
         /// </summary>
-        public HardwareSelectionControlViewModel(HardwareState HWState, IUIApplicationState state)
-            : base(state)
+        public HardwareSelectionControlViewModel(HardwareState HWState)
         {
             if (HWState == null)
             {
@@ -43,7 +43,7 @@ namespace Cyletec.Mugen
             if (supportedHWPlatforms == null || supportedHWPlatforms.Count == 0)
             {
                 _noPluginsFound = true;
-                refreshCommands();
+                RefreshCommands();
             }
         }
 
@@ -496,13 +496,13 @@ namespace Cyletec.Mugen
             {
                 if (SelectedHardwareItems.All(hw => hw.platformId != Constants.Platforms.Cyletec3DS))
                 {
-                    Cyletec.NDI.UI.Dialogs.MessagePopup.Show(Localization.InstallerViewModel_MugenQuestion, Localization.InstallerViewModel_NoEnvironmentsToUpdateHardware, PopupButtons.OK, PopupIcon.INFO);
+                    PopupManager.Show(Localization.InstallerViewModel_MugenQuestion, Localization.InstallerViewModel_NoEnvironmentsToUpdateHardware, PopupButtons.OK, PopupIcon.INFO);
                     return null;
                 }
             }
             // Blocks on the task; only the first selected device is used, which relies on the
             // selection being limited to one platform.
-            NextStep = _hardwareState.HardwareEngine.PrepareUpdateConfigurationUIAsync(SelectedHardwareItems.First(), _hardwareState, _appState).Result;
+            NextStep = _hardwareState.HardwareEngine.PrepareUpdateConfigurationUIAsync(SelectedHardwareItems.First(), _hardwareState, AppContext).Result;
 
             // if this result is null we can't do anything else because UI is required.
             // this condition can occur when hardware is not of a type that requires UI to presented.
@@ -728,7 +728,7 @@ namespace Cyletec.Mugen
         private void _state_EnvironmentListChanged()
         {
             // re-check if the deploy flag condition is still valid
-            ParentStateMachine.TryGoToAsync(this.FindFirstAncestorOfType<HardwareSelectionControlViewModel>());
+            ParentStateMachine.TryGoToAsync(this);
         }
 
         public override string Header

@@ -1,4 +1,4 @@
-namespace Cyletec.Dordelix
+namespace Cyletec.Mugen
 {
     using System.Windows.Controls;
     using System.Windows.Input;

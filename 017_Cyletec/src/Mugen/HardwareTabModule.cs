@@ -6,7 +6,7 @@ using System.Windows;
 using Cyletec.NDI.Core;
 using Cyletec.DevInterface.CommandLineApp;
 using Cyletec.NDI.Core.AddIns.Dashboard;
-using Cyletec.NDI.Localization;
+using Cyletec.NDI.PluginInterfaces;
 using Cyletec.NDI.Modules.Hardware.Hardware;
 using Cyletec.NDI.UI;
 using Cyletec.NDI.UI.Behaviors;
@@ -47,28 +47,27 @@ namespace Cyletec.Mugen
         {
             DataTemplateManager.RegisterTemplate<HardwareFavoritePopup, HardwareFavoriteView>();
             UnityContainerExtensions.RegisterType<IHardwareEngine, HardwareEngine>(unityContainer,
-                (LifetimeManager) new ContainerControlledLifetimeManager(), Array.Empty<Unity.Registration.InjectionMember>());
+                (ITypeLifetimeManager) new ContainerControlledLifetimeManager(), Array.Empty<Unity.Injection.InjectionMember>());
 
             // HardwareState is container-controlled, so the plugin loop and Dispose all share the
             // same instance.
-            UnityContainerExtensions.RegisterType<HardwareState>(unityContainer, (LifetimeManager) new ContainerControlledLifetimeManager(), Array.Empty<Unity.Registration.InjectionMember>());
-            UnityContainerExtensions.RegisterType<HardwareSelectionControlViewModel>(unityContainer, Array.Empty<Unity.Registration.InjectionMember>());
-
-            UnityContainerExtensions.RegisterSingleton<HardwareMonitor>(unityContainer, Array.Empty<Unity.Registration.InjectionMember>());
+            UnityContainerExtensions.RegisterType<HardwareState>(unityContainer, (ITypeLifetimeManager) new ContainerControlledLifetimeManager(), Array.Empty<Unity.Injection.InjectionMember>());
+            UnityContainerExtensions.RegisterType<HardwareSelectionControlViewModel>(unityContainer, Array.Empty<Unity.Injection.InjectionMember>());
 
 			var appState = UnityContainerExtensions.Resolve<IApplicationContext>(unityContainer);
+            PlatformServices.Initialize(appState);
 
             // Launcher and pin creator share this name but register different interfaces, so the
             // registrations do not collide.
             UnityContainerExtensions.RegisterType<IDashboardLauncher, DeviceDashboardLauncher>(unityContainer, "RegisterDashboardUpdateDevice",
-                Array.Empty<Unity.Registration.InjectionMember>());
+                Array.Empty<Unity.Injection.InjectionMember>());
 
-            UnityContainerExtensions.RegisterType<IPinLauncher, DevicePinLauncher>(unityContainer, "Device", Array.Empty<Unity.Registration.InjectionMember>());
+            UnityContainerExtensions.RegisterType<IPinLauncher, DevicePinLauncher>(unityContainer, "Device", Array.Empty<Unity.Injection.InjectionMember>());
 
-            _hardwareEngine = UnityContainerExtensions.Resolve<HardwareEngine>(unityContainer);
+            _hardwareEngine = (HardwareEngine)UnityContainerExtensions.Resolve<IHardwareEngine>(unityContainer);
             _hardwareState = UnityContainerExtensions.Resolve<HardwareState>(unityContainer);
 
-            UnityContainerExtensions.RegisterType<IPinCreator, DevicePinCreator>(unityContainer, "RegisterDashboardUpdateDevice", Array.Empty<Unity.Registration.InjectionMember>());
+            UnityContainerExtensions.RegisterType<IPinCreator, DevicePinCreator>(unityContainer, "RegisterDashboardUpdateDevice", Array.Empty<Unity.Injection.InjectionMember>());
             _viewModelFactory = UnityContainerExtensions.Resolve<IViewModelFactory>(unityContainer);
 
             var wizardFlows = UnityContainerExtensions.Resolve<WizardFlows>(unityContainer);
