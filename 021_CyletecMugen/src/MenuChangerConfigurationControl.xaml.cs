@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 using System.NDI.Use.SDKAccess;
-using Cyletec.Mugen.Localization;
 using Cyletec.Mugen.Properties;
 using Cyletec.NDI.UI.Services;
 using Cyletec.NDI.UI.Services.Interfaces;

@@ -14,3 +14,7 @@ namespace Cyletec.NDI.UI.Services { }
 namespace Cyletec.NDI.UI.Services.Interfaces { }
 namespace Cyletec.NDI.UI.Localized.Resources { }
 namespace MugenTypes { }
+// Named by xmlns declarations of the menu changer views (021 MenuChanger*.xaml), which the XAML compiler turns into
+// using directives; no element of the views uses them.
+namespace ExpressionDemo { }
+namespace HelperNamespace { }
