@@ -210,6 +210,8 @@ namespace Cyletec.Mugen
 				appVM.StateMachine.TryGoNextAsync(startingnode);
 			}
 			installerWindow = _services.Resolve<InstallerDesktopWindow>();
+			// The window shows the dialogs the wizard's pages ask for (e.g. the Wii U menu changer's).
+			machine.ContainingView = installerWindow;
 			installerWindow.DataContext = appVM;
 
 			_state.UICultureChanged += state_UICultureChanged;

@@ -86,7 +86,7 @@ namespace Cyletec.Mugen
         }
 
         public IMugenStateMachineNode LastActiveNode { get; private set; }
-        public IView ContainingView { get; private set; }
+        public IView ContainingView { get; set; }
 
         public bool CanGoPrevious
         {
