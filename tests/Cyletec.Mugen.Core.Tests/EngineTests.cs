@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Cyletec.DevInterface.DirScanner;
 using Cyletec.Mugen;
 using Cyletec.NDI.Runtime;
 using Cyletec.NDI.UI.Dialogs;
-using Cyletec.Zarf;
-using Newtonsoft.Json.Linq;
 using Unity;
 using Xunit;
 
@@ -16,7 +13,7 @@ using Xunit;
 /// The test classes that use the NDI data folder run one after another, sharing it.
 /// </summary>
 [CollectionDefinition("NDI data")]
-public class NdiData : ICollectionFixture<EngineTests.DataFolder> { }
+public class NdiData : ICollectionFixture<NdiDataFolder> { }
 
 /// <summary>
 /// The engine jobs through the container the program builds (the composition root, then the modules),
@@ -26,39 +23,13 @@ public class NdiData : ICollectionFixture<EngineTests.DataFolder> { }
 [Collection("NDI data")]
 public class EngineTests : IDisposable
 {
-    /// <summary>
-    /// LocalApplicationData (recorder, tracking, zarf copies) in a temp folder for the whole class:
-    /// Mono reads it from XDG_DATA_HOME. The command-line flag as NDICmd sets it.
-    /// </summary>
-    public class DataFolder : IDisposable
-    {
-        public static readonly string Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mugen-core-tests-" + Guid.NewGuid().ToString("N"));
-
-        static DataFolder()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path);
-            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path);
-            Environment.SetEnvironmentVariable("NDIGUIMODE", "FALSE");
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(Path, true); } catch (IOException) { }
-        }
-    }
-
     readonly string root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mugen-engine-" + Guid.NewGuid().ToString("N"))).FullName;
     public void Dispose() => Directory.Delete(root, true);
 
     public EngineTests()
     {
         // Each test starts with no recorder, tracking or zarf copies.
-        string ndi = Path.Combine(DataFolder.Path, "Cyletec", "NDI");
-        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
-        {
-            Directory.Delete(folder, true);
-        }
-        File.Delete(Path.Combine(ndi, "recorder.xml"));
+        NdiDataFolder.ClearEnvironments();
     }
 
     string P(params string[] parts) => Path.Combine(new[] { root }.Concat(parts).ToArray());
@@ -93,53 +64,9 @@ public class EngineTests : IDisposable
     }
 
     /// <summary>
-    /// A package in the cache folder (packages), with the manifest.xml made from the cache anew: its
-    /// install copies deploy-bin into its install directory, then fails while a lock.txt is there;
-    /// its uninstall removes the copied (tracked) files.
+    /// A package in the cache folder (packages), with the manifest.xml made from the cache anew.
     /// </summary>
-    string Package(string name, string version, string installDir, string payload, string compatibleWith = null)
-    {
-        string dir = P(name + "-" + version);
-        Series1Zarf.CreateNewZarfOutlineOnFileSystem(dir);
-        File.Delete(Path.Combine(dir, "deploy-bin", "replace_me.txt"));
-        File.WriteAllText(Path.Combine(dir, "deploy-bin", "tool.txt"), payload);
-
-        string meta = Path.Combine(dir, "ndi-metadata.json");
-        var jm = JObject.Parse(File.ReadAllText(meta));
-        jm["about"]["family"]["key"] = name;
-        jm["about"]["family"]["department"] = "Tests";
-        jm["about"]["release"]["version"] = version;
-        jm["about"]["release"]["name"] = new JObject { ["en"] = name };
-        if (compatibleWith != null)
-        {
-            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
-        }
-        File.WriteAllText(meta, jm.ToString());
-
-        string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
-        var ji = JObject.Parse(File.ReadAllText(insns));
-        ji["installDirectory"] = installDir;
-        ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }, " +
-            "{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'failIfEntityExists', 'cmdArgs': ['{release-installdir}/lock.txt'] }]");
-        ji["install"]["postInstallText"] = new JObject { ["en"] = name + " is ready" };
-        ji["uninstall"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'uninstallCopiedFiles', 'cmdArgs': [] }]");
-        File.WriteAllText(insns, ji.ToString());
-
-        string rollback = Path.Combine(dir, "deploy-logic", "ndi-rollback.json");
-        var jr = JObject.Parse(File.ReadAllText(rollback));
-        jr["sigUnchanged"] = new JArray(new JObject
-        {
-            ["filename"] = "{release-installdir}/tool.txt",
-            ["signature"] = new FileRecord(Path.Combine(dir, "deploy-bin", "tool.txt")).CalculatedSignature
-        });
-        File.WriteAllText(rollback, jr.ToString());
-
-        string zarf = P("packages", name + "-" + version + ".zarf");
-        Directory.CreateDirectory(P("packages"));
-        Series1Zarf.CreateNewZarfFromExistingDirectory(zarf, dir, false);
-        File.WriteAllText(P("packages", "manifest.xml"), new LocalManifestGenerator(P("packages"), "en_US").Generate());
-        return zarf;
-    }
+    string Package(string name, string version, string compatibleWith = null) => OfflineCache.Package(P("packages"), name, version, compatibleWith);
 
     [Fact]
     public async Task InstallZarf_InstallsLocalPackageIntoFolder()
@@ -148,9 +75,9 @@ public class EngineTests : IDisposable
         var engine = services.Resolve<ISessionManager>().Disconnected.CreateInstallerEngine();
         var messages = new Messages();
 
-        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0", "Tool", "payload"), P("target"), messages, null);
+        await engine.InstallOneZarfAsync(Package("Tool", "1.0.0"), P("target"), messages, null);
 
-        Assert.Equal("payload", File.ReadAllText(P("target", "Tool", "tool.txt")));
+        Assert.Equal("Tool 1.0.0", File.ReadAllText(P("target", "Tool", "tool.txt")));
         Assert.Contains("Tool is ready", messages);
     }
 
@@ -181,8 +108,8 @@ public class EngineTests : IDisposable
     async Task<Guid> InstallSdkAndTool(IUnityContainer services)
     {
         services.Resolve<ICacheManager>().CacheLocation = P("packages");
-        Package("Sdk", "1.0.0", "Sdk", "sdk");
-        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        Package("Sdk", "1.0.0");
+        Package("Tool", "1.0.0", "Sdk");
 
         var engine = await OfflineEngine(services);
         var sdk = Release(engine, "Sdk");
@@ -208,7 +135,7 @@ public class EngineTests : IDisposable
         var envId = await InstallSdkAndTool(services);
         var toolId = Release(await OfflineEngine(services), "Tool").Id;
 
-        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Equal("Tool 1.0.0", Installed("tool.txt"));
         Assert.Contains(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
         Assert.True(File.Exists(P("envs", "Env1", "NDIContentIndex.xml")));
         Assert.Contains("Tool is ready", ((Dispatcher)services.Resolve<IMessageDispatcher>()).Shown);
@@ -218,7 +145,7 @@ public class EngineTests : IDisposable
         await engine.RunAsync();
 
         Assert.Null(Installed("tool.txt"));
-        Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+        Assert.Equal("Sdk 1.0.0", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
         Assert.DoesNotContain(toolId, services.Resolve<IRecorder>().Environments[envId].InstalledPackageIds);
     }
 
@@ -227,7 +154,7 @@ public class EngineTests : IDisposable
     {
         var services = Services();
         var envId = await InstallSdkAndTool(services);
-        Package("Tool", "2.0.0", "Tool", "tool 2", "Sdk");
+        Package("Tool", "2.0.0", "Sdk");
 
         var engine = await OfflineEngine(services, envId);
         var tool2 = Release(engine, "Tool", "2.0.0");
@@ -235,7 +162,7 @@ public class EngineTests : IDisposable
         await engine.RunAsync();
 
         Assert.Equal(ReleaseInstallationStatus.Completed, tool2.Status);
-        Assert.Equal("tool 2", Installed("tool.txt"));
+        Assert.Equal("Tool 2.0.0", Installed("tool.txt"));
 
         engine = await OfflineEngine(services, envId);
         var family = engine.ActiveContext.Families.Single(f => f.Name == "Tool");
@@ -243,7 +170,7 @@ public class EngineTests : IDisposable
         family.Action = InstallerAction.Rollback;
         await engine.RunAsync();
 
-        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Equal("Tool 1.0.0", Installed("tool.txt"));
         Assert.Equal("1.0.0", (await OfflineEngine(services, envId)).ActiveContext.Families.Single(f => f.Name == "Tool").VersionInstalled);
     }
 
@@ -261,8 +188,8 @@ public class EngineTests : IDisposable
     {
         var services = Services();
         services.Resolve<ICacheManager>().CacheLocation = P("packages");
-        Package("Sdk", "1.0.0", "Sdk", "sdk");
-        string toolZarf = Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        Package("Sdk", "1.0.0");
+        string toolZarf = Package("Tool", "1.0.0", "Sdk");
         string zarfCopy = P("tool.zarf"), lockFile = P("envs", "Env1", "Tool", "lock.txt");
         File.Move(toolZarf, zarfCopy);
         if (fault == "wrong size")
@@ -298,7 +225,7 @@ public class EngineTests : IDisposable
         Assert.Equal(new[] { "Tool" }, retry.InstallationSequence.Select(r => r.Name));
         await retry.RunAsync();
 
-        Assert.Equal("tool", Installed("tool.txt"));
+        Assert.Equal("Tool 1.0.0", Installed("tool.txt"));
         Assert.False(retry.IsRecoveryPossible());
     }
 
@@ -326,8 +253,8 @@ public class EngineTests : IDisposable
     {
         var services = Services();
         services.Resolve<ICacheManager>().CacheLocation = P("packages");
-        Package("Sdk", "1.0.0", "Sdk", "sdk");
-        Package("Tool", "1.0.0", "Tool", "tool", "Sdk");
+        Package("Sdk", "1.0.0");
+        Package("Tool", "1.0.0", "Sdk");
         var manifest = services.Resolve<IManifestParser>().ParseFromString(new LocalManifestGenerator(P("packages"), "en_US").Generate());
         Directory.Move(P("packages"), P("server"));
         services.Resolve<ICacheManager>().CacheLocation = P("cache");
@@ -368,7 +295,7 @@ public class EngineTests : IDisposable
             await engine.RunAsync();
 
             Assert.Equal(ReleaseInstallationStatus.Completed, sdk.Status);
-            Assert.Equal("sdk", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
+            Assert.Equal("Sdk 1.0.0", File.ReadAllText(P("envs", "Env1", "Sdk", "tool.txt")));
             Assert.Contains(P("cache", sdk.Pieces[0].FileName), InstallerEngine.FilesDownloaded);
             Assert.Equal(ReleaseInstallationStatus.DownloadFailed, tool.Status);
             Assert.False(File.Exists(P("cache", toolPiece.FileName)));

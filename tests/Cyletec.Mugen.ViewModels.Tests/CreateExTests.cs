@@ -8,6 +8,7 @@ using Unity;
 using Xunit;
 
 /// <summary>CreateEx end to end: the wizard view models driven headless over the engine.</summary>
+[Collection("NDI data")]
 public class CreateExTests
 {
     [Fact]

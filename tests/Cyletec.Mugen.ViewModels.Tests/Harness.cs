@@ -4,37 +4,26 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
-using Cyletec.NDI.Infrastructure.IO;
-using Cyletec.NDI.Infrastructure.Startup;
+using Cyletec.NDI.Runtime;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.UI.Pinning;
-using Cyletec.NDI.Utilities;
-using Cyletec.Zarf;
-using Newtonsoft.Json.Linq;
-using Prism.Events;
 using Unity;
 using Unity.Lifetime;
 using Xunit;
 
-// The harnesses share the NDI data folder (recorder, settings, log) and the program's statics.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+/// <summary>
+/// The test classes that use the NDI data folder (recorder, settings, log) and the program's
+/// statics run one after another, sharing it.
+/// </summary>
+[CollectionDefinition("NDI data")]
+public class NdiData : ICollectionFixture<NdiDataFolder> { }
 
 /// <summary>
-/// The program's container in a temp folder: the NDI data folder (recorder, settings, cache,
-/// tracking) under XDG_DATA_HOME, a package cache of local zarfs, and the command-line flag.
+/// The program's container with the NDI data folder (recorder, settings, cache, tracking) in a temp
+/// folder, a package cache of local zarfs, and the command-line flag.
 /// </summary>
 public sealed class Harness : IDisposable
 {
-    static readonly string DataRoot = Path.Combine(Path.GetTempPath(), "mugen-vm-tests-" + Guid.NewGuid().ToString("N"));
-
-    static Harness()
-    {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataRoot);
-        Environment.SetEnvironmentVariable("LOCALAPPDATA", DataRoot);
-        Environment.SetEnvironmentVariable("NDIGUIMODE", "FALSE");
-        AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Directory.Delete(DataRoot, true); } catch (IOException) { } };
-    }
-
     public readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "mugen-vm-" + Guid.NewGuid().ToString("N"))).FullName;
     public readonly IUnityContainer Services;
     public readonly Dispatcher Messages = new Dispatcher();
@@ -42,38 +31,19 @@ public sealed class Harness : IDisposable
     public Harness()
     {
         // Each harness starts with no recorder, tracking, settings or zarf copies.
-        string ndi = Path.Combine(DataRoot, "Cyletec", "NDI");
-        foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
-        {
-            Directory.Delete(folder, true);
-        }
-        foreach (var file in new[] { "recorder.xml", "settings.json" }.Select(f => Path.Combine(ndi, f)))
-        {
-            File.Delete(file);
-        }
+        NdiDataFolder.ClearEnvironments();
+        File.Delete(Path.Combine(NdiDataFolder.Folder, "Cyletec", "NDI", "settings.json"));
 
-        var c = new UnityContainer();
-        c.RegisterType<IEventAggregator, EventAggregator>(new ContainerControlledLifetimeManager());
-        c.RegisterType<ISpecialFolders, SpecialFolders>();
-        c.RegisterType<IFileSystem, FileSystem>();
-        c.UseSettings();
-        c.RegisterType<TabMaker>(new ContainerControlledLifetimeManager());
-        c.RegisterType<INDIComponentManager, NDIComponentManager>(new ContainerControlledLifetimeManager());
-        c.RegisterType<IApplicationContext, ApplicationContext>(new ContainerControlledLifetimeManager());
-        c.RegisterType<ISessionManager, SessionManager>(new ContainerControlledLifetimeManager());
-        c.RegisterType<IStartupNotifications, StartupNotifications>(new ContainerControlledLifetimeManager());
-        c.RegisterInstance<IMessageDispatcher>(Messages);
-        c.RegisterType<IViewModelFactory, ViewModelFactory>(new ContainerControlledLifetimeManager());
-        c.RegisterType<IPopupManager, PopupManager>(new ContainerControlledLifetimeManager());
-        c.RegisterInstance(MouseService.None);
+        // The container of the program's root (004 Bootstrapper, as NDICmd builds it), with what these view
+        // models need of the desktop program's additions: the state machine (registered as 008 GlobalAppState
+        // does), one sign-in service for the window and the steps, and pins (kept in memory here).
+        var c = Bootstrapper.ConfigureUnity(null, MouseService.None);
         c.RegisterType<IMugenStateMachine, MugenStateMachine>(new ContainerControlledLifetimeManager());
-        c.RegisterType<WizardFlows>(new ContainerControlledLifetimeManager());
+        c.RegisterType<Authentication>(new ContainerControlledLifetimeManager());
         c.RegisterFactory<IAuthenticationService>(x => x.Resolve<Authentication>());
         c.RegisterInstance<IPinService>(new PinList());
-        c.RegisterType<IACManager, ACManager>();
-        c.RegisterType<ISession, Session>();
-        c.Resolve<TabMaker>().ImportModules();
-        Services = c;
+        c.RegisterInstance<IMessageDispatcher>(Messages);
+        Services = c.UseModules();
         Services.Resolve<IApplicationContext>().Settings.AddOrUpdateSetting("ShowTelemetryOptInScreen", false.ToString());
         Services.Resolve<IApplicationContext>().Settings.AddOrUpdateSetting("ShowAppSettingsAtFirstRun", false.ToString());
         Services.Resolve<ICacheManager>().CacheLocation = P("cache");
@@ -87,12 +57,10 @@ public sealed class Harness : IDisposable
     public string P(params string[] parts) => Path.Combine(new[] { Root }.Concat(parts).ToArray());
 
     /// <summary>
-    /// Signs in to the offline server: the manifest in the package cache, written here from the
-    /// cached packages.
+    /// Signs in to the offline server: the manifest in the package cache.
     /// </summary>
     public async Task SignInOfflineAsync()
     {
-        File.WriteAllText(P("cache", "manifest.xml"), new LocalManifestGenerator(P("cache"), "en_US").Generate());
         var auth = Services.Resolve<Authentication>();
         auth.Popup.SelectedServer = ServerConfiguration.Offline;
         var shown = Services.Resolve<IPopupManager>().Show(auth.Popup);
@@ -102,40 +70,9 @@ public sealed class Harness : IDisposable
     }
 
     /// <summary>
-    /// A package in the cache whose install copies its payload into its install directory; a
-    /// package with no compatibilities is an SDK.
+    /// A package in the cache (OfflineCache.Package); a package with no compatibilities is an SDK.
     /// </summary>
-    public string Package(string name, string version, string compatibleWith = null)
-    {
-        string dir = P("src", name + "-" + version);
-        Series1Zarf.CreateNewZarfOutlineOnFileSystem(dir);
-        File.Delete(Path.Combine(dir, "deploy-bin", "replace_me.txt"));
-        File.WriteAllText(Path.Combine(dir, "deploy-bin", "tool.txt"), name + " " + version);
-
-        string meta = Path.Combine(dir, "ndi-metadata.json");
-        var jm = JObject.Parse(File.ReadAllText(meta));
-        jm["about"]["family"]["key"] = name;
-        jm["about"]["family"]["department"] = "Tests";
-        jm["about"]["release"]["version"] = version;
-        jm["about"]["release"]["name"] = new JObject { ["en"] = name };
-        if (compatibleWith != null)
-        {
-            jm["about"]["release"]["compatibilities"] = JArray.Parse("[{ 'family': { 'key': '" + compatibleWith + "', 'department': 'Tests' }, 'versions': [ { 'version': '>=1.0.0' } ] }]");
-        }
-        File.WriteAllText(meta, jm.ToString());
-
-        string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
-        var ji = JObject.Parse(File.ReadAllText(insns));
-        ji["installDirectory"] = name;
-        ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }]");
-        ji["uninstall"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'uninstallCopiedFiles', 'cmdArgs': [] }]");
-        File.WriteAllText(insns, ji.ToString());
-
-        string zarf = P("cache", name + "-" + version + ".zarf");
-        Directory.CreateDirectory(P("cache"));
-        Series1Zarf.CreateNewZarfFromExistingDirectory(zarf, dir, false);
-        return zarf;
-    }
+    public string Package(string name, string version, string compatibleWith = null) => OfflineCache.Package(P("cache"), name, version, compatibleWith);
 
     /// <summary>The command-line dispatcher's rules: answers Yes/OK, or the interceptor registered for the id.</summary>
     public class Dispatcher : IMessageDispatcher

@@ -11,6 +11,7 @@ using Xunit;
 /// The parts of the desktop program around the wizard: the tabs the modules make, the main
 /// window's tiles, the settings popup and the popup results.
 /// </summary>
+[Collection("NDI data")]
 public class ShellTests
 {
     [Fact]

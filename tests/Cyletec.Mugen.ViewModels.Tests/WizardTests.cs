@@ -11,6 +11,7 @@ using Xunit;
 /// The two wizard flows of the installer tab, step by step through the same view models and
 /// extensions CreateEx uses, with the checks of their naming steps.
 /// </summary>
+[Collection("NDI data")]
 public class WizardTests
 {
     static async Task<MugenStateMachine> StartAsync(Harness h)

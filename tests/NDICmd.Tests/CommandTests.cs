@@ -13,38 +13,12 @@ using Xunit;
 /// </summary>
 public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
 {
-    public class Data : IDisposable
+    /// <summary>
+    /// The NDI data folder, with the state file that signs in to the shared offline cache.
+    /// </summary>
+    public class Data : NdiDataFolder
     {
-        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "ndicmd-tests-" + Guid.NewGuid().ToString("N"));
-
-        static Data()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
-            Environment.SetEnvironmentVariable("LOCALAPPDATA", Folder);
-        }
-
-        /// <summary>
-        /// The state file that signs in to the shared offline cache.
-        /// </summary>
         public readonly string Gs = OfflineCache.Make(Path.Combine(Folder, "offline"));
-
-        /// <summary>
-        /// Forgets every environment (the recorder, tracking and zarf copies).
-        /// </summary>
-        public static void ClearEnvironments()
-        {
-            string ndi = Path.Combine(Folder, "Cyletec", "NDI");
-            foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
-            {
-                Directory.Delete(folder, true);
-            }
-            File.Delete(Path.Combine(ndi, "recorder.xml"));
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
     }
 
     readonly Data data;
@@ -54,7 +28,7 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     {
         this.data = data;
         // Each test starts with no environments.
-        Data.ClearEnvironments();
+        NdiDataFolder.ClearEnvironments();
     }
 
     public void Dispose() => Directory.Delete(root, true);

@@ -23,7 +23,7 @@ public class ServerTests : IDisposable, IClassFixture<CommandTests.Data>
 
     public ServerTests(CommandTests.Data data)
     {
-        CommandTests.Data.ClearEnvironments();
+        NdiDataFolder.ClearEnvironments();
         OfflineCache.Make(P("packages"));
         Serve("Sdk-1.0.0.zarf", "Tool-1.0.0.zarf");
         server = new NdiServer.Server(new Uri(Address), P("server"), new Dictionary<string, string> { ["alice"] = "secret" });
