@@ -538,39 +538,30 @@ namespace Cyletec.Mugen
             try
             {
                 release.Status = ReleaseInstallationStatus.Downloading;
-                FileSystemUtils.SafeDirectoryCreate(cache);
-                foreach (var piece in release.Pieces)
+                await RunReleaseStepAsync(release, async () =>
                 {
-                    string destination = Path.Combine(cache, piece.FileName);
-                    if (IsPieceValid(destination, piece, false))
+                    FileSystemUtils.SafeDirectoryCreate(cache);
+                    foreach (var piece in release.Pieces)
                     {
-                        continue;
-                    }
+                        string destination = Path.Combine(cache, piece.FileName);
+                        if (IsPieceValid(destination, piece, false))
+                        {
+                            continue;
+                        }
 
-                    FileSystemUtils.SafeFileDelete(destination);
-                    await Server.DownloadFileAsync(GetPieceUri(piece), destination, cancellationToken, (IProgress<DownloadProgress>)release);
-                    FilesDownloaded.Add(destination);
-
-                    if (!IsPieceValid(destination, piece, true))
-                    {
                         FileSystemUtils.SafeFileDelete(destination);
-                        throw new InstallationEngineException(Localization.Cmdline_PackageDownloadFail + ": " + piece.FileName);
-                    }
-                }
+                        await Server.DownloadFileAsync(GetPieceUri(piece), destination, cancellationToken, (IProgress<DownloadProgress>)release);
+                        FilesDownloaded.Add(destination);
 
-                release.Downloaded = true;
-            }
-            catch (OperationCanceledException)
-            {
-                release.Status = ReleaseInstallationStatus.Cancelled;
-                throw;
-            }
-            catch (Exception ex)
-            {
-                Logger.Instance.Log(ex, true);
-                release.Status = ReleaseInstallationStatus.DownloadFailed;
-                release.StatusMessage = ex.Message;
-                CancelDependentPackagesToInstall(release);
+                        if (!IsPieceValid(destination, piece, true))
+                        {
+                            FileSystemUtils.SafeFileDelete(destination);
+                            throw new InstallationEngineException(Localization.Cmdline_PackageDownloadFail + ": " + piece.FileName);
+                        }
+                    }
+
+                    release.Downloaded = true;
+                }, ReleaseInstallationStatus.DownloadFailed);
             }
             finally
             {
@@ -602,7 +593,7 @@ namespace Cyletec.Mugen
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 release.Status = ReleaseInstallationStatus.Precheck;
-                try
+                await RunReleaseStepAsync(release, async () =>
                 {
                     if (IsRemoval(release))
                     {
@@ -620,19 +611,7 @@ namespace Cyletec.Mugen
                     }
 
                     release.Status = ReleaseInstallationStatus.Prechecked;
-                }
-                catch (OperationCanceledException)
-                {
-                    release.Status = ReleaseInstallationStatus.Cancelled;
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    Logger.Instance.Log(ex, true);
-                    release.Status = ReleaseInstallationStatus.PrecheckFailed;
-                    release.StatusMessage = ex.Message;
-                    CancelDependentPackagesToInstall(release);
-                }
+                }, ReleaseInstallationStatus.PrecheckFailed);
             }
         }
 
@@ -642,21 +621,39 @@ namespace Cyletec.Mugen
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 release.Status = ReleaseInstallationStatus.PostInstall;
-                try
+                await RunReleaseStepAsync(release, async () =>
                 {
                     await GetInstaller(release).PostInstallAsync(release, cancellationToken);
                     release.Status = ReleaseInstallationStatus.Completed;
-                }
-                catch (OperationCanceledException)
+                }, ReleaseInstallationStatus.PostInstallionFailed, cancelDependents: false);
+            }
+        }
+
+        /// <summary>
+        /// One step of a release: when it is cancelled the release is Cancelled and the run ends;
+        /// any other failure is logged and leaves the release with <paramref name="failed"/> and the
+        /// error's message, and (unless <paramref name="cancelDependents"/> is false) cancels the
+        /// releases to install that depend on it.
+        /// </summary>
+        private async Task RunReleaseStepAsync(IRelease release, Func<Task> step, ReleaseInstallationStatus failed, bool cancelDependents = true)
+        {
+            try
+            {
+                await step();
+            }
+            catch (OperationCanceledException)
+            {
+                release.Status = ReleaseInstallationStatus.Cancelled;
+                throw;
+            }
+            catch (Exception ex)
+            {
+                Logger.Instance.Log(ex, true);
+                release.Status = failed;
+                release.StatusMessage = ex.Message;
+                if (cancelDependents)
                 {
-                    release.Status = ReleaseInstallationStatus.Cancelled;
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    Logger.Instance.Log(ex, true);
-                    release.Status = ReleaseInstallationStatus.PostInstallionFailed;
-                    release.StatusMessage = ex.Message;
+                    CancelDependentPackagesToInstall(release);
                 }
             }
         }
@@ -829,7 +826,7 @@ namespace Cyletec.Mugen
                     continue;
                 }
 
-                try
+                await RunReleaseStepAsync(release, async () =>
                 {
                     switch (release.Action)
                     {
@@ -852,19 +849,7 @@ namespace Cyletec.Mugen
                     {
                         Logger.Instance.Log(ex, true);
                     }
-                }
-                catch (OperationCanceledException)
-                {
-                    release.Status = ReleaseInstallationStatus.Cancelled;
-                    throw;
-                }
-                catch (Exception ex)
-                {
-                    Logger.Instance.Log(ex, true);
-                    release.Status = IsRemoval(release) ? ReleaseInstallationStatus.UninstallFailed : ReleaseInstallationStatus.InstallationFailed;
-                    release.StatusMessage = ex.Message;
-                    CancelDependentPackagesToInstall(release);
-                }
+                }, IsRemoval(release) ? ReleaseInstallationStatus.UninstallFailed : ReleaseInstallationStatus.InstallationFailed);
             }
 
             await RunReleasePostInstallAsync(cancellationToken);

@@ -590,64 +590,36 @@ namespace Cyletec.Mugen
         /// Extracts the packages (kept for the install step) and runs their prerequisite commands;
         /// a failing prerequisite refuses the installation.
         /// </summary>
-        public override Task PreInstallAsync(IRelease release, CancellationToken cancellationToken)
-        {
-            if (release == null)
-            {
-                throw new ArgumentNullException(nameof(release));
-            }
-
-            return Task.Run(() =>
-            {
-                var zarfs = GetExtractedZarfs(release);
-                var trackingManager = CreateTrackingManager(release);
-                try
-                {
-                    foreach (var zarf in zarfs)
-                    {
-                        RunCommands(zarf.NdiInstructionsJson?.Prerequisites?.CommandList, zarf, release, trackingManager, cancellationToken);
-                    }
-                }
-                catch (InstallerException ex)
-                {
-                    throw new InstallerException(Localization.Installer_PreCheckFailed + ": " + ex.Message, ex);
-                }
-            }, cancellationToken);
-        }
+        public override Task PreInstallAsync(IRelease release, CancellationToken cancellationToken) =>
+            RunStepAsync(release, GetExtractedZarfs, i => i?.Prerequisites?.CommandList, Localization.Installer_PreCheckFailed, null, cancellationToken);
 
         /// <summary>
         /// Runs the uninstall prerequisite commands of the installed packages.
         /// </summary>
-        public override Task PreUninstallAsync(IRelease release, CancellationToken cancellationToken)
-        {
-            if (release == null)
-            {
-                throw new ArgumentNullException(nameof(release));
-            }
-
-            return Task.Run(() =>
-            {
-                var zarfs = GetInstalledZarfs(release);
-                var trackingManager = CreateTrackingManager(release);
-                try
-                {
-                    foreach (var zarf in zarfs)
-                    {
-                        RunCommands(zarf.NdiInstructionsJson?.UninstallPrerequisites?.CommandList, zarf, release, trackingManager, cancellationToken);
-                    }
-                }
-                catch (InstallerException ex)
-                {
-                    throw new InstallerException(Localization.Installer_PreCheckFailed + ": " + ex.Message, ex);
-                }
-            }, cancellationToken);
-        }
+        public override Task PreUninstallAsync(IRelease release, CancellationToken cancellationToken) =>
+            RunStepAsync(release, GetInstalledZarfs, i => i?.UninstallPrerequisites?.CommandList, Localization.Installer_PreCheckFailed, null, cancellationToken);
 
         /// <summary>
         /// Runs the post-install commands; the extracted packages are removed afterwards when long
         /// term caching is off.
         /// </summary>
-        public override Task PostInstallAsync(IRelease release, CancellationToken cancellationToken)
+        public override Task PostInstallAsync(IRelease release, CancellationToken cancellationToken) =>
+            RunStepAsync(release, GetExtractedZarfs, i => i?.PostInstall?.CommandList, Localization.Installer_PostInstallFailed, (zarfs, trackingManager) =>
+            {
+                if (DisableLongTermCaching)
+                {
+                    CreateContainer(zarfs, release, trackingManager).DeleteExtractedFiles();
+                }
+            }, cancellationToken);
+
+        /// <summary>
+        /// One step of command lists, on a worker thread: for each of the release's packages (as
+        /// <paramref name="zarfsOf"/> finds them) the list that <paramref name="commandsOf"/> picks
+        /// from its instructions. A failing command is reported as <paramref name="failure"/>, then its
+        /// message; <paramref name="cleanup"/> runs afterwards, whatever the outcome.
+        /// </summary>
+        private Task RunStepAsync(IRelease release, Func<IRelease, IList<ZarfPackage>> zarfsOf, Func<ZarfNdiInstructions, IEnumerable<Command>> commandsOf,
+            string failure, Action<IList<ZarfPackage>, IEnvironmentTrackingManager> cleanup, CancellationToken cancellationToken)
         {
             if (release == null)
             {
@@ -656,25 +628,22 @@ namespace Cyletec.Mugen
 
             return Task.Run(() =>
             {
-                var zarfs = GetExtractedZarfs(release);
+                var zarfs = zarfsOf(release);
                 var trackingManager = CreateTrackingManager(release);
                 try
                 {
                     foreach (var zarf in zarfs)
                     {
-                        RunCommands(zarf.NdiInstructionsJson?.PostInstall?.CommandList, zarf, release, trackingManager, cancellationToken);
+                        RunCommands(commandsOf(zarf.NdiInstructionsJson), zarf, release, trackingManager, cancellationToken);
                     }
                 }
                 catch (InstallerException ex)
                 {
-                    throw new InstallerException(Localization.Installer_PostInstallFailed + ": " + ex.Message, ex);
+                    throw new InstallerException(failure + ": " + ex.Message, ex);
                 }
                 finally
                 {
-                    if (DisableLongTermCaching)
-                    {
-                        CreateContainer(zarfs, release, trackingManager).DeleteExtractedFiles();
-                    }
+                    cleanup?.Invoke(zarfs, trackingManager);
                 }
             }, cancellationToken);
         }
