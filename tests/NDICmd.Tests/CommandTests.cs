@@ -122,6 +122,38 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
         Assert.Contains(string.Format(Localization.Cmd2_SetGS_BadPropName_Error, "Bogus", "Login.Bogus"), text);
     }
 
+    /// <summary>
+    /// A cache with packages and no manifest.xml: the Offline server makes the manifest from the
+    /// packages only when settings.json grants all permissions; without that it refuses.
+    /// </summary>
+    [Fact]
+    public async Task SetGS_CacheWithoutManifest_MakesItOnlyWithAllPermissionsGranted()
+    {
+        string cache = P("bare", "cache"), manifest = Path.Combine(cache, "manifest.xml");
+        string settings = Path.Combine(NdiDataFolder.Folder, "Cyletec", "NDI", "settings.json");
+        OfflineCache.Package(cache, "Sdk", "1.0.0");
+        File.Delete(manifest);
+        var list = new[] { "SetGS", "Login.ServerID", Localization.InstallerDesktopView_UseCachedManifest, "DownloadCachePath", cache, "then", "List", "Families" };
+
+        var (code, text) = await Run(list);
+        Assert.Equal(1, code);
+        Assert.Contains(Localization.InstallerModel_ManifestGeneralError.Split('{')[0], text);
+        Assert.False(File.Exists(manifest));
+
+        File.WriteAllText(settings, "{ \"AllPermissionsGranted\": \"true\" }");
+        try
+        {
+            (code, text) = await Run(list);
+        }
+        finally
+        {
+            File.Delete(settings);
+        }
+        Assert.Equal(0, code);
+        Assert.Contains("\"FamilyName\": \"Sdk\"", text);
+        Assert.True(File.Exists(manifest));
+    }
+
     [Fact]
     public async Task UnsafeSwitch_IsTakenWithOrWithoutValue()
     {
