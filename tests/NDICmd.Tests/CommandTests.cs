@@ -13,38 +13,12 @@ using Xunit;
 /// </summary>
 public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
 {
-    public class Data : IDisposable
+    /// <summary>
+    /// The NDI data folder, with the state file that signs in to the shared offline cache.
+    /// </summary>
+    public class Data : NdiDataFolder
     {
-        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "ndicmd-tests-" + Guid.NewGuid().ToString("N"));
-
-        static Data()
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
-            Environment.SetEnvironmentVariable("LOCALAPPDATA", Folder);
-        }
-
-        /// <summary>
-        /// The state file that signs in to the shared offline cache.
-        /// </summary>
         public readonly string Gs = OfflineCache.Make(Path.Combine(Folder, "offline"));
-
-        /// <summary>
-        /// Forgets every environment (the recorder, tracking and zarf copies).
-        /// </summary>
-        public static void ClearEnvironments()
-        {
-            string ndi = Path.Combine(Folder, "Cyletec", "NDI");
-            foreach (var folder in new[] { "Tracking", "zarf" }.Select(f => Path.Combine(ndi, f)).Where(Directory.Exists))
-            {
-                Directory.Delete(folder, true);
-            }
-            File.Delete(Path.Combine(ndi, "recorder.xml"));
-        }
-
-        public void Dispose()
-        {
-            try { Directory.Delete(Folder, true); } catch (IOException) { }
-        }
     }
 
     readonly Data data;
@@ -54,7 +28,7 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     {
         this.data = data;
         // Each test starts with no environments.
-        Data.ClearEnvironments();
+        NdiDataFolder.ClearEnvironments();
     }
 
     public void Dispose() => Directory.Delete(root, true);
@@ -146,6 +120,38 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
         (code, text) = await Run("SetGS", "Login.Bogus", "x");
         Assert.Equal(1, code);
         Assert.Contains(string.Format(Localization.Cmd2_SetGS_BadPropName_Error, "Bogus", "Login.Bogus"), text);
+    }
+
+    /// <summary>
+    /// A cache with packages and no manifest.xml: the Offline server makes the manifest from the
+    /// packages only when settings.json grants all permissions; without that it refuses.
+    /// </summary>
+    [Fact]
+    public async Task SetGS_CacheWithoutManifest_MakesItOnlyWithAllPermissionsGranted()
+    {
+        string cache = P("bare", "cache"), manifest = Path.Combine(cache, "manifest.xml");
+        string settings = Path.Combine(NdiDataFolder.Folder, "Cyletec", "NDI", "settings.json");
+        OfflineCache.Package(cache, "Sdk", "1.0.0");
+        File.Delete(manifest);
+        var list = new[] { "SetGS", "Login.ServerID", Localization.InstallerDesktopView_UseCachedManifest, "DownloadCachePath", cache, "then", "List", "Families" };
+
+        var (code, text) = await Run(list);
+        Assert.Equal(1, code);
+        Assert.Contains(Localization.InstallerModel_ManifestGeneralError.Split('{')[0], text);
+        Assert.False(File.Exists(manifest));
+
+        File.WriteAllText(settings, "{ \"AllPermissionsGranted\": \"true\" }");
+        try
+        {
+            (code, text) = await Run(list);
+        }
+        finally
+        {
+            File.Delete(settings);
+        }
+        Assert.Equal(0, code);
+        Assert.Contains("\"FamilyName\": \"Sdk\"", text);
+        Assert.True(File.Exists(manifest));
     }
 
     [Fact]
