@@ -14,7 +14,7 @@ namespace Cyletec.Mugen
     {
         public SettingsControlViewModel(IEnumerable<IMugenTabModuleSettings> settings)
         {
-            _moduleSettingsInterfaces = settings;
+            _moduleSettingsInterfaces = settings?.ToList();
             Buttons.Add(new PopupButton(Localization.InstallerViewModel_Cancel, CancelSettingsDialog, false)
             {
                 IsSecondary = true
