@@ -5,7 +5,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// The installer's page of the settings popup (registered as "InstallerSettings"): the package
     /// cache folder and whether downloaded packages are kept there. The values are checked when the
-    /// popup validates and handed to the cache manager when it saves.
+    /// popup validates and handed to the cache manager and the settings when it saves.
     /// </summary>
     public class InstallerSettingsViewModel : ViewModelBase, IMugenTabModuleSettings
     {
@@ -81,6 +81,9 @@ namespace Cyletec.Mugen
                     Logger.Instance.Log(result.ToString(), ErrorLevel.Error, true);
                 }
             }
+            // What the cache manager holds is kept in the settings, which InstallerState reads at start.
+            AppContext.Settings.AddOrUpdateSetting("CacheLocation", _cacheManager.CacheLocation);
+            AppContext.Settings.AddOrUpdateSetting("KeepFilesInCache", _cacheManager.KeepFilesInCache.ToString());
         }
     }
 }
