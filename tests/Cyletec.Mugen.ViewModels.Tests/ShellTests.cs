@@ -1,9 +1,12 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
+using Cyletec.NDI.Infrastructure.Events;
+using Cyletec.NDI.Runtime;
 using Cyletec.NDI.UI.Dialogs;
 using Cyletec.NDI.UI.Pinning;
 using Cyletec.NDI.UI.Resources;
+using Prism.Events;
 using Unity;
 using Xunit;
 
@@ -67,43 +70,33 @@ public class ShellTests
     }
 
     [Fact]
-    public async Task Settings_ValidatesEveryPageBeforeSavingAny()
+    public void Settings_SavedCacheFolderIsReadAtTheNextStart_RelativeFolderIsRefused()
     {
         using (var h = new Harness())
         {
-            var installer = new InstallerSettingsViewModel(h.Services.Resolve<ICacheManager>());
-            var other = new Page();
-            var settings = new SettingsControlViewModel(new IMugenTabModuleSettings[] { other, installer });
-            settings.InitializeSettingsPanels();
-            var result = h.Services.Resolve<IPopupManager>().Show(settings);
+            // The window's Settings menu item opens the dialog over the current step.
+            ((MugenStateMachine)h.Services.Resolve<IMugenStateMachine>()).Initialize(h.Services.Resolve<TabMaker>().CreateTabs().Single().EntryStep);
+            h.Services.Resolve<ApplicationViewModel>().SettingsCommand.Execute(null);
+            var settings = h.Services.Resolve<IPopupManager>().Popups.OfType<SettingsControlViewModel>().Single();
+            var installer = settings.ModuleSettingsTabs.OfType<InstallerSettingsViewModel>().Single();
             Assert.Equal(h.P("cache"), installer.CacheLocation);
 
             installer.CacheLocation = "relative";
             settings.SaveSettings.Execute(null);
             Assert.Equal(Localization.InstallerViewModel_CacheInvalidOrNotProvided, installer.Error);
-            Assert.Equal(0, other.Saved);
             Assert.True(settings.IsVisible);
 
             installer.CacheLocation = h.P("cache2");
+            installer.KeepFilesInCache = false;
             settings.SaveSettings.Execute(null);
-            Assert.Equal(PopupResult.OK, await result);
-            Assert.Equal(1, other.Saved);
-            Assert.Equal(h.P("cache2"), h.Services.Resolve<ICacheManager>().CacheLocation);
-        }
-    }
+            Assert.False(settings.IsVisible);
 
-    class Page : IMugenTabModuleSettings
-    {
-        public int Saved;
-        public void SetFocusRequestSuccessful() { }
-        public bool FocusRequested => false;
-        public void Unload() { }
-        public void Load() { }
-        public Task<bool> ValidateModuleSettings() => Task.FromResult(true);
-        public void SaveModuleSettings() => Saved++;
-        public bool IsEnabled => true;
-        public string ToolTip => null;
-        public string Header => "Page";
+            // The settings are written on exit; the next start's installer state reads them.
+            h.Services.Resolve<IEventAggregator>().GetEvent<ApplicationExitEvent>().Publish();
+            var next = new InstallerState(Bootstrapper.ConfigureUnity(null, MouseService.None).Resolve<IMugenSettings>());
+            Assert.Equal(h.P("cache2"), next.CacheLocation);
+            Assert.False(next.KeepFilesInCache);
+        }
     }
 
     [Fact]

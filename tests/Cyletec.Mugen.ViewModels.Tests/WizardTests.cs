@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
+using Cyletec.Mugen.Commands;
 using Cyletec.Mugen.Extensions;
 using Unity;
 using Xunit;
@@ -87,6 +88,32 @@ public class WizardTests
                 new UserDefinedEnviromentImportConfiguration { Filename = h.P("out", "env1.megazarf") }, null, default);
             Assert.Equal(new[] { "Sdk 2.0.0", "Tool 1.0.0" }, exported.Manifest.Releases.Select(r => r.Name + " " + r.Version).OrderBy(n => n));
             Assert.Equal("Env1", exported.EnvironmentName);
+        }
+    }
+
+    [Fact]
+    public async Task ManagePackages_ChoosingAReleaseOnThePackagePage_SummaryInstallsIt()
+    {
+        using (var h = new Harness())
+        {
+            OfflineCache.Make(h.Root);
+            await h.SignInOfflineAsync();
+            await h.Services.Resolve<CreateEx>().DoCommand("-name", "Env1", "-root", h.P("envs"), "-platform", "Platform", "-family", "Tool@1.0.0", "-a");
+            Assert.Equal("Tool 1.0.0", File.ReadAllText(h.P("envs", "Env1", "Tool", "tool.txt")));
+            var stateMachine = (MugenStateMachine)h.Services.Resolve<IMugenStateMachine>();
+            await stateMachine.StartOverAtAsync(h.Services.Resolve<TabMaker>().CreateTabs().Single().EntryStep);
+            var list = Assert.IsType<SelectEnvironmentControlViewModel>(stateMachine.CurrentNode);
+
+            // Manage (on the environment chosen in the list) goes on once the list's upgrade check ends.
+            list.ManageCommand.Execute(list.SelectedEnvironment);
+            for (int i = 0; i < 500 && stateMachine.CurrentNode == list; i++) await Task.Delay(20);
+            await stateMachine.WaitAsync();
+            var packages = Assert.IsType<AdvancedSelectionViewModel>(stateMachine.CurrentNode);
+            var tool = packages.InstallationReleaseView.Cast<InstallationFamilyViewModel>().Single(f => f.Name == "Tool");
+            tool.VersionSelected = tool.Versions.Single(v => v.Version == "2.0.0");
+            await ((SummaryViewModel)await packages.GoNext()).InstallPackages();
+
+            Assert.Equal("Tool 2.0.0", File.ReadAllText(h.P("envs", "Env1", "Tool", "tool.txt")));
         }
     }
 }
