@@ -261,13 +261,13 @@ namespace Cyletec.Mugen.UI.Common.Helpers
 
                     // In Single mode each item overwrites SelectedItem, so the last item in the
                     // collection ends up selected. Extended mode is not handled by this loop.
-                    if (listView.SelectionMode == SelectionMode.Multiple)
+                    if (listView.SelectionMode == System.Windows.Controls.SelectionMode.Multiple)
                     {
                         listView.SelectedItems.Add(item);
                     }
                     else
                     {
-                        if (listView.SelectionMode == SelectionMode.Single)
+                        if (listView.SelectionMode == System.Windows.Controls.SelectionMode.Single)
                         {
                             listView.SelectedItem = item;
                         }
