@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace Cyletec.Mugen.ui.helpers
 {
     /// <summary>
-    /// Shows the download icon only for RPI_Download; null or any other value hides it.
+    /// Shows the download icon only for Downloading; null or any other value hides it.
     /// </summary>
     [ValueConversion(typeof(ReleaseProgressIndicator), typeof(Visibility))]
     public class DownloadIconStepConverter : IValueConverter
@@ -23,7 +23,7 @@ namespace Cyletec.Mugen.ui.helpers
 
             switch (param)
             {
-                case ReleaseProgressIndicator.RPI_Download:
+                case ReleaseProgressIndicator.Downloading:
                     ret = Visibility.Visible;
                     break;
                 default:
@@ -35,19 +35,19 @@ namespace Cyletec.Mugen.ui.helpers
         }
 
         /// <summary>
-        /// Visible maps back to RPI_Download; any other visibility maps to RPI_None.
+        /// Visible maps back to Downloading; any other visibility maps to None.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             Visibility param = (Visibility)value;
-            ReleaseProgressIndicator ret = ReleaseProgressIndicator.RPI_None;
+            ReleaseProgressIndicator ret = ReleaseProgressIndicator.None;
             if (param == Visibility.Visible)
             {
-                ret = ReleaseProgressIndicator.RPI_Download;
+                ret = ReleaseProgressIndicator.Downloading;
             }
             else
             {
-                ret = ReleaseProgressIndicator.RPI_None;
+                ret = ReleaseProgressIndicator.None;
             }
 
             return ret;

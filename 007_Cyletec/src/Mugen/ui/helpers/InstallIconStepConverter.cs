@@ -24,8 +24,8 @@ namespace Cyletec.Mugen.ui.helpers
 
             switch (param)
             {
-                case ReleaseProgressIndicator.RPI_InstallValidate:
-                case ReleaseProgressIndicator.RPI_Completed:
+                case ReleaseProgressIndicator.Precheck:
+                case ReleaseProgressIndicator.InstallCompleted:
                     ret = Visibility.Visible;
                     break;
                 default:
@@ -37,20 +37,20 @@ namespace Cyletec.Mugen.ui.helpers
         }
 
         /// <summary>
-        /// Visible always maps back to RPI_InstallValidate, never RPI_Completed, so the round trip
+        /// Visible always maps back to Precheck, never InstallCompleted, so the round trip
         /// is not exact.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             Visibility param = (Visibility)value;
-            ReleaseProgressIndicator ret = ReleaseProgressIndicator.RPI_None;
+            ReleaseProgressIndicator ret = ReleaseProgressIndicator.None;
             if (param == Visibility.Visible)
             {
-                ret = ReleaseProgressIndicator.RPI_InstallValidate;
+                ret = ReleaseProgressIndicator.Precheck;
             }
             else
             {
-                ret = ReleaseProgressIndicator.RPI_None;
+                ret = ReleaseProgressIndicator.None;
             }
 
             return ret;
