@@ -456,14 +456,14 @@ namespace DevkitBridge
             }
         }
 
-        /// <summary>The update on the disc in the boot bank (ImageUploader's upload, disc "in"), or null.</summary>
+        /// <summary>The update on the disc in the boot bank (ImageUploader's upload, disc "in"), named by its disc mark, or null.</summary>
         string UpdateId()
         {
             lock (Banks)
             {
                 if (bootBank < 0 || DiscState != "in" || !Banks.TryGetValue(bootBank, out Bank b))
                     return null;
-                string id = Regex.Replace(b.IdCode, "[^A-Za-z0-9]", "_");
+                string id = Regex.Replace(b.DiscMark.Length > 0 ? b.DiscMark : b.IdCode, "[^A-Za-z0-9]", "_");
                 return id.Length > 0 ? id : "bank" + bootBank;
             }
         }

@@ -78,6 +78,18 @@ public class CommandLineTests
     }
 
     [Fact]
+    public async Task DevkitUpdateMenuChanger()
+    {
+        Environment.SetEnvironmentVariable("TMP", Kit.Root);   // ImageUploader, started without -tmp, unpacks the WUMAD there
+        var (code, text) = await Run("Wii U", Kit.WiiUIp, 30, "Devkit", "Update", "dev", "Menu Changer", "wmc_USA_ALL");
+        Assert.Contains(Localization.Cmd2_Devkit_Update_Complete, text);
+        // Uploaded, region set, gamepad paired (PairDRC.rpx beside the plug-in), installed: the bridge shows it.
+        using (var web = new System.Net.WebClient { Proxy = null })
+            Assert.Contains("Menu changer: WMC_USA<br>Region: 1", web.DownloadString("http://" + Kit.WiiUIp + "/menu.cgi"));
+        Assert.Equal(0, code);
+    }
+
+    [Fact]
     public async Task DevkitErrors_NoDeviceFound_PairMissing()
     {
         var (code, text) = await Run("Switch", "127.0.0.9", 30, "Devkit", "ListUpdates");
