@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using System.Xml.Linq;
 using Cyletec.Mugen;
 using Cyletec.NDI.Connectivity;
 using Xunit;
@@ -41,7 +40,7 @@ public class ServerTests : IDisposable, IClassFixture<CommandTests.Data>
     string Cache => P("cache");
 
     /// <summary>
-    /// Puts the packages on the server, with the manifest made from them pointing at files/.
+    /// Puts the packages on the server, which publishes the manifest from them (no manifest.xml).
     /// </summary>
     void Serve(params string[] packages)
     {
@@ -50,13 +49,6 @@ public class ServerTests : IDisposable, IClassFixture<CommandTests.Data>
         {
             File.Copy(P("packages", "cache", package), P("server", package));
         }
-        File.Delete(P("server", "manifest.xml"));
-        var manifest = XDocument.Parse(new LocalManifestGenerator(P("server"), "en_US").Generate());
-        foreach (var piece in manifest.Descendants("Piece"))
-        {
-            piece.SetAttributeValue("DownloadUrl", Address + "files/" + (string)piece.Attribute("Name"));
-        }
-        manifest.Save(P("server", "manifest.xml"));
     }
 
     Task<(int Code, string Text)> SignIn(string password, params string[] then) =>
