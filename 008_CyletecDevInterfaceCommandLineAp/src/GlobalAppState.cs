@@ -49,6 +49,8 @@ namespace Cyletec.DevInterface.CommandLineApp
                 // The same object is registered under both interfaces, so cache consumers always
                 // see the current settings.
                 Services?.RegisterInstance<ICacheManager>(value!);
+                // The installer's state (the wizard reads its cache there) follows the same cache.
+                if (Services.IsRegistered<IInstallerState>()) Services.Resolve<IInstallerState>().CacheLocation = value!.CacheLocation;
             }
         }
 

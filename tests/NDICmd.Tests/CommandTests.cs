@@ -240,6 +240,16 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
+    public async Task CreateEx_Megazarf_ExportsThePackagesOfTheStatesCache()
+    {
+        var (code, text) = await Offline("CreateEx", "-megazarf", P("env1.megazarf"), "-name", "Env1", "-root", P("envs"), "-platform", "Platform", "-version", "1.0.0");
+
+        Assert.True(code == 0, text);
+        Assert.Contains("Megazarf successfully created", text);
+        Assert.True(File.Exists(P("env1.megazarf")));
+    }
+
+    [Fact]
     public async Task Delete_RemovesTheEnvironmentAndItsFolder()
     {
         await CreateEnv1();
