@@ -261,6 +261,23 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
+    public async Task Delete_OfTheLastEnvironment_UninstallsItsGlobals()
+    {
+        string gs = OfflineCache.Make(P("own"));
+        // An install directory that starts with an environment variable makes the release global.
+        Environment.SetEnvironmentVariable("NDI_TEST_GLOBALS", P("globals"));
+        OfflineCache.Package(P("own", "cache"), "Global", "1.0.0", "Sdk", installDirectory: "%NDI_TEST_GLOBALS%");
+        await CreateEnv1(gs);
+        Assert.Equal(0, (await OfflineWith(gs, "Install", "Global", "Env1")).Code);
+        Assert.True(File.Exists(P("globals", "tool.txt")));
+
+        var (code, text) = await OfflineWith(gs, "Delete", "Env1");
+
+        Assert.True(code == 0, text);
+        Assert.False(File.Exists(P("globals", "tool.txt")));
+    }
+
+    [Fact]
     public async Task Unlink_ForgetsTheEnvironment_LinkKnowsItAgain()
     {
         await CreateEnv1();

@@ -44,7 +44,7 @@ public static class OfflineCache
     /// named after the family, then fails while a lock.txt is there, and tells "name is ready"; its
     /// uninstall removes the copied (tracked) files. Returns the package's path.
     /// </summary>
-    public static string Package(string cache, string name, string version, string compatibleWith = null, string eula = null)
+    public static string Package(string cache, string name, string version, string compatibleWith = null, string eula = null, string installDirectory = null)
     {
         string dir = Path.Combine(Path.GetDirectoryName(cache), "src", name + "-" + version);
         Series1Zarf.CreateNewZarfOutlineOnFileSystem(dir);
@@ -70,7 +70,7 @@ public static class OfflineCache
 
         string insns = Path.Combine(dir, "deploy-logic", "ndi-instructions.json");
         var ji = JObject.Parse(File.ReadAllText(insns));
-        ji["installDirectory"] = name;
+        ji["installDirectory"] = installDirectory ?? name;
         ji["install"]["commandList"] = JArray.Parse("[{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'replacementCopy', 'cmdArgs': ['{fulldir-deploy-bin}', '{release-installdir}'] }, " +
             "{ 'handler': 'Internal-Parser', 'cmdSpecifier': 'failIfEntityExists', 'cmdArgs': ['{release-installdir}/lock.txt'] }]");
         ji["install"]["postInstallText"] = new JObject { ["en"] = name + " is ready" };

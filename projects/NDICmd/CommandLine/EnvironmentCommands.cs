@@ -15,19 +15,18 @@ namespace Cyletec.NDI.App.CommandLine
     {
         private readonly IApplication _app;
         private readonly IEnvironmentService _environmentService;
-        private readonly ISessionManager _sessionManager;
 
-        public EnvironmentCommands(IApplication app, IEnvironmentService environmentService, ISessionManager sessionManager)
+        public EnvironmentCommands(IApplication app, IEnvironmentService environmentService)
         {
             _app = app;
             _environmentService = environmentService;
-            _sessionManager = sessionManager;
         }
 
         /// <summary>
         /// Deletes the environment (recorder entry, tracked files, then its folder). When that
-        /// was the last environment and the state says RemoveGlobalsAfterLastEnv, the global
-        /// releases it leaves behind (not NDI components) are uninstalled too.
+        /// is the last environment and the state says RemoveGlobalsAfterLastEnv, the global
+        /// releases (not NDI components) are uninstalled first, while the environment's tracking
+        /// that their install wrote is still there; a release that fails is reported as an error.
         /// </summary>
         public void DeleteEnvironment(CommandOutput rc, IEnvironmentInfo env, bool data_is_from_recorder)
         {
@@ -41,6 +40,21 @@ namespace Cyletec.NDI.App.CommandLine
             engine.SetEnvironment(env).ThrowIfFailure();
 
             var path = env.GetInstallationPath();
+
+            if (_app.GS.RemoveGlobalsAfterLastEnv && _app.Recorder.Environments.All(e => e.Id == env.Id))
+            {
+                var globals = engine.ActiveContext.Releases.Where(r => r.IsGlobal && r.InstallationRecorded && r.Family != null && !Cyletec.NDI.Common.Models.FamilyExtensions.IsNDIComponent(r.Family)).ToList();
+                if (globals.Any())
+                {
+                    globals.ForEach(p => p.Family.Action = InstallerAction.Uninstall);
+                    engine.InstallationSequenceByFamily.ForEach(f => rc.PrintedResults.Add(string.Format(Localization.Cmd2_Simple_Uninstalling, f.Name)));
+                    engine.RunAsync(false).Wait();
+                    foreach (var rel in engine.InstallationSequence.Where(r => r.Status != ReleaseInstallationStatus.Completed))
+                    {
+                        rc.Reports.Add(new ErrorTextAndHelp(ProblemSeverity.Error, $"{rel.DisplayName}...{rel.Status}"));
+                    }
+                }
+            }
 
             rc.PrintedResults.Add(string.Format("Deleting [{0}]", path));
 
@@ -58,20 +72,6 @@ namespace Cyletec.NDI.App.CommandLine
                         rc.PrintedResults.AddRange(files);
                     }
                     return;
-                }
-            }
-
-            if (_app.GS.RemoveGlobalsAfterLastEnv)
-            {
-                // A new engine: the deleted environment is gone from the recorder.
-                engine = _sessionManager.Disconnected.CreateInstallerEngine(null);
-
-                var globals = engine.ActiveContext.Releases.Where(r => r.IsGlobal && r.InstallationRecorded && r.Family != null && !Cyletec.NDI.Common.Models.FamilyExtensions.IsNDIComponent(r.Family)).ToList();
-
-                if (!_app.Recorder.Environments.Any() && globals.Any())
-                {
-                    globals.ForEach(p => p.Family.Action = InstallerAction.Uninstall);
-                    engine.RunAsync(false).Wait();
                 }
             }
         }
