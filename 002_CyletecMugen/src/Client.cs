@@ -1,4 +1,3 @@
-using Cyletec.MugenConnector;
 using Cyletec.NDI;
 using Cyletec.NDI.Utilities;
 using Cyletec.NDI.Utilities.Extensions;
@@ -98,7 +97,7 @@ namespace Cyletec.Mugen
         public string statusmsg { get; set; }
         public uint TransferAttempts { get; private set; }
 
-        public ICredentials Credentials { get; set; }
+        public System.Net.ICredentials Credentials { get; set; }
         
         public IList<string> RequestHeaders { get; set; }
 
@@ -189,7 +188,7 @@ namespace Cyletec.Mugen
             if (this.request is HttpWebRequest)
             {
                 string useragent = null;
-                string AppVersion = Utils.AppVersion;
+                string AppVersion = Utils.AppVersion.ToString();
                 // For an empty AppVersion the slash is left out, giving "NDI (os)" instead of
                 // "NDI/ (os)".
                 useragent = $"NDI{(AppVersion==String.Empty?String.Empty:@"/")}{AppVersion} ({Environment.OSVersion.ToString()})";

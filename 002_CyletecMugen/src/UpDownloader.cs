@@ -4,11 +4,10 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
-using Cyletec.MugenConnector;
 using Cyletec.NDI;
 using Cyletec.NDI.Common.Models;
 
-[assembly: CLSCompliant(true)] namespace Cyletec.Mugen
+namespace Cyletec.Mugen
 {
     public class UpDownloader : IUpDownloader
     {
@@ -72,9 +71,9 @@ using Cyletec.NDI.Common.Models;
         /// </summary>
         private void configureClientForServer(Client client, Uri remote)
         {
-            ICredentials credentials = this.Server.GetCredentials(remote);
+            System.Net.ICredentials credentials = this.Server.GetCredentials(remote);
             client.Credentials = credentials;            
-            client.RequestHeaders = Server.GetHeaders();
+            client.RequestHeaders = Server.GetHeadersEx().Select(h => h.Key + ": " + h.Value).ToList();
         }
 
         /// <summary>

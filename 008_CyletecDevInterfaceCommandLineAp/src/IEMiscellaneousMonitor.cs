@@ -12,7 +12,7 @@ namespace Cyletec.DevInterface.CommandLineApp
     {
         // --------------------------------------------------------------------
         private IInstallerEngine m_engine;
-        private System.IO.TextWriter m_writer = GlobalAppState.InteractiveMode ? Console.Out : System.IO.TextWriter.Null;
+        private System.IO.TextWriter m_writer = !Console.IsOutputRedirected ? Console.Out : System.IO.TextWriter.Null;
 
         // --------------------------------------------------------------------
         private static IEMiscellaneousMonitor s_this;
@@ -42,10 +42,10 @@ namespace Cyletec.DevInterface.CommandLineApp
         }
         #endregion
 
-        internal static IEMiscellaneousMonitor Get()
+        internal static IEMiscellaneousMonitor Get(IInstallerEngine engine)
         {
             if( s_this == null )
-                s_this = new IEMiscellaneousMonitor( GlobalAppState.InstallerEngine );
+                s_this = new IEMiscellaneousMonitor( engine );
 
             return s_this;
         }

@@ -21,9 +21,9 @@ namespace Cyletec.DevInterface.CommandLineApp
         {
             switch (input)
             {
-                case Locale.en_US:
+                case Locale.en:
                     return new CultureInfo("en");
-                case Locale.ja_JP:
+                case Locale.ja:
                     return new CultureInfo("ja");
                 default:
                     return LanguageLocaleToCultureInfo(input);

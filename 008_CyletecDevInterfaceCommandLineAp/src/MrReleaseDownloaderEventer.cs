@@ -11,7 +11,7 @@ namespace Cyletec.DevInterface.CommandLineApp
         private AutoResetEvent m_we_are_done = new AutoResetEvent( false );
         private object m_lock = new Object();
         private RequestResult m_result;
-        private TextWriter m_writer = GlobalAppState.InteractiveMode ? Console.Out : System.IO.TextWriter.Null;
+        private TextWriter m_writer = !Console.IsOutputRedirected ? Console.Out : System.IO.TextWriter.Null;
 
         // ********************************************************************
         private TimeSpan m_update_frequency = new TimeSpan( 0, 0, 0, 0, 500 ); // Half a second.

@@ -14,7 +14,7 @@ namespace Cyletec.Mugen
     /// <summary>
     /// Popup for comparing the results of roles.
     /// </summary>
-    public class CompareRolesPopup : Popup
+    public class CompareRolesPopup : Popup<PopupResult>
     { 
         /// <summary>
         /// Delegate that is for selecting a role.
@@ -202,7 +202,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Key/value data describing this popup.
         /// </summary>
-        public override IDictionary<string, string> Data
+        public IDictionary<string, string> Data
         {
             get
             {

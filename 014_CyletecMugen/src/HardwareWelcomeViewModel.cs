@@ -11,8 +11,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Requires hardware state; the previous node is passed to the base.
         /// </summary>
-        public HardwareWelcomeViewModel(HardwareState HWState, UIApplicationState state, IMugenStateMachineNode PreviousNode)
-            : base(state, PreviousNode)
+        public HardwareWelcomeViewModel(HardwareState HWState)
         {
             if (HWState == null)
             {
@@ -35,7 +34,7 @@ namespace Cyletec.Mugen
                 }
                 _CanProceedToHardwareUpdate = value;
                 OnPropertyChanged("CanProceedToHardwareUpdate");
-                refreshCommands();
+                RefreshCommands();
             }
         }
 
@@ -62,7 +61,7 @@ namespace Cyletec.Mugen
             {
                 // Built once and reused, so the selection step keeps its list and selectors when
                 // the user goes back and forward.
-                NextStep = new HardwareSelectionControlViewModel(_HWState, _appState);
+                NextStep = new HardwareSelectionControlViewModel(_HWState);
             }
             return NextStep;
         }

@@ -5,8 +5,8 @@ namespace Cyletec.Mugen
     /// </summary>
     public class PopupStateMachine : MugenStateMachine
     {
-        public PopupStateMachine(Cyletec.NDI.UI.Dialogs.Popup popup, IObjectCreator objectCreator)
-            : base(objectCreator)
+        public PopupStateMachine(Cyletec.NDI.UI.Dialogs.Popup popup, IMouseService mouseService, IViewModelFactory viewModelFactory, Cyletec.NDI.UI.Dialogs.IMessageDispatcher messageDispatcher)
+            : base(mouseService, viewModelFactory, messageDispatcher)
         {
             // The popup is fixed at construction and cannot be replaced later.
             this.Popup = popup;

@@ -1,12 +1,8 @@
 using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Common.Services;
-using Cyletec.NDI.Common.Utilities;
 using Cyletec.NDI.Utilities;
-using Cyletec.NDI.Zarf;
-using Cyletec.NDI.Zarf.Dispatchers;
 
 using IRegion = Cyletec.NDI.Common.Models.IRegion;
-using static Cyletec.NDI.Common.Models.Constants.BuildTargetStrings;
 
 namespace Cyletec.Mugen {
     /// <summary>

@@ -12,7 +12,7 @@ namespace Cyletec.Mugen
         {
             // Two environments are the same entry when their full root paths and names match
             // ignoring case, so re-adding one only refreshes its use date.
-            var key = new EnvironmentKey(environment);
+            var key = environment.Id;
             if (Environments.ContainsKey(key))
             {
                 Environments[key].UseDate = environment.UseDate;//update last use
@@ -42,7 +42,7 @@ namespace Cyletec.Mugen
 
             // Removing an environment that isn't present is not an error, so this method always
             // returns true.
-            var key = new EnvironmentKey(environment);
+            var key = environment.Id;
             if (Environments.ContainsKey(key))
             {
                 _environments.Remove(key);

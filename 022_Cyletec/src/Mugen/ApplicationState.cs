@@ -5,8 +5,6 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Cyletec.Mugen;
-using Cyletec.Mugen.Logging;
-using Cyletec.NDI.AccountManagerInterfaces;
 using Cyletec.NDI.App.Utilities;
 using Cyletec.NDI.Utilities;
 using Infralution.Localization.Wpf;
@@ -292,8 +290,6 @@ namespace Cyletec.Mugen
       set
       {
         _selectedLanguage = value;
-        // Also pushed to Utils so code outside this instance sees the same language tag.
-        Utils.IetfCurrentLanguageTag = value;
       }
     }
 

@@ -1,7 +1,5 @@
 using Cyletec.Mugen;
-using Cyletec.NDI.AccountManagerInterfaces;
 using Cyletec.NDI.App;
-using Cyletec.NDI.AppStateCheckpoints;
 
 namespace Cyletec.Mugen
 {

@@ -17,7 +17,7 @@ namespace Cyletec.Mugen
 
         public IView TheContainingView{ get; private set; }
 
-        public CriticalErrorViewModel(IUIApplicationState state) : base(state)
+        public CriticalErrorViewModel()
         {
             Button0Text = Localization.InstallerViewModel_Cancel;
             Button1Text = Localization.InstallerViewModel_Previous;
@@ -110,7 +110,7 @@ namespace Cyletec.Mugen
         /// Command states are requeried on the dispatcher at data-binding priority, after current
         /// binding work, and only when an application is running.
         /// </summary>
-        public override void Refresh()
+        public void Refresh()
         {
             if (Application.Current != null)
             {
@@ -118,7 +118,6 @@ namespace Cyletec.Mugen
                     DispatcherPriority.DataBind);
             }
 
-            base.Refresh();
             // The dialog's own properties are raised after the base refresh.
             OnPropertyChanged("CopyToClipboardVisible");
             OnPropertyChanged("DialogTitle");

@@ -1,4 +1,3 @@
-using Cyletec.NDI.ConnectivityInterfaces;
 using Cyletec.NDI.UI;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using NetAuth = Cyletec.NDI.AccountManagerInterfaces;
 using Cyletec.NDI.UI.Dialogs;
 using System;
 using System.Threading;

@@ -1,5 +1,3 @@
-using Cyletec.NDI.AccountManagerInterfaces;
-using Cyletec.NDI.AppStateCheckpoints;
 using System;
 using System.Linq;
 

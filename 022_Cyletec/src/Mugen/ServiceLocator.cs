@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Cyletec.NDI.Utilities;
 using System;
 using System.Linq;

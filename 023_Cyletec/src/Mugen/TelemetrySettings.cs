@@ -1,4 +1,3 @@
-using Microsoft.ApplicationInsights.Channel;
 using Newtonsoft.Json;
 using System;
 using System.IO;

@@ -5,7 +5,7 @@ namespace Cyletec.NDI.UI
   /// <summary>
   /// Plain holder for a progress report: a message and a percentage, with no range check on either.
   /// </summary>
-  public class PercentageMessageProgress : IPercentageMessageProgress
+  public class PercentageMessageProgress : IPercentageProgress, IMessageProgress
   {
     public string Message { get; set; }
 

@@ -5,7 +5,7 @@ using System.Windows.Input;
 
 namespace Cyletec.NDI.UI.Dialogs
 {
-	public class OkPopup : Popup
+	public class OkPopup : Popup<PopupResult>
 	{
 		public OkPopup() : this(Cyletec.Mugen.Localization.InstallerViewModel_OK)
 		{ }
@@ -39,7 +39,7 @@ namespace Cyletec.NDI.UI.Dialogs
 		/// A new dictionary is built on every read, so changes to it are not kept; ToString joins
 		/// its entries, e.g. "Title: Save,ButtonText: OK".
 		/// </summary>
-		public override IDictionary<string, string> Data
+		public IDictionary<string, string> Data
 		{
 			get
 			{
