@@ -49,8 +49,7 @@ namespace Cyletec.Mugen
         /// </summary>
         ~CommandProcessor()
         {
-            // Unhooks this wrapper's handlers from the inner processor; the legacy constructor
-            // never subscribes, so removal there is a no-op.
+            // Unhooks this wrapper's handlers from the inner processor.
             if(innerProcessor != null)
             {
                 try
@@ -167,9 +166,11 @@ namespace Cyletec.Mugen
         /// <param name="legacyMugenCommand">The command</param>
         public CommandProcessor(string fullEnvironmentName, IRelease release, string legacyMugenCommand, Guid? context = null)
         {
-            // Unlike the zarf constructors, no events are hooked here, so StandardOutput,
-            // ErrorOutput and PercentageCompleted are never raised for legacy commands.
+            // As with the zarf constructors, events are hooked right after creation.
             this.innerProcessor = new LegacyCommandProcessor(fullEnvironmentName, release, legacyMugenCommand);
+            this.innerProcessor.StandardOutput += innerProcessor_StandardOutput;
+            this.innerProcessor.ErrorOutput += innerProcessor_ErrorOutput;
+            this.innerProcessor.PercentageCompleted += innerProcessor_PercentageCompleted;
             FillContextData(fullEnvironmentName, release, legacyMugenCommand, context);
         }
 
