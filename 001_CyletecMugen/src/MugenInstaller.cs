@@ -281,7 +281,7 @@ namespace Cyletec.Mugen
 
                             // The command runs against the installed directory, with no temp
                             // storage or install root.
-                            this.InvokeExecutable(pkg, completedHandler, progressHandler, pkg.Uninstallcmd, Path.Combine(InstallRoot, Environment.ExpandEnvironmentVariables(pkg.InstallDirectory)), string.Empty, string.Empty);
+                            this.InvokeExecutable(pkg, completedHandler, progressHandler, pkg.Uninstallcmd, Path.Combine(InstallRoot, Environment.ExpandEnvironmentVariables(pkg.InstallDirectory ?? string.Empty)), string.Empty, string.Empty);
                         }
                     }
                 }
