@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 
 using Cyletec.NDI.Common;
@@ -85,9 +86,9 @@ namespace Cyletec.Mugen
 
         public MugenInstallerBase()
         {
-            // This static count of live installers is shared by all subclasses. It is not updated
+            // This static count of live installers is shared by all subclasses. It is updated
             // atomically, because volatile does not make ++ or -- atomic.
-            refCounter++;
+            Interlocked.Increment(ref refCounter);
             installerContext = Guid.NewGuid();
         }
 
@@ -98,8 +99,7 @@ namespace Cyletec.Mugen
         /// </summary>
         ~MugenInstallerBase()
         {
-            refCounter--;
-            if(refCounter <= 0)
+            if(Interlocked.Decrement(ref refCounter) <= 0)
             {
                 internalCache.CleanUp();
             }
