@@ -408,13 +408,13 @@ namespace Cyletec.Mugen
 
                 foreach (string f in rollback.SigModified)
                 {
-                    // The expanded path is used without stripping quotes here, unlike in
+                    // The expanded path has its quotes stripped, as in
                     // CreatePreInstallRecovery, and it is used only for the existence check and
                     // the signature.
-                    var file = CommandExpander.ExpandMugenTokensAndWindowsEnvironment(
+                    var file = Utils.StripQuotes(CommandExpander.ExpandMugenTokensAndWindowsEnvironment(
                                                 this.FullEnvironmentName,
                                                 releaseInstalled,
-                                                f);
+                                                f));
 
                     // A modified file that does not exist after install cannot have its signature
                     // taken, so it is reported as failed.
