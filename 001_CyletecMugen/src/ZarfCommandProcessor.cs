@@ -381,6 +381,7 @@ namespace Cyletec.Mugen
                         foreach (string s1 in d)
                         {
                             string s = Utils.StripQuotes(s1);
+                            Succeeded = true;
 
                             if (System.IO.Directory.Exists(s))
                             {
@@ -405,6 +406,7 @@ namespace Cyletec.Mugen
                         foreach (string s1 in d)
                         {
                             string s = Utils.StripQuotes(s1);
+                            Succeeded = true;
                             // Empty or missing paths are skipped without deleting anything.
                             if (!string.IsNullOrEmpty(s) && System.IO.File.Exists(s))
                             {
@@ -513,7 +515,7 @@ namespace Cyletec.Mugen
                             {
                                 // SafeFileCopy can return false if the dest file already exists...
                                 // in this case we want to target merge success if the filecopy failed because the dest file already exists.
-                                this.Succeeded = System.IO.File.Exists(d[0]);
+                                this.Succeeded = System.IO.File.Exists(aDestFileWCheck);
                             }
                         }
                         else
@@ -696,7 +698,7 @@ namespace Cyletec.Mugen
                                 // The wait wakes every THREAD_WAIT_TIME (500 ms) to pass a pending
                                 // cancelRequested on to the token. That token is a fresh one for
                                 // this file, so a Cancel made before it existed never reached it.
-                                while (!t.Wait(THREAD_WAIT_TIME, this.tokenSrc.Token))
+                                while (Task.WaitAny(new Task[] { t }, THREAD_WAIT_TIME) < 0)
                                 {
                                     if (this.cancelRequested && !this.tokenSrc.IsCancellationRequested)
                                     {
@@ -704,10 +706,10 @@ namespace Cyletec.Mugen
                                     }
                                 }
 
-                                // A cancelled token or a task that is still running counts as
-                                // failure. Once interimResult is false, later files can't set it
+                                // A cancelled token or a task that didn't run to completion counts
+                                // as failure. Once interimResult is false, later files can't set it
                                 // back to true.
-                                if (this.tokenSrc.IsCancellationRequested || !t.IsCompleted)
+                                if (this.tokenSrc.IsCancellationRequested || t.Status != TaskStatus.RanToCompletion)
                                 {
                                     interimResult &= false;
                                 }
@@ -900,11 +902,20 @@ namespace Cyletec.Mugen
                     }
                 }
 
-                // Success here depends only on not being cancelled. Errors written to the error
-                // stream are collected but don't change Succeeded or ExitCode.
+                // Success here depends on not being cancelled and on the script ending without a
+                // terminating error. Errors written to the error stream are collected but don't
+                // change Succeeded or ExitCode.
                 if (!cancelled)
                 {
-                    Succeeded = true;
+                    try
+                    {
+                        psInstance.EndInvoke(result);
+                        Succeeded = true;
+                    }
+                    catch (RuntimeException ex)
+                    {
+                        errorOutSB.Append(ex.Message);
+                    }
                 }
 
                 // Removed any attached handles
