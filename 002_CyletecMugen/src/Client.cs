@@ -43,6 +43,7 @@ namespace Cyletec.Mugen
         /// </summary>
         private uint numberOfRetries;
         private string _hash;
+        private bool _isUpload;
 
         // Avoid overloading progress event
         private const int MaxProgressUpdateTime = 750; // ms
@@ -249,6 +250,7 @@ namespace Cyletec.Mugen
             this.TransferAttempts++;
             this.IsBusy = true;
             this._cancel = false;
+            this._isUpload = false;
 
             if (this.request == null)
             {
@@ -364,6 +366,7 @@ namespace Cyletec.Mugen
         {
             this.IsBusy = true;
             this._cancel = false;
+            this._isUpload = true;
 
             if (this.request == null)
             {
@@ -448,7 +451,7 @@ namespace Cyletec.Mugen
 
                     using (Stream input = response.GetResponseStream())
                     {
-                        using (Stream output = GetDataStream(true))
+                        using (Stream output = (_isUpload && this.local_file != "") ? Stream.Null : GetDataStream(true))
                         {
                             res = CopyStream(input, output);
                         }
@@ -456,7 +459,7 @@ namespace Cyletec.Mugen
 
                     // The .partial file is promoted only after the copy reached end of stream. A
                     // cancelled or short copy leaves the partial file for a later resume.
-                    if (res && File.Exists(partial(this.local_file)))
+                    if (res && !_isUpload && File.Exists(partial(this.local_file)))
                     {
                         // Move to Non Partial part of file.
                         try
@@ -563,12 +566,32 @@ namespace Cyletec.Mugen
 
                     MyProgressChangedEventArgs percentArgs = new MyProgressChangedEventArgs(LastBytesTransferred, ContentLength, userobj);
 
+                    if (!_isUpload && error is DownloaderException && File.Exists(this.local_file))
+                    {
+                        try
+                        {
+                            File.Delete(this.local_file);
+                        }
+                        catch { }
+                    }
+
                     error = null;
 
                     this.OnDownloadProgressChanged(percentArgs);
                     // Starts the next attempt from inside this callback. ResetClient rebuilds the
                     // request and the partial file allows a resume.
-                    this.StartDownload();
+                    if (_isUpload)
+                    {
+                        // The caller's content type goes on the rebuilt request as well.
+                        string contentType = this.request.ContentType;
+                        this.ResetClient();
+                        this.request.ContentType = contentType;
+                        this.StartUpload();
+                    }
+                    else
+                    {
+                        this.StartDownload();
+                    }
                 }
                 else
                 {
@@ -861,9 +884,9 @@ namespace Cyletec.Mugen
                         lastprogresscheck = DateTime.Now;
                     }
 
-                    // With an empty local_file the data went to a MemoryStream. It is rewound and
-                    // decoded into content, which needs a readable, seekable stream.
-                    if (this.local_file == "")
+                    // With an empty local_file the response went to a MemoryStream. It is rewound
+                    // and decoded into content; an upload's request stream is left alone.
+                    if (this.local_file == "" && output is MemoryStream)
                     {
                         // Write it into a local string...
                         output.Seek(0, SeekOrigin.Begin);
@@ -905,6 +928,7 @@ namespace Cyletec.Mugen
                 byte[] buffer = Encoding.ASCII.GetBytes(this.content);
                 MemoryStream ms = new MemoryStream();
                 ms.Write(buffer, 0, buffer.Length);
+                ms.Position = 0;
 
                 // This is a character count. It equals the byte count only for ASCII content.
                 length = this.content.Length;
