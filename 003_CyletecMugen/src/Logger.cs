@@ -76,6 +76,10 @@ namespace Cyletec.Mugen
                 {
                     // ignored
                 }
+                catch (UnauthorizedAccessException)
+                {
+                    // ignored
+                }
             }
 
             _logFilePath = Path.Combine(_logdirectory, _logFilePath);
@@ -537,10 +541,13 @@ namespace Cyletec.Mugen
                     }
                 }
 
-                // The flush runs outside the lock and can race with a concurrent rollover.
+                // The flush takes the same lock, so it cannot race with a concurrent rollover.
                 if (flush)
                 {
-                    _logfileSW.Flush();
+                    lock (_syncRoot)
+                    {
+                        _logfileSW.Flush();
+                    }
                 }
             }
             catch (Exception e)
