@@ -250,7 +250,7 @@ namespace Cyletec.Mugen
 
                 // The token bytes are turned into a string only so they can be compared as text
                 // with GetTokenStringFromAssembly, which converts the same way.
-                return Encoding.UTF8.GetString(entryToken);
+                return BitConverter.ToString(entryToken);
             }
         }
 
@@ -271,7 +271,7 @@ namespace Cyletec.Mugen
 
             if (token != null)
             {
-                return Encoding.UTF8.GetString(token);
+                return BitConverter.ToString(token);
             }
 
             return string.Empty;
@@ -489,7 +489,7 @@ namespace Cyletec.Mugen
             var resourceTokenString = GetTokenStringFromAssembly(asm);
             var entryTokenString = GetEntryTokenString();
 
-            if ((resourceTokenString.Equals(entryTokenString, StringComparison.InvariantCultureIgnoreCase)))
+            if ((resourceTokenString.Equals(entryTokenString, StringComparison.Ordinal)))
             {
                 return true;
             }
@@ -551,11 +551,11 @@ namespace Cyletec.Mugen
             get
             {
                 // The culture's tag is read only while the cached value is empty, so the first
-                // value read or set sticks. The getter stores the full tag, such as "en-US", while
-                // the setter keeps only its first two characters.
+                // value read or set sticks. The getter and the setter both keep only the first two
+                // characters of the tag.
                 if (ietfCurrentTag == string.Empty) // just cache the first time (current culture shouldn't change after application launch)
                 {
-                    ietfCurrentTag = System.Threading.Thread.CurrentThread.CurrentUICulture.IetfLanguageTag;
+                    IetfCurrentLanguageTag = System.Threading.Thread.CurrentThread.CurrentUICulture.IetfLanguageTag;
                 }
                 return ietfCurrentTag;
             }
