@@ -72,6 +72,10 @@ namespace ImageUploader
                 {
                     input = input.Replace("/cygdrive///", Path.Combine(cygPath, "cygdrive/"));
                 }
+                else
+                {
+                    return input;
+                }
             }
 
             idx = input.IndexOf("/cygdrive/");
