@@ -282,7 +282,7 @@ namespace ImageUploader
                                 iData = new UploadFileInfo[] { new UploadFileInfo(hFilePath), new UploadFileInfo(tmpString) };
                             }
                         }
-                        else if ((File.GetAttributes(tmpString) == FileAttributes.Directory))
+                        else if ((File.GetAttributes(tmpString) & FileAttributes.Directory) == FileAttributes.Directory)
                         {
                             if (!Path.IsPathRooted(tmpString))
                             {
