@@ -12,7 +12,7 @@ namespace Cyletec.Mugen
         {
             this.InitializeComponent();
             this._dataGrid.SelectionChanged += this.OnSelectionChanged;
-            this._dataGrid.MouseLeftButtonDown += this.OnMouseLeftButtonDown;
+            this._dataGrid.PreviewMouseLeftButtonDown += this.OnMouseLeftButtonDown;
         }
 
         private void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -30,6 +30,7 @@ namespace Cyletec.Mugen
                     if (this._dataGrid.SelectedItems.Count == 1)
                     {
                         clickedRow.IsSelected = false;
+                        e.Handled = true;
                     }
                 }
             }
