@@ -87,9 +87,10 @@ namespace Cyletec.Mugen.Views
                     // Details open only when exactly one row is selected.
                     if (gridSender.SelectedItems != null && gridSender.SelectedItems.Count == 1)
                     {
-                        // Throws if the row container is not generated or its DataContext is not
-                        // an EnvironmentInfoViewModel.
-                        EnvironmentInfoViewModel evm = (gridSender.ItemContainerGenerator.ContainerFromItem(gridSender.SelectedItem) as DataGridRow).DataContext as EnvironmentInfoViewModel;
+                        // Falls back to the selected item when the row container is not generated;
+                        // throws if the item is not an EnvironmentInfoViewModel.
+                        DataGridRow selectedRow = gridSender.ItemContainerGenerator.ContainerFromItem(gridSender.SelectedItem) as DataGridRow;
+                        EnvironmentInfoViewModel evm = (selectedRow != null ? selectedRow.DataContext : gridSender.SelectedItem) as EnvironmentInfoViewModel;
                         ((SelectEnvironmentControlViewModel)this.DataContext).ManageDetails(evm.Environment);
                     }
                 }
