@@ -139,10 +139,10 @@ namespace Cyletec.Mugen
 
     public void ShowDialog(UserControl control, IViewModelDialog vm, bool fullSize)
     {
-      new DialogShell(control, fullSize)
-      {
-        DataContext = (object) vm
-      }.ShowDialog();
+      DialogShell dialogShell = new DialogShell(control, fullSize);
+      dialogShell.DataContext = (object) vm;
+      vm.DialogView = (IView) dialogShell;
+      dialogShell.ShowDialog();
     }
 
     private void MaximizeOrRestore()
