@@ -89,6 +89,11 @@ namespace Cyletec.Mugen
 				// updated client to take over.
 				QuitApp(SUCCESS_CODE);
 			}
+			catch (OperationCanceledException) when (_cancellationTokenSource?.IsCancellationRequested == true)
+			{
+				// The cancel button has already navigated back.
+				Completed = true;
+			}
 			catch (Exception)
 			{
 				ShowError();
