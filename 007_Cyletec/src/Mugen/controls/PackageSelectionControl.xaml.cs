@@ -1,4 +1,5 @@
 using Cyletec.Mugen;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,6 +17,19 @@ namespace Cyletec.Mugen.controls
         {
             InitializeComponent();
             Unloaded += PackageSelectionControl_Unloaded;
+            Loaded += PackageSelectionControl_Loaded;
+        }
+
+        private readonly List<KeyValuePair<DependencyProperty, BindingBase>> _clearedBindings = new List<KeyValuePair<DependencyProperty, BindingBase>>();
+
+        /// <summary>
+        /// Restores the bindings cleared on unload when the control is shown again.
+        /// </summary>
+        private void PackageSelectionControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            foreach (var pair in _clearedBindings)
+                BindingOperations.SetBinding(this, pair.Key, pair.Value);
+            _clearedBindings.Clear();
         }
 
         /// <summary>
@@ -23,6 +37,14 @@ namespace Cyletec.Mugen.controls
         /// </summary>
         private void PackageSelectionControl_Unloaded(object sender, RoutedEventArgs e)
         {
+            _clearedBindings.Clear();
+            var enumerator = GetLocalValueEnumerator();
+            while (enumerator.MoveNext())
+            {
+                var binding = BindingOperations.GetBindingBase(this, enumerator.Current.Property);
+                if (binding != null)
+                    _clearedBindings.Add(new KeyValuePair<DependencyProperty, BindingBase>(enumerator.Current.Property, binding));
+            }
             BindingOperations.ClearAllBindings(this);
         }
 
