@@ -48,6 +48,7 @@ namespace Cyletec.Mugen.ui
             {
                 newCollection.CollectionChanged += control.FrameCollection_CollectionChanged;
             }
+            control.RestartAnimation();
         }
 
         public float FramesPerSecond
@@ -94,13 +95,16 @@ namespace Cyletec.Mugen.ui
         {
             SourceImages = new ObservableCollection<ImageSource>();
             // Lets the frame collection be changed from other threads while bindings read it; the
-            // lock object is private to this control.
-            BindingOperations.EnableCollectionSynchronization(SourceImages, new object());
+            // lock object is the collection's SyncRoot, which callers take while changing it.
+            BindingOperations.EnableCollectionSynchronization(SourceImages, ((ICollection)SourceImages).SyncRoot);
         }
 
         private void FrameCollection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            RestartAnimation();
+            if (Dispatcher.CheckAccess())
+                RestartAnimation();
+            else
+                Dispatcher.BeginInvoke(new Action(RestartAnimation));
         }
 
         /// <summary>
@@ -109,7 +113,7 @@ namespace Cyletec.Mugen.ui
         /// </summary>
         private void RestartAnimation()
         {
-            if (SourceImages.Count == 0)
+            if (SourceImages == null || SourceImages.Count == 0)
             {
                 BeginAnimation(CurrentFrameIndexProperty, null);
                 return;
