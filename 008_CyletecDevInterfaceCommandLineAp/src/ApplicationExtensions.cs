@@ -112,6 +112,10 @@ namespace Cyletec.DevInterface.CommandLineApp
             {
                 var _env = env;
                 env = ie.ActiveContext.Environments.Where(ex => ex.Name == _env.Name).FirstOrDefault();
+                if (env == null)
+                {
+                    return updates_available;
+                }
             }
             // The engine must be bound to the environment before families can report upgrade
             // availability.
