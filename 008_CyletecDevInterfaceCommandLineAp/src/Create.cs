@@ -67,14 +67,19 @@ namespace Cyletec.DevInterface.CommandLineApp
                 env.SelectedToolSet.Version = tSetVer.Version;
             }
 
-            var results = _services.Resolve<EnvironmentMgrCommands>().CreateFromWizard();
+            try
+            {
+                var results = _services.Resolve<EnvironmentMgrCommands>().CreateFromWizard();
 
-            // If CreateFromWizard throws, this restore is skipped and the temp files are left
-            // behind.
-            _services.Resolve<LoadGS>().DoCommand(saveToGSPath).Wait();
-            _services.Resolve<QueryEditorCommands>().Load("Wizard:NewEnv", saveToWizardPath);
-
-            return results;
+                return results;
+            }
+            finally
+            {
+                // This restore runs even if CreateFromWizard throws; the temp files are left
+                // behind.
+                _services.Resolve<LoadGS>().DoCommand(saveToGSPath).Wait();
+                _services.Resolve<QueryEditorCommands>().Load("Wizard:NewEnv", saveToWizardPath);
+            }
         }
     }
 }
