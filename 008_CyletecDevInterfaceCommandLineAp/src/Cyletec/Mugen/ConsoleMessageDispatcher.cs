@@ -63,8 +63,9 @@ namespace Cyletec.Mugen
 
         public Task<PopupResult> ShowError(string message, int id = 0)
         {
-            // The message is passed only to Prompt and is never printed here, so a non-interactive
+            // The message is printed here only in interactive mode, so a non-interactive
             // run shows nothing unless an interceptor writes it.
+            Log(message);
             return Task.FromResult(Prompt(PopupButtons.OK, message, id));
         }
 
