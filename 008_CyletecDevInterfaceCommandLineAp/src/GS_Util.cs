@@ -34,16 +34,16 @@ namespace Cyletec.DevInterface.CommandLineApp
             /// <summary>
             /// The password was not provided.
             /// </summary>
-            NoPasswordProvided = 3,
+            NoPasswordProvided = 4,
             /// <summary>
             /// No internet connection. Username/Password will not work.
             /// </summary>
-            NoInternetConnection = 4,
+            NoInternetConnection = 8,
             /// <summary>
             /// The provided username and password do not produce a valid login
             /// to the server.
             /// </summary>
-            FailedToAuthenticate = 5,
+            FailedToAuthenticate = 16,
         }
 
         /// <summary>
