@@ -90,9 +90,18 @@ namespace Cyletec.DevInterface.CommandLineApp
       var gs = _gs;
       rc.ObjectResult = gs;
 
-      // This serializes the state as it is, including the non-interactive password; unlike SaveGS,
-      // nothing is blanked.
-      var echoedState = JsonConvert.SerializeObject(gs, Output.JsonIndentSetting, CommandOutput.JsonSettings);
+      // This serializes the state with the non-interactive password blanked, then puts it back.
+      var saveNIPassword = gs.Login.NonInteractivePassword;
+      gs.Login.NonInteractivePassword = string.Empty;
+      string echoedState;
+      try
+      {
+        echoedState = JsonConvert.SerializeObject(gs, Output.JsonIndentSetting, CommandOutput.JsonSettings);
+      }
+      finally
+      {
+        gs.Login.NonInteractivePassword = saveNIPassword;
+      }
       rc.PrintedResults.Add(echoedState);
 
     #endregion
