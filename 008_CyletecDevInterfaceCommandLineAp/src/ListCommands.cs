@@ -67,21 +67,29 @@ namespace Cyletec.DevInterface.CommandLineApp
         public CommandOutput Environments(string filter)
         {
             // Perform a search against the IRecorder Environment list to ensure that we have
-            // matches to prevent dumping the entire list to the user.
+            // matches to prevent dumping the entire list to the user. The names are matched as the
+            // Environments query matches them, so a '*' pattern or /regex/ counts too.
             var environments = _recorder.Environments
-                .Where(e => e.Name.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase) >= 0);
+                .Where(e => NDICmdUtils.MatchPattern(e.Name, filter));
 
             // The Environments query is fetched by name from the holder; setting its filter here
             // changes what the later DoCommand call returns.
             var query = _query;
             var environmentsQuery = _queryHolder.GetQueryByName("Environments");
-            // The filter is applied only when a name matches; with no match the Environments query
-            // runs without this filter.
+            // The filter is applied only when a name matches; with no match the no-results message
+            // is returned without running the Environments query.
             if (environments.Any())
             {
                 // This changes the filter on the holder's shared Environments query object, so it
                 // can affect later runs of that query in the same process.
                 environmentsQuery.UserEditableFilter.FilterObject = new mxEnvironment(filter);
+            }
+            else
+            {
+                CommandOutput noMatch = new CommandOutput("List Environments (filter)");
+                noMatch.ObjectResult = environments.ToList();
+                noMatch.PrintedResults.Add(Cyletec.Mugen.Localization.Cmd2_Q_NoResults);
+                return noMatch;
             }
 
             CommandOutput rc = query.DoCommand("Environments");
