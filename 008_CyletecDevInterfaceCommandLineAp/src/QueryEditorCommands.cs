@@ -149,7 +149,7 @@ namespace Cyletec.DevInterface.CommandLineApp
 
                 result.ObjectResult = loadedFilter;
             }
-            catch (FileNotFoundException e)
+            catch (Exception e) when (e is IOException or JsonException or UnauthorizedAccessException)
             {
                 string txt = e.Message;
                 string help = Localization.Cmd2_GS_FileNotFound_Help;
