@@ -12,8 +12,8 @@ namespace Cyletec.DevInterface.CommandLineApp
 {
     /// <summary>
     /// Lists every family in the manifest. The filter object and its help text for FamilyName and
-    /// IsGlobal are exposed to the user, but _query does not read m_filter, so every family is
-    /// returned.
+    /// IsGlobal are exposed to the user, and _query applies any non-null FamilyName or IsGlobal in
+    /// m_filter to narrow the returned families.
     /// </summary>
     internal sealed class qsrcAllFamilies : ITypedQuerySource<mxFamily>, IGenericQuerySource, IUserEditableFilter
     {
@@ -40,11 +40,16 @@ namespace Cyletec.DevInterface.CommandLineApp
         }
 
         /// <summary>
-        /// Builds a fresh installer engine on each call and returns one mxFamily per family.
+        /// Builds a fresh installer engine on each call and returns one mxFamily per family that passes the filter.
         /// </summary>
         private List<mxFamily> _query(CommandOutput co)
         {
             var families = _app.CreateInstallerEngine().ActiveContext.Families.Select(f => new mxFamily(f)); 
+            var filter = m_filter;
+            if (filter != null && filter.FamilyName != null)
+                families = families.Where(f => NDICmdUtils.MatchPattern(f.FamilyName, filter.FamilyName));
+            if (filter != null && filter.IsGlobal != null)
+                families = families.Where(f => f.IsGlobal == filter.IsGlobal);
             return families.ToList();
 
         }
