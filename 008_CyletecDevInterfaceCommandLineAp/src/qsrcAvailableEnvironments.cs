@@ -93,8 +93,8 @@ namespace Cyletec.DevInterface.CommandLineApp
             }
 
             // Each filter family is combined with AND against the others. Within one family, an
-            // environment passes if any of its families matches either the filter's name or its
-            // version, not both.
+            // environment passes if any of its families matches both the filter's name and its
+            // version.
             if( m_filter.InstalledFamilies.Any() )
             {
                 foreach( mxEnvironment.FamilyInfo famInfo in m_filter.InstalledFamilies )
@@ -108,7 +108,7 @@ namespace Cyletec.DevInterface.CommandLineApp
                         foreach( mxEnvironment.FamilyInfo theirFam in entry.InstalledFamilies )
                         {
                             if( NDICmdUtils.MatchPattern( theirFam.FamilyName, famInfo.FamilyName )
-                                || NDICmdUtils.MatchPattern( theirFam.InstalledVersion, famInfo.InstalledVersion ) )
+                                && NDICmdUtils.MatchPattern( theirFam.InstalledVersion, famInfo.InstalledVersion ) )
                             {
                                 ++any;
                             }
