@@ -99,7 +99,7 @@ namespace Cyletec.NDI.Common.Manifest.Model
             }
 
             //add in the schema version for the options
-            foreach (var option in Category.SelectMany(c => c.Option))
+            foreach (var option in Category.Where(c => c.Option != null).SelectMany(c => c.Option))
             {
                 // Options each carry their own version, because Option.ShouldSerializeOrder checks
                 // it.
