@@ -94,6 +94,9 @@ namespace Cyletec.NDI.Common.Manifests
             // Releases are always emitted in full; only families, dependency, compatibility and
             // add-on references are filtered, so a deprecated release still appears under Release
             // even when filtering is on.
+            IDictionary<Guid, IFamily> bundleFamilies = !performFiltering ? families : families
+                .Where(kv => kv.Value.GetReleases().Any(r => !r.IsDeprecated && releases.ContainsKey(r.Guid)))
+                .ToDictionary(kv => kv.Key, kv => kv.Value);
             return new Manifest.Model.Manifest
             {
                 Release = releases.Values
@@ -117,7 +120,7 @@ namespace Cyletec.NDI.Common.Manifests
                     .Select(r => GenerateManifestRegion(r, locale))
                     .ToList(),
                 Bundle = bundles
-                    .Select(b => GenerateManifestBundle(releases, families, b, locale))
+                    .Select(b => GenerateManifestBundle(releases, bundleFamilies, b, locale))
                     .ToList()
             };
         }
