@@ -31,11 +31,11 @@ namespace Cyletec.NDI.Common.RestModels
         }
 
         /// <summary>
-        /// Uses the case-sensitive string hash while Equals ignores case.
+        /// Uses a case-insensitive string hash, matching Equals.
         /// </summary>
         public override int GetHashCode()
         {
-            return ErrorCode != null ? ErrorCode.GetHashCode() : 0;
+            return ErrorCode != null ? StringComparer.OrdinalIgnoreCase.GetHashCode(ErrorCode) : 0;
         }
     }
 }
