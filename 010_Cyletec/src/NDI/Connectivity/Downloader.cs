@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
@@ -44,11 +45,21 @@ namespace Cyletec.NDI.Connectivity
                 }
 
                 var response = await client.GetAsync(uri);
+                if (allowResume && response.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                {
+                    // The partial file is no prefix of the file (already whole or left from
+                    // another one), so it is dropped and the whole file is requested.
+                    File.Delete(downloadFile);
+                    client.DefaultRequestHeaders.Range = null;
+                    response = await client.GetAsync(uri);
+                }
+
+                response.EnsureSuccessStatusCode();
                 using (var content = await response.Content.ReadAsStreamAsync())
                 {
-                    // In resume mode the bytes are appended to the partial file. Otherwise the
-                    // destination is created or truncated.
-                    using (var file = allowResume ? File.Open(downloadFile, FileMode.Append) : File.Create(downloadFile))
+                    // A resumed range (206) is appended to the partial file. Otherwise the file
+                    // written (partial file or destination) is created or truncated.
+                    using (var file = allowResume && response.StatusCode == HttpStatusCode.PartialContent ? File.Open(downloadFile, FileMode.Append) : File.Create(downloadFile))
                     {
                         await content.CopyToAsync(file, cancellationToken, progress, DefaultBufferSize);
                     }
@@ -57,7 +68,12 @@ namespace Cyletec.NDI.Connectivity
                 if (allowResume)
                 {
                     // The partial file is moved to the destination only after a full copy.
-                    // File.Move throws if the destination already exists.
+                    // An existing destination is replaced, as in the non-resume path.
+                    if (File.Exists(destinationFile))
+                    {
+                        File.Delete(destinationFile);
+                    }
+
                     File.Move(downloadFile, destinationFile);
                 }
             }
