@@ -603,7 +603,7 @@ namespace Cyletec.DevInterface.CommandlineParser
                 }
 
                 // Remove the 'about to' marker we added before - we want a clean output.
-                if (results.Count > 0)
+                if (idx > 0)
                     results.RemoveAt(results.Count - 1);
                 results.Add(result);
                 idx++;
