@@ -241,7 +241,7 @@ namespace Cyletec.Mugen
                         await _messageDispatcher.ShowError(wex);
                     }
                 }
-                else
+                else if (throwErrors)
                 {
                     // re-throw exception
                     throw;
@@ -254,7 +254,7 @@ namespace Cyletec.Mugen
                 {
                     await _messageDispatcher.ShowError(ex);
                 }
-                else
+                else if (throwErrors)
                 {
                     // On a silent-path failure auto-connect is turned off, so a broken server is
                     // not retried at every start.
