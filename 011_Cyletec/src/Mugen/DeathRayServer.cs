@@ -145,11 +145,14 @@ namespace Cyletec.Mugen
                 throw exceptionToThrow;
             }
 
+            try
+            {
             // Process 302 response
             if (response.StatusCode == HttpStatusCode.Found && _redirects <= MaximumRedirects)
             {
                 _redirects++;
                 _redirectUrl = response.Headers["Location"];
+                response.Dispose();
                 // This recursive call posts the same refreshToken to the new location.
                 await LoginAsync(refreshToken);
                 return;
@@ -166,6 +169,8 @@ namespace Cyletec.Mugen
             {
                 // Drops the proxy credentials the proxy just rejected before the 407 is rethrown.
                 Proxy.Credentials = null;
+                // The response goes on with the exception, whose catcher reads the 407 from it.
+                response = null;
                 throw exception;
             }
             else if(response.StatusCode == HttpStatusCode.Unauthorized)
@@ -181,6 +186,11 @@ namespace Cyletec.Mugen
 
             // Update the URI map
             ReadUrisFromServer(response);
+            }
+            finally
+            {
+                response?.Dispose();
+            }
 
             // Reset redirect variables
             _redirects = 0;
