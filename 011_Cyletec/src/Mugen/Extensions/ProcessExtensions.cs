@@ -61,11 +61,11 @@ namespace Cyletec.Mugen.Extensions
                         {
                             // CancelOutputRead is called only when output was redirected, because
                             // the call is invalid when output is not redirected.
-                            process.CancelOutputRead();
+                            try { process.CancelOutputRead(); } catch (InvalidOperationException) { }
                         }
                         if (process.StartInfo.RedirectStandardError)
                         {
-                            process.CancelErrorRead();
+                            try { process.CancelErrorRead(); } catch (InvalidOperationException) { }
                         }
 
                         //Stop Out process if it's still running!
