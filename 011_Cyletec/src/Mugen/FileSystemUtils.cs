@@ -1484,8 +1484,7 @@ namespace Cyletec.Mugen
                 }
             }
 
-            // A file copy that fails for any reason other than a full disk is skipped without
-            // notice, so true does not mean every file arrived.
+            // A file copy that fails for any reason raises its exception to the caller.
             FileInfo[] files = dir.GetFiles();
             foreach (FileInfo file in files)
             {
@@ -1502,6 +1501,7 @@ namespace Cyletec.Mugen
                         // stack trace.
                         throw;
                     }
+                    throw;
                 }
             }
 
@@ -1555,13 +1555,17 @@ namespace Cyletec.Mugen
                 string tempPath = System.IO.Path.Combine(destDirName, file.Name);
                 try
                 {
-                    // As in SafeDirectoryCopy, only a full disk stops the copy; other file
-                    // failures are skipped.
+                    // Any file failure stops the copy, but without overwrite a file already in
+                    // place is kept (a merge copy).
                     file.CopyTo(tempPath, overwriteIfExists);
                 }
                 catch (IOException ex)
                 {
                     if (ex.HResult == OUT_OF_DISK_HRESULT)
+                    {
+                        throw;
+                    }
+                    if (overwriteIfExists || !FileExists(tempPath))
                     {
                         throw;
                     }
