@@ -25,7 +25,7 @@ namespace Cyletec.Mugen
 
         /// <summary>
         /// Returns null without navigating while an earlier navigation from this screen is still
-        /// pending; the flag is cleared only when this node is entered again.
+        /// pending; the flag is cleared when this node is entered again or when navigation does not leave it.
         /// </summary>
         public async Task<IMugenStateMachineNode> Navigate(TabItemViewModel wizardStep)
         {
@@ -35,7 +35,18 @@ namespace Cyletec.Mugen
             }
 
             _navigating = true;
-            await ParentStateMachine.TryGoNextAsync(wizardStep.EntryStep);
+            var previousNode = ParentStateMachine.CurrentNode;
+            try
+            {
+                await ParentStateMachine.TryGoNextAsync(wizardStep.EntryStep);
+            }
+            finally
+            {
+                if (ReferenceEquals(ParentStateMachine.CurrentNode, previousNode))
+                {
+                    _navigating = false;
+                }
+            }
             return ParentStateMachine.CurrentNode;
         }
 
