@@ -111,7 +111,14 @@ namespace Cyletec.Mugen
                 // JSON.
                 if (typeof(T).IsValueType || typeof(T) == typeof(string))
                 {
-                    return (T)Convert.ChangeType(settings.GetSettingValue(settingName), typeof(T));
+                    var raw = settings.GetSettingValue(settingName);
+                    var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                    if (type != typeof(T) && string.IsNullOrEmpty(raw))
+                    {
+                        return default(T);
+                    }
+
+                    return type.IsEnum ? (T)Enum.Parse(type, raw) : (T)Convert.ChangeType(raw, type);
                 }
 
                 if (typeof(T).IsClass)
@@ -127,15 +134,14 @@ namespace Cyletec.Mugen
 
         public static void AddOrUpdateSetting<T>(this IMugenSettings settings, string settingName, T value)
         {
-            // Strings also take this branch and are stored JSON-quoted, which the string branch of
-            // GetSettingValue<T> returns with the quotes still in place.
-            if (typeof(T).IsClass)
+            // Strings are stored as plain text, matching the string branch of GetSettingValue<T>.
+            if (typeof(T).IsClass && typeof(T) != typeof(string))
             {
                 settings.AddOrUpdateSetting(settingName, JsonConvert.SerializeObject(value));
             }
-            else if (typeof(T).IsValueType)
+            else if (typeof(T).IsValueType || typeof(T) == typeof(string))
             {
-                settings.AddOrUpdateSetting(settingName, value.ToString());
+                settings.AddOrUpdateSetting(settingName, value?.ToString());
             }
         }
 
@@ -151,6 +157,7 @@ namespace Cyletec.Mugen
             // The same dictionary instance is saved on exit, so every change made through
             // MugenSettings is written out.
             fs.TryParseJson<Dictionary<string, string>>(settingsFile, out var settings);
+            settings = settings ?? new Dictionary<string, string>();
 
             ((IEventAggregator)services.Resolve(typeof(IEventAggregator))).GetEvent<ApplicationExitEvent>().Subscribe(() =>
             {
