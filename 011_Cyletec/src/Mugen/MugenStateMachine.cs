@@ -189,9 +189,20 @@ namespace Cyletec.Mugen
                 return Task.FromResult(false);
             }
 
-            // The node is popped before stepping, so it leaves the stack even if the step is
-            // rejected.
-            return TryStepToNodeAsync(_nodes.Pop(), WizardDirection.Back);
+            // The node is popped only after a successful step, so a rejected step leaves it on
+            // the stack.
+            return TryStepBackAsync();
+        }
+
+        private async Task<bool> TryStepBackAsync()
+        {
+            if (!await TryStepToNodeAsync(_nodes.Peek(), WizardDirection.Back))
+            {
+                return false;
+            }
+
+            _nodes.Pop();
+            return true;
         }
 
         public Task WaitAsync()
