@@ -138,6 +138,7 @@ namespace Cyletec.Mugen
 				// A missing Location header leaves _redirectUrl null, so the next attempt goes
 				// back to the configured location.
 				_redirectUrl = loginResponse.Headers["Location"];
+				loginResponse.Close();
 				await LoginAsync(refreshToken);
 				return;
 			}
@@ -159,6 +160,7 @@ namespace Cyletec.Mugen
 				// Parses the 401 body first so AuthenticationUri (the ActionURL) is available to
 				// the sign-in prompt.
 				ReadUrisFromServer(loginResponse);
+				loginResponse.Close();
 				await _oauthSignInProviderFactory.GetOAuthSignInProvider(this).PromptForPasswordAsync();
 				// Saves the token after the prompt, then LoginAsync() resets state and tries again
 				// with a new token.
@@ -170,12 +172,16 @@ namespace Cyletec.Mugen
 			}
 			else
 			{
-				throw new AuthenticationException(string.Format(Localization.InstallerModel_UnableToLoginWithStatusAndDescription, loginResponse.StatusCode, loginResponse.StatusDescription));
+				using (loginResponse)
+				{
+					throw new AuthenticationException(string.Format(Localization.InstallerModel_UnableToLoginWithStatusAndDescription, loginResponse.StatusCode, loginResponse.StatusDescription));
+				}
 			}
 
 			// Only reached on OK; this refreshes the endpoint list and clears the redirect
 			// counter.
 			ReadUrisFromServer(loginResponse);
+			loginResponse.Close();
 			_redirects = 0;
 		}
 
