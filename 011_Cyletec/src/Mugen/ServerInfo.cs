@@ -267,7 +267,10 @@ namespace Cyletec.Mugen
 									// Add throws on a duplicate endpoint name or a bad URI. The
 									// catch below then logs it and abandons the rest of the
 									// document.
-									uriDic.Add(name, new Uri(val));
+									lock (syncLock)
+									{
+										uriDic.Add(name, new Uri(val));
+									}
 								}
 								else if (insideErrorNode && responseXMLReader.LocalName.Equals(AUTHENTICATION_NODE))
 								{
