@@ -1029,9 +1029,12 @@ namespace Cyletec.Mugen
                     return false;
 
                 root = root.Replace('/', '\\');
+                bool isUnc = root.StartsWith(@"\\");
                 root = root.Replace(@"\\", @"\");
+                if (isUnc)
+                    root = @"\" + root;
                 // Slashes are normalized and doubled separators collapsed before GetFullPath. A
-                // UNC root loses its leading "\\" in this step.
+                // UNC root keeps its leading "\\" in this step.
                 root = Path.GetFullPath(root);
                 var test = Path.Combine(root, envName);
                 if (test.IndexOfAny(Path.GetInvalidPathChars()) >= 0)
@@ -1061,7 +1064,7 @@ namespace Cyletec.Mugen
                     foreach (var seg in pathSegments)
                     {
                         if (string.IsNullOrEmpty(sumPath))
-                            sumPath = seg;
+                            sumPath = (isUnc ? @"\\" : string.Empty) + seg;
                         else
                             sumPath = sumPath + (@"\" + seg);
                         if (!FileSystemUtils.DirectoryExists(sumPath))
