@@ -16,7 +16,8 @@ namespace Cyletec.NDI.Utilities.Extensions {
 
 			var parts = str.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Any() && parts[0].All(char.IsDigit)) {
-				return str.Substring(str.IndexOf(' ')).TrimStart();
+				var spaceIndex = str.IndexOf(' ');
+				return spaceIndex < 0 ? string.Empty : str.Substring(spaceIndex).TrimStart();
 			}
 			return str;
 		}
