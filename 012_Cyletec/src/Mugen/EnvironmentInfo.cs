@@ -98,7 +98,7 @@ namespace Cyletec.Mugen
                         var allExist = _sdkIds.All(id => manifest.Releases.ContainsKey(id.SdkId));
                         if (allExist)
                         {
-                            return _sdkIds.Select(id => manifest.Releases[id.SdkId]);
+                            return _sdkIds.Select(id => manifest.Releases[id.SdkId]).ToList();
                         }
                     }
 
@@ -117,7 +117,7 @@ namespace Cyletec.Mugen
                 IEnumerable<Guid> ret;
                 lock (_syncLock)
                 {
-                    ret = _sdkIds.Select(sdk => sdk.SdkId);
+                    ret = _sdkIds.Select(sdk => sdk.SdkId).ToList();
                 }
 
                 return ret;
@@ -215,6 +215,7 @@ namespace Cyletec.Mugen
                             Context.Releases.TryGetById(id, out release);
                             return release;
                         })
+                        .Where(r => r != null)
                         .GroupBy(r => r.Family)
                         .Select(f => f.Last())
                         .Union(Context.Releases
@@ -519,30 +520,29 @@ namespace Cyletec.Mugen
             get
             {
                 // This is the reference-based hash. GetHashCode is overridden to follow the
-                // contents instead.
+                // Id instead.
                 return base.GetHashCode();
             }
         }
 
         /// <summary>
-        /// Gets the hash code calculated from the contents of the environment
+        /// Gets the hash code calculated from the Id of the environment
         /// </summary>
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // Returns the value cached by CalculateHashCode. Setting Name, Root or the product
-            // properties directly does not refresh it, and it stays 0 until some mutating method
-            // runs.
-            return _hashCode;
+            // Derived from Id alone, so environments that Equals treats as equal share a hash.
+            return Id.GetHashCode();
         }
 
         private void CalculateHashCode()
         {
+            _installedReleases = null;
+            _installedReleasesWithRollback = null;
             var sb = new StringBuilder();
 
             // The hash depends on Root, Name, the product, and the package ids and SDK refs in
-            // list order. Id is not part of it, so reordering packages changes the hash while
-            // Equals ignores order.
+            // list order.
             sb.Append(Root).Append(Name).Append(ProductName).Append(ProductId);
             if (_installedPackageIds != null && _installedPackageIds.Any())
             {
@@ -575,8 +575,8 @@ namespace Cyletec.Mugen
         }
 
         /// <summary>
-        /// Two environments compare equal when they share an Id and every package id and SDK ref of
-        /// this instance appears in the other's list. Order is ignored.
+        /// Two environments compare equal when they share an Id and hold the same package ids and
+        /// SDK refs. Order is ignored.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -596,7 +596,7 @@ namespace Cyletec.Mugen
 
             if (thisIds != null && thatIds != null)
             {
-                if (!thisIds.All(thatIds.Contains))
+                if (!thisIds.All(thatIds.Contains) || !thatIds.All(thisIds.Contains))
                 {
                     return false;
                 }
@@ -613,7 +613,7 @@ namespace Cyletec.Mugen
 
             if (thisSdks != null && thatSdks != null)
             {
-                if (!thisSdks.All(thatSdks.Contains))
+                if (!thisSdks.All(thatSdks.Contains) || !thatSdks.All(thisSdks.Contains))
                 {
                     return false;
                 }
