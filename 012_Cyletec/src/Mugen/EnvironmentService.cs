@@ -556,9 +556,9 @@ namespace Cyletec.Mugen
         {
             EnvironmentImportState state = new EnvironmentImportState();
 
-            // This assumes the loaded index itself is not null. Only the first environment in the
+            // A missing index is treated as an invalid index. Only the first environment in the
             // index is looked at.
-            var importedEnvironment = _recorder.LoadEnvironmentIndex(environmentPath).Environments.FirstOrDefault();
+            var importedEnvironment = _recorder.LoadEnvironmentIndex(environmentPath)?.Environments.FirstOrDefault();
             if (importedEnvironment == null)
             {
                 state.State = EnvironmentImportState.Result.InvalidIndex;
