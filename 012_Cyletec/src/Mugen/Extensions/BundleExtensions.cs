@@ -277,7 +277,7 @@ namespace Cyletec.Mugen.Extensions
             if (sdkRelease.AddOns != sdkAddons)
             {
                 if (sdkRelease.AddOns.Any() && sdkAddons == null ||
-                    !sdkRelease.AddOns.Any() && sdkAddons != null)
+                    !sdkRelease.AddOns.Any() && !sdkAddons.IsNullOrEmpty())
                 {
                     bundle.LogIncompatibility("Release Addon (" + sdkRelease?.AddOns.Count() + ") SDK Addon (" + sdkAddons?.Count() + ") mismatch");
                     return false; // Mismatch
