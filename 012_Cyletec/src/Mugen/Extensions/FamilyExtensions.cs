@@ -157,9 +157,9 @@ namespace Cyletec.Mugen.Extensions
             {
                 return visited[family.Id];
             }
-            // Results are cached by family id before recursion finishes only for the current
-            // family, so a cycle back to a family still in progress recurses again rather than
-            // reading the cache.
+            // The current family is cached as false before recursion, so a cycle back to a
+            // family still in progress reads the cache rather than recursing again.
+            visited[family.Id] = false;
             bool result = family.CompatibleReleases.Any(r =>
                                 r.AllDependencies.Any(d =>
                                         ((Family)d.Family).IsUnity || IsDependentOnUnity(d.Family, visited)));
@@ -177,6 +177,7 @@ namespace Cyletec.Mugen.Extensions
             {
                 return visited[family.Id];
             }
+            visited[family.Id] = false;
             bool result = family.CompatibleReleases.Any(r =>
                                 r.AllDependencies.Any(d =>
                                         ((Family)d.Family).IsBezel || IsDependentOnBezel(d.Family, visited)));
