@@ -2642,7 +2642,7 @@ namespace Cyletec.Mugen
                 {
                     return _packageSelected.AsEnumerable();
                 }
-                else if (ReleaseInstalled != null && releasesToInstall.Contains(ReleaseInstalled) && !ReleaseInstalled.IsCompatibilityOverridden && !_packageSelected.IsDependencyOverriden)
+                else if (ReleaseInstalled != null && releasesToInstall.Contains(ReleaseInstalled) && !ReleaseInstalled.IsCompatibilityOverridden && !ReleaseInstalled.IsDependencyOverriden)
                 {
                     return ReleaseInstalled.AsEnumerable();
                 }
