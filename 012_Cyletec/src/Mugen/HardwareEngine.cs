@@ -504,6 +504,7 @@ namespace Cyletec.Mugen
 			Action<PotentialVersionAggregator> _aggregatorCompletion;
 			object _syncLock = new object();
 			bool running;
+			bool _completed;
 			List<DevicePotentialVersion> _potVersionsFound = new List<DevicePotentialVersion>();
 			NDIHardwarePotentialVersionProgressEventHandler _progress;
 			NDIHardwarePotentialVersionCompletedEventHandler _completion;
@@ -579,7 +580,7 @@ namespace Cyletec.Mugen
 				{
 					var dev = pot.device;
 					// Results are counted here, in the progress handler, because the plugin
-					// completion handler below does nothing.
+					// completion handler below only reports cancellation and errors.
 					if (object.Equals(_device, dev) || dev.GetHashCode().Equals(this._deviceFoundHash))
 					{
 						lock (_syncLock)
@@ -589,8 +590,9 @@ namespace Cyletec.Mugen
 							// With three environments, the third result fires the completion with
 							// all three versions; the copy keeps later additions out of the list
 							// that was passed on.
-							if (_numberOfVersionsFound >= _numberOfEnvironments)
+							if (_numberOfVersionsFound >= _numberOfEnvironments && !_completed)
 							{
+								_completed = true;
 								var copy = new List<DevicePotentialVersion>(_potVersionsFound);
 								this._completion(sender, new NDIHardwarePotentialVersionCompletedEventArgs(copy, false, null));
 								// Removes this aggregator from the engine's list.
@@ -603,6 +605,18 @@ namespace Cyletec.Mugen
 
 			private void PotentialVersions_Completed(object sender, NDIHardwarePotentialVersionCompletedEventArgs e)
 			{
+				if (e != null && !e.Cancelled && e.Exception == null)
+					return;
+
+				lock (_syncLock)
+				{
+					if (_completed)
+						return;
+					_completed = true;
+				}
+
+				this._completion(sender, e);
+				this._aggregatorCompletion(this);
 			}
 			#endregion
 
@@ -798,9 +812,9 @@ namespace Cyletec.Mugen
 
 			IList<DevicePotentialVersion> versions = null;
 
-			// With no DiscoverPotentialVersionsUpdate subscriber, versions stays null, so a
-			// subscriber to the completion event alone sees Error.
-			if (e != null && e.Versions != null && DiscoverPotentialVersionsUpdate != null)
+			// When the plugin gives no versions, versions stays null and the completion event
+			// reports Error.
+			if (e != null && e.Versions != null)
 			{
 				versions = e.Versions;
 			}
