@@ -173,14 +173,28 @@ namespace Cyletec.Mugen
                         //move the existing directory to the temp folder
                         Directory.Move(releaseInstallDirectory, downlevel);
 
-                        //create the output folder by moving the extracted data (try to move or copy (if on different drives))
-                        if (Directory.GetDirectoryRoot(releaseInstallDirectoryEnvVars) == Directory.GetDirectoryRoot(releaseInstallDirectory))
+                        try
                         {
-                            Directory.Move(releaseInstallDirectoryEnvVars, releaseInstallDirectory);
+                            //create the output folder by moving the extracted data (try to move or copy (if on different drives))
+                            if (Directory.GetDirectoryRoot(releaseInstallDirectoryEnvVars) == Directory.GetDirectoryRoot(releaseInstallDirectory))
+                            {
+                                Directory.Move(releaseInstallDirectoryEnvVars, releaseInstallDirectory);
+                            }
+                            else
+                            {
+                                FileSystemUtils.DirectoryCopy(releaseInstallDirectoryEnvVars, releaseInstallDirectory, true, false);
+                            }
                         }
-                        else
+                        catch
                         {
-                            FileSystemUtils.DirectoryCopy(releaseInstallDirectoryEnvVars, releaseInstallDirectory, true, false);
+                            //put the existing directory back in place
+                            if (FileSystemUtils.DirectoryExists(releaseInstallDirectory))
+                            {
+                                InstallUtilities.RoboDelete(CancellationToken.None, releaseInstallDirectory, null);
+                                FileSystemUtils.SafeDirectoryDelete(releaseInstallDirectory);
+                            }
+                            Directory.Move(downlevel, releaseInstallDirectory);
+                            throw;
                         }
 
                         //delete the temp folder
@@ -385,10 +399,9 @@ namespace Cyletec.Mugen
             {
                 _cmd = ReplaceNDITokens(_cmd);
 
-                // Split takes a char array, so each '&' is a separator on its own and "a&&b"
-                // yields "a", "", "b"; the empty piece is skipped in the loop below, but a single
-                // '&' inside a command also splits it.
-                List<string> commands = _cmd.Trim().Split("&&".ToCharArray()).ToList();
+                // Commands are separated by "&&"; empty pieces are skipped in the loop below, and
+                // a single '&' inside a command is kept.
+                List<string> commands = _cmd.Trim().Split(new string[] { "&&" }, StringSplitOptions.None).ToList();
                 // If the first command is not already the unzip token and any piece is a .zip
                 // present in the source path, unzip is put first so that later commands run
                 // against extracted files.
