@@ -57,11 +57,11 @@ namespace Cyletec.Mugen
       if (x.IsInstallationRunTimeDependency && !y.IsInstallationRunTimeDependency) return 1;
 
       // if x has an install dependency on an addon of y, then y should be installed before x
-      var addOn = y.AddOns.Intersect(_releases).FirstOrDefault();
+      var addOn = y.AddOns.Intersect(_releases).FirstOrDefault(a => x.HasInstallDependencyOn(a));
       if (addOn != null && x.HasInstallDependencyOn(addOn)) return 1;
 
       // if y has an install dependency on an addon of x, then x should be installed before y
-      var addOn2 = x.AddOns.Intersect(_releases).FirstOrDefault();
+      var addOn2 = x.AddOns.Intersect(_releases).FirstOrDefault(a => y.HasInstallDependencyOn(a));
       if (addOn2 != null && y.HasInstallDependencyOn(addOn2)) return -1;
 
       // A non-SDK parent in the set takes an add-on's place in the comparison; this recursion ends
