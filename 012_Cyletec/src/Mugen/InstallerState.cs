@@ -248,7 +248,8 @@ namespace Cyletec.Mugen
 
         /// <summary>
         /// Picks a release for each family in order, backtracking through earlier families'
-        /// candidates. Empties the list as it goes; an empty list returns at once.
+        /// candidates. Removes the current family from the list and passes each retry a fresh
+        /// copy of the rest; an empty list returns at once.
         /// </summary>
         public void SelectAllFamilies(List<IFamily> families)
         {
@@ -279,7 +280,7 @@ namespace Cyletec.Mugen
                     // Removal comes before the recursive call, so a retry with the next candidate
                     // sees the family already removed from the list.
                     families.Remove(family);
-                    SelectAllFamilies(families);
+                    SelectAllFamilies(new List<IFamily>(families));
                     exception = null;
                     break;
                 }
