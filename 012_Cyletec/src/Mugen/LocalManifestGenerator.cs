@@ -318,9 +318,8 @@ namespace Cyletec.Mugen
             foreach (var family in this.families.Values)
             {
                 int releaseOrder = 0;
-                // Highest version gets Order 1; versions are compared as plain strings, so "10.0"
-                // sorts below "9.0".
-                foreach (var release in family.Releases.OrderByDescending(r => r.GetVersion()))
+                // Highest version gets Order 1; numeric version parts are compared as numbers.
+                foreach (var release in family.Releases.OrderByDescending(r => r.GetVersion(), Comparer<string>.Create(CompareVersionStrings)))
                 {
                     release.Order = ++releaseOrder;
                 }
@@ -338,6 +337,25 @@ namespace Cyletec.Mugen
                     this.releases.Values.OfType<Cyletec.NDI.Common.Models.IRelease>().ToList(),
                     this.releases.Values.OfType<Cyletec.NDI.Common.Models.IBundle>().ToList(),
                     this.locale);
+        }
+
+        private static int CompareVersionStrings(string a, string b)
+        {
+            var left = (a ?? string.Empty).Split('.');
+            var right = (b ?? string.Empty).Split('.');
+            for (var i = 0; i < Math.Min(left.Length, right.Length); i++)
+            {
+                int l, r;
+                var result = int.TryParse(left[i], out l) && int.TryParse(right[i], out r)
+                    ? l.CompareTo(r)
+                    : string.CompareOrdinal(left[i], right[i]);
+                if (result != 0)
+                {
+                    return result;
+                }
+            }
+
+            return left.Length.CompareTo(right.Length);
         }
 
         private static Guid GetRegionId(string regionName)
