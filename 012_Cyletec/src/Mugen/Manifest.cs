@@ -267,7 +267,7 @@ namespace Cyletec.Mugen
                         for (var index = 1; index < short.MaxValue; index++)
                         {
                             var propositum = $"{clonedPackage.Version} ({index})";
-                            if (!group.ReleaseVersions.Contains(clonedPackage))
+                            if (!group.ReleaseVersions.Any(r => r.Version == propositum))
                             {
                                 clonedPackage.Version = propositum;
                                 package.Version = propositum;
