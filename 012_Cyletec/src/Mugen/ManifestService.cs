@@ -290,9 +290,14 @@ namespace Cyletec.Mugen
                 {
                     if (!await IsManifestValidAsync())
                     {
-                        // An exception from a re-download ends the loop without disposing the
-                        // event, so later starts are refused.
-                        await GetManifestRemotelyAsync();
+                        // A failed re-download is already logged; the loop keeps checking.
+                        try
+                        {
+                            await GetManifestRemotelyAsync();
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                 }
                 _manifestCheckEvent.Dispose();
