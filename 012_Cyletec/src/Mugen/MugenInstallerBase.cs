@@ -153,9 +153,8 @@ namespace Cyletec.Mugen
         /// </summary>
         public MugenInstallerBase()
         {
-            // The increment is not atomic; volatile only guarantees visibility, so concurrent
-            // construction can miscount.
-            refCounter++;
+            // The increment is atomic, so concurrent construction cannot miscount.
+            Interlocked.Increment(ref refCounter);
             installerContext = Guid.NewGuid();
         }
 
@@ -166,9 +165,7 @@ namespace Cyletec.Mugen
         {
             // Runs on the finalizer thread, so cache cleanup happens whenever the garbage
             // collector finalizes the last instance.
-            refCounter--;
-
-            if (refCounter <= 0)
+            if (Interlocked.Decrement(ref refCounter) <= 0)
             {
                 // Expire any system cache in library home.
                 this.internalCache.CleanUp();
