@@ -137,6 +137,7 @@ namespace Cyletec.Mugen
                 LockEnvRoot();
                 try
                 {
+                    LegacyTrackingRootMark = Path.Combine(envInfo.GetInstallationPath(), ".ndi");
                     // may throw exceptions so we'll keep the tracking structures
                     success = TryMigration(envInfo, progress);
                     if(success)
@@ -158,10 +159,10 @@ namespace Cyletec.Mugen
                 {
                     success = false;
                     Guid MessageID = Guid.NewGuid();
-                    // If the legacy folder could be removed despite the failure, the user gets a
+                    // If the legacy folder is already gone despite the failure, the user gets a
                     // warning rather than a failure. The exception is still thrown in both
                     // branches.
-                    if (FileSystemUtils.DirectoryExists(LegacyTrackingRootMark) && FileSystemUtils.SafeDirectoryDelete(LegacyTrackingRootMark))
+                    if (!FileSystemUtils.DirectoryExists(LegacyTrackingRootMark))
                     {
                         Logger.Instance.Log(Localization.App_UnhandledExceptionTitle, MessageID, null, ErrorLevel.Warning, true, true);
                         Logger.Instance.Log(e, MessageID, null, true);
