@@ -138,6 +138,7 @@ namespace Cyletec.Mugen
             {
                 _redirects++;
                 _redirectUrl = loginResponse.Headers["Location"];
+                loginResponse.Close();
                 // The same refresh token is reused across redirects so the token saved on success
                 // is the one the server accepted.
                 return await LoginAsync(refreshToken);
@@ -162,6 +163,7 @@ namespace Cyletec.Mugen
                 // A 401 body can carry the authentication URL, description and reason that the
                 // sign-in popup needs, so it is parsed before prompting.
                 ReadUrisFromServer(loginResponse);
+                loginResponse.Close();
 
                 var prompter = ServiceLocator.Get<IOAuthSignInProvider>(
                     new Tuple<string, object>("oAuthServer", this));
@@ -179,6 +181,7 @@ namespace Cyletec.Mugen
 
             //ok
             ReadUrisFromServer(loginResponse);
+            loginResponse.Close();
             _redirects = 0;
             return loginResult;
         }
