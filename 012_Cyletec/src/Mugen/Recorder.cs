@@ -990,18 +990,23 @@ namespace Cyletec.Mugen
         public bool SaveEnvironmentIndex(IEnvironmentInfo environment)
         {
             Recorder indexRecorder;
+            var indexLoaded = true;
             var indexPath = Path.Combine(environment.GetInstallationPath(), "NDIContentIndex.xml");
             try
             {
-                // A broken or unreadable index file falls back to a fresh recorder on the default
-                // file.
+                // A broken or unreadable index file falls back to a fresh recorder on the same
+                // file, which is not loaded.
                 indexRecorder = new Recorder(indexPath, _applicationState, _serializerFactory); //try loading the recorder if present
             }
             catch
             {
-                indexRecorder = new Recorder(_applicationState, _serializerFactory); //if loading fails, create a new one from scratch
+                indexRecorder = new Recorder(new RecorderSerializer(indexPath, _serializerFactory), _applicationState, _serializerFactory); //if loading fails, create a new one from scratch
+                indexLoaded = false;
             }
-            indexRecorder.Initialize();
+            if (indexLoaded)
+            {
+                indexRecorder.Initialize();
+            }
             var envs = new List<IEnvironmentInfo>(indexRecorder.Environments);
             // The index keeps exactly one environment, so anything loaded from it is removed
             // first.
