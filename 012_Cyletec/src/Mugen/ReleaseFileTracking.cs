@@ -85,7 +85,7 @@ namespace Cyletec.Mugen
 
 		public static string GetTrackedFullFilePath(string fullEnvName, IRelease release, string trackedFileName)
 		{
-			return Utils.StripQuotes(CommandExpander.ExpandMugenTokensAndWindowsEnvironment(fullEnvName, release, trackedFileName)).Replace("/", "\\").Replace("\\.\\", "");
+			return Utils.StripQuotes(CommandExpander.ExpandMugenTokensAndWindowsEnvironment(fullEnvName, release, trackedFileName)).Replace("/", "\\").Replace("\\.\\", "\\");
 		}
 
 		public static string Serialize(ReleaseFileTracking instance, Formatting formatting)
@@ -153,7 +153,7 @@ namespace Cyletec.Mugen
 			{
 				environment = currentRelease.InstallDirectory;
 				trackedFullPath = trackedFileName.Replace("{release-installdir}", currentRelease.InstallDirectory).Replace("/", "\\");
-				trackerFullPath = Path.Combine(Path.GetDirectoryName(trackedFullPath), Path.GetFileName(trackedFileName) + ".ndi");
+				trackerFullPath = Path.Combine(Path.GetDirectoryName(environment), Path.GetFileName(trackedFileName) + ".ndi");
 			}
 			else
 			{
@@ -792,6 +792,7 @@ namespace Cyletec.Mugen
 				throw new ArgumentNullException("package");
 			}
 			this.Release = currentRelease;
+			_envInfo = envInfo;
 			string environemnt = string.Empty;
 			// For global releases the tracker sits beside the install directory, derived from the
 			// parent of InstallDirectory. Other releases keep their tracker under the environment
@@ -816,7 +817,7 @@ namespace Cyletec.Mugen
 					environemnt = envInfo.GetInstallationPath();
 				}
 
-				_trackedFullPath = GetTrackedFullFilePath(envInfo.GetInstallationPath(), currentRelease, trackedFileName);
+				_trackedFullPath = GetTrackedFullFilePath(environemnt, currentRelease, trackedFileName);
 				_trackerFullPath = GetTrackerFullFilePath(envInfo, currentRelease, trackedFileName);
 			}
 
