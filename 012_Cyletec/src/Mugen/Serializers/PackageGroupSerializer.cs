@@ -112,6 +112,13 @@ namespace Cyletec.Mugen.Serializers
 		public void SerializerWrite(XmlWriter writer, TPackageGroup packageGroup)
 		{
 			writer.WriteStartElement(ElementTag);
+			writer.WriteAttributeString("Id", packageGroup.Id.ToString());
+			writer.WriteAttributeString("Name", packageGroup.Name);
+			writer.WriteAttributeString("Description", packageGroup.Description);
+			writer.WriteAttributeString("Icon", packageGroup.Icon);
+			writer.WriteAttributeString("ExpirationDate", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:O}", packageGroup.ExpirationDate));
+			writer.WriteAttributeString("Order", packageGroup.Order.ToString(System.Globalization.CultureInfo.InvariantCulture));
+			writer.WriteAttributeString("Platform", packageGroup.PlatformId.ToString());
 
 			if (packageGroup.Errors.Any())
 			{
@@ -134,6 +141,14 @@ namespace Cyletec.Mugen.Serializers
 				{
 					writer.WriteStartElement("ReleaseRef");
 					writer.WriteAttributeString("Id", releaseRef.ToString());
+					writer.WriteEndElement();
+				}
+				foreach (var toolsetRef in packageGroup.ToolsetRefs)
+				{
+					packageGroup.ToolsetAutoSelect.TryGetValue(toolsetRef, out bool selected);
+					writer.WriteStartElement("ToolsetRef");
+					writer.WriteAttributeString("Id", toolsetRef.ToString());
+					writer.WriteAttributeString("IsSelectedByDefault", selected.ToString());
 					writer.WriteEndElement();
 				}
 			}
