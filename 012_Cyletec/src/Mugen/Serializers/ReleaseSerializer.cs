@@ -128,8 +128,10 @@ namespace Cyletec.Mugen.Serializers
                     break;
 
                 case "locale":
-                    // Advances to the element's text node. An empty <Locale/> moves the reader
-                    // onto the next node instead and adds that node's value.
+                    // Advances to the element's text node. An empty <Locale/> has no text node
+                    // and is skipped.
+                    if(rdr.IsEmptyElement)
+                        break;
                     rdr.Read();
                     instance.AddLocale(rdr.Value);
                     break;
