@@ -80,7 +80,7 @@ namespace Cyletec.Mugen
                 // refused, reporting their families.
                 if (updateDetails.Updates.Any(u => u.Family.ReleaseSelected.IsCompatibilityOverridden))
                 {
-                    throw new UpdateNotPossibleException(updateDetails.Updates.Where(u => u.IsCompatibilityOverridden).Select(r => r.Family));
+                    throw new UpdateNotPossibleException(updateDetails.Updates.Where(u => u.Family.ReleaseSelected.IsCompatibilityOverridden).Select(r => r.Family));
                 }
 
                 // Also refuses when any installed release that is its family's selected release
