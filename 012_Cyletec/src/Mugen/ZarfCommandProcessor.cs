@@ -763,6 +763,9 @@ namespace Cyletec.Mugen
                                     // rethrow without logging - it has been logged in mugen-core already.
                                     throw;
                                 }
+                                Logger.Instance.Log(ex, true);
+                                allTmp = false;
+                                break;
                             }
                             catch (Exception ex)
                             {
@@ -1031,9 +1034,21 @@ namespace Cyletec.Mugen
 
                     this._cancellationToken.ThrowIfCancellationRequested();
 
-                    // no exception happens even if the powershell command "fails" to run - at least not that I have found
-                    //so anyway on to simply marking this as passed
-                    this.Succeeded = true;
+                    // a terminating error is thrown by EndInvoke, and errors written to the error stream set HadErrors
+                    try
+                    {
+                        psInstance.EndInvoke(asyncResult);
+                        this.Succeeded = !psInstance.HadErrors;
+                    }
+                    catch (RuntimeException ex)
+                    {
+                        this.errorOutSB.AppendLine(ex.Message);
+                        if (ErrorOutput != null)
+                        {
+                            ErrorOutput(ex.Message);
+                        }
+                        this.Succeeded = false;
+                    }
                 }
                 finally
                 {
