@@ -140,6 +140,7 @@ namespace Cyletec.Mugen
 			Filters.Clear();
 			InstallationFamilies = new NDIObservableCollection<InstallationFamilyViewModel>();
 			UpdateViewModelsForCompatibility();
+			_categories = null;
 			DetermineFinalInstallationSequence();
 			base.SetupEverything();
 		}
