@@ -130,11 +130,19 @@ namespace Cyletec.Mugen
             UpdateInstallationSequence();
             // Refreshes once at once with whatever is available, then again on a worker thread,
             // and assigns the result back on the calling context.
-            this.InstallationSequence = await Task.Run(() =>
+            await SelectPackagesSempahore.WaitAsync();
+            try
             {
-                UpdateInstallationSequence();
-                return this.InstallationSequence;
-            });
+                this.InstallationSequence = await Task.Run(() =>
+                {
+                    UpdateInstallationSequence();
+                    return this.InstallationSequence;
+                });
+            }
+            finally
+            {
+                SelectPackagesSempahore.Release();
+            }
             base.OnNodeEntered(direction);
         }
 
@@ -163,8 +171,8 @@ namespace Cyletec.Mugen
         }
 
         /// <summary>
-        /// Swallows failures of both selection tasks. Then it waits until the bundle list is ready,
-        /// which blocks for as long as BundleListReady stays false.
+        /// Swallows failures of both selection tasks. Then it waits until the bundle list is ready;
+        /// if the finished runs left it not ready, the pending wait is released instead.
         /// </summary>
         public async Task WaitAsync()
         {
@@ -186,6 +194,10 @@ namespace Cyletec.Mugen
             }
             if(this._viewModelReady != null)
             {
+                if (!BundleListReady)
+                {
+                    this._viewModelReady.TrySetResult(false);
+                }
                 await this._viewModelReady.Task;
             }
         }
