@@ -94,6 +94,10 @@ namespace Cyletec.Mugen
             {
                 result.AppendLine("Invalid environment. Unable to read from disk.");
             }
+            catch (ArgumentException)
+            {
+                result.AppendLine("Invalid environment. Unable to read from disk.");
+            }
 
             return result.ToString();
         }
