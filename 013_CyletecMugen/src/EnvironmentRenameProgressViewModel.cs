@@ -128,7 +128,14 @@ namespace Cyletec.Mugen
             ProgressControlHeader = Localization.InstallerModel_RenameFailedHeader;
             // The exception message is used as the format string, with the log file path as
             // argument {0}.
-            ProgressControlDescription = string.Format(e.Message, Logger.Instance.LogFilePath);
+            try
+            {
+                ProgressControlDescription = string.Format(e.Message, Logger.Instance.LogFilePath);
+            }
+            catch (FormatException)
+            {
+                ProgressControlDescription = e.Message;
+            }
             ProgressControlBarVisible = false;
             RelayCommand.RefreshCanExecuteChanged();
         }
