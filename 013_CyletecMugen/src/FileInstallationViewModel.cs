@@ -239,11 +239,12 @@ namespace Cyletec.Mugen
         /// </summary>
         public async void RetrieveZarfMetadata()
         {
+            var completion = new TaskCompletionSource<bool>();
             try
             {
                 // A fresh completion source is made for each load, so WaitForRetrieve only waits
                 // on the most recent request.
-                _retrieveCompletion = new TaskCompletionSource<bool>();
+                _retrieveCompletion = completion;
                 _importConfig = await LoadZarfMetadataAsync();
                 if (_importConfig != null)
                 {
@@ -265,15 +266,15 @@ namespace Cyletec.Mugen
                 OnPropertyChanged(nameof(ZarfFileLocation));
                 // The source is faulted before the finally block runs; the IsFaulted check there
                 // keeps SetResult from being called on a completed task, which would throw.
-                _retrieveCompletion.SetException(ex);
+                completion.SetException(ex);
             }
             finally
             {
                 UpdateFieldStates();
                 RelayCommand.RefreshCanExecuteChanged();
-                if (!_retrieveCompletion.Task.IsFaulted)
+                if (!completion.Task.IsFaulted)
                 {
-                    _retrieveCompletion.SetResult(true);
+                    completion.SetResult(true);
                 }
             }
 
