@@ -62,12 +62,12 @@ namespace Cyletec.Mugen
             DisableLongTermCaching = false;
 
             // Adds an exit warning only while an installation is still running. The message names
-            // the selected environment, so it expects an environment to be set during an install.
+            // the selected environment when one is set.
             eventAggregator.GetEvent<Cyletec.NDI.Infrastructure.Events.ApplicationExitingEvent>().Subscribe(m =>
             {
                 if (_taskCompletionSource != null && !_taskCompletionSource.Task.IsCompleted && !_taskCompletionSource.Task.IsCanceled && !_taskCompletionSource.Task.IsFaulted)
                 {
-                    m.Add(string.Format(Localization.InstallerViewModel_ExitWarning, _InstallerState.SelectedEnvironmentInstance.Name));
+                    m.Add(string.Format(Localization.InstallerViewModel_ExitWarning, _InstallerState.SelectedEnvironmentInstance?.Name));
                 }
             });
         }
