@@ -153,10 +153,16 @@ namespace Cyletec.Mugen
                             .Select(b => _installerState.CompatibleBundles.First(o => o.Id == b.Id));
                         _options.AddRange(compatibleBundles);
                         // Compatible bundles whose id also appears among this family's own
-                        // options; a bundle can match both queries and then appears twice in the
-                        // list.
-                        IEnumerable<IOption> incompatibleBundles = _installerState.CompatibleBundles.Where(o =>
-                            _originalFamily.Options.Any(o2 => o2.Id == o.Id));
+                        // options (bundles made from a legacy bundle option are not in the
+                        // context's bundles above), unless added above.
+                        IEnumerable<IOption> ownCompatibleBundles = _installerState.CompatibleBundles.Where(o =>
+                            _originalFamily.Options.Any(o2 => o2.Id == o.Id) && !_options.Contains(o));
+                        _options.AddRange(ownCompatibleBundles);
+                        // Bundle options of this family whose id is not among the compatible
+                        // bundles.
+                        IEnumerable<IOption> incompatibleBundles = _originalFamily.Options.Where(o =>
+                            o.Category.Id == Constants.Categories.Bundle &&
+                            !_installerState.CompatibleBundles.Any(o2 => o2.Id == o.Id));
                         _options.AddRange(incompatibleBundles);
                     }
                 }
