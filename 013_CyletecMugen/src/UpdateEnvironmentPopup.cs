@@ -200,6 +200,10 @@ namespace Cyletec.Mugen
                 State = UpdateEnvironmentState.NoUpdatesFoundWithError;
                 BadBananas = e.Families;
             }
+            catch (Exception)
+            {
+                State = UpdateEnvironmentState.Error;
+            }
         }
 
         public async void Update()
@@ -239,7 +243,7 @@ namespace Cyletec.Mugen
         private void TurnSafetiesOff()
         {
             // Remember the previous value so leaving the step can restore it.
-            _originalSafetiesOff = AppContext.IsUnsafe;
+            _originalSafetiesOff = _originalSafetiesOff ?? AppContext.IsUnsafe;
             AppContext.IsUnsafe = true;
             // Not awaited. The outcome arrives through State.
             CheckForUpdatesAsync();
