@@ -143,13 +143,13 @@ namespace Cyletec.Mugen
             }
             finally
             {
+                //reload the installer engine to clear out the previosuly selected items
+                _installerEngine = _sessionManager.Current.CreateInstallerEngine();
+
                 // Replaces the families collection, so the grid view must be rebuilt below.
                 ClearState(true);
                 FindInstalledReleaseVM();
                 UpdateViewModelsForUpdateReleases();
-
-                //reload the installer engine to clear out the previosuly selected items
-                _installerEngine = _sessionManager.Current.CreateInstallerEngine();
                 // Nulling the view makes the next read build it over the new collection.
                 _installationReleaseView = null;
                 this.OnPropertyChanged(nameof(InstallationReleaseView));
@@ -216,6 +216,10 @@ namespace Cyletec.Mugen
             // The collection is renewed before rebuilding, so entries from the earlier connection
             // state are discarded.
             ClearState(renewInstallationFamilies: true);
+            if (_installerEngine == null)
+            {
+                _installerEngine = _sessionManager.Current.CreateInstallerEngine();
+            }
             UpdateViewModelsForUpdateReleases();
             FindInstalledReleaseVM();
             _installationReleaseView = null;
