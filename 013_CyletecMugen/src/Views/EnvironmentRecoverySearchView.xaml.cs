@@ -75,9 +75,9 @@ namespace Cyletec.Mugen.Views
 			if (CommonFileDialog.IsPlatformSupported)
             {
                 var button = sender as Button;
-                // With no selection the ToolTip is null, and ToString on it throws even with the
-                // null-conditional on the button.
-                string foundPath = button?.ToolTip.ToString();
+                // With no selection the ToolTip is null, so the null-conditional also covers the
+                // ToolTip.
+                string foundPath = button?.ToolTip?.ToString();
                 // Paths that no longer exist on disk are ignored, so the dialog only opens on a
                 // real folder.
                 if (!string.IsNullOrEmpty(foundPath) && FileSystemUtils.DirectoryExists(foundPath))
