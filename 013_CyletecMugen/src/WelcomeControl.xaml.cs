@@ -34,7 +34,7 @@ namespace Cyletec.Mugen
             // Width left for the modules after fixed reserved space; e.g. 1000 gives 918, so two
             // 440-wide buttons fit per page.
             var scrollWidth = (ActualWidth - 50 - 32);
-            var itemsPerPage = (int)(scrollWidth/ButtonWidth);
+            var itemsPerPage = Math.Max(1, (int)(scrollWidth/ButtonWidth));
             _itemsPerPage = Math.Min(itemsPerPage, ModulesControl.Items.Count);
             // Rounded up so a partial last page counts; 5 items at 2 per page make 3 pages.
             _pageCount = (int)Math.Ceiling(((double)ModulesControl.Items.Count)/_itemsPerPage);
