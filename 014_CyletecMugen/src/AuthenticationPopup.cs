@@ -173,9 +173,9 @@ namespace Cyletec.Mugen
           Close(PopupResult.Cancel);
         }
 
-        // In login mode the process exits after one attempt. The exit code is 0 when connected and
+        // In login mode the process exits after the attempt, unless a proxy retry follows. The exit code is 0 when connected and
         // -1 otherwise, so the caller can read the outcome.
-        if (_applicationState.Settings.GetSettingValue(ConfigurationHelpers.LOGINMODE_SETTINGNAME, false))
+        if (!tryAgain && _applicationState.Settings.GetSettingValue(ConfigurationHelpers.LOGINMODE_SETTINGNAME, false))
         {
           ApplicationState.IsShuttingDown = true;
           if (IsConnected)
