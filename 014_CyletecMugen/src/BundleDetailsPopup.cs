@@ -66,8 +66,8 @@ namespace Cyletec.Mugen
             detail.Name = releaseFamily.Name;
             detail.Description = releaseFamily.Description;
             detail.BundleRelease = releaseState.BundleRelease;
-            // A row counts as a family only when the bundle pins a specific release for it.
-            detail.IsFamily = (releaseState.BundleRelease != null);
+            // A row counts as a family only when the bundle pins no specific release for it.
+            detail.IsFamily = (releaseState.BundleRelease == null);
             
             detail.InstallationRelease = releaseState.InstallationRelease;
             
