@@ -76,11 +76,15 @@ namespace Cyletec.Mugen
         public override async void OnNodeEntered(WizardDirection direction)
         {
             UpdateInstallationSequence();
-            InstallationSequence = await Task.Run(() =>
+            await SelectPackagesSempahore.WaitAsync();
+            try
             {
                 UpdateInstallationSequence();
-                return InstallationSequence;
-            });
+            }
+            finally
+            {
+                SelectPackagesSempahore.Release();
+            }
             base.OnNodeEntered(direction);
         }
 
@@ -130,31 +134,39 @@ namespace Cyletec.Mugen
                 _waitingTask = null;
             }
 
+            Task ownTask;
             if (_runningTask is null)
             {
                 // The first request gets no cancellation token, so it always runs to completion
                 // once started.
-                _runningTask = DoSelectPackagesAsync(bundles, CancellationToken.None, updateInstallationSequence);
+                ownTask = _runningTask = DoSelectPackagesAsync(bundles, CancellationToken.None, updateInstallationSequence);
             }
             else
             {
                 _waitingCancellation = new CancellationTokenSource();
-                _waitingTask = DoSelectPackagesAsync(bundles, _waitingCancellation.Token, updateInstallationSequence);
+                ownTask = _waitingTask = DoSelectPackagesAsync(bundles, _waitingCancellation.Token, updateInstallationSequence);
             }
 
+            var runningTask = _runningTask;
             try
             {
-                // Even a caller that started the waiting task awaits only the running one here;
-                // its own work may still be pending when this returns.
-                await _runningTask;
+                // A caller that started the waiting task awaits the running one first and its
+                // own work after it.
+                await runningTask;
             }
             finally
             {
                 // Promotes the waiting task so later callers and OnExitingNode await it. If a
                 // newer request replaced the waiting task meanwhile, that one is promoted instead.
-                _runningTask = _waitingTask;
-                _waitingTask = null;
+                // Only the first caller finishing with this running task promotes.
+                if (_runningTask == runningTask)
+                {
+                    _runningTask = _waitingTask;
+                    _waitingTask = null;
+                }
             }
+
+            await ownTask;
         }
 
         private async Task DoSelectPackagesAsync(IEnumerable<IBundle> bundles = null, CancellationToken cancellationToken = default, bool updateInstallationSequence = true)
@@ -254,6 +266,10 @@ namespace Cyletec.Mugen
                 // Assumes every inner exception is a SelectionException; any other type makes Cast
                 // throw when the errors are enumerated.
                 errors = ex.InnerExceptions.Cast<SelectionException>();
+            }
+            catch (OperationCanceledException)
+            {
+                // A newer selection request replaced this one before it ran.
             }
 
             // Read after the temporary selection, so the sequence includes the bundle being
@@ -389,8 +405,8 @@ namespace Cyletec.Mugen
                                                                    .Sum(r => r.RawSize);
 
         /// <summary>
-        /// Runs both on the UI thread and inside Task.Run from OnNodeEntered. OnNodeEntered assigns
-        /// the result again, and the bundle list is built only once.
+        /// Runs on the UI thread. OnNodeEntered calls it again once no package selection holds
+        /// the semaphore, and the bundle list is built only once.
         /// </summary>
         private void UpdateInstallationSequence()
         {
