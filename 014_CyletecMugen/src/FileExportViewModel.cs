@@ -371,7 +371,7 @@ namespace Cyletec.Mugen
 
         public async void GoNextAfterExportPathCheck()
         {
-            if (await this.CheckExportPathAsync())
+            if (await this.CheckExportPathAsync() && !this.HasNewEnvironmentNamingErrors())
             {
                 // Any existing archive is deleted before advancing in New mode, so the next step
                 // writes to a free path.
