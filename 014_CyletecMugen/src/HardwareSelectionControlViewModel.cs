@@ -299,7 +299,14 @@ namespace Cyletec.Mugen
 
 
             ManualSearchState = ManualKitSearchState.Searching;
-            await Task.WhenAll(discoverTasks);
+            try
+            {
+                await Task.WhenAll(discoverTasks);
+            }
+            catch (Exception)
+            {
+                // Faulted or cancelled searches are skipped in the loop below.
+            }
 
             // determine if the search actually came up 'blank'
             // this case can only occur when a search is manually initiated (not when re-discovering known kits)
@@ -308,7 +315,7 @@ namespace Cyletec.Mugen
 
             foreach (Task<DiscoverDeviceResult> task in discoverTasks)
             {
-                if (task.Result == null)
+                if (task.Status != TaskStatus.RanToCompletion || task.Result == null)
                 {
                     continue;
                 }
@@ -415,7 +422,14 @@ namespace Cyletec.Mugen
                     tasks.Add(_hardwareState.HardwareEngine.DiscoverDevicesAsync(selector, PluginMode.Update));
                 }
 
-                await Task.WhenAll(tasks);
+                try
+                {
+                    await Task.WhenAll(tasks);
+                }
+                catch (Exception)
+                {
+                    // Failed plugin scans are reported through the task status check below.
+                }
 
                 SubnetSearchComplete = true;
                 // Any faulted or cancelled plugin scan marks the whole subnet search as having
