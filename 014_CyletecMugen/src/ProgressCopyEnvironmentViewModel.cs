@@ -102,6 +102,7 @@ namespace Cyletec.Mugen
                 if (envInstance == null)
                 {
                     MessagePopup.ShowError(Localization.InstallerViewModel_UnableToCreateNewEnvironment);
+                    _appState.EnvironmentListChangeComplete();
                     return Task.FromResult(false); 
                 }
                 // Save the loaded environment
@@ -112,6 +113,7 @@ namespace Cyletec.Mugen
             catch (Exception ex)
             {
                 MessagePopup.ShowError(Localization.InstallerViewModel_UnableToStartCopy + "\n" + ex.Message);
+                _appState.EnvironmentListChangeComplete();
                 return Task.FromResult(false); // Block entering of the wizard node
             }
         }
@@ -151,6 +153,7 @@ namespace Cyletec.Mugen
                 Completed = true;
                 MugenDialogHelper.MugenDialog(Localization.InstallerViewModel_MugenAttention, Localization.InstallerViewModel_UnableToStartCopy + "\n" + ex.Message, true);
                 DeleteFailedEnvironmentCopy();
+                _appState.EnvironmentListChangeComplete();
 
                 ParentStateMachine.TryGoToAsync(ParentNode);
                 return;
