@@ -431,6 +431,16 @@ namespace Cyletec.Mugen
                         family.Action = InstallerAction.Install;
                     }
                 }
+                // If the family belongs only to roles that are no longer selected
+                else if (family.Action == InstallerAction.Install &&
+                    family.Options.Intersect(this.Roles.Select(r => r.Item)).Any() &&
+                    !family.Options.Intersect(selectedRoles).Any() &&
+                    _InstallerState.SelectedEnvironmentInstance.Sdks.All(sdk => sdk.Family != family) &&
+                    (toolset == null || toolset.Family != family))
+                {
+                    // Clear the install flag
+                    family.Action = InstallerAction.None;
+                }
             }
 
             // If we're using add-ons
