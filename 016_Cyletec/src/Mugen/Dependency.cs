@@ -56,7 +56,8 @@ namespace Cyletec.Mugen
         {
             return new Dependency()
             {
-                PackageRefs = this.PackageRefs.ToList()
+                PackageRefs = this.PackageRefs.ToList(),
+                RecorderOnly = this.RecorderOnly
             };
         }
     }
