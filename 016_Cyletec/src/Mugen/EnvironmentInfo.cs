@@ -161,8 +161,8 @@ namespace Cyletec.Mugen
                             r.Family.Releases.Any(rm => rm.IsCompatibleWith(this.Sdks))
                         select r).ToList();
 
-                // The cache is never cleared when packages or SDKs change, so a Manifest context
-                // keeps the first result.
+                // The cache is cleared whenever packages or SDKs change, so a Manifest context
+                // keeps the result only until then.
                 _installedReleasesWithRollback = results;
 
                 return results;
@@ -187,7 +187,7 @@ namespace Cyletec.Mugen
                                                      IRelease r = null;
                                                      Context.Releases.TryGetById(id, out r);
                                                      return r;
-                                                 }).GroupBy(r => r.Family)
+                                                 }).Where(r => r != null).GroupBy(r => r.Family)
                                                            .Select(f => f.Last())
                                                            .Union(from r in this.Context.Releases
                                                                   where r.IsGlobal
@@ -413,6 +413,8 @@ namespace Cyletec.Mugen
 
         private void CalculateHashCode()
         {
+            _installedReleases = null;
+            _installedReleasesWithRollback = null;
             StringBuilder sb = new StringBuilder();
             // Root, name, product and every package and SDK id in order feed the hash, so
             // reordering packages changes it.
