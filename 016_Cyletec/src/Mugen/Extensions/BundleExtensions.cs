@@ -305,7 +305,7 @@ namespace Cyletec.Mugen.Extensions
                 }
 
                 // Is the Release Compatible with it's OWN family, and is it Compatible with the Selected Sdk.
-                if (sdkRelease.Family.Releases.Intersect(release.CompatibleReleases).Any())
+                if (release.CompatibleReleases.Any(c => c.Id == sdkRelease.Id))
                     return release;
 
                 LogIncompatibility(bundle, "Release '" + release.Name + "' is not compatible with selected SDK '" + sdkRelease.Name + "'");
@@ -326,7 +326,7 @@ namespace Cyletec.Mugen.Extensions
             {
                 // Null == Null is true.
                 if ((sdkRelease.AddOns.Any() && sdkAddons == null) ||
-                    !sdkRelease.AddOns.Any() && sdkAddons != null)
+                    !sdkRelease.AddOns.Any() && sdkAddons != null && sdkAddons.Any())
                 {
                     bundle.LogIncompatibility("Release Addon (" + sdkRelease?.AddOns.Count() + ") SDK Addon (" 
                                               + sdkAddons?.Count() + ") mismatch");
