@@ -101,9 +101,8 @@ namespace Cyletec.Mugen.Extensions
                 var test = string.Format("({0})", rpair.Key);
                 if (version.EndsWith(test, StringComparison.OrdinalIgnoreCase))
                 {
-                    // Replace removes every occurrence of the suffix text, not only the trailing
-                    // one, then trailing spaces are trimmed.
-                    return version.Replace(test, string.Empty).TrimEnd();
+                    // The trailing suffix text is removed, then trailing spaces are trimmed.
+                    return version.Substring(0, version.Length - test.Length).TrimEnd();
                 }
             }
 
