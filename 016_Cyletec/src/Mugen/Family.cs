@@ -2349,7 +2349,7 @@ namespace Cyletec.Mugen
                     return _packageSelected.AsEnumerable();
                 }
                 if (ReleaseInstalled != null && compatiblePackages.Contains(ReleaseInstalled) &&
-                    !ReleaseInstalled.IsCompatibilityOverridden && !_packageSelected.IsDependencyOverriden)
+                    !ReleaseInstalled.IsCompatibilityOverridden && !ReleaseInstalled.IsDependencyOverriden)
                 {
                     return ReleaseInstalled.AsEnumerable();
                 }
