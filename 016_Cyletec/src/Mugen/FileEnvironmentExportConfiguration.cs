@@ -45,7 +45,7 @@ namespace Cyletec.Mugen
         }
 
         /// <summary>
-        /// LocaleOverride is not copied here, so it is lost in the export configuration.
+        /// Copies every user setting, including LocaleOverride, into the export configuration.
         /// </summary>
         private void SetBase(UserDefinedEnvironmentExportConfiguration userData)
         {
@@ -58,6 +58,7 @@ namespace Cyletec.Mugen
             this.EnvironmentInformation = userData.EnvironmentInformation;
             this.RevertInstallationOnError = userData.RevertInstallationOnError;
             this.IncludeBinaries = userData.IncludeBinaries;
+            this.LocaleOverride = userData.LocaleOverride;
         }
 
         public IManifest Manifest { get; set; }
