@@ -233,16 +233,19 @@ namespace Cyletec.Mugen
         if (family.ReleaseRefs != null && family.ReleaseVersions != null && family.ReleaseVersions.Contains(clone)
           && !family.ReleaseRefs.ToList().Contains(clone.Id))
         {
+          string baseVersion = clone.Version;
           for (int i = 1; i < Int16.MaxValue; ++i)
           {
-            string uniqueVersion = $"{clone.Version} ({i})";
+            string uniqueVersion = $"{baseVersion} ({i})";
 
-            if (!family.ReleaseVersions.Contains(clone))
+            clone.Version = uniqueVersion;
+            if (!family.ReleaseVersions.Any(r => r.Version == uniqueVersion))
             {
-              clone.Version = uniqueVersion;
               package.Version = uniqueVersion;
               break;
             }
+
+            clone.Version = baseVersion;
           }
         }
 
