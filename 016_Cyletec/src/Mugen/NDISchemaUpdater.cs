@@ -4,6 +4,7 @@ using Cyletec.NDI.Common.Models;
 using Cyletec.NDI.Utilities;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -52,9 +53,9 @@ namespace Cyletec.Mugen
                                     throw new Exception(Localization.Recorder_CantGetVersion);
                                 }
 
-                                // double.Parse uses the current culture, so a decimal separator in
-                                // the attribute is read according to the machine's settings.
-                                var version = double.Parse(rawValue);
+                                // double.Parse uses the invariant culture, so a decimal separator in
+                                // the attribute is read the same on every machine.
+                                var version = double.Parse(rawValue, CultureInfo.InvariantCulture);
                                 // The reader is closed before the update, which reads and rewrites
                                 // the same file through RecorderSerializer.
                                 reader.Close();
