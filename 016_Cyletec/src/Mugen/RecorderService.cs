@@ -58,8 +58,8 @@ namespace Cyletec.Mugen
                 string existingPath;
                 lock (SettingPathLock)
                 {
-                    // While a background update is running, _settingPath holds the value it is
-                    // replacing, and that value is used instead of a fresh read of the variable.
+                    // While a background update is running, _settingPath holds the value being
+                    // written, and that value is used instead of a fresh read of the variable.
                     existingPath = string.IsNullOrEmpty(_settingPath) ? Environment.GetEnvironmentVariable(CyletecSDKEnvVariable) : _settingPath;
                 }
                 string newPath = environment.GetCyletecSDKPath();
@@ -68,14 +68,14 @@ namespace Cyletec.Mugen
                     // Setting a User-level variable can block for a long time, so it runs off the
                     // calling thread. The default environment is recorded below before the write
                     // finishes.
+                    // The new path is published before the write starts and cleared afterwards,
+                    // so reads taken during the write see the value being written.
+                    lock (SettingPathLock) { _settingPath = newPath; }
                     Task.Run(() =>
                     {
-                        // The old path is published while the write runs and cleared afterwards,
-                        // so reads taken during the write see the previous value.
-                        lock (SettingPathLock) { _settingPath = existingPath; }
                         Environment.SetEnvironmentVariable(CyletecSDKEnvVariable, newPath, EnvironmentVariableTarget.Process);
                         Environment.SetEnvironmentVariable(CyletecSDKEnvVariable, newPath, EnvironmentVariableTarget.User);
-                        lock (SettingPathLock) { _settingPath = null; }
+                        lock (SettingPathLock) { if (_settingPath == newPath) { _settingPath = null; } }
                     });
                 }
             }
@@ -210,7 +210,7 @@ namespace Cyletec.Mugen
 
             // This compares the family name and version with exact, case-sensitive string
             // equality.
-            return _recorder.Releases.Any(r => r.Family.IsNDIComponent() && r.Family.Name.Equals(componentFamilyName)
+            return _recorder.Releases.Any(r => r.Family != null && r.Family.IsNDIComponent() && r.Family.Name.Equals(componentFamilyName)
                 && r.Version.Equals(componentVersion));
         }
 
@@ -234,9 +234,13 @@ namespace Cyletec.Mugen
                 return;
             }
 
-            // Only the User value is read, so a change made only at the Process level does not
-            // count here.
-            var rootEnv = Environment.GetEnvironmentVariable(CyletecSDKEnvVariable, EnvironmentVariableTarget.User);
+            // Only the User value (or a User write still in progress) is read, so a change made
+            // only at the Process level does not count here.
+            string rootEnv;
+            lock (SettingPathLock)
+            {
+                rootEnv = string.IsNullOrEmpty(_settingPath) ? Environment.GetEnvironmentVariable(CyletecSDKEnvVariable, EnvironmentVariableTarget.User) : _settingPath;
+            }
             DefaultEnvironment envInfo;
 
             _recorder.DefaultEnvironments.TryGetById(nxPlatform.Id, out envInfo);
@@ -261,10 +265,9 @@ namespace Cyletec.Mugen
             }
             else if (!string.IsNullOrEmpty(rootEnv) && envInfo != null)
             {
-                // The indexer assumes the recorded environment still exists; a stale default would
-                // fail here.
-                var envi = _recorder.Environments[envInfo.EnvironmentId];
-                if (rootEnv != envi.GetCyletecSDKPath())
+                // A stale default whose environment no longer exists is treated as not matching.
+                var envi = _recorder.Environments.ContainsKey(envInfo.EnvironmentId) ? _recorder.Environments[envInfo.EnvironmentId] : null;
+                if (envi == null || rootEnv != envi.GetCyletecSDKPath())
                 {
                     envi = _recorder.Environments.FirstOrDefault(e => e.GetCyletecSDKPath() == rootEnv //  Check nx platform folder path
                         && e.Sdks.Any(sdk => sdk.Platforms.Any(p => p.IsNX()))); // Check environment has NX SDK
