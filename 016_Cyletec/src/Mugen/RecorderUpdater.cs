@@ -2,6 +2,7 @@ namespace Cyletec.Mugen
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Text;
@@ -57,9 +58,9 @@ namespace Cyletec.Mugen
                                 throw new Exception(Localization.Recorder_CantGetVersion);
                             }
 
-                            // Parsed with the current culture, so a version such as "1.2" depends
-                            // on the machine's decimal separator.
-                            var currentVersion = double.Parse(schemaVersion);
+                            // Parsed with the invariant culture, so a version such as "1.2" reads
+                            // the same whatever the machine's decimal separator.
+                            var currentVersion = double.Parse(schemaVersion, CultureInfo.InvariantCulture);
 
                             // We need to close the recorder if we are going to update because the file has to be accessed to backup the file later on
                             reader.Close();
