@@ -89,6 +89,8 @@ namespace Cyletec.Mugen
 			_cachedAddOnParents = null;
 			_cachedAllDependenciesWithAddOnParentsByFamily = null;
 			_cachedCompatibleReleases = null;
+			_cachedDependencyParents = null;
+			_addOns = null;
 		}
 		public string Description { get; set; }
 		public string EULA { get; set; }
@@ -279,7 +281,7 @@ namespace Cyletec.Mugen
 			get
 			{
 				// Add-ons are the context's releases whose parent family is this family and which
-				// name this release's Id. The set is built once.
+				// name this release's Id. The set is cached until ClearCachedDependencyCalculations runs.
 				return _addOns ?? (_addOns = new HashSet<IRelease>(
 					Context.Releases
 						.Where(r => r.AddOnParentFamily == this.Family && r.AddOnToRefs.Contains(this.Id))));
@@ -693,6 +695,7 @@ namespace Cyletec.Mugen
 			release.DependencyOverrideReason = this.DependencyOverrideReason;
 			release.Qualifier = this.Qualifier;
 			release.MasterableNote = this.MasterableNote;
+			release.RecorderOnly = this.RecorderOnly;
 			release.AddOnToRefs = new HashSet<Guid>(AddOnToRefs);
 
 			// _locales is readonly, so its contents are replaced rather than the list itself.
@@ -1030,7 +1033,7 @@ namespace Cyletec.Mugen
 			get
 			{
 				// A parent is any release in the context whose dependencies or add-ons contain
-				// this one. The list is computed once.
+				// this one. The list is cached until ClearCachedDependencyCalculations runs.
 				return _cachedDependencyParents ?? (_cachedDependencyParents = Context.Releases.Where(r => r.AllDependencies.Contains(this) || r.AddOns.Contains(this)).ToList());
 			}
 		}
