@@ -1,6 +1,7 @@
 namespace Cyletec.Mugen
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Text;
@@ -71,7 +72,12 @@ namespace Cyletec.Mugen
                             case "recorder": 
                                 // Load accepts only the current schema version; older files must
                                 // go through RecorderUpdater first.
-                                var version = double.Parse(reader.GetAttribute("SchemaVersion"));
+                                var versionText = reader.GetAttribute("SchemaVersion");
+                                double version;
+                                if (!double.TryParse(versionText, NumberStyles.Float, CultureInfo.InvariantCulture, out version))
+                                {
+                                    version = double.Parse(versionText);
+                                }
                                 if (version != Recorder.RecorderSchemaVersion)
                                 {
                                     throw new Exception(string.Format(Localization.Recorder_VersionNotSupported, version, Recorder.RecorderSchemaVersion));
@@ -122,9 +128,9 @@ namespace Cyletec.Mugen
             {
                 recordWriter.WriteStartDocument();
                 recordWriter.WriteStartElement("Recorder");
-                // Written with the current culture, which must match the culture Load uses for
-                // double.Parse.
-                recordWriter.WriteAttributeString("SchemaVersion", Recorder.RecorderSchemaVersion.ToString());
+                // Written with the invariant culture, which Load tries first before the current
+                // culture.
+                recordWriter.WriteAttributeString("SchemaVersion", Recorder.RecorderSchemaVersion.ToString(CultureInfo.InvariantCulture));
 
                 // Elements are written grouped by kind; Load dispatches on element names, so this
                 // order isn't needed for reading.
