@@ -31,7 +31,8 @@ namespace Cyletec.Mugen.Serializers {
             if (rdr == null) return instance;
             var isDependencyTag = false;
             do {
-                if (rdr.NodeType == XmlNodeType.EndElement)
+                if (rdr.NodeType == XmlNodeType.EndElement && rdr.LocalName.ToLower() != "packageref" &&
+                    rdr.LocalName.ToLower() != "releaseref")
                     break;
                 if (rdr.NodeType == XmlNodeType.Element) {
                     // Only the first matching root is taken as the header; a nested second one
