@@ -74,8 +74,24 @@ namespace Cyletec.Mugen.Serializers {
             }
         }
 
+        static void WriteOptionalAttribute(XmlWriter writer, string name, object value) {
+            if (value == null)
+                return;
+            var text = value is DateTime
+                ? ((DateTime)value).ToString("O", CultureInfo.InvariantCulture)
+                : Convert.ToString(value, CultureInfo.InvariantCulture);
+            writer.WriteAttributeString(name, text);
+        }
+
         public void SerializerWrite(XmlWriter writer, TPackageGroup packageGroup) {
             writer.WriteStartElement(ElementTag);
+            WriteOptionalAttribute(writer, "Id", packageGroup.Id);
+            WriteOptionalAttribute(writer, "Name", packageGroup.Name);
+            WriteOptionalAttribute(writer, "Description", packageGroup.Description);
+            WriteOptionalAttribute(writer, "Icon", packageGroup.Icon);
+            WriteOptionalAttribute(writer, "ExpirationDate", packageGroup.ExpirationDate);
+            WriteOptionalAttribute(writer, "Order", packageGroup.Order);
+            WriteOptionalAttribute(writer, "Platform", packageGroup.PlatformId);
             // Errors and refs are exclusive on output: a group with any error writes only its
             // Error elements and drops its FamilyRef and ReleaseRef children.
             if (packageGroup.Errors.Any()) {
