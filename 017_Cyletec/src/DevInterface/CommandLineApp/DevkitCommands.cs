@@ -44,7 +44,14 @@ namespace Cyletec.DevInterface.CommandLineApp
             var hardwareState = hardwareMonitor.HardwareState;
 
             var deviceVersions = hardwareEngine.DiscoverPotentialVersionsAsync(devkit, PluginMode.CmdLineEnabled);
-            Task.WaitAll(deviceVersions.ToArray(), new TimeSpan(0, 0, _globalAppState.SecondsBeforeTimeout));
+            try
+            {
+                Task.WaitAll(deviceVersions.ToArray(), new TimeSpan(0, 0, _globalAppState.SecondsBeforeTimeout));
+            }
+            catch (AggregateException)
+            {
+                // Environments whose discovery did not complete are skipped below.
+            }
 
             var jsonList = new List<object>();
             var versionsFound = 0;
@@ -152,7 +159,15 @@ namespace Cyletec.DevInterface.CommandLineApp
 
             var deviceVersions = hardwareEngine.DiscoverPotentialVersionsAsync(devkit, PluginMode.CmdLineEnabled);
             commandOutput.PrintedResults.Add(Localization.Cmd2_Devkit_Update_Searching);
-            var taskResult = Task.WaitAll(deviceVersions.ToArray(), new TimeSpan(0, 0, _globalAppState.SecondsBeforeTimeout));
+            var taskResult = false;
+            try
+            {
+                taskResult = Task.WaitAll(deviceVersions.ToArray(), new TimeSpan(0, 0, _globalAppState.SecondsBeforeTimeout));
+            }
+            catch (AggregateException)
+            {
+                // Environments whose discovery did not complete are skipped below.
+            }
 
             IList<PossibleHardwareConfiguration> hardwareVersions = null;
             foreach (var deviceVersion in deviceVersions)
@@ -214,7 +229,14 @@ namespace Cyletec.DevInterface.CommandLineApp
                     // ran out and is reported as a failure.
                     var waitTime = new TimeSpan(0, 35, 00);
                     console.WriteLine(Localization.Cmd2_Devkit_Update_PleaseWait, waitTime.ToString());
-                    taskResult = deviceOperation.Wait(waitTime);
+                    try
+                    {
+                        taskResult = deviceOperation.Wait(waitTime);
+                    }
+                    catch (AggregateException)
+                    {
+                        taskResult = false;
+                    }
                     console.WriteLine(taskResult ? Localization.Cmd2_Devkit_Success : Localization.Cmd2_Devkit_Failed);
                 }
             }
