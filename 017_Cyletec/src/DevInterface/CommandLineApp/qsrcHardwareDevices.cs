@@ -148,10 +148,18 @@ namespace Cyletec.DevInterface.CommandLineApp
 
                 foreach (var sP in propList)
                 {
-                    var pp = ty.GetProperty(sP);
+                    PropertyInfo pp;
+                    try
+                    {
+                        pp = ty.GetProperty(sP);
+                    }
+                    catch (AmbiguousMatchException)
+                    {
+                        continue;
+                    }
 
-                    // GetProperty by name can return null, for example when the name is ambiguous
-                    // between overloads, so that case is skipped.
+                    // GetProperty by name can return null, or throw when the name is ambiguous
+                    // (for example a hidden base property), so those cases are skipped.
                     if (pp == default(PropertyInfo))
                         continue;
 
