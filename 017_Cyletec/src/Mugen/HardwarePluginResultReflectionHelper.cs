@@ -124,7 +124,7 @@ namespace Cyletec.Mugen
                             DevkitVersion version = new DevkitVersion();
                             version.GroupName = devidAtt.GroupName;
                             version.Value = property.GetGetMethod().Invoke(versionDescriptor.version, null).ToString();
-                            version.Width = version.Width;
+                            version.Width = devidAtt.Width;
                             descriptor.Versions.Add(version);
                         }
                     }

@@ -31,6 +31,8 @@ namespace Cyletec.Mugen
         }
 
         public string GroupName { get; }
+        /// <summary>Column width; NaN = automatic.</summary>
+        public double Width { get; set; } = double.NaN;
     }
 
     [AttributeUsage(AttributeTargets.Property)]
