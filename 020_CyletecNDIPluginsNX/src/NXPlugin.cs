@@ -695,14 +695,16 @@ namespace Cyletec.NDI.Plugins.NX
 
                             return result;
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            Logger.Instance.Log(new HardwareException(ex.Message, ex), true);
+                            throw;
                         }
                         finally
                         {
                             // Completion is raised from finally with a null argument, both after a
-                            // result is returned and after a swallowed exception. The result
-                            // reaches callers through progress and the task.
+                            // result is returned and after an exception, which then faults the task.
+                            // The result reaches callers through progress and the task.
                             if (completion != null)
                             {
                                 completion(this, new NDIHardwarePotentialVersionCompletedEventArgs(null));
