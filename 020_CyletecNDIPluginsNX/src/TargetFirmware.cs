@@ -96,9 +96,9 @@ namespace Cyletec.NDI.Plugins.NX
                     exeLocation = NXPlugin.GetInitializePathForUSBDevice(sdkRoot, serial);
                     var version_object = NormalizeVersion(version);
 
-                    if (version_object >= new Version("0.8.0.0"))
+                    if (version_object >= new Version("0.8.0"))
                     {
-                        if (version_object >= new Version("1.0.0.0"))
+                        if (version_object >= new Version("1.0.0"))
                         {
                             args = string.Join(
                             " ",
@@ -182,7 +182,7 @@ namespace Cyletec.NDI.Plugins.NX
                                             // read before that is a failure and stops the tool.
                                             if (String.IsNullOrEmpty(receivedMessage))
                                             {
-                                                progressCallback(device, new NDIHardwareUpdateProgressEventArgs(0, "Unable to receive data from device.", device));
+                                                progressCallback?.Invoke(device, new NDIHardwareUpdateProgressEventArgs(0, "Unable to receive data from device.", device));
                                                 errorFound = true;
                                                 process.SafeKill();
                                                 break;
@@ -207,7 +207,7 @@ namespace Cyletec.NDI.Plugins.NX
                                                 progress = 100;
                                             }
 
-                                            progressCallback(device, new NDIHardwareUpdateProgressEventArgs(progress, log.Progress.Status, device));
+                                            progressCallback?.Invoke(device, new NDIHardwareUpdateProgressEventArgs(progress, log.Progress.Status, device));
 
                                             // Checked before Error, so a line at exactly 100 ends
                                             // listening even if it also carries an Error.
@@ -218,7 +218,7 @@ namespace Cyletec.NDI.Plugins.NX
 
                                             if (log.Error != null)
                                             {
-                                                progressCallback(device, new NDIHardwareUpdateProgressEventArgs(log.Progress.Value, log.Error.Message, device));
+                                                progressCallback?.Invoke(device, new NDIHardwareUpdateProgressEventArgs(log.Progress.Value, log.Error.Message, device));
 
                                                 // errorFound is not set here, so failure is judged
                                                 // from the exit code.
