@@ -106,19 +106,19 @@ namespace Cyletec.NDI.Plugins.NX.ViewModels
         }
 
         /// <summary>
-        /// False while the list is null. Returns true once any configuration has a selection, but
+        /// False while the list is null. Returns true only when every configuration has a selection;
         /// stops at the first one without, so later selections are not queued.
         /// </summary>
         private bool IsUpdateConfigurationValid()
         {
-            if (this._possibleHardwareConfigurations == null)
-            {
-                return false;
-            }
-
             bool allConfigAreValid = false;
             lock (this._hwListLock)
             {
+                if (this._possibleHardwareConfigurations == null)
+                {
+                    return false;
+                }
+
                 // Emptied item by item so only the current selections remain queued.
                 while (!this._hardwareState.VersionsToConfigure.IsEmpty)
                 {
@@ -145,6 +145,7 @@ namespace Cyletec.NDI.Plugins.NX.ViewModels
                     }
                     else
                     {
+                        allConfigAreValid = false;
                         break;
                     }
                 }
@@ -167,10 +168,21 @@ namespace Cyletec.NDI.Plugins.NX.ViewModels
             // so we have to remove those. 
             this._hardwareState.CleanPotentialVersionsList();
 
-            // Discovery runs for the first device only; First throws if none is selected.
-            DeviceFound device = this._hardwareState.HardwareToConfigure.First();
-            IList<System.Threading.Tasks.Task<DevicePotentialVersion>> tasks = this._hardwareState.HardwareEngine.DiscoverPotentialVersionsAsync(device, PluginMode.UnitInitialize);
-            await System.Threading.Tasks.Task.WhenAll(tasks);
+            try
+            {
+                // Discovery runs for the first device only; First throws if none is selected.
+                DeviceFound device = this._hardwareState.HardwareToConfigure.First();
+                IList<System.Threading.Tasks.Task<DevicePotentialVersion>> tasks = this._hardwareState.HardwareEngine.DiscoverPotentialVersionsAsync(device, PluginMode.UnitInitialize);
+                await System.Threading.Tasks.Task.WhenAll(tasks);
+            }
+            catch (Exception)
+            {
+                if (!this.DiscoverPotentialVersionsHasCompleted)
+                {
+                    this.DiscoverPotentialVersionsHasCompleted = true;
+                    this.DiscoverPotentialVersionsFoundNothing = true;
+                }
+            }
         }
 
         public override void OnNodeExit(WizardDirection direction)
@@ -188,6 +200,8 @@ namespace Cyletec.NDI.Plugins.NX.ViewModels
             if (this._hardwareState.PotentialVersionsList == null || this._hardwareState.PotentialVersionsList.Count == 0)
             {
                 this.PossibleHardwareConfigurations = new List<PossibleHardwareConfiguration>();
+                this.DiscoverPotentialVersionsHasCompleted = true;
+                this.DiscoverPotentialVersionsFoundNothing = true;
                 return;
             }
 
@@ -207,9 +221,11 @@ namespace Cyletec.NDI.Plugins.NX.ViewModels
                 this.PossibleHardwareConfigurations = HardwarePluginResultReflectionHelper.MergePotentialConfigs(this.PossibleHardwareConfigurations, _);
             }
 
-            // With no configurations, the completion flags and defaults stay as they were.
+            // With no configurations, discovery is reported as complete with nothing found.
             if (this.PossibleHardwareConfigurations == null || !this.PossibleHardwareConfigurations.Any())
             {
+                this.DiscoverPotentialVersionsHasCompleted = true;
+                this.DiscoverPotentialVersionsFoundNothing = true;
                 return;
             }
 
