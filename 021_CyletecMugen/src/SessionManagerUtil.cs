@@ -104,8 +104,9 @@ namespace Cyletec.Mugen
 
                     // Output values are matched to keys by position: the first space-separated
                     // word goes to keys[0], and so on. A value containing a space shifts every
-                    // later key, and more words than keys throws IndexOutOfRangeException.
-                    var parts = e.Data.Split(' ');
+                    // later key; any words past the last key stay in the last key's value, and
+                    // trailing spaces are dropped.
+                    var parts = e.Data.TrimEnd(' ').Split(new[] { ' ' }, keys.Length);
                     for(int i = 0; i<parts.Length; i++)
                     {
                         sessionVariables[keys[i]] = parts[i];
