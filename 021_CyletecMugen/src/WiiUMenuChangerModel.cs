@@ -111,10 +111,11 @@ namespace Cyletec.Mugen
                 }
                 if (banknum == -1 && config.ContainsKey(DEFAULTBANK_SETTINGNAME))
                 {
-                    // When parsing fails, banknum is set to 0 by TryParse and not left at -1, so
-                    // the bank 0 is used rather than free-bank selection.
+                    // When parsing fails, TryParse sets banknum to 0, so it is put back to -1 to
+                    // keep free-bank selection.
                     if (!Int32.TryParse(config[DEFAULTBANK_SETTINGNAME], out banknum))
                     {
+                        banknum = -1;
                         Logger.Instance.Log("Unable to parse banknum from configuration file.  Will use either a free, or the last one if none is unused.", ErrorLevel.Log, true);
                     }
                 }
@@ -127,12 +128,12 @@ namespace Cyletec.Mugen
         private void InstallMenuChangerShell(Int32 banknum, String region)     // Helper method to all forms of InstallMenuChanger
         {
             WiiUMenuChanger menuChangerModel = new WiiUMenuChanger(_plugin, _wumad, _config);
-            // Cancellation before the first step throws outside the try, so no completion event
-            // and no device stop follow, and _running stays true.
-            _token.ThrowIfCancellationRequested();
             Exception installException = null;
             try
             {
+                // Cancellation before the first step is handled below, so the device is stopped
+                // and completion is still reported.
+                _token.ThrowIfCancellationRequested();
                 menuChangerModel.StopDevice();
                 // Returning on cancellation still runs the finally block, which powers the device
                 // off and reports completion as cancelled.
@@ -177,15 +178,14 @@ namespace Cyletec.Mugen
                     pairingdone.Set();  //If this is set, we dont care if the pairing occurs in the menu changer because the device will be unsynced
                 };
                 menuChangerModel.PairDRC();
-                // If cancelled while waiting, this returns with needspairing still false and the
-                // install goes on to InstallWMC.
-                waiterHelper(pairingdone, _token);  //wait here until we know that we will either need or not need to pair
+                // If cancelled while waiting, the install returns here before InstallWMC.
+                if (!waiterHelper(pairingdone, _token)) return;  //wait here until we know that we will either need or not need to pair
    
                 if (needspairing)
                 {
                     throw new HardwareException(Localization.WiiUPlugin_MenuChangerUnpairedDRCDuringCmd);
                 }
-                // With a pairing wait cancelled, the cancellation check below stops before the
+                // A cancellation during InstallWMC is caught by the check below, before the
                 // reset.
                 menuChangerModel.InstallWMC();              // Do Update
                 if (_token.IsCancellationRequested) return;
@@ -247,14 +247,14 @@ namespace Cyletec.Mugen
         private void InstallMenuChangerUI()
         {
             var menuChangerModel = new WiiUMenuChanger(_plugin, _wumad, _config);
-            // The bank read here also sets the free list later used by IsBankInUse.
-            menuChangerModel.GetFreeBank(); //need this to figure out if we have a new hdd or old hdd... will cause hdd read
-            menuChangerModel.GetRegionList();  //need this to figure out region.. at 1.4 should be USA all the time
             Boolean uiSuccess = false;
             Exception installException = null;
 
             try
             {
+                // The bank read here also sets the free list later used by IsBankInUse.
+                menuChangerModel.GetFreeBank(); //need this to figure out if we have a new hdd or old hdd... will cause hdd read
+                menuChangerModel.GetRegionList();  //need this to figure out region.. at 1.4 should be USA all the time
                 _token.ThrowIfCancellationRequested();
                 AutoResetEvent userInputEvent = new AutoResetEvent(false);
                 // Double-checked: the outer test skips the lock once settings exist, and the inner
@@ -322,13 +322,13 @@ namespace Cyletec.Mugen
                         }
                         else
                         {
-                            uiSuccess = true;
+                            uiSuccess = !_globalSettings.IsCancelled;
                         }
                     }
                 }
                 else
                 {
-                    uiSuccess = true;
+                    uiSuccess = !_globalSettings.IsCancelled;
                 }
                 if (!uiSuccess || menuChangerModel.IsCancelled)
                 {
