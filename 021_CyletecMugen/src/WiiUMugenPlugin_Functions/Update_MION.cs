@@ -437,8 +437,7 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
                 int failed = 0;
                 bool rebooted = false;
                 // Polls every 3 seconds until the menu page answers, giving up after three failed
-                // requests. A reply without the expected text is not counted as a failure, so that
-                // case can keep polling.
+                // requests. A reply without the expected text is also counted as a failure.
                 do
                 {
                     start += 3;
@@ -447,6 +446,7 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
                     try
                     {
                         rebooted = MionCgi(IP, "menu.cgi", null, "MION Board Configuration");
+                        if (!rebooted) { failed++; }
                     }
                     catch (WebException wex)
                     {
