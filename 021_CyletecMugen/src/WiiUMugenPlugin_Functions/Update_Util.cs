@@ -647,9 +647,9 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
                     ReportUpdateProgress(100, e.Message);
                     Logger.Instance.Log(e.ToString(), ErrorLevel.Error);
                     // The callback failure is reported and logged, and this handler returns early.
-                    // The result stays INPROGRESS, so the polling loop keeps waiting until the
-                    // process exits or the timer fires.
+                    // The result becomes EXCEPTION, so the polling loop stops waiting.
                     progress = (int)CAFEX_RC.EXCEPTION;
+                    if (cafexobj.result == (int)CAFEX_RC.INPROGRESS) cafexobj.result = progress;
                     return;
                 }
 
@@ -838,6 +838,11 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
             if (result == (int)CAFEX_RC.EXIT)
             {
                 return 0;
+            }
+            // Output that ended before the coldboot title step did not complete the sequence.
+            if (result == (int)CAFEX_RC.SUCCEEDED)
+            {
+                return (int)CAFEX_RC.FAILED;
             }
             return result;
         }
