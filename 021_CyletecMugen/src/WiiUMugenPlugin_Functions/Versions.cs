@@ -102,6 +102,7 @@ namespace Cyletec.Mugen.WiiUMugenPlugin_Functions
             }
             catch
             {
+                throw;
             }
         }
 
