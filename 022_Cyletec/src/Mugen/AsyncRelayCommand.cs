@@ -59,8 +59,10 @@ namespace Cyletec.Mugen
         [DebuggerStepThrough]
         public override bool CanExecute(object parameter)
         {
-            // Cast without conversion, unlike Execute below.
-            return _canExecute == null || _canExecute((T)parameter);
+            // Converted the same way as in Execute below.
+            return _canExecute == null || _canExecute(parameter is T
+                ? (T)parameter
+                : parameter is IConvertible ? (T)Convert.ChangeType(parameter, typeof(T)) : default(T));
         }
 
         public override void Execute(object parameter)
