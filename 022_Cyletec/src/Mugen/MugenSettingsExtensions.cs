@@ -13,7 +13,11 @@ namespace Cyletec.Mugen
             {
                 // Value types and strings are converted with Convert.ChangeType; other classes are
                 // JSON-deserialized.
-                if (typeof(T).IsValueType || typeof(T) == typeof(string))
+                if (typeof(T).IsEnum)
+                {
+                    return (T)Enum.Parse(typeof(T), settings.GetSettingValue(settingName));
+                }
+                else if (typeof(T).IsValueType || typeof(T) == typeof(string))
                 {
                     return (T)Convert.ChangeType(settings.GetSettingValue(settingName), typeof(T));
                 }
@@ -27,9 +31,13 @@ namespace Cyletec.Mugen
 
         public static void AddOrUpdateSetting<T>(this IMugenSettings settings, string settingName, T value)
         {
-            if (typeof(T).IsClass)
+            if (typeof(T) == typeof(string))
             {
-                // Strings are classes, so a string is stored as a JSON string with quotes.
+                settings.AddOrUpdateSetting(settingName, value as string);
+            }
+            else if (typeof(T).IsClass)
+            {
+                // Strings are stored as-is; other classes are stored as JSON.
                 settings.AddOrUpdateSetting(settingName, JsonConvert.SerializeObject(value));
             }
             else if (typeof(T).IsValueType)
