@@ -69,7 +69,7 @@ namespace Cyletec.Mugen
         {
             // The parameter is cast directly, so a parameter of another type throws here even
             // though Execute would convert it.
-            return _canExecute == null || _canExecute((T)parameter);
+            return _canExecute == null || _canExecute(parameter == null ? default(T) : (T)parameter);
         }
 
         public override void Execute(object parameter = null)
