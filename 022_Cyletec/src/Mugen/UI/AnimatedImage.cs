@@ -143,7 +143,7 @@ namespace Cyletec.Mugen.UI
         private void RestartAnimation()
         {
             //イメージ枚数がゼロなら何もしない
-            if (SourceImages.Count == 0)
+            if (SourceImages == null || SourceImages.Count == 0)
             {
                 // Removing the animation stops playback and leaves the last frame shown.
                 this.BeginAnimation(AnimatedImage.CurrentFrameIndexProperty, null);
