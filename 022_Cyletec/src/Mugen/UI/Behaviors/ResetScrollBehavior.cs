@@ -48,6 +48,8 @@ namespace Cyletec.Mugen.UI.Behaviors
             // other object it throws NullReferenceException.
             var flowDocumentScrollViewer = (dependencyObject as ResetScrollBehavior)
                 .AssociatedObject;
+            if (flowDocumentScrollViewer == null)
+                return;
             // Before the template is applied there are no visual children, so a Document set
             // before the viewer loads scrolls nothing.
             if (VisualTreeHelper.GetChildrenCount(flowDocumentScrollViewer) == 0)
