@@ -21,8 +21,25 @@ namespace Cyletec.Mugen.UI.Behaviors
                 "SelectedItems",
                 typeof(IList),
                 typeof(SelectedItemsBehavior),
-                new FrameworkPropertyMetadata((PropertyChangedCallback)null)
+                new FrameworkPropertyMetadata(new PropertyChangedCallback(OnSelectedItemsPropertyChanged))
             );
+
+        private static void OnSelectedItemsPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var behavior = d as SelectedItemsBehavior;
+            if (behavior == null || behavior.AssociatedObject == null || behavior._isCleanedUp)
+            {
+                return;
+            }
+
+            var oldItems = e.OldValue as INotifyCollectionChanged;
+            if (oldItems != null)
+            {
+                oldItems.CollectionChanged -= behavior.OnSelectedItemsCollectionChanged;
+            }
+
+            behavior.AttachCollection();
+        }
 
         public static void SetSelectedItems(DependencyObject element, IList value)
         {
@@ -39,10 +56,11 @@ namespace Cyletec.Mugen.UI.Behaviors
         {
             base.OnAttached();
 
+            this.AssociatedObject.Loaded += this.AssociatedObject_Loaded;
             this.AssociatedObject.Unloaded += this.AssociatedObject_Unloaded;
             this.AssociatedObject.SelectionChanged += this.OnSelectionChanged;
-            // The bound list must already be set when the behaviour attaches; it is read only once
-            // here, and a null value makes the foreach throw.
+            // The bound list is read here and again whenever it is replaced; a null value is
+            // skipped until the binding supplies a list.
             this.AttachCollection();
         }
 
@@ -70,18 +88,31 @@ namespace Cyletec.Mugen.UI.Behaviors
         }
 
         /// <summary>
-        /// Unloaded also triggers cleanup. Since the flag stays set, reloading the same ListBox
-        /// does not reconnect the events.
+        /// Unloaded also triggers cleanup. Loading the same ListBox again reconnects the events.
         /// </summary>
         private void AssociatedObject_Unloaded(object sender, RoutedEventArgs e)
         {
             this.CleanUp();
         }
 
+        private void AssociatedObject_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (!this._isCleanedUp)
+            {
+                return;
+            }
+
+            this._isCleanedUp = false;
+            this.AssociatedObject.Unloaded += this.AssociatedObject_Unloaded;
+            this.AssociatedObject.SelectionChanged += this.OnSelectionChanged;
+            this.AttachCollection();
+        }
+
         protected override void OnDetaching()
         {
             base.OnDetaching();
 
+            this.AssociatedObject.Loaded -= this.AssociatedObject_Loaded;
             this.CleanUp();
         }
 
@@ -115,7 +146,13 @@ namespace Cyletec.Mugen.UI.Behaviors
                 selectedItems.CollectionChanged += this.OnSelectedItemsCollectionChanged;
             }
 
-            foreach (var item in GetSelectedItems(this))
+            var items = GetSelectedItems(this);
+            if (items == null)
+            {
+                return;
+            }
+
+            foreach (var item in items)
             {
                 if (!this.AssociatedObject.SelectedItems.Contains(item))
                 {
