@@ -43,7 +43,7 @@ namespace Cyletec.Mugen.UI.Common.Controls {
         public static object _syncLock = new object();
 
         // 현재 클래스를 파기(소멸)시키는 진행중 스위치의 역할을 하는 변수
-        private static bool disposing = false;
+        private bool disposing = false;
 
         /// <summary>
         /// This is a single static slot, not one per instance.
@@ -507,6 +507,7 @@ namespace Cyletec.Mugen.UI.Common.Controls {
 
                 if (!beforeNavigatingHandlerEnabled) {
 
+                    ie.BeforeNavigate2 += Ie_BeforeNavigate2;
                     beforeNavigatingHandlerEnabled = true;
                 }
             }
@@ -609,13 +610,13 @@ namespace Cyletec.Mugen.UI.Common.Controls {
 
                 const string errorTitle = "<!-- Error title -->";
 
-                string htmlBody = document.Body.InnerHtml;
+                string htmlBody = document?.Body?.InnerHtml;
                 // A page whose body contains this marker comment counts as an error page. In that
                 // case only NavigationErrorCommand runs. The style injection, the HTML capture,
                 // the load-complete script, the NavigationCompleted event and
                 // NavigationCompletedCommand are all skipped. If NavigationErrorCommand is null,
                 // the page is handled like any other.
-                if (htmlBody.Contains(errorTitle) && NavigationErrorCommand != null) {
+                if (htmlBody != null && htmlBody.Contains(errorTitle) && NavigationErrorCommand != null) {
 
                     // Execute local event if error occurs.
 
@@ -648,10 +649,11 @@ namespace Cyletec.Mugen.UI.Common.Controls {
                                      " }" +
                                      " </style> ";
 
-                // The style block is put in front of the existing body markup. Setting InnerHtml
-                // makes the browser parse the body again, so these rules apply to what is already
+                // The style block is put in front of the existing body markup. Inserting it leaves
+                // the existing elements in place, and these rules apply to what is already
                 // shown.
-                document.Body.InnerHtml = overrideCSS + document.Body.InnerHtml;
+                if (document?.Body != null)
+                    document.Body.insertAdjacentHTML("afterBegin", overrideCSS);
 
                 if (document != null) {
 
@@ -1001,7 +1003,7 @@ namespace Cyletec.Mugen.UI.Common.Controls {
         private static void BindableSourcePropertyChanged_(DependencyObject o, DependencyPropertyChangedEventArgs e) {
 
             // 현재 클래스를 파기 중이라면 곧바로 리턴한다.
-            if (disposing)
+            if ((o as WpfWebBrowserWrapper)?.disposing == true)
                 return;
 
 
@@ -1117,13 +1119,13 @@ namespace Cyletec.Mugen.UI.Common.Controls {
             // control is in a window, and a null ActiveXControl before the browser has been
             // created.
             try {
-                // TransformToDevice maps DIPs to device pixels. Its determinant is the product of
-                // the X and Y scale factors. At 125% DPI that is 1.25 × 1.25 = 1.5625, which is
-                // passed as an optical zoom of 156.25. At 96 DPI the determinant is 1, so zoom is
+                // TransformToDevice maps DIPs to device pixels. Its M11 entry is the X scale
+                // factor. At 125% DPI that is 1.25, which is passed as an optical zoom of 125.
+                // At 96 DPI the factor is 1, so zoom is
                 // left alone.
                 var m = PresentationSource.FromDependencyObject(src).CompositionTarget.TransformToDevice;
 
-                var det = m.Determinant;
+                var det = m.M11;
                 if(det > 1.0) {
                     object pCtrl = det * 100;
                     object pOut = System.IntPtr.Zero;
