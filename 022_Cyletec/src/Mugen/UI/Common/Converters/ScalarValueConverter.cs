@@ -12,11 +12,11 @@ namespace Cyletec.Mugen.UI.Common.Converters
 		/// </summary>
 		public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			var _Value = double.Parse(value.ToString(), culture);
+			var _Value = double.Parse(System.Convert.ToString(value, culture), culture);
 
 			if (parameter != null)
 			{
-				_Value *= double.Parse(parameter.ToString(), culture);
+				_Value *= double.Parse(System.Convert.ToString(parameter, culture), culture);
 			}
 
 			return _Value;
@@ -24,13 +24,13 @@ namespace Cyletec.Mugen.UI.Common.Converters
 
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			var _Value = double.Parse(value.ToString(), culture);
+			var _Value = double.Parse(System.Convert.ToString(value, culture), culture);
 
 			if (parameter != null)
 			{
 				// Divides to undo Convert; a parameter of 0 gives infinity or NaN, not an
 				// exception.
-				_Value /= double.Parse(parameter.ToString(), culture);
+				_Value /= double.Parse(System.Convert.ToString(parameter, culture), culture);
 			}
 
 			return _Value;
