@@ -191,7 +191,7 @@ namespace Cyletec.Mugen.UI.Common.Helpers
 
             // Do The Actual Work
             System.Reflection.FieldInfo hostField = typeof(ItemsControl).GetField("_itemsHost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            VirtualizingStackPanel host = (VirtualizingStackPanel)hostField.GetValue(TheListView);
+            VirtualizingStackPanel host = hostField.GetValue(TheListView) as VirtualizingStackPanel;
             if (null != host)
             {
                 host.SetVerticalOffset(0);
@@ -300,7 +300,12 @@ namespace Cyletec.Mugen.UI.Common.Helpers
                         // being added again. When the ListBox raises SelectionChanged, the added
                         // item is already in the collection, so the change does not echo back.
                         if (!targetListView.SelectedItems.Contains(item))
-                            targetListView.SelectedItems.Add(item);
+                        {
+                            if (targetListView.SelectionMode == System.Windows.Controls.SelectionMode.Single)
+                                targetListView.SelectedItem = item;
+                            else
+                                targetListView.SelectedItems.Add(item);
+                        }
                     }
                 }
             }
@@ -333,6 +338,8 @@ namespace Cyletec.Mugen.UI.Common.Helpers
                 return;
 
             IList collection = GetSelectedItems(SourceListView);
+            if (null == collection || e.OriginalSource != SourceListView)
+                return;
 
             // Add New Items
 
