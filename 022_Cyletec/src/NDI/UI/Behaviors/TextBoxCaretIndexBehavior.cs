@@ -18,7 +18,8 @@ namespace Cyletec.NDI.UI.Behaviors
         /// </summary>
         private static void OnCaretIndexChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs dependencyPropertyChangedEventArgs)
         {
-            ((TextBoxCaretIndexBehavior)dependencyObject).AssociatedObject.CaretIndex = (int) dependencyPropertyChangedEventArgs.NewValue;
+            if (((TextBoxCaretIndexBehavior)dependencyObject).AssociatedObject.CaretIndex != (int) dependencyPropertyChangedEventArgs.NewValue)
+                ((TextBoxCaretIndexBehavior)dependencyObject).AssociatedObject.CaretIndex = (int) dependencyPropertyChangedEventArgs.NewValue;
             ((TextBoxCaretIndexBehavior) dependencyObject).AssociatedObject.Focus();
         }
 
