@@ -14,7 +14,7 @@ namespace Cyletec.NDI.UI.Controls
     public class NdiItemsTextBox : Control
     {
         public static readonly DependencyProperty SelectedItemsProperty =
-            DependencyProperty.Register("SelectedItems", typeof(IList<string>), typeof(NdiItemsTextBox), new FrameworkPropertyMetadata(new NDIObservableCollection<string>()));
+            DependencyProperty.Register("SelectedItems", typeof(IList<string>), typeof(NdiItemsTextBox), new FrameworkPropertyMetadata(null));
 
         public static readonly DependencyProperty ShowSearchButtonProperty =
             DependencyProperty.Register("ShowSearchButton", typeof(bool), typeof(NdiItemsTextBox), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsRender));
@@ -28,6 +28,11 @@ namespace Cyletec.NDI.UI.Controls
         static NdiItemsTextBox()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(NdiItemsTextBox), new FrameworkPropertyMetadata(typeof(NdiItemsTextBox)));
+        }
+
+        public NdiItemsTextBox()
+        {
+            SetCurrentValue(SelectedItemsProperty, new NDIObservableCollection<string>());
         }
 
         private bool _updatePending;
