@@ -86,6 +86,11 @@ namespace Cyletec.NDI.UI.Controls
             get { return (bool)GetValue(IsHighlightedProperty); }
             set
             {
+                // From the property-changed callback the value is already set, and setting it
+                // again would replace a binding or trigger value with a local one.
+                if (IsHighlighted != value)
+                    SetValue(IsHighlightedProperty, value);
+
                 if (_originalHeaderForeground == null)
                 {
                     _originalHeaderForeground = Foreground;
