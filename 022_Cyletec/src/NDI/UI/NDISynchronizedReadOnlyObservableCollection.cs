@@ -19,8 +19,8 @@ namespace Cyletec.NDI.UI
       : base((IList<T>)list)
     {
       // Captured on the constructing thread, which should be the UI thread. If no context is
-      // current this is null, and raising an event with a listener attached would throw.
-      _context = SynchronizationContext.Current;
+      // current, a default context is used and events are raised on the calling thread.
+      _context = SynchronizationContext.Current ?? new SynchronizationContext();
 
       ((INotifyCollectionChanged)Items).CollectionChanged += HandleCollectionChanged;
       ((INotifyPropertyChanged)Items).PropertyChanged += HandlePropertyChanged;
