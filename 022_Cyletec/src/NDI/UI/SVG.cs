@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows.Media;
@@ -51,8 +52,8 @@ namespace Cyletec.NDI.UI {
                 string value = transform.Value.Substring(startParenthesis + 1, endParenthesis - startParenthesis - 1);
                 var values = value.Split(',');
 
-                translateX = double.Parse(values[0]);
-                translateY = double.Parse(values[1]);
+                translateX = double.Parse(values[0], CultureInfo.InvariantCulture);
+                translateY = double.Parse(values[1], CultureInfo.InvariantCulture);
             }
 
             // Evaluation is deferred, so parse errors from a path only surface when the result is
@@ -68,11 +69,11 @@ namespace Cyletec.NDI.UI {
                     if(d.StartsWith("m")) {
                         string[] md = d.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         string[] point = md[1].Split(',');
-                        double x = double.Parse(point[0]);
-                        double y = double.Parse(point[1]);
+                        double x = double.Parse(point[0], CultureInfo.InvariantCulture);
+                        double y = double.Parse(point[1], CultureInfo.InvariantCulture);
                         x += translateX;
                         y += translateY;
-                        md[1] = x.ToString() + "," + y.ToString();
+                        md[1] = x.ToString(CultureInfo.InvariantCulture) + "," + y.ToString(CultureInfo.InvariantCulture);
 
                         d = string.Join(" ", md);
                     }
