@@ -249,7 +249,11 @@ namespace Cyletec.Mugen {
           // PKCS7 plaintext is always shorter than its ciphertext, so a buffer the size of the
           // input is enough. It is then trimmed to the count read.
           byte[] tmpOut = new byte[itemToDecrypt.Length];
-          int cryptoLen = cs.Read(tmpOut, 0, itemToDecrypt.Length);
+          int cryptoLen = 0;
+          int read;
+          while ((read = cs.Read(tmpOut, cryptoLen, itemToDecrypt.Length - cryptoLen)) > 0) {
+            cryptoLen += read;
+          }
 
           cs.Close();
           cipher.Clear();
