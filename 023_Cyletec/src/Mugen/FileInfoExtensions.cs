@@ -11,7 +11,7 @@ namespace Cyletec.Mugen
         {
             Argument.ValidateNotNull(() => fileInfo);
 
-            return fileInfo.Name.TrimEnd(fileInfo.Extension.ToCharArray());
+            return fileInfo.Name.Substring(0, fileInfo.Name.Length - fileInfo.Extension.Length);
         }
 
         /// <summary>
