@@ -667,12 +667,12 @@ namespace Cyletec.Mugen
                         // comes through another overload here, that is this library.
                         _logfileSW.WriteLine(GetTimestampString() + ":" + Assembly.GetCallingAssembly().GetName().Name + "-" + message);
                     }
-                }
 
-                // Flush runs outside the lock.
-                if (flush)
-                {
-                    _logfileSW.Flush();
+                    // Flush runs inside the lock.
+                    if (flush)
+                    {
+                        _logfileSW.Flush();
+                    }
                 }
             }
             catch (Exception ex)
@@ -696,7 +696,7 @@ namespace Cyletec.Mugen
                 }
 
                 TraceTelemetry tt = new TraceTelemetry();
-                tt.Message = message;
+                tt.Message = RemoveBlacklistedText(message);
                 tt.Timestamp = this.GetTimestamp();
 
                 this.AddTelemetryCommonProperties(tt.Properties, eventContext);
