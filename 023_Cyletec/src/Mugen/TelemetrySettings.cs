@@ -26,7 +26,7 @@ namespace Cyletec.Mugen
         /// <summary>
         /// Guards client side Telemetry transmission
         /// </summary>
-        [JsonProperty(Required = Required.AllowNull)]
+        [JsonProperty(Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
         public bool Client { get; set; }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Cyletec.Mugen
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.Key.GetHashCode() ^ (this.Server ? 1 : 0) ^ (this.Client ? 2 : 0);
         }
 
         public override string ToString()
