@@ -216,7 +216,12 @@ namespace Cyletec.Mugen
         public static string TokenReplacement(string data, string token, string replacement)
         {
             // Replaces repeatedly until no occurrence is left, so a token that a replacement pass
-            // creates is replaced as well.
+            // creates is replaced as well. A replacement that itself contains the token is
+            // applied once.
+            if (replacement != null && replacement.Contains(token))
+            {
+                return data.Replace(token, replacement);
+            }
             while (data.Contains(token))
             {
                 data = data.Replace(token, replacement);
@@ -270,7 +275,7 @@ namespace Cyletec.Mugen
 
             // Converts the raw token bytes to a string only so it can be compared with
             // GetTokenStringFromAssembly, which uses the same conversion.
-            return Encoding.UTF8.GetString(entryToken);
+            return BitConverter.ToString(entryToken);
         }
 
         private static string GetTokenStringFromAssembly(Assembly asm)
@@ -286,7 +291,7 @@ namespace Cyletec.Mugen
 
             if (publicKeyToken != null)
             {
-                return System.Text.Encoding.UTF8.GetString(publicKeyToken);
+                return BitConverter.ToString(publicKeyToken);
             }
 
             return string.Empty;
@@ -378,8 +383,8 @@ namespace Cyletec.Mugen
             // This can throw ApplicationException if the entry assembly fails the company check.
             string entryString = GetEntryTokenString();
 
-            // The comparison ignores case between the two token strings.
-            if (tokenString.Equals(entryString, StringComparison.InvariantCultureIgnoreCase))
+            // The two token strings must match exactly.
+            if (tokenString.Equals(entryString, StringComparison.Ordinal))
             {
                 return true;
             }
@@ -1671,7 +1676,9 @@ namespace Cyletec.Mugen
                 // Determine if root path is rooted
                 if (!Path.IsPathRooted(root)) { return false; }
                 root = root.Replace('/', '\\');
+                bool isUnc = root.StartsWith(@"\\");
                 root = root.Replace(@"\\", @"\");
+                if (isUnc) { root = @"\" + root; }
                 root = Path.GetFullPath(root);
                 // With an empty envName the combined path is just the root, which is how
                 // IsDirectoryValid reuses this method.
@@ -1695,7 +1702,7 @@ namespace Cyletec.Mugen
                     {
                         if (string.IsNullOrEmpty(progressive))
                         {
-                            progressive = parent;
+                            progressive = (isUnc ? @"\\" : string.Empty) + parent;
                         }
                         else
                         {
