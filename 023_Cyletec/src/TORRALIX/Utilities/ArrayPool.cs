@@ -23,49 +23,55 @@ namespace Cyletec.NDI.Utilities
 
         public T[] GetArray(int size)
         {
-            //// check if we have a free array
-            if (this.free.ContainsKey(size) && this.free[size].TryDequeue(out var array))
+            lock (this.freeLock)
             {
-                // if there is, mark it as used and return it
-                this.used.Add(array);
-                return array;
-            }
-            else
-            {
-                // if we dont, create a new one and mark it as used
-                array = new T[size];
-                this.used.Add(array);
-                return array;
+                //// check if we have a free array
+                if (this.free.ContainsKey(size) && this.free[size].TryDequeue(out var array))
+                {
+                    // if there is, mark it as used and return it
+                    this.used.Add(array);
+                    return array;
+                }
+                else
+                {
+                    // if we dont, create a new one and mark it as used
+                    array = new T[size];
+                    this.used.Add(array);
+                    return array;
+                }
             }
         }
 
         public void FreeArray(T[] array)
         {
-            if (!this.used.Contains(array))
+            lock (this.freeLock)
             {
-                // someone tried to free an arbitrary array,
-                // which we dont do, since we'd need to make
-                // a procedure to figure out if we can free it
-                return;
-            }
-
-            // mark this array as not being used anymore
-            this.used.Remove(array);
-
-            // add the array to the free pool
-            if (!this.free.ContainsKey(array.Length))
-            {
-                // Double check, so two threads freeing the same new size create only one queue.
-                lock (this.freeLock)
+                if (!this.used.Contains(array))
                 {
-                    if (!this.free.ContainsKey(array.Length))
+                    // someone tried to free an arbitrary array,
+                    // which we dont do, since we'd need to make
+                    // a procedure to figure out if we can free it
+                    return;
+                }
+
+                // mark this array as not being used anymore
+                this.used.Remove(array);
+
+                // add the array to the free pool
+                if (!this.free.ContainsKey(array.Length))
+                {
+                    // Double check, so two threads freeing the same new size create only one queue.
+                    lock (this.freeLock)
                     {
-                        this.free[array.Length] = new ConcurrentQueue<T[]>();
+                        if (!this.free.ContainsKey(array.Length))
+                        {
+                            this.free[array.Length] = new ConcurrentQueue<T[]>();
+                        }
                     }
                 }
-            }
 
-            this.free[array.Length].Enqueue(array);
+                this.free[array.Length].Enqueue(array);
+            }
         }
     }
 }
