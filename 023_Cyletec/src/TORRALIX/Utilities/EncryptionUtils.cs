@@ -247,8 +247,8 @@ namespace Cyletec.NDI.Utilities
         }
 
         /// <summary>
-        /// One Read call is used, sized to the ciphertext; the plaintext is never longer, since
-        /// padding only adds bytes.
+        /// Reads repeat until the stream ends, into a buffer sized to the ciphertext; the plaintext
+        /// is never longer, since padding only adds bytes.
         /// </summary>
         public static byte[] SymmetricDecrypt(byte[] itemToDecrypt, byte[] key, byte[] iv)
         {
@@ -269,7 +269,12 @@ namespace Cyletec.NDI.Utilities
                     CryptoStreamMode.Read))
                 {
                     byte[] temp = new byte[itemToDecrypt.Length];
-                    int cnt = cs.Read(temp, 0, itemToDecrypt.Length);
+                    int cnt = 0;
+                    int n;
+                    while ((n = cs.Read(temp, cnt, itemToDecrypt.Length - cnt)) > 0)
+                    {
+                        cnt += n;
+                    }
 
                     byte[] ret = new byte[cnt];
                     Array.Copy(temp, ret, cnt);
