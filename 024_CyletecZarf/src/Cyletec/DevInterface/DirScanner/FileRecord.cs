@@ -37,8 +37,15 @@ namespace Cyletec.DevInterface.DirScanner
             {
                 // Blocks until hashing finishes, so callers of OptionalSHA1 or ToString may wait
                 // on file I/O.
-                m_sha1_calculated.Wait();
-                return m_sha1_calculated.Result;
+                try
+                {
+                    m_sha1_calculated.Wait();
+                    return m_sha1_calculated.Result;
+                }
+                catch (AggregateException)
+                {
+                    return HASH_ERROR;
+                }
             }
 
             return HASH_ERROR;
