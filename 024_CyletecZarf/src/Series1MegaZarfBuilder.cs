@@ -75,7 +75,7 @@ namespace Cyletec.Zarf
             // Make the directories for creating the file.
             //----------------------------------------------
             var directory = System.IO.Path.GetDirectoryName(target_mz_filename);
-            if (!Directory.Exists(directory))
+            if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
                 Directory.CreateDirectory(directory);
 
             using (Ionic.Zip.ZipFile mz_file_obj = new Ionic.Zip.ZipFile(target_mz_filename, Encoding.UTF8))
