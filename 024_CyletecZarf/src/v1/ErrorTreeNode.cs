@@ -33,6 +33,10 @@ namespace Cyletec.Zarf.v1
         {
             // Only the child cache is invalidated. This node's own-level cache is unaffected.
             _mark_as_stale(ref m_cachedSubImpediments);
+            if(m_parent != null)
+            {
+                m_parent.NotifyThatChildDataIsStale();
+            }
         }
 
         private static bool _impediment_is_stale(ImpedimentKind k)
