@@ -23,11 +23,9 @@ namespace Cyletec.Zarf.v1
 
         public override int GetHashCode()
         {
-            // Hashes on FamilyId when it is present. Otherwise it hashes on Key concatenated with
-            // Department.
-            return FamilyId == null
-                ? (Key + Department).GetHashCode()
-                : FamilyId.GetHashCode();
+            // Equals may match on FamilyId or on Key plus Department, so no field can be hashed
+            // consistently with it; all instances share one hash code.
+            return 0;
         }
 
         public override bool Equals(object obj)
