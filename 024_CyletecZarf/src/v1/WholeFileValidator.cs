@@ -155,7 +155,10 @@ namespace Cyletec.Zarf.v1
 
                 // sigUnchanged holds file inventories, so only their names are taken. The other
                 // lists are plain names.
-                filesInSigUnchanged.AddRange(zarf.NdiRollbackJson.SigUnchanged.Select(fileInv => fileInv.Filename));
+                if (zarf.NdiRollbackJson.SigUnchanged != null)
+                {
+                    filesInSigUnchanged.AddRange(zarf.NdiRollbackJson.SigUnchanged.Select(fileInv => fileInv.Filename));
+                }
 
                 // Rollback entries may not use the deploy-bin, deploy-logic or temp macros.
                 // filesNotTracked is not part of this check.
@@ -193,17 +196,17 @@ namespace Cyletec.Zarf.v1
 
                 // A file may be in only one rollback list. Each overlapping pair is checked
                 // separately, so a name found in three lists is reported more than once.
-                commonOrInvalidFilenamesFoundInRollback = filesInSigUnchanged.Intersect(zarf.NdiRollbackJson.SigModified).ToList();
+                commonOrInvalidFilenamesFoundInRollback = filesInSigUnchanged.Intersect(zarf.NdiRollbackJson.SigModified ?? Enumerable.Empty<string>()).ToList();
                 if (zarf.NdiRollbackJson.FilesDeleted != null)
                 {
                     commonOrInvalidFilenamesFoundInRollback.AddRange(filesInSigUnchanged.Intersect(zarf.NdiRollbackJson.FilesDeleted));
-                    commonOrInvalidFilenamesFoundInRollback.AddRange(zarf.NdiRollbackJson.SigModified.Intersect(zarf.NdiRollbackJson.FilesDeleted));
+                    commonOrInvalidFilenamesFoundInRollback.AddRange((zarf.NdiRollbackJson.SigModified ?? Enumerable.Empty<string>()).Intersect(zarf.NdiRollbackJson.FilesDeleted));
                 }
 
                 if (zarf.NdiRollbackJson.FilesNotTracked != null)
                 {
                     commonOrInvalidFilenamesFoundInRollback.AddRange(filesInSigUnchanged.Intersect(zarf.NdiRollbackJson.FilesNotTracked));
-                    commonOrInvalidFilenamesFoundInRollback.AddRange(zarf.NdiRollbackJson.SigModified.Intersect(zarf.NdiRollbackJson.FilesNotTracked));
+                    commonOrInvalidFilenamesFoundInRollback.AddRange((zarf.NdiRollbackJson.SigModified ?? Enumerable.Empty<string>()).Intersect(zarf.NdiRollbackJson.FilesNotTracked));
                 }
 
                 if (commonOrInvalidFilenamesFoundInRollback.Count > 0)
@@ -215,7 +218,7 @@ namespace Cyletec.Zarf.v1
                     }
                 }
             }
-            else if (zarf.NdiRollbackJson == null)
+            else if (zarf.NdiRollbackJson == null && zarf.NdiInstructionsJson != null)
             {
                 // Without a rollback file there is nothing for uninstallCopiedFiles to undo, so
                 // its presence is reported.
@@ -295,7 +298,7 @@ namespace Cyletec.Zarf.v1
 
                     // The lookup always uses BinPieces, even for arguments that use the
                     // deploy-logic macro.
-                    if (!CheckIfFileIsPresentInMetaData(unzipcommandarg, zarf.NdiMetadataJson.BinPieces))
+                    if (!CheckIfFileIsPresentInMetaData(unzipcommandarg, zarf.NdiMetadataJson != null ? zarf.NdiMetadataJson.BinPieces : null))
                     {
                         Problem problemToAdd = new Problem(ErrorCode.Cmd_UnzipCommandArgNotFoundInMeta, String.Format(Resources.Messages.UnzipCommandArgNotFoundInMeta, unzipcommandarg));
                         problems.AddProblem(problemToAdd);
@@ -363,14 +366,14 @@ namespace Cyletec.Zarf.v1
                             // otherwise flag the same missing xrefs.
                             return;
                         }
-                        else if (externalDependency.Count == 0 && preRequisites.Count > 0)
+                        else if (externalDependency.Count == 0)
                         {
                             if(preRequisites.Count(cmd => cmd.WhichExternalDependency != null) > 0)
                             {
                                 Problem problemToAdd = new Problem(ErrorCode.ExternalDependency_EmptyInMetaDataButPrereqFoundInInstructions, Resources.Messages.EmptyExtDepInMetaDataButPrereqInInstructions);
                                 problems.AddProblem(problemToAdd);
-                                return;
                             }
+                            return;
                         }
                         CompareMetaDataAndInstructionXrefs(externalDependency, preRequisites, problems);
                     }             
@@ -716,8 +719,8 @@ namespace Cyletec.Zarf.v1
             if (!String.IsNullOrEmpty(instnsJson))
             {
                 // The instructions text is cut at the first quoted "install" and the first quoted
-                // "uninstall". The install part is the text between them, and the uninstall part
-                // is everything from "uninstall" on, except the last character.
+                // "uninstall". Each part runs from its own name up to the other name when that
+                // comes later, otherwise up to, but not including, the last character.
                 indexOfInstallOptions = instnsJson.IndexOf("\"install\"");
                 indexOfUninstallOptions = instnsJson.IndexOf("\"uninstall\"");
 
@@ -726,9 +729,11 @@ namespace Cyletec.Zarf.v1
                 {
                     // if postinstallText or rollback found in the uninstall portion or if postremovalText is found in the install portion, 
                     // we have a wrong placement
-                    if (instnsJson.Substring(indexOfInstallOptions, indexOfUninstallOptions - indexOfInstallOptions).Contains("\"postRemovalText\"") ||
-                        instnsJson.Substring(indexOfUninstallOptions, instnsJson.Length - indexOfUninstallOptions - 1).Contains("\"postInstallText\"") ||
-                        instnsJson.Substring(indexOfUninstallOptions, instnsJson.Length - indexOfUninstallOptions - 1).Contains("\"rollBack\""))
+                    int installEnd = indexOfUninstallOptions > indexOfInstallOptions ? indexOfUninstallOptions : instnsJson.Length - 1;
+                    int uninstallEnd = indexOfInstallOptions > indexOfUninstallOptions ? indexOfInstallOptions : instnsJson.Length - 1;
+                    if (instnsJson.Substring(indexOfInstallOptions, installEnd - indexOfInstallOptions).Contains("\"postRemovalText\"") ||
+                        instnsJson.Substring(indexOfUninstallOptions, uninstallEnd - indexOfUninstallOptions).Contains("\"postInstallText\"") ||
+                        instnsJson.Substring(indexOfUninstallOptions, uninstallEnd - indexOfUninstallOptions).Contains("\"rollBack\""))
                     {
                         Problem misPlacedOptionProblem = new Problem(ErrorCode.Cmd_PostInstallPostremovalFoundInWrongCommand, String.Format(Resources.Messages.WrongOptionForWrongCommand, "postInstall/postRemoval", "install/uninstall"));
                         problems.AddProblem(misPlacedOptionProblem);
@@ -749,9 +754,9 @@ namespace Cyletec.Zarf.v1
         /// <seealso cref="RecoverableZarfException"/>
         private static void VerifyInstallerDependenciesAndRunTimeDependenciesAreUnique(Zarf z, ErrorTreeNode problems)
         {
-            // The metadata and About are assumed present here. Without a Release there are no
+            // Without metadata, About or a Release there are no
             // dependencies to compare.
-            if(z.NdiMetadataJson.About.Release == null)
+            if(z.NdiMetadataJson == null || z.NdiMetadataJson.About == null || z.NdiMetadataJson.About.Release == null)
             {
                 return;
             }
