@@ -242,22 +242,39 @@ namespace Cyletec.Zarf.v1
 
             // ToDictionary throws on a duplicate file name, and each FileStream opens at once, so
             // a missing file fails before anything is written.
-            this.Save(targetFileName, this.NdiMetadataJson.BinPieces.ToDictionary(
-                binPiece => binPiece.Filename,
-                binPiece => (Stream)(new FileStream(
-                    Path.Combine(
-                        this.ExtractionInfo.ExtractionFolder,
-                        this.ExtractionInfo.Locations[ZarfContentFolderId.DeployBin],
-                        binPiece.Filename), 
-                    FileMode.Open))), 
-                    this.NdiMetadataJson.LogicPieces.ToDictionary(
-                        logicPiece => logicPiece.Filename,
-                        logicPiece => (Stream)new FileStream(
-                            Path.Combine(
-                                this.ExtractionInfo.ExtractionFolder,
-                                this.ExtractionInfo.Locations[ZarfContentFolderId.DeployLogic],
-                                logicPiece.Filename), 
-                            FileMode.Open)));
+            var openedStreams = new List<Stream>();
+            try
+            {
+                this.Save(targetFileName, this.NdiMetadataJson.BinPieces.ToDictionary(
+                    binPiece => binPiece.Filename,
+                    binPiece => Track(openedStreams, new FileStream(
+                        Path.Combine(
+                            this.ExtractionInfo.ExtractionFolder,
+                            this.ExtractionInfo.Locations[ZarfContentFolderId.DeployBin],
+                            binPiece.Filename), 
+                        FileMode.Open))), 
+                        this.NdiMetadataJson.LogicPieces.ToDictionary(
+                            logicPiece => logicPiece.Filename,
+                            logicPiece => Track(openedStreams, new FileStream(
+                                Path.Combine(
+                                    this.ExtractionInfo.ExtractionFolder,
+                                    this.ExtractionInfo.Locations[ZarfContentFolderId.DeployLogic],
+                                    logicPiece.Filename), 
+                                FileMode.Open))));
+            }
+            finally
+            {
+                foreach (var stream in openedStreams)
+                {
+                    stream.Dispose();
+                }
+            }
+        }
+
+        private static Stream Track(List<Stream> openedStreams, Stream stream)
+        {
+            openedStreams.Add(stream);
+            return stream;
         }
 
         public void Save(
