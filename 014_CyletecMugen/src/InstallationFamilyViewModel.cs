@@ -138,13 +138,14 @@ namespace Cyletec.Mugen
                         _options.AddRange(compatibleBundleOptionsContainingFamily);
 
                         // Also adds compatible bundles whose id matches one of this family's own
-                        // options.
+                        // options, unless added above.
                         IEnumerable<IOption> optionsContainingCompatibleBundle =
                                                 _installerState.CompatibleBundles.Where(
                                                         o =>
                                                         _originalFamily.Options.Any(o2 =>
                                                                                     o2.Id ==
-                                                                                    o.Id));
+                                                                                    o.Id) &&
+                                                        !_options.Contains(o));
                         _options.AddRange(optionsContainingCompatibleBundle);
                     }
                 }
