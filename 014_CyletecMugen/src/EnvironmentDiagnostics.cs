@@ -86,6 +86,10 @@ namespace Cyletec.Mugen
       {
         report.AppendLine("Invalid environment. Unable to read from disk.");
       }
+      catch (ArgumentException)
+      {
+        report.AppendLine("Invalid environment. Unable to read from disk.");
+      }
 
       return report.ToString();
     }
