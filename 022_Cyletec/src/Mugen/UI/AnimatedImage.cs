@@ -123,9 +123,9 @@ namespace Cyletec.Mugen.UI
         public AnimatedImage()
         {
             SourceImages = new NDIObservableCollection<ImageSource>();
-            // Allows the frame list to be changed off the UI thread, locked on its own private
-            // object.
-            BindingOperations.EnableCollectionSynchronization(SourceImages, new object());
+            // Allows the frame list to be changed off the UI thread, locked on the collection's
+            // SyncRoot, which callers take while changing it.
+            BindingOperations.EnableCollectionSynchronization(SourceImages, ((ICollection)SourceImages).SyncRoot);
         }
 
         /// <summary>
@@ -134,7 +134,14 @@ namespace Cyletec.Mugen.UI
         private void FrameCollection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             //アニメーションを最初から開始
-            RestartAnimation();
+            if (Dispatcher.CheckAccess())
+            {
+                RestartAnimation();
+            }
+            else
+            {
+                Dispatcher.BeginInvoke(new System.Action(RestartAnimation));
+            }
         }
 
         /// <summary>
