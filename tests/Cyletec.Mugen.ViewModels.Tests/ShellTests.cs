@@ -8,6 +8,7 @@ using Cyletec.NDI.UI.Pinning;
 using Cyletec.NDI.UI.Resources;
 using Prism.Events;
 using Unity;
+using Unity.Resolution;
 using Xunit;
 
 /// <summary>
@@ -67,6 +68,38 @@ public class ShellTests
             await stateMachine.StartOver();
             Assert.Equal(4, main.Items.Single().Index);
         }
+    }
+
+    [Fact]
+    public async Task UpdatesPage_LoadedWhileSigningIn_BuildsItsListOnceConnected()
+    {
+        using (var h = new Harness())
+        {
+            h.Package("Sdk", "1.0.0");
+            var signingIn = new SigningIn();
+            var updates = h.Services.Resolve<UpdateSettingsViewModel>(new ParameterOverride("authentication", signingIn));
+            updates.Load();
+            await h.SignInOfflineAsync();
+
+            // The page makes its installer engine once connected; the cache has no components.
+            signingIn.Connect();
+            Assert.Empty(updates.InstallationFamilies);
+            Assert.True(await updates.ValidateModuleSettings());
+            updates.Unload();
+        }
+    }
+
+    /// <summary>A sign-in still connecting, until Connect.</summary>
+    class SigningIn : IAuthenticationService
+    {
+        public event System.Action<bool> ConnectionChanged;
+        public bool IsConnected { get; private set; }
+        public bool IsConnecting => !IsConnected;
+        public AuthenticationPopup Popup => null;
+        public Task<bool> EnsureAsync(bool showBusyPopup = false, bool skipReconnect = false) => Task.FromResult(IsConnected);
+        public void Disconnect(bool keepSessionAlive = false) { }
+        public Task SignOut(bool force = false) => Task.CompletedTask;
+        public void Connect() { IsConnected = true; ConnectionChanged?.Invoke(true); }
     }
 
     [Fact]
