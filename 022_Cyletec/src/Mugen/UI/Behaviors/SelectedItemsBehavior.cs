@@ -73,6 +73,9 @@ namespace Cyletec.Mugen.UI.Behaviors
 
             // The list is read from the behaviour's own property, not from the ListBox.
             var selectedItems = GetSelectedItems(this);
+            if (selectedItems == null || e.OriginalSource != this.AssociatedObject)
+                return;
+
             foreach (var item in e.AddedItems)
             {
                 if (!selectedItems.Contains(item))
