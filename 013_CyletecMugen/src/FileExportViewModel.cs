@@ -248,7 +248,7 @@ namespace Cyletec.Mugen
         /// </summary>
         public async Task GoNextAfterExportPathCheck()
         {
-            if (await CheckExportPathAsync())
+            if (await CheckExportPathAsync() && !await HasNewEnvironmentNamingErrors())
             {
                 FileSystemUtils.SafeFileDelete(ExportFullPath);
 
