@@ -71,8 +71,12 @@ public class WizardTests
             Assert.Equal(0, stateMachine.FlowIndex);
             Assert.Equal(MegazarfMode.Export, h.Services.Resolve<IApplicationContext>().MegazarfMode);
 
+            // An earlier archive at the path stays while the step refuses the new environment's root.
+            Directory.CreateDirectory(h.P("out"));
+            File.WriteAllText(h.P("out", "env1.megazarf"), "earlier export");
             Assert.Equal("Unable to create megazarf.", await ErrorOf(() => export.FillOutFormAndGoNext(h.P("out", "env1.megazarf"), "Env1", "relative", false)));
             Assert.Contains(Localization.InstallerModel_InvalidDirectoryOrFileName, h.Messages.Shown);
+            Assert.Equal("earlier export", File.ReadAllText(h.P("out", "env1.megazarf")));
             Assert.Same(export, stateMachine.CurrentNode);
             var newEnvironment = await export.FillOutFormAndGoNext(h.P("out", "env1.megazarf"), "Env1", h.P("envs"), false);
             Assert.Equal(1, stateMachine.FlowIndex);
