@@ -210,6 +210,10 @@ namespace Cyletec.DevInterface.CommandLineApp
                 var _env = env;
                 env = engine.ActiveContext.Environments.Where( ex => ex.Name == _env.Name )
                     .FirstOrDefault();
+                if( env == null )
+                {
+                    return rc_whatToDo;
+                }
             }
 
             engine.SetEnvironment( env );
