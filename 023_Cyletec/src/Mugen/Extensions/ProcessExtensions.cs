@@ -45,8 +45,8 @@ namespace Cyletec.Mugen.Extensions
 						// Async reads are cancelled before the kill so the output handlers stop
 						// receiving data. Errors from a process that has already exited are
 						// ignored.
-						if (process.StartInfo.RedirectStandardOutput) process.CancelOutputRead();
-						if (process.StartInfo.RedirectStandardError) process.CancelErrorRead();
+						if (process.StartInfo.RedirectStandardOutput) try { process.CancelOutputRead(); } catch (InvalidOperationException) { }
+						if (process.StartInfo.RedirectStandardError) try { process.CancelErrorRead(); } catch (InvalidOperationException) { }
 						if (!process.HasExited) process.Kill();
 					}
 					catch (Win32Exception) { }
