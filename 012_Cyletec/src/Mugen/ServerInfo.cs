@@ -302,7 +302,10 @@ namespace Cyletec.Mugen
                                     {
                                         var key = reader.LocalName;
                                         var address = reader.ReadString();
-                                        uriDic.Add(key, new Uri(address));
+                                        lock (syncLock)
+                                        {
+                                            uriDic.Add(key, new Uri(address));
+                                        }
                                     }
                                     else if (errorFound && reader.LocalName.Equals(AUTHENTICATION_NODE))
                                     {
