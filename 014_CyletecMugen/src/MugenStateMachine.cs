@@ -194,9 +194,18 @@ namespace Cyletec.Mugen
             if (!CanGoPrevious)
                 return Task.FromResult(false);
 
-            // The target is popped before the step is tried, so a refused backward step still
-            // loses that history entry.
-            return TryStepToNode(_nodes.Pop(), WizardDirection.Previous);
+            // The target is popped only after a successful step, so a refused backward step
+            // keeps that history entry.
+            return TryStepBack();
+        }
+
+        private async Task<bool> TryStepBack()
+        {
+            if (!await TryStepToNode(_nodes.Peek(), WizardDirection.Previous))
+                return false;
+
+            _nodes.Pop();
+            return true;
         }
 
         /// <summary>
