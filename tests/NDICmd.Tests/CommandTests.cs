@@ -91,6 +91,15 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
+    public async Task EchoGS_PrintsTheStateWithoutThePassword()
+    {
+        var (code, text) = await Run("SetGS", "Login.NonInteractivePassword", "secret", "then", "EchoGS");
+
+        Assert.Contains("\"NonInteractivePassword\": \"\"", text);
+        Assert.DoesNotContain("secret", text);
+    }
+
+    [Fact]
     public async Task SaveGS_WritesTheStateWithoutThePassword()
     {
         await Run("SetGS", "Login.NonInteractivePassword", "secret", "then", "SaveGS", P("gs.json"));
@@ -174,6 +183,16 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
     }
 
     [Fact]
+    public async Task Query_FiltersTheFamiliesByName()
+    {
+        var (code, text) = await Offline("qe", "SetProp", "SW:All:Families", "FamilyName", "T*", "then", "q", "SW:All:Families");
+
+        Assert.Equal(0, code);
+        Assert.Contains("\"FamilyName\": \"Tool\"", text);
+        Assert.DoesNotContain("\"FamilyName\": \"Sdk\"", text);
+    }
+
+    [Fact]
     public async Task QueryHelp_DescribesTheSourceAndItsFilter()
     {
         var (code, text) = await Run("q?", "Environments");
@@ -215,6 +234,21 @@ public class CommandTests : IDisposable, IClassFixture<CommandTests.Data>
         Assert.Contains("\"Kind\": \"Offline\"", text);
         Assert.Contains("\"Version\": \"2.0.0\"", text);
         Assert.Contains("\"Name\": \"Platform\"", text);
+    }
+
+    [Fact]
+    public async Task List_Environments_ListsOnlyTheNamesThatMatch()
+    {
+        await CreateEnv1();
+
+        var (code, text) = await Run("List", "Environments", "Env*");
+        Assert.Equal(0, code);
+        Assert.Contains("\"Name\": \"Env1\"", text);
+
+        (code, text) = await Run("List", "Environments", "Other");
+        Assert.Equal(0, code);
+        Assert.Contains(Localization.Cmd2_Q_NoResults, text);
+        Assert.DoesNotContain("Env1", text);
     }
 
     // ---- environments
