@@ -171,6 +171,8 @@ namespace Cyletec.Mugen
             this._cachedAllDependenciesWithAddOnParentsByFamily = null;
             this._cachedCompatibleReleases = null;
             this._cachedDependents = null;
+            this._cachedDependencyParents = null;
+            this._addOns = null;
         }
 
         public IFamily Family
@@ -482,8 +484,7 @@ namespace Cyletec.Mugen
         {
             get
             {
-                // Cached with no reset, even by ClearCachedDependencyCalculations. Add-ons added
-                // to the context later are not picked up.
+                // Cached until ClearCachedDependencyCalculations runs.
                 return this._addOns ?? (this._addOns = new HashSet<IRelease>( Context.Releases.Where( r => r.AddOnParentFamily == this.Family && r.AddOnToRefs.Contains( this.Id ) ) ) );
             }
         }
@@ -850,6 +851,7 @@ namespace Cyletec.Mugen
             release.DependencyOverrideReason = this.DependencyOverrideReason;
             release.Qualifier = this.Qualifier;
             release.MasterableNote = this.MasterableNote;
+            release.RecorderOnly = this.RecorderOnly;
             release.AddOnToRefs = new HashSet<Guid>( this.AddOnToRefs );
             // Clear guards against a subclass constructor that already filled the locales.
             release._locales.Clear();
@@ -1184,7 +1186,7 @@ namespace Cyletec.Mugen
         {
             get
             {
-                // Includes releases that list this one as a dependency or as an add-on. It is not
+                // Includes releases that list this one as a dependency or as an add-on. It is
                 // cleared by ClearCachedDependencyCalculations.
                 return this._cachedDependencyParents ?? (this._cachedDependencyParents = this.Context.Releases.Where( r => r.AllDependencies.Contains( this ) || r.AddOns.Contains( this ) ).ToList());
             }
