@@ -51,6 +51,7 @@ namespace Cyletec.Mugen
                     Id = Id,
                     Name = Name,
                     Description = Description,
+                    RecorderOnly = RecorderOnly,
                     Options = Options.Select( o => o.Clone() ).ToList()
                 };
 
