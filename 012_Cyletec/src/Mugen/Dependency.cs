@@ -36,9 +36,9 @@ namespace Cyletec.Mugen
 
         public IDependency Clone()
         {
-            // Only the package references are copied; Manifest and RecorderOnly go back to their
-            // defaults, so PackageGroup stays null until a manifest is set.
-            return new Dependency { PackageRefs = PackageRefs.ToList() };
+            // Only the package references and RecorderOnly are copied; Manifest goes back to its
+            // default, so PackageGroup stays null until a manifest is set.
+            return new Dependency { PackageRefs = PackageRefs.ToList(), RecorderOnly = RecorderOnly };
         }
     }
 }
