@@ -100,9 +100,8 @@ namespace Cyletec.Mugen.Extensions
                 string parenthesizedRegion = string.Format(CultureInfo.InvariantCulture, "({0})", mapping.Key);
                 if (version.EndsWith(parenthesizedRegion, StringComparison.OrdinalIgnoreCase))
                 {
-                    // Replace removes every occurrence of the suffix text, not only the trailing
-                    // one.
-                    return version.Replace(parenthesizedRegion, string.Empty).TrimEnd();
+                    // The trailing suffix text is removed, whatever its case.
+                    return version.Substring(0, version.Length - parenthesizedRegion.Length).TrimEnd();
                 }
             }
 
