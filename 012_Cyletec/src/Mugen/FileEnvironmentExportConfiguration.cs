@@ -47,6 +47,7 @@ namespace Cyletec.Mugen
             this.EnvironmentInformation = userData.EnvironmentInformation;
             this.RevertInstallationOnError = userData.RevertInstallationOnError;
             this.IncludeBinaries = userData.IncludeBinaries;
+            this.LocaleOverride = userData.LocaleOverride;
         }
     }
 }
