@@ -55,6 +55,20 @@ public class ModelTests : IDisposable
         Assert.Equal(string.Format(Localization.ManifestParser_BadRootElement, "Feed"), rootElement.InnerException.Message);
     }
 
+    [Fact]
+    public void ManifestParser_RefWithEndTag_KeepsTheDependencyRefsAfterIt()
+    {
+        const string ExtraId = "33333333-3333-3333-3333-333333333333";
+        var manifest = Parse(Xml.Replace("</Manifest>",
+            "<Family Id='aaaaaaaa-0000-0000-0000-000000000003' Name='Extra' Order='3'><ReleaseRef Id='" + ExtraId + "'/></Family>" +
+            "<Release Id='" + ExtraId + "' Name='Extra' Version='1.0.0' InstallDir='Extra' PackagingFormat='1'>" +
+            "<InstallerDependency><ReleaseRef Id='" + LibId + "'></ReleaseRef><ReleaseRef Id='" + ToolId + "'/></InstallerDependency></Release>" +
+            "</Manifest>"));
+
+        var extra = manifest.Releases.Single(r => r.Name == "Extra");
+        Assert.Equal(new[] { Guid.Parse(LibId), Guid.Parse(ToolId) }, extra.Dependencies.SelectMany(d => d.PackageRefs));
+    }
+
     IEnvironmentInfo NewEnvironment(string name)
     {
         var environment = services.Resolve<IEnvironmentInfo>();
@@ -82,6 +96,25 @@ public class ModelTests : IDisposable
         Assert.Equal(new[] { tool.Id }, loaded.InstalledPackageIds);
         Assert.Equal("Tool", reloaded.Releases[tool.Id].Family.Name);
         Assert.Equal(new[] { Guid.Parse(LibId) }, reloaded.Releases[tool.Id].Dependencies.SelectMany(d => d.PackageRefs));
+    }
+
+    [Fact]
+    public void RecorderUpdate_CommaCulture_UpgradesARecorderAtVersionOnePointTwo()
+    {
+        string file = Path.Combine(root, "recorder.xml");
+        File.WriteAllText(file, "<?xml version='1.0' encoding='utf-8'?><Recorder SchemaVersion='1.2'/>");
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            NDISchemaUpdater.RecorderUpdate(file);
+        }
+        finally
+        {
+            System.Globalization.CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Equal("11", (string)System.Xml.Linq.XDocument.Load(file).Root.Attribute("SchemaVersion"));
     }
 
     [Fact]
