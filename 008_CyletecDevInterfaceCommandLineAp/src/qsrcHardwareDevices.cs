@@ -146,9 +146,17 @@ namespace Cyletec.DevInterface.CommandLineApp
                 }
                 foreach (string s in props)
                 {
-                    // Looking up by name can return null or throw for ambiguous names, so the null
-                    // check below only covers the missing case.
-                    PropertyInfo pi = t.GetProperty(s);
+                    // Looking up by name can return null, or throw for ambiguous names (for example
+                    // a hidden base property); both cases are skipped.
+                    PropertyInfo pi;
+                    try
+                    {
+                        pi = t.GetProperty(s);
+                    }
+                    catch (AmbiguousMatchException)
+                    {
+                        continue;
+                    }
 
 
                     if (pi == null)
