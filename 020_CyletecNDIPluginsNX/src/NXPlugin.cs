@@ -778,7 +778,7 @@ namespace Cyletec.NDI.Plugins.NX
                     // makes this throw. That exception leaves EnumerateAllVersions, and
                     // PotentialVersionsAsync catches it.
                     var fwVersion = new Version(firmwareVersionString);
-                    if (fwVersion >= new Version("1.0.0.0"))
+                    if (fwVersion >= new Version("1.0.0"))
                     {
                         // new naming convention 
                         var initializeSdevExe = GetInitializeSdevExePath(root);
@@ -820,7 +820,7 @@ namespace Cyletec.NDI.Plugins.NX
 
                     // We are using an outdated Windows SDK.  Lets try finding the
                     // outdated format.  64.1.0 instead of 64.1-0
-                    if (!versionSet && fwVersion >= new Version("0.8.0.0"))
+                    if (!versionSet && fwVersion >= new Version("0.8.0"))
                     {
                         var lastDotIndex = firmwareVersionString.LastIndexOf(".");
                         firmwareVersionString = firmwareVersionString.Remove(lastDotIndex, 1).Insert(lastDotIndex, "-");
