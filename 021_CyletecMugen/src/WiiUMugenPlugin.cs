@@ -519,7 +519,7 @@ namespace Cyletec.Mugen
             }
             catch
             {
-                return null;
+                throw;
             }
         }
 
