@@ -19,8 +19,11 @@ public class CommandLineTests
         return Path.Combine(Kit.Root, "offline", "cache");
     });
 
+    readonly Kit kit;
+
     public CommandLineTests(Kit kit)
     {
+        this.kit = kit;
     }
 
     /// <summary>Runs NDICmd with the devkit set first; returns its exit code and what it printed.</summary>
@@ -65,6 +68,48 @@ public class CommandLineTests
         Assert.Contains("\"2.13.02\"", text);
         Assert.Contains("\"wmc_USA_ALL\"", text);
         Assert.Equal(0, code);
+    }
+
+    /// <summary>A firmware version file with a single version line: the Switch lookup fails, and both commands skip it.</summary>
+    [Fact]
+    public async Task DevkitListUpdatesAndUpdate_SkipAFailedLookup()
+    {
+        string file = Path.Combine(kit.EnvDir, "CyletecSDK", "Resources", "Firmwares", "NX", "FirmwareVersion.txt");
+        string saved = File.ReadAllText(file);
+        File.WriteAllText(file, "#define NN_FIRMWARE_VERSION_MAJOR 5\n");
+        try
+        {
+            var (code, text) = await Run("Switch", Kit.NXIp, 30, "Devkit", "ListUpdates");
+            Assert.Contains(Localization.Cmd2_Devkit_NoUpdatesFound, text);
+            Assert.Equal(0, code);
+
+            (code, text) = await Run("Switch", Kit.NXIp, 30, "Devkit", "Update", "dev", "SDK", "5.1.0");
+            Assert.Contains(Localization.Cmd2_Devkit_CantFindUpdates_Error, text);
+            Assert.Equal(1, code);
+        }
+        finally
+        {
+            File.WriteAllText(file, saved);
+        }
+    }
+
+    /// <summary>An SDK holding exactly firmware 1.0.0 (three version lines) offers the version its tool names.</summary>
+    [Fact]
+    public async Task DevkitListUpdates_ThreePartFirmwareOneZeroZero()
+    {
+        string file = Path.Combine(kit.EnvDir, "CyletecSDK", "Resources", "Firmwares", "NX", "FirmwareVersion.txt");
+        string saved = File.ReadAllText(file);
+        File.WriteAllText(file, "#define NN_FIRMWARE_VERSION_MAJOR 1\n#define NN_FIRMWARE_VERSION_MINOR 0\n#define NN_FIRMWARE_VERSION_MICRO 0\n");
+        try
+        {
+            var (code, text) = await Run("Switch", Kit.NXIp, 30, "Devkit", "ListUpdates");
+            Assert.Contains("\"1.0.0\"", text);
+            Assert.Equal(0, code);
+        }
+        finally
+        {
+            File.WriteAllText(file, saved);
+        }
     }
 
     [Fact]
