@@ -163,6 +163,23 @@ namespace ImageUploader.Tests
         }
 
         [Fact]
+        public void Upload_read_only_folder_is_taken_as_a_folder()
+        {
+            var folder = new DirectoryInfo(MasterFolder("mh"));
+            folder.Attributes |= FileAttributes.ReadOnly;
+            try
+            {
+                var (code, output) = Run("-ip", "127.0.0.1", "-upload", "2", folder.FullName);
+                Assert.Equal(0, code);
+                Assert.Equal("MARK-MASTER", BankOf(2).DiscMark);
+            }
+            finally
+            {
+                folder.Attributes &= ~FileAttributes.ReadOnly;
+            }
+        }
+
+        [Fact]
         public void Upload_master_header_file()
         {
             var (code, output) = Run("-ip", "127.0.0.1", "-upload", "4", Path.Combine(MasterFolder("mh"), "masterheader.bin"));
