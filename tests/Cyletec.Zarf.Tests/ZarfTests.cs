@@ -163,6 +163,23 @@ public class ZarfTests : IDisposable
     }
 
     [Fact]
+    public void Load_ThoroughlyValidatesInstructionsWithUninstallBeforeInstall()
+    {
+        string zarf = Package();
+        var ji = JObject.Parse(File.ReadAllText(P("pkg", "deploy-logic", "ndi-instructions.json")));
+        var install = ji["install"];
+        ji.Remove("install");
+        ji.Add("install", install);
+        using (var zip = ZipFile.Read(zarf))
+        {
+            zip.UpdateEntry("deploy-logic/ndi-instructions.json", ji.ToString()).CompressionMethod = CompressionMethod.None;
+            zip.Save();
+        }
+        var zarfs = Series1Zarf.Load(zarf, null, LoadFlags.DoThoroughValidation).Zarfs;
+        Assert.Equal("cleanTempDir", zarfs.Single().NdiInstructionsJson.Install.CommandList.Single().CmdSpecifier);
+    }
+
+    [Fact]
     public void FileRecord_CalculatedSignatureIsSha1DotSize()
     {
         File.WriteAllText(P("abc.txt"), "abc");
