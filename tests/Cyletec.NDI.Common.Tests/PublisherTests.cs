@@ -38,6 +38,20 @@ namespace Cyletec.NDI.Common.Tests
         }
 
         [Fact]
+        public void Publish_FilteringDropsAFamilyOfOnlyDeprecatedReleasesFromBundlesToo()
+        {
+            var family = new TestFamily();
+            var retiredFamily = new TestFamily();
+            var app = new TestRelease("app", family);
+            var retired = new TestRelease("retired", retiredFamily) { IsDeprecated = true };
+            var bundle = new TestBundle { Families = { family, retiredFamily } };
+
+            var filtered = _publisher.PublishToObject(new List<IRelease> { app, retired }, new List<IBundle> { bundle }, "ja-JP");
+            Assert.Equal(new[] { family.Guid }, filtered.Family.Select(f => f.Id));
+            Assert.Equal(new[] { family.Guid }, filtered.Bundle.Single().FamilyRef.Select(r => r.Id));
+        }
+
+        [Fact]
         public void Publish_RefusesMissingOrUnknownLocale_WithTheMessageText()
         {
             var releases = new List<IRelease> { new TestRelease("app") };

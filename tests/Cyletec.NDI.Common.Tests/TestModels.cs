@@ -70,6 +70,19 @@ namespace Cyletec.NDI.Common.Tests
         public string GetMasterableNote(string locale) => null;
     }
 
+    internal class TestBundle : IBundle
+    {
+        public Guid Guid { get; } = Guid.NewGuid();
+        public List<IFamily> Families = new List<IFamily>();
+        public string GetName(string locale) => "bundle";
+        public string GetDescription(string locale) => null;
+        public string Icon => null;
+        public DateTime? ExpirationDate => null;
+        public IEnumerable<IFamily> GetFamilies() => Families;
+        public IEnumerable<IRelease> GetReleases() => Enumerable.Empty<IRelease>();
+        public int Order => 0;
+    }
+
     internal class TestLocaleService : ILocaleService
     {
         public bool LocaleExists(string locale) => locale == "en-US" || locale == "ja-JP";
