@@ -344,7 +344,7 @@ namespace TEA
                     // Stop statistics timing
                     program_execution.Stop();
                     // Output
-                    Console.WriteLine("Upload speed: {0} bytes/s", totalBytes / program_execution.ElapsedMilliseconds * 1000);
+                    Console.WriteLine("Upload speed: {0} bytes/s", totalBytes / Math.Max(1, program_execution.ElapsedMilliseconds) * 1000);
 
                     frm.setUploadProgressBar(100);
                 }
