@@ -334,6 +334,8 @@ namespace Cyletec.Mugen.Serializers
                     instance.AddRegionRef(Guid.Parse(rdr.GetAttribute("Id")));
                     break;
                 case "locale":
+                    if (rdr.IsEmptyElement)
+                        break;
                     rdr.Read();
                     instance.AddLocale(rdr.Value);
                     break;
