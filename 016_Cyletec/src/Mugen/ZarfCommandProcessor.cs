@@ -822,9 +822,6 @@ namespace Cyletec.Mugen
                             {
                                 throw;
                             }
-                            catch (IOException)
-                            {
-                            }
                             catch (Exception e)
                             {
                                 Logger.Instance.Log(e, true);
@@ -1056,11 +1053,24 @@ namespace Cyletec.Mugen
                             psInstance.BeginStop(stopCallBack, null);
                         }
                     }
-                    // Errors written by the script do not clear Succeeded. Only a cancellation
-                    // does.
+                    // A terminating error is thrown by EndInvoke, and errors written to the error
+                    // stream set HadErrors; both leave Succeeded false, as does a cancellation.
                     if (!cancelled)
                     {
-                        Succeeded = true;
+                        try
+                        {
+                            psInstance.EndInvoke(asynResult);
+                            Succeeded = !psInstance.HadErrors;
+                        }
+                        catch (RuntimeException e)
+                        {
+                            errorOutSB.AppendLine(e.Message);
+                            if (ErrorOutput != null)
+                            {
+                                ErrorOutput(e.Message);
+                            }
+                            Succeeded = false;
+                        }
                     }
                 }
                 finally
