@@ -67,14 +67,28 @@ namespace Cyletec.Mugen
                         string asMoveFolderShort = asMoveFolder.Substring(asMoveFolder.Length - 8);
                         string asGuidTempFolderName = psTempDirectoryInTargetDrive + "_" + asMoveFolderShort;
                         Directory.Move(psTempDirectoryInTargetDrive, asGuidTempFolderName);
-                        // Move the folder when both are on the same drive, copy otherwise
-                        if (System.IO.Directory.GetDirectoryRoot(abSoureDirectory) == System.IO.Directory.GetDirectoryRoot(psTempDirectoryInTargetDrive))
+                        try
                         {
-                            Directory.Move(abSoureDirectory, psTempDirectoryInTargetDrive);
+                            // Move the folder when both are on the same drive, copy otherwise
+                            if (System.IO.Directory.GetDirectoryRoot(abSoureDirectory) == System.IO.Directory.GetDirectoryRoot(psTempDirectoryInTargetDrive))
+                            {
+                                Directory.Move(abSoureDirectory, psTempDirectoryInTargetDrive);
+                            }
+                            else
+                            {
+                                Utils.DirectoryCopy(abSoureDirectory, psTempDirectoryInTargetDrive, true);
+                            }
                         }
-                        else
+                        catch
                         {
-                            Utils.DirectoryCopy(abSoureDirectory, psTempDirectoryInTargetDrive, true);
+                            // Put the existing folder back in place
+                            if (Directory.Exists(psTempDirectoryInTargetDrive))
+                            {
+                                InstallUtilities.RoboDelete(this, psTempDirectoryInTargetDrive, cursorChangedHandler, false);
+                                Utils.SafeDirectoryDelete(psTempDirectoryInTargetDrive);
+                            }
+                            Directory.Move(asGuidTempFolderName, psTempDirectoryInTargetDrive);
+                            throw;
                         }
                         InstallUtilities.RoboDelete(this, asGuidTempFolderName, cursorChangedHandler, false);
                     }
@@ -282,9 +296,9 @@ namespace Cyletec.Mugen
             {
                 // Convert any tokens to the appropriate values
                 _cmd = ReplaceNDITokens(_cmd);
-                // Splitting on the characters of "&&" splits on every single '&', so a lone '&'
-                // also separates commands. The empty parts are skipped below.
-                List<string> parsedCommands = _cmd.Trim().Split("&&".ToCharArray()).ToList();
+                // Commands are separated by "&&"; a lone '&' stays inside its command. The empty
+                // parts are skipped below.
+                List<string> parsedCommands = _cmd.Trim().Split(new string[] { "&&" }, StringSplitOptions.None).ToList();
                 // When the release ships a zip piece that exists in the source, an unzip step is
                 // put at the front so later commands run against the extracted files.
                 if (!parsedCommands[0].Trim().Equals(Utils.UnzipToken, StringComparison.InvariantCultureIgnoreCase))
