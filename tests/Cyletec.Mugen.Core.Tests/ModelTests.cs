@@ -69,6 +69,15 @@ public class ModelTests : IDisposable
         Assert.Equal(new[] { Guid.Parse(LibId), Guid.Parse(ToolId) }, extra.Dependencies.SelectMany(d => d.PackageRefs));
     }
 
+    [Fact]
+    public void ManifestParser_EmptyLocale_KeepsTheElementAfterIt()
+    {
+        var manifest = Parse(Xml.Replace("<InstallerDependency>", "<Locale/><InstallerDependency>"));
+
+        var tool = manifest.Releases.Single(r => r.Name == "Tool");
+        Assert.Equal(new[] { Guid.Parse(LibId) }, tool.Dependencies.SelectMany(d => d.PackageRefs));
+    }
+
     IEnvironmentInfo NewEnvironment(string name)
     {
         var environment = services.Resolve<IEnvironmentInfo>();
