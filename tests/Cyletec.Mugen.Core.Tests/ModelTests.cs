@@ -78,6 +78,18 @@ public class ModelTests : IDisposable
         Assert.Equal(new[] { Guid.Parse(LibId) }, tool.Dependencies.SelectMany(d => d.PackageRefs));
     }
 
+    [Fact]
+    public void LocalManifestGenerator_GivesTheHighestVersionOrderOne()
+    {
+        string cache = Path.Combine(root, "packages");
+        OfflineCache.Package(cache, "Tool", "9.0.0");
+        OfflineCache.Package(cache, "Tool", "10.0.0");
+
+        var manifest = Parse(File.ReadAllText(Path.Combine(cache, "manifest.xml")));
+
+        Assert.Equal(new[] { "10.0.0", "9.0.0" }, manifest.Releases.OrderBy(r => r.Order).Select(r => r.Version));
+    }
+
     IEnvironmentInfo NewEnvironment(string name)
     {
         var environment = services.Resolve<IEnvironmentInfo>();
