@@ -139,6 +139,19 @@ public class ModelTests : IDisposable
     }
 
     [Fact]
+    public void Environment_InstalledReleases_SkipsAPackageTheManifestLacks()
+    {
+        var manifest = Parse(Xml);
+        var environment = NewEnvironment("Env1");
+        manifest.AddEnvironment(environment);
+        var tool = manifest.Releases.Single(r => r.Name == "Tool");
+
+        ((EnvironmentInfo)environment).AddPackagesToEnvironment(tool.Id, Guid.NewGuid());
+
+        Assert.Equal(new[] { tool }, environment.InstalledReleases);
+    }
+
+    [Fact]
     public void Context_AddEnvironmentTwice_KeepsOneWithNewUseDate_RemoveResetsSelections()
     {
         var manifest = Parse(Xml);
