@@ -115,4 +115,21 @@ public class ServerTests : IDisposable, IClassFixture<CommandTests.Data>
         Assert.False(File.Exists(partial));
         Assert.Equal("Tool 1.0.0", Tool());
     }
+
+    [Fact]
+    public async Task Install_StartsAPieceDownloadAgainWhenItsPartialFileIsLonger()
+    {
+        Assert.Equal(0, (await Saved("Create", "Env1", "Platform", "Standard", "Sdk", P("envs"))).Code);
+        string piece = Path.Combine(Cache, "Tool-1.0.0.zarf");
+        string partial = new Downloader().GetDownloadPath(piece, true);
+        File.WriteAllBytes(partial, File.ReadAllBytes(P("server", "Tool-1.0.0.zarf")).Concat(new byte[1000]).ToArray());
+
+        var (code, text) = await Saved("Install", "Tool", "Env1");
+
+        Assert.True(code == 0, text);
+        Assert.Contains("GET /files/Tool-1.0.0.zarf -> 416", text);
+        Assert.Contains("GET /files/Tool-1.0.0.zarf -> 200", text);
+        Assert.False(File.Exists(partial));
+        Assert.Equal("Tool 1.0.0", Tool());
+    }
 }
