@@ -115,12 +115,14 @@ namespace Cyletec.Mugen
 		}
 
 		/// <summary>
-		/// Legacy commands do not hook the output or progress events, so no messages or percentages
-		/// are forwarded from them.
+		/// As with the zarf constructors, the output and progress events are hooked right after creation.
 		/// </summary>
 		public CommandProcessor(string fullEnvironmentName, IRelease release, string legacyMugenCommand, Guid? context = null)
 		{
 			innerProcessor = new LegacyCommandProcessor(fullEnvironmentName, release, legacyMugenCommand);
+			innerProcessor.StandardOutput += innerProcessor_StandardOutput;
+			innerProcessor.ErrorOutput += innerProcessor_ErrorOutput;
+			innerProcessor.PercentageCompleted += innerProcessor_PercentageCompleted;
 			FillContextData(release, legacyMugenCommand, context);
 		}
 
