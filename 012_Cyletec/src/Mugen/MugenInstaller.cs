@@ -250,7 +250,7 @@ namespace Cyletec.Mugen
 
                     // The uninstaller runs from the package's install directory under the root,
                     // with no temp or install-root paths.
-                    await InvokeExecutableAsync(pkg, pkg.Uninstallcmd, Path.Combine(this.InstallRoot, Environment.ExpandEnvironmentVariables(pkg.InstallDirectory)), string.Empty, string.Empty, cancellationToken, pkg);
+                    await InvokeExecutableAsync(pkg, pkg.Uninstallcmd, Path.Combine(this.InstallRoot, Environment.ExpandEnvironmentVariables(pkg.InstallDirectory ?? string.Empty)), string.Empty, string.Empty, cancellationToken, pkg);
                 }
             }
             catch (Exception ex)
