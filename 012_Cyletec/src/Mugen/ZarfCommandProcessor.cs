@@ -472,8 +472,8 @@ namespace Cyletec.Mugen
                         foreach (string folder in dirList)
                         {
                             string dir = Utils.StripQuotes(Utils.SanitizeLongPath(folder));
-                            // Entries that do not exist are not deleted, and the previous result
-                            // in tmp is reused for them.
+                            // Entries that do not exist are not deleted and count as success.
+                            tmp = true;
                             if (FileSystemUtils.DirectoryExists(dir))
                             {
                                 tmp = FileSystemUtils.SafeDirectoryDelete(dir);
@@ -492,6 +492,7 @@ namespace Cyletec.Mugen
                         foreach (string file in delFileList)
                         {
                             string fileToDel = Utils.StripQuotes(Utils.SanitizeLongPath(file));
+                            tmp = true;
                             if (!string.IsNullOrEmpty(fileToDel) && FileSystemUtils.FileExists(fileToDel))
                             {
                                 tmp = FileSystemUtils.SafeFileDelete(fileToDel, 1);
@@ -561,11 +562,11 @@ namespace Cyletec.Mugen
                             Succeeded = FileSystemUtils.SafeFileCopy(copyFileList[0], targetFileFullName, bReplace);
 
                             // In merge mode, a copy that did not happen (for example because the
-                            // target already exists) still counts as success as long as the source
+                            // target already exists) still counts as success as long as the target
                             // file exists.
                             if(!Succeeded && !bReplace)
                             {
-                                Succeeded = FileSystemUtils.FileExists(copyFileList[0]);
+                                Succeeded = FileSystemUtils.FileExists(targetFileFullName);
                             }
                         }
                         else if (FileSystemUtils.DirectoryExists(copyFileList[0]))
