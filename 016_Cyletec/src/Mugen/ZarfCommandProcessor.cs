@@ -556,12 +556,12 @@ namespace Cyletec.Mugen
                     foreach (var rawFullPath in fullPathDeleteDir)
                     {
                         string strippedFullPath = Utils.StripQuotes(rawFullPath);
+                        isSuccessful = true;
                         if (Directory.Exists(strippedFullPath))
                         {
                             isSuccessful = Utils.SafeDirectoryDelete(strippedFullPath);
                         }
-                        // A path that does not exist counts as whatever isSuccessful held before,
-                        // so the first missing path counts as failed.
+                        // A path that does not exist counts as success.
                         deleteDirSuccess &= isSuccessful;
                     }
 
@@ -575,6 +575,7 @@ namespace Cyletec.Mugen
                     foreach (var rawFullPath in fullPathDeleteFile)
                     {
                         string strippedFullPath = Utils.StripQuotes(rawFullPath);
+                        isSuccessful = true;
                         if (!string.IsNullOrEmpty(strippedFullPath))
                         {
                             if (File.Exists(strippedFullPath))
