@@ -194,11 +194,13 @@ namespace Cyletec.Mugen
 
         /// <summary>
         /// Replaces the token repeatedly until none is left, so occurrences created by an earlier
-        /// replacement are also replaced. The replacement must not contain the token, or the loop
-        /// never ends. A null data or an empty token throws.
+        /// replacement are also replaced. A replacement that itself contains the token is applied
+        /// once. A null data or an empty token throws.
         /// </summary>
         public static string TokenReplacement(string data, string token, string replacement)
         {
+            if (replacement != null && replacement.Contains(token))
+                return data.Replace(token, replacement);
             while (data.Contains(token))
                 data = data.Replace(token, replacement);
             return data;
