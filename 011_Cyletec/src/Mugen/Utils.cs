@@ -199,6 +199,12 @@ namespace Cyletec.Mugen
         /// </summary>
         public static string TokenReplacement(string data, string token, string replacement)
         {
+            // A replacement that itself contains the token is applied once.
+            if (replacement != null && replacement.Contains(token))
+            {
+                return data.Replace(token, replacement);
+            }
+
             while (data.Contains(token))
             {
                 data = data.Replace(token, replacement);
