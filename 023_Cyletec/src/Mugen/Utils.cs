@@ -447,10 +447,10 @@ namespace Cyletec.Mugen
             get
             {
                 // An empty value means "not set", so the current UI culture tag is read lazily on
-                // first use.
+                // first use, through the setter, which keeps the two-letter part.
                 if (ietfCurrentTag == string.Empty)
                 {
-                    ietfCurrentTag = Thread.CurrentThread.CurrentUICulture.IetfLanguageTag;
+                    IetfCurrentLanguageTag = Thread.CurrentThread.CurrentUICulture.IetfLanguageTag;
                 }
                 return ietfCurrentTag;
             }
