@@ -42,8 +42,8 @@ namespace Cyletec.Mugen
             // Clean up Diagnostics files that haven't been accessed for over a month
             var allDiagnosticsFilePaths = Directory.GetFiles(_logdirectory);
             // Only names starting with "NDI_" and ending in ".log" (any case) are removed, and
-            // only when last accessed more than one month ago; an IOException on one file skips
-            // just that file.
+            // only when last accessed more than one month ago; an IOException or
+            // UnauthorizedAccessException on one file skips just that file.
             foreach (var filePath in allDiagnosticsFilePaths)
             {
                 try
@@ -60,6 +60,10 @@ namespace Cyletec.Mugen
                 catch (IOException)
                 {
                     // File locked
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // Read-only
                 }
             }
 
@@ -427,13 +431,13 @@ namespace Cyletec.Mugen
                     {
                         StdErrTrace(message);
                     }
-                }
 
-                // The flush happens outside the lock and can overlap a rollover on another thread;
-                // any failure is rethrown as ApplicationException.
-                if (flush)
-                {
-                    _logfileSW.Flush();
+                    // The flush runs inside the lock, so it cannot overlap a rollover on another
+                    // thread; any failure is rethrown as ApplicationException.
+                    if (flush)
+                    {
+                        _logfileSW.Flush();
+                    }
                 }
             }
             catch (Exception ex)
