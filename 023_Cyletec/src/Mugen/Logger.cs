@@ -94,6 +94,10 @@ namespace Cyletec.Mugen
                 {
                     // Possibly File in use. Just continue on on a best effort basis.
                 }
+                catch (UnauthorizedAccessException)
+                {
+                    // Possibly read-only. Just continue on on a best effort basis.
+                }
 
             }
 
