@@ -1,4 +1,4 @@
-// Namespaces the 014/017 hardware-tab files import that hold nothing they use (notes/plugins.md 3c); declared here so
+// Namespaces the 014/017 hardware-tab files import that hold nothing they use; declared here so
 // the using directives resolve. Cyletec.NDI.Localization is not declared: it would hide the Localization class.
 namespace Cyletec.NDI.Models { }
 namespace Cyletec.NDI.UI.CommandWrapper { }

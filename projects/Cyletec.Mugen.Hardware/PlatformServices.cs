@@ -1,5 +1,5 @@
 // The plug-in loader that every caller uses (HardwareEngine, HardwareState, HardwareTabModule, the hardware
-// selection view model) and that is declared nowhere in the tree (notes/plugins.md 0). Plug-ins are plain classes
+// selection view model) and that is declared nowhere in the tree. Plug-ins are plain classes
 // that implement IMugenPlugin and have a public constructor (PluginMode); they are looked for in the loaded
 // assemblies and in the dlls of the Plugins folder beside the program (Plugins/*.dll, Plugins/*/*.dll).
 using System;

@@ -1,4 +1,4 @@
-// The Switch device contract (missing from the tree, notes/plugins.md 3c): the network unit (NXSDEV) and the
+// The Switch device contract (missing from the tree): the network unit (NXSDEV) and the
 // USB unit (NXEDEV) both carry a serial number.
 using Cyletec.Mugen;
 

@@ -1,4 +1,4 @@
-// Namespaces the 021 files import that hold nothing this plug-in uses (notes/plugins.md 3c); declared here so the
+// Namespaces the 021 files import that hold nothing this plug-in uses; declared here so the
 // using directives resolve. Cyletec.NDI.Localization is not declared: it would hide the Localization class.
 namespace System.NDI.Use.SDKAccess { }
 namespace Cyletec.Common.Extensions { }

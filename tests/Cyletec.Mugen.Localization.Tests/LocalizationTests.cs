@@ -38,7 +38,7 @@ public class LocalizationTests
     }
 
     // Every Localization.<Key> (or {x:Static ...Localization.<Key>}) read anywhere in the numbered folders has an entry.
-    // TORRALIX and NDI are two spellings of one name (PLAN.md), so a TORRALIX key is looked up by its NDI spelling.
+    // TORRALIX and NDI are two spellings of one name, so a TORRALIX key is looked up by its NDI spelling.
     [Fact]
     public void EveryKeyTheCallersReadIsInTheResx()
     {

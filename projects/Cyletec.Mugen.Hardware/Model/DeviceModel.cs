@@ -1,4 +1,4 @@
-// Hardware data model (missing from the tree, notes/plugins.md 0 and 3c): what the engine, the plug-ins and the
+// Hardware data model (missing from the tree): what the engine, the plug-ins and the
 // command line pass around for one search, one device and its installed and available versions.
 using System;
 using System.Collections.Generic;

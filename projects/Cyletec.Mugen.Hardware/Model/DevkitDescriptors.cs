@@ -1,4 +1,4 @@
-// Attribute-driven description of plug-in objects (missing from the tree, notes/plugins.md 3c): plug-ins mark
+// Attribute-driven description of plug-in objects (missing from the tree): plug-ins mark
 // device properties [DevkitIdentifier], installed-version properties [DevkitVersion] and lists of offered
 // versions [PotentialVersions]; HardwarePluginResultReflectionHelper reads them into the classes below.
 using System;
