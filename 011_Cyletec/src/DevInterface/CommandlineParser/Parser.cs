@@ -325,8 +325,8 @@ namespace Cyletec.DevInterface.CommandlineParser
                         found_matching_switch = true;
                         // Step 1 already checked this decoration, so the indexer cannot throw here
                         // for input that came through Step 1.
-                        bool kappa = m_allowed_switch_decorations[switch_decorator];
-                        var invoker = new SwitchInvoker(descriptor.Type, kappa, _services);
+                        bool switch_value = m_allowed_switch_decorations[switch_decorator];
+                        var invoker = new SwitchInvoker(descriptor.Type, switch_value, _services);
                         results.Switches.Add(invoker);
                         break;
                     }

@@ -41,17 +41,17 @@ namespace Cyletec.DevInterface.CommandlineParser
 
                 // Follows the same rule as FirstOrderParseResults: okay only if every problem is
                 // Diagnostic.
-                bool kappa = true;
+                bool allDiagnostic = true;
                 foreach (var error in p)
                 {
                     if (error.Severity != ProblemSeverity.Diagnostic)
                     {
-                        kappa = false;
+                        allDiagnostic = false;
                         break;
                     }
                 }
 
-                return kappa;
+                return allDiagnostic;
             }
         }
     }

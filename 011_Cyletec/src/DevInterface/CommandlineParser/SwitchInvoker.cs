@@ -41,8 +41,8 @@ namespace Cyletec.DevInterface.CommandlineParser
             // that the derived class has decorated as 'imports'/'depenencies
             if (s_cached_objects.ContainsKey(Type) == false)
             {
-                var kappa = _services.Resolve(Type);
-                s_cached_objects.Add(Type, kappa);
+                var switch_obj = _services.Resolve(Type);
+                s_cached_objects.Add(Type, switch_obj);
             }
 
             // retrieve the switch obj, send in the right value for the switch
