@@ -43,12 +43,12 @@ namespace Cyletec.DevInterface.CommandLineApp {
         private List<mxRelease> _query(CommandOutput co) {
             // A null environment from the global state means nothing is selected, so the query
             // returns an empty list rather than failing.
-            var fengal = GSUtil.GetRecordedIEnvironmentInfoFromGS(_gs, co, _recorder, false);
-            if (fengal == null) return new List<mxRelease>();
+            var envInfo = GSUtil.GetRecordedIEnvironmentInfoFromGS(_gs, co, _recorder, false);
+            if (envInfo == null) return new List<mxRelease>();
             var ie = _app.CreateInstallerEngine();
             // The engine must be switched to the selected environment before ActiveContext is
             // read, or Releases would come from another context.
-            ie.SetEnvironment(ie.ActiveContext.Environments[fengal.Id]);
+            ie.SetEnvironment(ie.ActiveContext.Environments[envInfo.Id]);
             var c = ie.ActiveContext;
             // Core releases are unwrapped to their Mugen objects so they compare against what
             // GetCompatibleReleases returns. This sequence is lazy and is re-run on each Count and
