@@ -228,11 +228,11 @@ namespace Cyletec.Zarf.v1
                     if(file.FileName.IndexOf(".zip", StringComparison.InvariantCultureIgnoreCase) != -1)
                     {
                         byte[] actualZipHeaders = new byte[4];
-                        using (Ionic.Crc.CrcCalculatorStream arta = file.OpenReader())
+                        using (Ionic.Crc.CrcCalculatorStream entryStream = file.OpenReader())
                         {
                             // Read may return fewer than four bytes. For short entries the unread
                             // bytes stay zero before IsZipHeader checks them.
-                            arta.Read(actualZipHeaders, 0, 4);
+                            entryStream.Read(actualZipHeaders, 0, 4);
                         }
                         if (!actualZipHeaders.IsZipHeader())
                         {
