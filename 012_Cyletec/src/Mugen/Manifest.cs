@@ -266,11 +266,11 @@ namespace Cyletec.Mugen
                         // Let's look for already-known versions of this package
                         for (var index = 1; index < short.MaxValue; index++)
                         {
-                            var propositum = $"{clonedPackage.Version} ({index})";
-                            if (!group.ReleaseVersions.Any(r => r.Version == propositum))
+                            var candidateVersion = $"{clonedPackage.Version} ({index})";
+                            if (!group.ReleaseVersions.Any(r => r.Version == candidateVersion))
                             {
-                                clonedPackage.Version = propositum;
-                                package.Version = propositum;
+                                clonedPackage.Version = candidateVersion;
+                                package.Version = candidateVersion;
                                 break;
                             }
                         }
