@@ -388,7 +388,7 @@ namespace Cyletec.NDI.Plugins.Shared
         public void findbridge(System.String scope, System.Func<TDevice, bool> callback, System.Threading.CancellationToken cancellationToken,
                                 int waittime = BridgeConstants.MION_SEARCH_TIMEOUT, TDevice existingDevice = default(TDevice))
         {
-            System.Net.IPEndPoint sergeant = new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, BridgeConstants.MION_CONTROL_PORT);
+            System.Net.IPEndPoint searchEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Broadcast, BridgeConstants.MION_CONTROL_PORT);
 
             if (callback == null) throw new Cyletec.Mugen.HardwareException("callback");
 
@@ -402,7 +402,7 @@ namespace Cyletec.NDI.Plugins.Shared
                 System.Net.IPAddress ip; ;
                 if (System.Net.IPAddress.TryParse(scope, out ip))
                 {
-                    sergeant = new System.Net.IPEndPoint(ip, BridgeConstants.MION_CONTROL_PORT);
+                    searchEndPoint = new System.Net.IPEndPoint(ip, BridgeConstants.MION_CONTROL_PORT);
                 }
                 else
                 {
@@ -498,11 +498,11 @@ namespace Cyletec.NDI.Plugins.Shared
                     client_.EnableBroadcast = true;
 
                     var connection = new UdpConnection();
-                    connection.ip = sergeant;
+                    connection.ip = searchEndPoint;
                     connection.client = client_;
                     try
                     {
-                        client_.Send(searchbytes, searchbytes.Length, sergeant);
+                        client_.Send(searchbytes, searchbytes.Length, searchEndPoint);
                         // Receiving is re-armed in ReceivePacket after each datagram, so one
                         // socket can collect replies from many bridges.
                         client_.BeginReceive(ReceivePacket, connection);
