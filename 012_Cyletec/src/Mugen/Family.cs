@@ -1109,11 +1109,11 @@ namespace Cyletec.Mugen
                 // lowest-Order release of its own family that is compatible; if no such release
                 // exists, the whole change is rejected.
                 var newCompatibleIds = _compatibleIds.Except(ReleaseRefs).ToList();
-                var splines = newCompatibleIds
+                var otherReleases = newCompatibleIds
                     .Select(id => Context.Releases[id])
                     .ToList();
 
-                foreach (var r in splines)
+                foreach (var r in otherReleases)
                 {
                     // Remove components that don't work even if they have appropriate dependencies
                     if (!r.IsCompatibleWith(release) &&
