@@ -264,7 +264,7 @@ namespace Cyletec.Zarf.v1
 
                             IFileRecord fr = new FileRecord(file);
 
-                            fr.CalculateSHA1().ContinueWith(qqq =>
+                            fr.CalculateSHA1().ContinueWith(sha1Task =>
                             {
                                 final_records.Enqueue(
                                     new FileInventory
