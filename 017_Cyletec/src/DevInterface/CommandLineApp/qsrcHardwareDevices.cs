@@ -102,14 +102,14 @@ namespace Cyletec.DevInterface.CommandLineApp
             }
 
             // wait for them to finish
-            var mttest = System.Threading.Tasks.Task.WaitAll(discoverTasks.ToArray(),new TimeSpan(0,0,_globalAppState.SecondsBeforeTimeout));
+            var allFinished = System.Threading.Tasks.Task.WaitAll(discoverTasks.ToArray(),new TimeSpan(0,0,_globalAppState.SecondsBeforeTimeout));
 
             // On a timeout only a warning is added, and whatever devices were found by then are
             // still listed.
-            if ( !mttest)
+            if ( !allFinished)
             {
-                var rptausedtimeout = new ErrorTextAndHelp(ProblemSeverity.Warning,"Timed out while searching for devices.","Try increasing GS.SecondsBeforeTimeout if you wish to give the search routine more time to complete.");
-                co.Reports.Add(rptausedtimeout);
+                var timeoutReport = new ErrorTextAndHelp(ProblemSeverity.Warning,"Timed out while searching for devices.","Try increasing GS.SecondsBeforeTimeout if you wish to give the search routine more time to complete.");
+                co.Reports.Add(timeoutReport);
             }
 
             var tempResults = new List<DeviceFound>();
