@@ -39,9 +39,8 @@ namespace Cyletec.DevInterface.CommandLineApp
                 return null;
             }
 
-            var heh = hardwareMonitor;
-            IHardwareEngine engine = heh.HardwareEngine;
-            var state = heh.HardwareState;
+            IHardwareEngine engine = hardwareMonitor.HardwareEngine;
+            var state = hardwareMonitor.HardwareState;
 
             // The same report object is reused, so an unsupported platform prints the same heading
             // and help as a missing setting.
