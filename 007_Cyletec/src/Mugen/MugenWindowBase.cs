@@ -248,13 +248,13 @@ namespace Cyletec.Mugen
       {
         // WM_GETMINMAXINFO: maximize to the work area so the borderless window does not cover the
         // taskbar.
-        case 36:
+        case WM_GETMINMAXINFO:
           MugenWindowBase.WMGetMinMaxInfo(hWnd, lParam);
           handled = true;
           break;
         // WM_WINDOWPOSCHANGING: raise a proposed size below MinWidth/MinHeight and write it back.
         // If nothing changed, the message is left to default handling.
-        case 70:
+        case WM_WINDOWPOSCHANGING:
           MugenWindowBase.WINDOWPOS structure = (MugenWindowBase.WINDOWPOS) Marshal.PtrToStructure(lParam, typeof (MugenWindowBase.WINDOWPOS));
           if ((structure.flags & 2) != 0 || ((Window) HwndSource.FromHwnd(hWnd).RootVisual) == null)
             return IntPtr.Zero;
@@ -274,11 +274,11 @@ namespace Cyletec.Mugen
           Marshal.StructureToPtr<MugenWindowBase.WINDOWPOS>(structure, lParam, true);
           handled = true;
           break;
-        // WM_NCCALCSIZE handled with 768 (HREDRAW | VREDRAW): the whole window becomes client area
+        // WM_NCCALCSIZE handled with REDRAW (HREDRAW | VREDRAW): the whole window becomes client area
         // and is redrawn on every size change.
-        case 131:
+        case NC_CALCSIZE:
           handled = true;
-          zero = (IntPtr) 768;
+          zero = (IntPtr) REDRAW;
           break;
       }
       return zero;
