@@ -94,9 +94,9 @@ namespace Cyletec.Mugen
                             // makes the parse throw. Only version 11 is accepted, matching what
                             // Write emits.
                             var version = double.Parse(reader.GetAttribute("SchemaVersion"));
-                            if (version != 11)
+                            if (version != Recorder.Version)
                             {
-                                throw new Exception(string.Format(Localization.Recorder_VersionNotSupported, version, 11));
+                                throw new Exception(string.Format(Localization.Recorder_VersionNotSupported, version, Recorder.Version));
                             }
                             break;
                         case "environment":
@@ -175,7 +175,7 @@ namespace Cyletec.Mugen
                     writer.WriteStartElement("Recorder");
                     // Must stay in step with the version check in Read, otherwise files written
                     // here can no longer be read back.
-                    writer.WriteAttributeString("SchemaVersion", 11.ToString(CultureInfo.InvariantCulture));
+                    writer.WriteAttributeString("SchemaVersion", Recorder.Version.ToString(CultureInfo.InvariantCulture));
 
                     // The element order set here is the order in the file: releases, families,
                     // platforms, categories, regions, environments, then default environments.
