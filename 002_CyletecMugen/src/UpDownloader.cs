@@ -409,7 +409,7 @@ namespace Cyletec.Mugen
             }
             else if (response is System.Net.FileWebResponse)
             {
-                this.code = (int)200;
+                this.code = 200;
                 this.status = "200 OK, or at least, I hope so...";
             }
             else
