@@ -563,11 +563,11 @@ namespace Cyletec.Zarf.v1
 
             if (cmd.DashboardDetails == null)
             {
-                var memorable = new Problem(
+                var problem = new Problem(
                     ErrorCode.ObjectWasNull,
                     string.Format(Messages.InvalidNullObject, "dashboardDetails" )
                 );
-                RegDetails_node.AddProblem( memorable );
+                RegDetails_node.AddProblem( problem );
             }
         }
 
@@ -1127,31 +1127,31 @@ namespace Cyletec.Zarf.v1
             {
                 if ( string.IsNullOrEmpty( node.Key ) )
                 {
-                    var memorable = new Problem(
+                    var problem = new Problem(
                             ErrorCode.Family_MissingKey,
                             string.Format( Messages.MissingFamilyProperty, "key" )
                         );
-                    record_here.AddChild( Zarf1NodeKind.JsonPath, "key" ).AddProblem( memorable );
+                    record_here.AddChild( Zarf1NodeKind.JsonPath, "key" ).AddProblem( problem );
                 }
             }
             else
             {
                 if ( !string.IsNullOrEmpty( node.Key ) )
                 {
-                    var memorable = new Problem(
+                    var problem = new Problem(
                                 ErrorCode.Family_DontWantKeyOrDepartment,
                                 string.Format( Messages.FamilyWithAdditionalProperty, "key" )
                             );
-                    record_here.AddProblem( memorable );
+                    record_here.AddProblem( problem );
                 }
 
                 if ( !string.IsNullOrEmpty( node.Department ) )
                 {
-                    var memorable = new Problem(
+                    var problem = new Problem(
                                 ErrorCode.Family_DontWantKeyOrDepartment,
                                 string.Format( Messages.FamilyWithAdditionalProperty, "department" )
                             );
-                    record_here.AddProblem( memorable );
+                    record_here.AddProblem( problem );
                 }
             }
         }
