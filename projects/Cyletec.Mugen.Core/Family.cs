@@ -2420,7 +2420,7 @@ namespace Cyletec.Mugen
                 {
                     foreach (var release in _compatiblePackageList.ToList())
                     {
-                        if (!otherSelectedPackage.AllDependencies.Contains(release)) // JIRA-3697: v2.0.6 - Do not consider AddOnParent here.
+                        if (!otherSelectedPackage.AllDependencies.Contains(release)) // Do not consider AddOnParent here.
                         {
                             if (!(release.IsSDK))
                             {

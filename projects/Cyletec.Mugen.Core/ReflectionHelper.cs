@@ -88,7 +88,6 @@ namespace Cyletec.Mugen
 		/// <returns></returns>
 		public static Type GetTypeByName(string name)
 		{
-			// fix for CSMOBILE-175
 			Type type = null;
 			// A null name makes TryGetValue throw ArgumentNullException before any assembly is
 			// searched.
@@ -98,11 +97,11 @@ namespace Cyletec.Mugen
 				// function to fail. It's called from Model - not the assembly we're
 				// looking for. Don't change!
 				Assembly currentAssembly = Assembly.GetExecutingAssembly();
-				// fix for NUEX-3131 => look for assembly used for installation
+				// look for assembly used for installation
 				type = GetTypeFromMugenAssembly(currentAssembly, name);
 				if (type == null)
 				{
-					// fix for NUEX-3131 => look in other assemblies OMAS might be configured to use as well
+					// look in other assemblies OMAS might be configured to use as well
 					Assembly[] asmList = AppDomain.CurrentDomain.GetAssemblies();
 					// Stops at the first assembly that yields the type, so if two assemblies
 					// define the same full name, load order decides which one wins.

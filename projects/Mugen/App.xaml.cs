@@ -59,7 +59,6 @@ namespace Cyletec.Mugen
 		{
 			// Set this before anything can spawn a new process, which should be any call to FileCopy.
 			// This fixes a bug where some sandboxed environments always return an empty string for the windows directory which was causing errors on launch.
-			// see mugen issue #412.
 			Environment.SetEnvironmentVariable("windir", Environment.GetEnvironmentVariable("SystemRoot"));
 
 			// This is used by windows with MJ.  It is required for MF signatures to validate properly under the MJ stack.
