@@ -605,9 +605,10 @@ namespace Cyletec.Mugen
 			// report.
 			HandlingException = true;
 
+			// The popup manager is taken from the container before it is disposed.
+			dispatchException(exception);
 			// Application has already crashed.  Make sure everything cleans up.
 			ShutDownAppState();
-			dispatchException(exception);
 			dispatchShutdown(-1);
 		}
 
@@ -632,9 +633,10 @@ namespace Cyletec.Mugen
 
 			HandlingException = true;
 
+			// The popup manager is taken from the container before it is disposed.
+			dispatchException(e.Exception);
 			// Application has already crashed.  Make sure everything cleans up.
 			ShutDownAppState();
-			dispatchException(e.Exception);
 
 			// Then propegate shutdown command.
 			dispatchShutdown(-1);
