@@ -3,8 +3,8 @@ using System;
 namespace Cyletec.Zarf
 {
     /// <summary>
-    /// Bits 4 and 5 are shared: SkipDeployBin and DoThoroughValidationAndValidateFileSignature both
-    /// equal 0x30, so HasFlag cannot tell them apart.
+    /// DoThoroughValidationAndValidateFileSignature combines bits 4 and 5; SkipDeployBin has its own bit,
+    /// so HasFlag tells them apart.
     /// </summary>
     [Flags]
     public enum LoadFlags
@@ -14,7 +14,7 @@ namespace Cyletec.Zarf
         MetadataOnly = 1 << 0,
         DoThoroughValidation = 1 << 4,
         ValidateFileSignature = 1 << 5,
-        SkipDeployBin = 1 << 4 | 1 << 5,
+        SkipDeployBin = 1 << 7,
         DoThoroughValidationAndValidateFileSignature = 1 << 4 | 1 << 5,
         IgnoreFileExtension = 1 << 6,
         /// <summary>

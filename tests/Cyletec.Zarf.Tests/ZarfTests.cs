@@ -119,6 +119,13 @@ public class ZarfTests : IDisposable
     }
 
     [Fact]
+    public void LoadAndExtract_ThoroughWithSignatureStillExtractsDeployBin()
+    {
+        var loaded = Series1Zarf.LoadAndExtract(Package(), Directory.CreateDirectory(P("out")).FullName, null, LoadFlags.DoThoroughValidationAndValidateFileSignature).Zarfs.Single();
+        Assert.True(File.Exists(Path.Combine(loaded.ExtractionInfo.Locations[ZarfContentFolderId.DeployBin], "tool.txt")));
+    }
+
+    [Fact]
     public void CreateMegaZarf_ThenLoadAndExtract()
     {
         string a = Package("a"), b = Package("b"), mz = P("env", "all.megazarf");
