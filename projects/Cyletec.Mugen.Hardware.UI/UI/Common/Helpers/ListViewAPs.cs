@@ -205,7 +205,7 @@ namespace Cyletec.Mugen.UI.Common.Helpers
 
         public static readonly DependencyProperty SelectedItemsProperty = DependencyProperty.RegisterAttached("SelectedItems", typeof(IList), typeof(ListViewAPs), new FrameworkPropertyMetadata(null, SelectedItems_Changed));
 
-        public static void SetSelectedItems(ListBox Element, double value)
+        public static void SetSelectedItems(ListBox Element, IList value)
         {
             Element.SetValue(SelectedItemsProperty, value);
         }
