@@ -54,7 +54,7 @@ namespace Cyletec.NDI.Plugins.NX
                 ProcessStartInfo processStartInfo = new ProcessStartInfo
                 {
                     FileName = updateHostBridgeExe,
-                    Arguments = string.Join(" ", arguments),
+                    Arguments = string.Join(" ", arguments.Select(TargetFirmware.QuoteArgument)),
                     CreateNoWindow = true,
                     UseShellExecute = false,
                     RedirectStandardOutput = true,

@@ -300,7 +300,7 @@ namespace Cyletec.NDI.Plugins.NX
         /// Trailing backslashes are doubled because a closing quote follows. Example: a b\ becomes
         /// "a b\\".
         /// </summary>
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             if (string.IsNullOrEmpty(value) || value.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
             {

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
 using Cyletec.NDI.Plugins.NX;
@@ -57,6 +60,26 @@ public class HardwareEngineTests
         output.WriteLine(string.Join("\n", messages));
         Assert.Equal(RequestResult.Result.Success, Assert.Single(results).ResultType);
         Assert.Equal(new byte[] { 5, 1, 0 }, Kit.ReadBridge(Kit.NXIp).Skip(0x104).Take(3));
+    }
+
+    /// <summary>An SDK root with a space: the host-bridge updater (a script that echoes its arguments) gets the image path whole.</summary>
+    [Fact]
+    public async Task Switch_HostBridgeUpdate_SdkRootWithASpace()
+    {
+        DeviceFound kitFound = await Discover(NXPlugin.PlatformId, Kit.NXIp);
+        string sdk = Path.Combine(Kit.Root, "nx sdk"), tools = Path.Combine(sdk, "Tools", "CommandLineTools");
+        string image = Path.Combine(sdk, @"Resources\Firmwares\NX", "5.1.0", "hb.nhf");
+        Directory.CreateDirectory(tools);
+        Directory.CreateDirectory(Path.GetDirectoryName(image));
+        File.WriteAllText(image, "");
+        File.WriteAllText(Path.Combine(tools, "UpdateHostBridge.exe"), "#!/bin/sh\nfor a; do echo \"$a\"; done\n");
+        using (Process chmod = Process.Start("chmod", "+x \"" + Path.Combine(tools, "UpdateHostBridge.exe") + "\""))
+            chmod.WaitForExit();
+
+        var lines = new List<string>();
+        HostBridgeFirmware.Update(sdk, kitFound, "5.1.0", CancellationToken.None, (s, e) => { lock (lines) lines.Add(e.Message); });
+        lock (lines)
+            Assert.Contains(image, lines);
     }
 
     [Fact]
