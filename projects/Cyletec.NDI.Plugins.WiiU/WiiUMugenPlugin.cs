@@ -934,8 +934,14 @@ namespace Cyletec.Mugen
             {
                 var theType = search.TaskType;
 
-                // The list is looked up under the criteria's own type. For WiiUTaskType.All there
-                // is normally no such key, so this returns without cancelling anything.
+                // WiiUTaskType.All matches every task, so every task of every type is cancelled.
+                if (theType == WiiUTaskType.All)
+                {
+                    cancelAllTasks();
+                    return;
+                }
+
+                // Other criteria look the list up under their own type.
                 if (_wiiURunningTasksList == null || _wiiURunningTasksList.Count == 0 || !_wiiURunningTasksList.ContainsKey(theType))
                 {
                     return;

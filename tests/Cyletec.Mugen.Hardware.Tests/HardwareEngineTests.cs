@@ -110,6 +110,17 @@ public class HardwareEngineTests
             Assert.Contains("Coldboot title: 0x000500101f700500", web.DownloadString("http://" + Kit.WiiUIp + "/menu.cgi"));
     }
 
+    /// <summary>A search for a kit that does not answer runs 25 s; cancelling with no selector (all tasks) ends it at once.</summary>
+    [Fact]
+    public async Task WiiU_CancelDiscoverWithoutASelector_EndsTheSearch()
+    {
+        var selector = new DeviceSelector(WiiUMugenPlugin.PlatformId, null, null, "127.0.0.9");
+        Task<DiscoverDeviceResult> search = engine.DiscoverDevicesAsync(selector, PluginMode.CmdLineEnabled);
+        await Task.Delay(500);
+        selector.DiscoveryPlugin.CancelDiscover(null);
+        Assert.Same(search, await Task.WhenAny(search, Task.Delay(10000)));
+    }
+
     /// <summary>A firmware the SDK does not hold: InitializeSdev exits non-zero, the update fails with its log.</summary>
     [Fact]
     public async Task Switch_UpdateFailsWhenTheToolExitsNonZero()
