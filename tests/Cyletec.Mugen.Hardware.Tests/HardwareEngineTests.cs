@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Cyletec.Mugen;
 using Cyletec.NDI.Plugins.NX;
@@ -59,6 +62,26 @@ public class HardwareEngineTests
         Assert.Equal(new byte[] { 5, 1, 0 }, Kit.ReadBridge(Kit.NXIp).Skip(0x104).Take(3));
     }
 
+    /// <summary>An SDK root with a space: the host-bridge updater (a script that echoes its arguments) gets the image path whole.</summary>
+    [Fact]
+    public async Task Switch_HostBridgeUpdate_SdkRootWithASpace()
+    {
+        DeviceFound kitFound = await Discover(NXPlugin.PlatformId, Kit.NXIp);
+        string sdk = Path.Combine(Kit.Root, "nx sdk"), tools = Path.Combine(sdk, "Tools", "CommandLineTools");
+        string image = Path.Combine(sdk, @"Resources\Firmwares\NX", "5.1.0", "hb.nhf");
+        Directory.CreateDirectory(tools);
+        Directory.CreateDirectory(Path.GetDirectoryName(image));
+        File.WriteAllText(image, "");
+        File.WriteAllText(Path.Combine(tools, "UpdateHostBridge.exe"), "#!/bin/sh\nfor a; do echo \"$a\"; done\n");
+        using (Process chmod = Process.Start("chmod", "+x \"" + Path.Combine(tools, "UpdateHostBridge.exe") + "\""))
+            chmod.WaitForExit();
+
+        var lines = new List<string>();
+        HostBridgeFirmware.Update(sdk, kitFound, "5.1.0", CancellationToken.None, (s, e) => { lock (lines) lines.Add(e.Message); });
+        lock (lines)
+            Assert.Contains(image, lines);
+    }
+
     [Fact]
     public async Task WiiU_DiscoverVersionsPotentialVersionsUpdate()
     {
@@ -85,6 +108,17 @@ public class HardwareEngineTests
         // The recover sequence ran on the kit: the last step sets the cold-boot title.
         using (var web = new System.Net.WebClient { Proxy = null })
             Assert.Contains("Coldboot title: 0x000500101f700500", web.DownloadString("http://" + Kit.WiiUIp + "/menu.cgi"));
+    }
+
+    /// <summary>A search for a kit that does not answer runs 25 s; cancelling with no selector (all tasks) ends it at once.</summary>
+    [Fact]
+    public async Task WiiU_CancelDiscoverWithoutASelector_EndsTheSearch()
+    {
+        var selector = new DeviceSelector(WiiUMugenPlugin.PlatformId, null, null, "127.0.0.9");
+        Task<DiscoverDeviceResult> search = engine.DiscoverDevicesAsync(selector, PluginMode.CmdLineEnabled);
+        await Task.Delay(500);
+        selector.DiscoveryPlugin.CancelDiscover(null);
+        Assert.Same(search, await Task.WhenAny(search, Task.Delay(10000)));
     }
 
     /// <summary>A firmware the SDK does not hold: InitializeSdev exits non-zero, the update fails with its log.</summary>
