@@ -376,7 +376,7 @@ namespace Cyletec.Mugen
                 client.DownloadFileCompleted += new AsyncCompletedEventHandler
                         (XferDone);
             }
-            else
+            if (!client.IsBusy)
             {
                 OnComplete();
             }
