@@ -105,9 +105,8 @@ namespace Cyletec.Mugen
                 return false;
             }
 
-            // Only an existing file is accepted, and File.Create then truncates it to zero length.
-            // A missing file gives false and is not created.
-            if (!File.Exists(fileName))
+            // Only a missing file is created; an existing file gives false and is left as it is.
+            if (File.Exists(fileName))
             {
                 return false;
             }

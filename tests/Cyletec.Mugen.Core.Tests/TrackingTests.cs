@@ -51,4 +51,14 @@ public class TrackingTests : IDisposable
         Assert.Equal("user settings", File.ReadAllText(changed));
         Assert.False(File.Exists(added));
     }
+
+    [Fact]
+    public void SafeFileCreate_CreatesAMissingFile()
+    {
+        string file = Path.Combine(root, "new.txt");
+
+        Assert.True(FileSystemUtils.SafeFileCreate(file));
+
+        Assert.True(File.Exists(file));
+    }
 }
