@@ -131,9 +131,9 @@ namespace Cyletec.Mugen
                     randomString = Path.GetRandomFileName().Replace(".", String.Empty).Substring(0, 4);
                 }
 
-                // Global packages and NDI components go in the system temp folder; everything else
-                // goes under the environment's .ndi folder.
-                if (pkg.IsGlobal || (pkg.Family != null && pkg.Family.IsNDIComponent()))
+                // Global packages, NDI components and packages without an environment go in the
+                // system temp folder; everything else goes under the environment's .ndi folder.
+                if (pkg.IsGlobal || (pkg.Family != null && pkg.Family.IsNDIComponent()) || EnvironmentInfo == null)
                 {
                     //Use "OS" temp for global packages and components
                     taskTempFolder = Path.Combine(Path.GetTempPath(), "_ndi_" + randomString);

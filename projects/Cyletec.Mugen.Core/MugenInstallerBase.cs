@@ -496,10 +496,10 @@ namespace Cyletec.Mugen
                     key = Path.GetRandomFileName().Replace(".", "").Substring(0, 4);
                 }
 
-                if (pkg.IsGlobal || (pkg.Family != null && pkg.Family.IsNDIComponent()))
+                if (pkg.IsGlobal || (pkg.Family != null && pkg.Family.IsNDIComponent()) || this.EnvironmentInfo == null)
                 {
-                    // Global and NDI-component releases stage in the system temp folder,
-                    // independent of any environment.
+                    // Global and NDI-component releases, and any release without an environment,
+                    // stage in the system temp folder.
                     folder = Path.Combine(Path.GetTempPath(), "_ndi_" + key);
                 }
                 else if (!string.IsNullOrEmpty(pkg.InstallDirectory))
@@ -524,8 +524,6 @@ namespace Cyletec.Mugen
                 }
                 else
                 {
-                    // With no EnvironmentInfo the tracking folder is null and Path.Combine yields
-                    // just the key, a relative path.
                     folder = Path.Combine(this.GetTrackingFolder(), key);
                 }
 

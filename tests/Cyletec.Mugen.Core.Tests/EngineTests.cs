@@ -81,6 +81,23 @@ public class EngineTests : IDisposable
         Assert.Contains("Tool is ready", messages);
     }
 
+    [Fact]
+    public async Task LegacyInstall_WithoutEnvironment_ExtractsIntoInstallRoot()
+    {
+        var services = Services();
+        var release = services.Resolve<IManifestParser>().ParseFromString(
+            "<Manifest SchemaVersion='13' Name='tests'><Family Id='aaaaaaaa-0000-0000-0000-000000000002' Name='Tool' Order='1'><ReleaseRef Id='" + ModelTests.ToolId + "'/></Family>" +
+            "<Release Id='" + ModelTests.ToolId + "' Name='Tool' Version='1.0.0' InstallDir='Tool' PackagingFormat='0'><Piece Name='tool.txt'/></Release></Manifest>").Releases.Single();
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(P("source")).FullName, "tool.txt"), "Tool 1.0.0");
+        var installer = services.Resolve<IInstallerFactory>().CreateCompatibleInstance(release);
+        installer.SourcePath = P("source");
+        installer.InstallRoot = P("target");
+
+        await installer.InstallAsync(release, System.Threading.CancellationToken.None);
+
+        Assert.Equal("Tool 1.0.0", File.ReadAllText(P("target", "Tool", "tool.txt")));
+    }
+
     /// <summary>
     /// An engine as the program makes it after signing in to the Offline server: the manifest is
     /// the cache's manifest.xml, joined with the recorder; no server to download from.
