@@ -185,13 +185,13 @@ namespace Cyletec.Mugen
         public async void UpdateEnvironment(IEnvironmentInfo environment)
         {
             BusyPopup busyPopup = null;
+            if (_executingEnvironmentAction)
+            {
+                return;
+            }
+
             try
             {
-                if (_executingEnvironmentAction)
-                {
-                    return;
-                }
-
                 _executingEnvironmentAction = true;
 
                 if (await Authentication.EnsureAsync(false))
@@ -318,13 +318,13 @@ namespace Cyletec.Mugen
 
         private async void DeleteEnvironment(IEnvironmentInfo environment)
         {
+            if (_executingEnvironmentAction)
+            {
+                return;
+            }
+
             try
             {
-                if (_executingEnvironmentAction)
-                {
-                    return;
-                }
-
                 _executingEnvironmentAction = true;
 
                 await WaitForUpgradeCheckToFinishAsync();
@@ -366,16 +366,16 @@ namespace Cyletec.Mugen
         {
             string previousCancelText = Authentication.Popup.Buttons.First().Text;
 
+            if (_executingEnvironmentAction)
+            {
+                return;
+            }
+
             try
             {
-                // Returns before the busy flag is set. The finally still resets that flag, so an
-                // invalid environment can clear a flag another action holds.
+                // Returns before the busy flag is set. The guard above has made sure no other
+                // action holds the flags, so the finally clears none of theirs.
                 if (!environment.IsValid)
-                {
-                    return;
-                }
-
-                if (_executingEnvironmentAction)
                 {
                     return;
                 }

@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using Cyletec.Mugen;
 using Cyletec.Mugen.Commands;
 using Cyletec.Mugen.Extensions;
+using Cyletec.NDI.UI.Dialogs;
+using Cyletec.NDI.UI.Resources;
 using Unity;
 using Xunit;
 
@@ -118,6 +120,34 @@ public class WizardTests
             await ((SummaryViewModel)await packages.GoNext()).InstallPackages();
 
             Assert.Equal("Tool 2.0.0", File.ReadAllText(h.P("envs", "Env1", "Tool", "tool.txt")));
+        }
+    }
+
+    [Fact]
+    public void EnvironmentList_DeleteAwaitingItsConfirmation_OtherActionsLeaveTheCommandsDisabled()
+    {
+        using (var h = new Harness())
+        {
+            var environment = h.Services.Resolve<IEnvironmentService>().CreateEnvironment();
+            environment.Name = "Env1";
+            environment.Root = h.P("envs");
+            h.Services.Resolve<IRecorder>().RecordEnvironment(environment);
+            var list = Assert.IsType<SelectEnvironmentControlViewModel>(h.Services.Resolve<TabMaker>().CreateTabs().Single().EntryStep);
+            list.OnNodeEntered(WizardDirection.Next);
+            var env = list.Environments.Single().Environment;
+
+            // Delete holds the busy flag while its confirmation popup waits for the user.
+            list.DeleteEnvCommand.Execute(env);
+            var confirmation = h.Services.Resolve<IPopupManager>().Popups.OfType<MessagePopup>().Single();
+            list.UpdateEnvironmentCommand.Execute(env);
+            Assert.False(list.UpdateEnvironmentCommand.CanExecute(env));
+            list.DeleteEnvCommand.Execute(env);
+            Assert.False(list.DeleteEnvCommand.CanExecute(env));
+            list.ManageCommand.Execute(env);
+            Assert.False(list.ManageCommand.CanExecute(env));
+
+            confirmation.Buttons.Single(b => b.Text == Labels.No).Command.Execute(null);
+            Assert.True(list.DeleteEnvCommand.CanExecute(env));
         }
     }
 }
