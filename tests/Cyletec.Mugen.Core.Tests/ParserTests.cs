@@ -41,6 +41,12 @@ public class ParserTests
         public Task<CommandOutput> DoCommand(params string[] words) => Task.FromResult(new CommandOutput(string.Join(" ", words)));
     }
 
+    [FullParticipationWith(Participants), OverrideName("shout")]
+    public class LoudEcho
+    {
+        public Task<CommandOutput> DoCommand(params string[] words) => Task.FromResult(new CommandOutput(string.Join(" ", words).ToUpperInvariant()));
+    }
+
     static Parser NewParser()
     {
         var services = new UnityContainer();
@@ -67,6 +73,18 @@ public class ParserTests
         Assert.True(UnsafeTestSwitch.Value);
         Assert.False(XSwitch.Value);
         Assert.Equal(new[] { "Hello World", "-name a" }, outputs.Select(o => o.Command));
+    }
+
+    [Fact]
+    public async Task Parser_CommandWithOverrideName_IsKnownUnderThatName()
+    {
+        var parser = NewParser();
+
+        var actions = parser.Step2_Map1stOrderResultsToActions(parser.Step1_ParseInputIntoSwitchesAndCommands(new[] { "shout", "hi" }));
+        Assert.True(actions.IsOkay);
+        var outputs = await parser.Step4_RunFinalizedCommandsAsync(actions);
+
+        Assert.Equal(new[] { "HI" }, outputs.Select(o => o.Command));
     }
 
     [Fact]

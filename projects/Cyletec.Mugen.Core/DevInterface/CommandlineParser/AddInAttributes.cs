@@ -77,9 +77,9 @@ namespace Cyletec.DevInterface.CommandlineParser
   {
     public readonly string AlternateName;
     /// <summary>
-    /// The constructor is private, so the attribute cannot be applied from outside this class.
+    /// The class is reported under new_name in place of its own name.
     /// </summary>
-    OverrideNameAttribute(string new_name)
+    public OverrideNameAttribute(string new_name)
     {
       AlternateName = new_name;
     }
