@@ -49,7 +49,7 @@ namespace Cyletec.NDI.Core.AddIns.Dashboard
             }
             DashboardItem item = new DashboardItem
             {
-                Id = data.ReleaseId,
+                Id = data.Id,
                 Args = data.Args,
                 ItemType = data.ItemType,
                 CmdSpecifier = data.CmdSpecifier,

@@ -44,8 +44,8 @@ namespace Cyletec.NDI.Core.AddIns.Dashboard
 				throw new MugenException(string.Format(Localization.InstallerViewModel_EnvironmentNotFound, data.EnvironmentName));
 			}
 
-			// The item is rebuilt with the release's own id as its Id, taking only args, type and
-			// command from the pin.
+			// The item is rebuilt with the pinned item's own Id, args, type and command from the
+			// pin.
 			var environment = _recorder.Environments[environmentId];
 
 			if (!_recorder.Releases.Any() || !_recorder.Releases.ContainsKey(data.ReleaseId))
@@ -55,7 +55,7 @@ namespace Cyletec.NDI.Core.AddIns.Dashboard
 
 			var item = new DashboardItem
 			{
-				Id = data.ReleaseId,
+				Id = data.Id,
 				Args = data.Args,
 				ItemType = data.ItemType,
 				CmdSpecifier = data.CmdSpecifier,
