@@ -10,8 +10,8 @@ namespace Cyletec.Mugen
         /// <param name="environment">environment to add</param>
         public void AddEnvironment(IEnvironmentInfo environment)
         {
-            // Two environments are the same entry when their full root paths and names match
-            // ignoring case, so re-adding one only refreshes its use date.
+            // Two environments are the same entry when their Ids match, so re-adding one only
+            // refreshes its use date.
             var key = environment.Id;
             if (Environments.ContainsKey(key))
             {
